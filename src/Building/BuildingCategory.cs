@@ -1,0 +1,12 @@
+namespace Game.Building
+{
+    /// <summary>
+    /// Groups building items in the build menu.
+    /// </summary>
+    public enum BuildingCategory
+    {
+        Connections,
+        Signals,
+        Sensors
+    }
+}

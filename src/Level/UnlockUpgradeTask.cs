@@ -1,0 +1,23 @@
+using System;
+using Game.Connections;
+using Game.Context;
+using Game.Hud.Notification.CargoEdit;
+using Game.Visual.TooltipSystem;
+using TrumpetListeners.Event;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Game.Level
+{
+    /// <summary>
+    /// Empty and obsolete notification type. It adds no behaviour to Notification.
+    /// </summary>
+    [Obsolete]
+    public class UnlockUpgradeTask : global::Game.Hud.Notification.Notification
+    {
+        public UnlockUpgradeTask()
+        {
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using Game.Contract;
+using Game.Train;
+using UnityEngine.Events;
+using static IEventManager;
+
+namespace Game.Story.Triggers.FirstTypeTrainTriggers
+{
+    public class FirstOneOffFreightTrainTrigger : AbstractChapterTrigger<Train.Train>
+    {
+        public FirstOneOffFreightTrainTrigger() : base(null)
+        {
+            Context.Ctx.Deps.EventManager.StartListening(Context.Ctx.Deps.EventManager.TrainDetailShown, OnTrainDetailsShown);
+        }
+
+        public override void Destroy()
+        {
+            base.Destroy();
+            Context.Ctx.Deps.EventManager.StopListening(Context.Ctx.Deps.EventManager.TrainDetailShown, OnTrainDetailsShown);
+        }
+
+        void OnTrainDetailsShown(object[] args)
+        {
+            Train.Train entry = (Train.Train)args[0];
+
+            if (entry != null)
+            {
+                // One-off contracts of freight type only.
+                if (entry.Contract.ContractType.Equals(ContractType.OneOff))
+                {
+                    if (entry.TrainType.Equals(TrainType.FREIGHT))
+                    {
+                        OnEventTriggered(entry);
+                    }
+                }
+            }
+        }
+    }
+}

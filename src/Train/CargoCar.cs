@@ -1,0 +1,20 @@
+using Game.Railroad;
+
+namespace Game.Train
+{
+    public class CargoCar : Vehicle
+    {
+        /// <summary>
+        /// A cargo car cannot be driven from.
+        /// </summary>
+        public override bool HasControlPost => false;
+
+        /// <summary>
+        /// 'C' stands for this vehicle in a train's character string.
+        /// </summary>
+        public override char GetChar()
+        {
+            return 'C';
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Game.Railroad;
+
+namespace Game.Train
+{
+    public class PassengerCar : Vehicle
+    {
+        /// <summary>
+        /// A passenger car has no control post.
+        /// </summary>
+        public override bool HasControlPost => false;
+
+        /// <summary>
+        /// 'P' stands for this vehicle in a train's character string.
+        /// </summary>
+        public override char GetChar()
+        {
+            return 'P';
+        }
+    }
+}
