@@ -8,7 +8,6 @@ using Game.Controller;
 using Game.Level;
 using Game.Railroad;
 using Game.Score;
-using Game.Serialization;
 using Game.Time;
 using UnityEngine;
 using UnityEngine.Analytics;
@@ -18,7 +17,7 @@ using Utils;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 using Time = UnityEngine.Time;
-using Deps = Game.Context.Ctx.Deps;
+using static Game.Context.Ctx;
 using Application = UnityEngine.Device.Application;
 
 namespace Game

@@ -6,10 +6,7 @@ using FMOD.Studio;
 using FMODUnity;
 using Game.Context;
 using Game.Controller;
-using ScriptableObjects.Settings;
 using InputControl;
-using Signals;
-using Signals.Input;
 using UnityEngine;
 
 public class DebugMethodAttribute : Attribute { }

@@ -8,8 +8,7 @@ using Game.Railroad;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using FMODUnity;
-using Game.Exceptions;
-using Deps = Game.Context.Ctx.Deps;
+using static Game.Context.Ctx;
 
 namespace Game
 {

@@ -1,11 +1,9 @@
 using Game.Context;
 using Game.Controller;
-using Game.Exceptions;
 using Game.Railroad;
-using Libs.ObjectPool;
 using UnityEngine;
 using Node = Game.Railroad.Node;
-using Deps = Game.Context.Ctx.Deps;
+using static Game.Context.Ctx;
 using Game.LevelEditor;
 
 namespace Game

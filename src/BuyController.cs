@@ -5,10 +5,9 @@ using Game.Board.Build;
 using Game.Context;
 using Game.Controller;
 using Game.Railroad;
-using Game.Serialization;
 using UnityEngine;
 using Utils;
-using Deps = Game.Context.Ctx.Deps;
+using static Game.Context.Ctx;
 using Object = UnityEngine.Object;
 using UnityEngine.Analytics;
 

@@ -1,13 +1,8 @@
 using Game.Board;
 using Game.Context;
-using Game.Controllers;
-using Game.Game.CameraControllers.PivotCameraController;
-using Game.Map;
-using Game.Payday;
 using Game.Railroad;
 using Game.Story;
 using Game.Time;
-using UI.Builder;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Cinemachine;
-using Game.Grid.Generators;
 using Game.Railroad;
 using Game.Train;
 using JetBrains.Annotations;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Game.Board;
-using Game.Connections;
 using Game.Context;
 using Game.Contract;
 using Game.Railroad;

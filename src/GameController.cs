@@ -6,8 +6,6 @@ using Game.Board;
 using Game.Contract;
 using Game.Controller;
 using Game.Decoration;
-using Game.Learning;
-using Game.Learning.ProgressChecker;
 using Game.Level;
 using Game.LevelStorage;
 using Game.Hud;

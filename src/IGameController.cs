@@ -1,7 +1,6 @@
 using System.Collections;
 using Game.Context;
 using Game.Level;
-using Maintenance;
 using UnityEngine;
 
 namespace Game

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Game.Context;
 using Game.Controller;
-using Game.Util;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using Game.Hud.MainMenu.Saves;
 using Game.Hud.Modals;
 using JetBrains.Annotations;
 using FMODUnity;
-using Game.Audio;
 using UnityEngine;
 using UnityEngine.UI;
 

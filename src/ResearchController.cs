@@ -7,7 +7,6 @@ using Game.Hud;
 using Game.Hud.Notification;
 using Game.Railroad;
 using Game.Score;
-using UI.Utils.Theme;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;

@@ -4,12 +4,9 @@ using System.Linq;
 using Castle.Core.Internal;
 using DG.Tweening;
 using FMODUnity;
-using Game.Common;
 using Game.Railroad;
 using Game.Train;
 using JetBrains.Annotations;
-using UI;
-using UI.Board;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
@@ -323,7 +320,7 @@ namespace Game
 					return false;
 				}
 
-				if (track.AllocationState != AllocationState.Free)
+				if (track.AllocationState != Node.State.Free)
 				{
 					return false;
 				}
@@ -523,7 +520,7 @@ namespace Game
 
 				foreach (var track in tracks)
 				{
-					if (track.AllocationState == AllocationState.Free)
+					if (track.AllocationState == Node.State.Free)
 					{
 						newPossibleDestinations.Add(track.Connection);
 					}
@@ -551,7 +548,7 @@ namespace Game
 			highlightPossibleDestinationsSequence = DOTween.Sequence();
 			possibleDestinations.ForEach(connection =>
 			{
-				if (trainSelectedToSpawn != null && connection.AllocationState != AllocationState.Free)
+				if (trainSelectedToSpawn != null && connection.AllocationState != Node.State.Free)
 				{
 					return;
 				}

@@ -326,7 +326,7 @@ namespace Game
         /// A level passed in is used as is; otherwise the level may first be downloaded from the
         /// Workshop and then loaded from storage.
         /// </summary>
-        IEnumerator StartNewGameCoroutine(LevelDefinition levelDefinition, IMapSettings settings, Level level = null)
+        IEnumerator StartNewGameCoroutine(LevelDefinition levelDefinition, IMapSettings settings, Level.Level level = null)
         {
             yield return SwitchToMainSceneCoroutine();
 

@@ -5,18 +5,14 @@ using Game.Achievements;
 using Game.Board;
 using Game.Context;
 using Game.Controller;
-using Game.Event;
 using Game.Level;
-using Game.Message;
 using Game.Railroad;
 using Game.Contract;
 using Game.Schedule;
 using Game.Time;
 using Game.Train;
-using UI.StatusBar;
 using UnityEngine;
 using Utils;
-using AttachEvent = Game.Railroad.Node.AttachEvent;
 
 namespace Game
 {

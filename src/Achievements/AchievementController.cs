@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using FMODUnity;
-using Game.Achievements.Data;
 using Game.Contract;
 using Game.Controller;
 using Game.Hud;
@@ -17,14 +16,11 @@ using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Tables;
 using UnityEngine.Events;
 using JetBrains.Annotations;
-using UniRx;
 using UnityEngine.Localization.SmartFormat.PersistentVariables;
 using Game.Score;
-using Game.Utils;
 using Steamworks;
 using Steamworks.Data;
 using Utils;
-using Achievement = Game.Achievements.Data.Achievement;
 
 namespace Game.Achievements
 {

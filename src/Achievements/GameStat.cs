@@ -1,7 +1,6 @@
 using System;
 using Game.Context;
 using Steamworks;
-using Ugui;
 
 namespace Game.Achievements
 {

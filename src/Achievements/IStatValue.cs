@@ -6,6 +6,10 @@ namespace Game.Achievements
     /// <summary>
     /// A typed stat value; IComparable allows values to be compared.
     /// </summary>
+    public interface IStatValue : IComparable
+    {
+    }
+
     public interface IStatValue<T> : IStatValue, IComparable
     {
         public T Value { get; }

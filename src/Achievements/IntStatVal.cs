@@ -1,5 +1,4 @@
 using System;
-using Game.Achievements.Data;
 
 namespace Game.Achievements
 {

@@ -1,5 +1,4 @@
 using System.Linq;
-using Game.Misc;
 using Game.Railroad;
 using JetBrains.Annotations;
 using UnityEngine;

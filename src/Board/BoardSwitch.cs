@@ -3,7 +3,6 @@ using System.Linq;
 using DG.Tweening;
 using FMODUnity;
 using Game.Context;
-using Game.Detail;
 using Game.Hud;
 using Game.Railroad;
 using UnityEngine;

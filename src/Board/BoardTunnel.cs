@@ -168,6 +168,8 @@ namespace Game.Board
             }
         }
 
+        public override Vector3 GetPosition() => transform.position;
+
         public override void OnPointerEnter(PointerEventData eventData)
         {
         }

@@ -2,7 +2,6 @@ using System.Linq;
 using DG.Tweening;
 using Game.Hud;
 using Game.Railroad;
-using Game.Sounds;
 using JetBrains.Annotations;
 using UnityEngine;
 

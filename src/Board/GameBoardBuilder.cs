@@ -8,8 +8,6 @@ using Game.Context;
 using Game.Controller;
 using Game.Hud.Notification;
 using Game.Level;
-using Game.LevelStorage.LevelContent.SemaphoreContent;
-using Game.LevelStorage.LevelContent.Stations;
 using Game.Railroad;
 using Game.Railroad.Sensor;
 using Game.Topology;

@@ -6,7 +6,6 @@ using Game.Railroad;
 using Game.Schedule;
 using Game.Time;
 using Game.Train;
-using UI;
 using UnityEngine;
 
 namespace Game.Board {

@@ -1,5 +1,4 @@
 using Game.Railroad;
-using UI;
 using UnityEngine;
 
 namespace Game.Board {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Threading.Tasks;
 using Game.Board;
-using Game.Config;
 using Game.Context;
 using Game.Controller;
 using UnityEngine;

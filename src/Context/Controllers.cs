@@ -17,7 +17,6 @@ using Game.Placeables;
 using Game.Railroad;
 using Game.Schedule;
 using Game.Score;
-using Game.Station;
 using Game.Steam;
 using Game.Story;
 using Game.Train;

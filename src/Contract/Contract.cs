@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Context;
-using Game.Messages;
 using Game.Railroad;
 using Game.Schedule;
 using Game.Time;

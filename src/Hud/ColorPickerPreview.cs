@@ -10,13 +10,13 @@ namespace Game.Hud
         public Image colorPreview;
         public Color pickedColor;
 
-        private Options options;
+        private Modals.Options options;
 
         /// <summary>
         /// options must be set before a pick finishes, because FinishColorPicking calls
         /// options.UpdateSettings.
         /// </summary>
-        public void Init(Options options, Color initialColor)
+        public void Init(Modals.Options options, Color initialColor)
         {
             this.options = options;
             UpdateColor(initialColor);

@@ -1,5 +1,4 @@
 using Game.Controller;
-using Game.Util;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -9,7 +9,6 @@ using Game.Hud.Modals;
 using Game.Level;
 using Game.LevelStorage;
 using Game.Schedule;
-using Game.Utils;
 using InputControl;
 using UnityEngine;
 using UnityEngine.UI;

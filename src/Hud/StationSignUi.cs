@@ -4,7 +4,6 @@ using Game.Context;
 using Game.Controller;
 using Game.Schedule;
 using TMPro;
-using UI.Contract;
 using UnityEngine;
 using UnityEngine.SocialPlatforms.Impl;
 using UnityEngine.UI;

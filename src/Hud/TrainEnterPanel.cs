@@ -4,7 +4,6 @@ using Game.Context;
 using Game.Contract;
 using Game.Hud.Detail;
 using Game.Railroad;
-using Game.Route;
 using Game.Schedule;
 using Game.Train;
 using JetBrains.Annotations;

@@ -1,6 +1,5 @@
 using Game.Context;
 using Game.Controller;
-using Game.EventBus.Events;
 using UIElements;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using Game.Board;
 using Game.Railroad;
-using Game.Routing;
 using Game.Train;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using Game.Board;
 using Game.Railroad;
-using Game.Routing;
 using Game.Train;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using Game.Railroad;
 using Game.Story.Illustrations;
 using Game.Story.Tutorial;
 using Game.Story.Tutorial.EventBasedChapters;
-using Game.Utility;
 using UnityEngine;
 using static Game.Context.Ctx;
 

@@ -1,4 +1,3 @@
-using Game.Timetable;
 
 namespace Game.Level
 {

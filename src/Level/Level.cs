@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Game.LevelStorage.LevelContent;
-using Game.Schedule.TrainBuilder;
+using static Game.LevelStorage.LevelContent;
+using static Game.Schedule.TrainBuilder;
 using Game.Train;
 using static Game.Context.Ctx;
 

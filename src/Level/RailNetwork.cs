@@ -1,6 +1,6 @@
 namespace Game.Level {
     using System.Collections.Generic;
-    using LevelStorage.LevelContent.Stations;
+    using static LevelStorage.LevelContent.Stations;
 
     /// <summary>
     /// The fields cannot be reassigned, but the grid, list and dictionaries can still be changed in

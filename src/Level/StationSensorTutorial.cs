@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using FMODUnity;
-using Game.Analytics;
 using Game.Board;
 using Game.Board.Build;
 using Game.Context;
@@ -20,7 +19,6 @@ using UnityEngine.Localization;
 using UnityEngine.Localization.SmartFormat.PersistentVariables;
 using UnityEngine.UI;
 using Utils;
-using Spline = Splines.Spline;
 
 namespace Game.Level
 {

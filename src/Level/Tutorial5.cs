@@ -2,7 +2,6 @@ using System.Linq;
 using DG.Tweening;
 using Game.Context;
 using Game.Hud.Notification;
-using Game.Hud.Notification.Parts;
 using Game.Railroad;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,7 +1,5 @@
 using System.Linq;
 using Game.Context;
-using Game.Hud.Notification.Parts;
-using Game.Map;
 using Game.Railroad;
 using Game.Train;
 using UnityEngine;

@@ -1,9 +1,5 @@
 using System;
-using Game.Connections;
 using Game.Context;
-using Game.Hud.Notification.CargoEdit;
-using Game.Visual.TooltipSystem;
-using TrumpetListeners.Event;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Game.Context;
 using Game.Hud.Notification;
-using Game.Hud.Notification.Parts;
 using Game.Railroad;
-using Game.Serialization;
 using Game.Train;
 using UnityEngine;
 

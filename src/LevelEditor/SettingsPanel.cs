@@ -4,7 +4,6 @@ using System.Linq;
 using Game.Controller;
 using Game.Hud;
 using Game.Hud.Detail.EditorTimetable;
-using Game.Hud.Modals.GenericModal;
 using Game.Level;
 using Game.Schedule;
 using JetBrains.Annotations;

@@ -2,19 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using DataSerialization;
 using Game.Board;
 using Game.Context;
 using Game.Contract;
-using Game.Messages;
 using Game.Railroad.Sensor;
-using Game.State;
-using Game.Storage;
 using Game.Train;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Serialization;
-using Environment = Game.Console.Environment;
 using Object = UnityEngine.Object;
 
 namespace Game.Railroad

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DataSerialization;
 using Game.Board;
 using Game.Context;
 using Game.Train;
@@ -375,7 +374,7 @@ namespace Game.Railroad
         public bool ChangeConnectionForward()
         {
             // Only a free switch can be thrown.
-            if (AllocationState != AllocationState.Free)
+            if (AllocationState != State.Free)
             {
                 return false;
             }
@@ -390,7 +389,7 @@ namespace Game.Railroad
 
         public bool ChangeConnectionBackward()
         {
-            if (AllocationState != AllocationState.Free)
+            if (AllocationState != State.Free)
             {
                 return false;
             }

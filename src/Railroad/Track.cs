@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Core.Targeting;
 using Game;
 using FMODUnity;
 using Game.Board;
-using Game.Common;
-using Game.Misc;
 using Game.Train;
-using Game.Train.TrainController;
 using UnityEngine;
 using Utils;
 

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Game.Board;
-using Game.Common;
 using Game.Train;
-using Game.Train.TrainController;
-using Game.Train.TrainController.Automation;
 using UnityEngine;
 using UnityEngine.Events;
 using Utils;
-using Whistle;
 
 #nullable enable
 namespace Game.Railroad

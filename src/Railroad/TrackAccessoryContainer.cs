@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Board;
-using Game.Common;
 using Game.Railroad.Sensor;
-using Game.Train.TrainController;
-using Game.Train.TrainController.Automation;
 using UnityEngine;
 using Utils;
 

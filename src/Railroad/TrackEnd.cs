@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Game.Board;
-using Game.Common;
 using Game.Train;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Board;
-using Game.Common;
 using UnityEngine;
 using Utils;
 

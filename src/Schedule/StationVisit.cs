@@ -3,10 +3,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using Game.Context;
-using Game.Localization;
 using Game.Railroad;
-using Game.Utils;
-using PRIBENEX.Railroad;
 using UnityEngine;
 using Utils;
 

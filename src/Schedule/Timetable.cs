@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Contract;
-using Game.Event;
 using Game.Level;
 using Game.Train;
-using PRIBENEX.Rush_Hour;
-using UI.StationSupervisor;
 using UnityEngine;
 
 namespace Game.Schedule

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Board;
-using Game.CameraControll;
 using Game.Controller;
 using Game.Hud;
 using Game.Level;

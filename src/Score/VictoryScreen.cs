@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using DG.Tweening;
 using Game.Context;
+using Game.Hud;
 using Game.Hud.Modals;
 using Game.Level;
 using TMPro;

@@ -6,7 +6,7 @@ using Game.Story.Tutorial.WavesOfChaosChapters;
 using Game.Tasks;
 using MessagePack;
 using UnityEngine.Localization.Tables;
-using DependencyLibrary = Game.Context.Ctx.Deps;
+using static Game.Context.Ctx;
 
 namespace Game.Story
 {
@@ -25,8 +25,8 @@ namespace Game.Story
         public virtual bool ShouldActivate { get; protected set; }
         public virtual int LevelOfPriority => 1;
         public virtual bool Reusable => false;
-        protected TableReference TutorialTableReference => DependencyLibrary.GameControllers.LocalizationController.TutorialTableReference;
-        protected TableReference UiTableReference => DependencyLibrary.GameControllers.LocalizationController.UiTableReference;
+        protected TableReference TutorialTableReference => Deps.GameControllers.LocalizationController.TutorialTableReference;
+        protected TableReference UiTableReference => Deps.GameControllers.LocalizationController.UiTableReference;
 
         /// <summary>
         /// A chapter with no task yet is never finished; otherwise it finishes once its last task

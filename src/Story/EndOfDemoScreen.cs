@@ -2,7 +2,7 @@ using DG.Tweening;
 using Game.Hud.Modals;
 using TMPro;
 using UnityEngine;
-using DependencyLibrary = Game.Context.Ctx.Deps;
+using static Game.Context.Ctx;
 
 namespace Game.Story
 {
@@ -141,7 +141,7 @@ namespace Game.Story
         {
             hideSequence.AppendCallback(() =>
             {
-                DependencyLibrary.GameController.MainMenu();
+                Deps.GameController.MainMenu();
             }).Restart();
         }
 
@@ -152,7 +152,7 @@ namespace Game.Story
         {
             hideSequence.AppendCallback(() =>
             {
-                DependencyLibrary.GameController.RestartLevel();
+                Deps.GameController.RestartLevel();
             }).Restart();
         }
     }

@@ -3,7 +3,6 @@ using Game.Context;
 using Game.Narrations;
 using Game.Railroad;
 using Game.Tasks.SubTasks;
-using StationDetail;
 using UnityEngine;
 using Utils;
 

@@ -1,4 +1,4 @@
-using Game.Utils;
+using Utils;
 using System.Collections;
 using System.Threading.Tasks;
 using UnityEngine;

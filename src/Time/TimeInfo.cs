@@ -6,7 +6,7 @@ using FMODUnity;
 using FMOD.Studio;
 using Game.Hud.Score;
 using Game.Controller;
-using Game.Utils;
+using Utils;
 using Game.Achievements;
 
 namespace Game.Time {

@@ -11,7 +11,6 @@ using Game.Schedule;
 using Game.Time;
 using Game.Railroad;
 using Game.Topology;
-using Game.Util;
 using Utils;
 using UnityEngine;
 using UnityEngine.Localization;

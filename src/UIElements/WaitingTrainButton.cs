@@ -4,7 +4,6 @@ using FMODUnity;
 using Game.Board;
 using Game.Context;
 using Game.Controller;
-using Game.Map;
 using Game.Train;
 using UnityEngine;
 using UnityEngine.EventSystems;

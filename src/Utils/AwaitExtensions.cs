@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
-namespace Game.Utils
+namespace Utils
 {
 	public static class AwaitExtensions
 	{

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Game.Utils
+namespace Utils
 {
 	/// <summary>
 	/// Lower priority values come out first. Items with equal priority keep insertion order.

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Game.Utils
+namespace Utils
 {
 	/// <summary>
 	/// Plain float fields let serializers store a position. The implicit conversions let it stand

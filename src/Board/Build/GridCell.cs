@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Game.Board.Trains;
-using Game.Gameplay;
 using Game.Railroad;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using Game.Railroad;
 using Game.Railroad.Sensor;
-using UI;
 using UnityEngine;
 
 namespace Game.Board.Sensor {

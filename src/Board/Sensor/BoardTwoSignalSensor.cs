@@ -1,5 +1,5 @@
 using Game.Railroad;
-using Game.Railroad.Semaphore;
+using static Game.Railroad.Semaphore;
 using Game.Railroad.Sensor;
 using UnityEngine;
 

@@ -1,8 +1,4 @@
 using Game.Board.Build;
-using Game.Config;
-using Game.Debug;
-using Game.Event;
-using Game.Management;
 
 namespace Game.Building.AutoBlock {
     /// <summary>

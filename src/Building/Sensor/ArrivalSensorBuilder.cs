@@ -87,7 +87,7 @@ namespace Game.Building.Sensor
             return arrivalSensor;
         }
 
-        private AutoBlockArrivalSensor BuildInAutoBlock(AutoBlock autoBlock)
+        private AutoBlockArrivalSensor BuildInAutoBlock(Railroad.AutoBlock autoBlock)
         {
             Debug.LogFormat($"Placing arrival sensor into autoblock: {gridCellToUpdate.GetPoint()}");
             // The autoblock's own sensor cell is marked, not necessarily the cell under the

@@ -1,6 +1,5 @@
 using Game.Board;
 using Game.Board.Build;
-using Game.Board.Build.MechanicsAttachment;
 using Game.Board.Sensor;
 using Game.Railroad;
 using Game.Railroad.Sensor;

@@ -1,6 +1,5 @@
 using Game.Board;
 using Game.Board.Build;
-using Game.Board.Build.MechanicsAttachment;
 using Game.Board.Sensor;
 using Game.Railroad;
 using Game.Railroad.Sensor;
@@ -15,7 +14,7 @@ namespace Game.Building.Sensor
         public CachedLocalizedString LsPlatformAlreadyHasStationSensor;
         public CachedLocalizedString LsCantBuildSensorOutsidePlatform;
 
-        private Track trackToBuildAt;
+        private Railroad.Track trackToBuildAt;
 
         /// <summary>
         /// Only track of a station platform without automation qualifies; the base refusal is

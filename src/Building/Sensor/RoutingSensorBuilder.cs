@@ -1,7 +1,6 @@
 using System;
 using Game.Board;
 using Game.Board.Build;
-using Game.Board.Build.MechanicsAttachment;
 using Game.Board.Sensor;
 using Game.Railroad;
 using Game.Railroad.Sensor;
@@ -76,7 +75,7 @@ namespace Game.Building.Sensor
             return routingSensor;
         }
 
-        private AutoBlockRoutingSensor BuildInAutoBlock(AutoBlock autoBlock)
+        private AutoBlockRoutingSensor BuildInAutoBlock(Railroad.AutoBlock autoBlock)
         {
             Debug.LogFormat($"Placing routing sensor into autoblock: {gridCellToUpdate.GetPoint()}");
             var defaultSensorGridCell = GameGrid.GetGridCellForAutoBlockSensor(autoBlock);

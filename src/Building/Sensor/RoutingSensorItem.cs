@@ -1,4 +1,4 @@
-using ResearchController;
+using static Game.ResearchController;
 
 namespace Game.Building.Sensor
 {

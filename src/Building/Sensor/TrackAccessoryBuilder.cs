@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Game.Board;
 using Game.Board.Build;
-using Game.Board.Build.MechanicsAttachment;
 using Game.Board.Sensor;
 using Game.Railroad;
 using UnityEngine;
@@ -99,7 +98,7 @@ namespace Game.Building.Sensor
             canBuild = false;
             buildingMessage = null;
             // Building is refused while a train holds or reserves the node.
-            if (expandedNode != null && expandedNode.AllocationState != AllocationState.Free)
+            if (expandedNode != null && expandedNode.AllocationState != Node.State.Free)
             {
                 buildingMessage = LsAllocationStateNotFree;
                 return;

@@ -1,8 +1,5 @@
 using System;
 using Game.Board;
-using Game.Board.BuildingItems;
-using Game.Debug;
-using Game.Management;
 using Game.Railroad;
 using JetBrains.Annotations;
 using Utils;

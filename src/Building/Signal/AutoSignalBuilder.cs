@@ -2,7 +2,6 @@ using Game.Board;
 using Game.Board.Build;
 using Game.Railroad;
 using UnityEngine;
-using Game.Board.Build.MechanicsAttachment;
 using static Game.Railroad.Semaphore;
 
 namespace Game.Building.Signal

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using static Game.Board.Build.MechanicsAttachment.GridCellRoutingUtils;
 using Game.Board;
 using Game.Board.Build;
 using Game.Railroad;

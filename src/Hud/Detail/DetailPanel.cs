@@ -5,21 +5,14 @@ using Game.Hud.Detail.NodePanel;
 using Game.Hud.Detail.Overview;
 using Game.Hud.Detail.StationPanel;
 using Game.Hud.Detail.TrainPanel;
-using Game.Hud.Model;
 using UnityEngine;
 using Game.Context;
-using Game.Contracts.Model;
-using Game.Hud.Detail.ContractList;
-using Game.Hud.Model.Speed;
-using Game.Loading;
 using Game.Time;
-using Helper;
 using JetBrains.Annotations;
 using Utils;
 using UnityEngine.UI;
 using TMPro;
 using Game.Level;
-using Game.Sound;
 
 namespace Game.Hud.Detail
 {
@@ -285,7 +278,7 @@ namespace Game.Hud.Detail
                 }
             }
 
-            if (Ctx.Deps.CurrentMode == ControllerMode.Edit)
+            if (Ctx.Deps.CurrentMode == GameMode.Editor)
             {
                 // In edit mode the timetable adjust toggle is reset on every station switch.
                 TrainDetail.AdjustTimetable.isOn = false;

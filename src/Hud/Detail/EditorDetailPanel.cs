@@ -1,5 +1,4 @@
 using Game.Hud.Detail.EditorTimetable;
-using Game.Hud.Model;
 using UnityEngine;
 using Train = Game.Train.Train;
 
@@ -29,7 +28,7 @@ namespace Game.Hud.Detail
             TimetablePanel.Show();
         }
 
-        public void ShowDetail(Train train)
+        public void ShowDetail(Train.Train train)
         {
             TimetablePanel.Hide();
             TimetableDetailPanel.Show();

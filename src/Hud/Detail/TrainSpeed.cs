@@ -23,7 +23,7 @@ namespace Game.Hud.Detail
         private int previousMaxSpeed = -1;
         private int previousCurrentSpeed = -1;
 
-        public void ShowSpeed(Train train)
+        public void ShowSpeed(Train.Train train)
         {
             // Labels are written only when the value changes, which avoids rebuilding text every
             // frame.

@@ -1,6 +1,5 @@
 using Game.Context;
 using Game.Level;
-using Game.Stats;
 using UnityEngine;
 
 #pragma warning disable 0649

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Game.Context;
 using Game.Hud.Modals;
-using Game.Stats;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Utils;
-using Utils.TextMeshPro;
 
 #pragma warning disable 0649
 

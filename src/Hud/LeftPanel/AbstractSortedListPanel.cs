@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Game.State;
 using Utils;
 
 namespace Game.Hud.LeftPanel

@@ -1,6 +1,5 @@
 using Game.Contract;
 using Game.Context;
-using Game.GameController;
 using Game.Hud.Detail;
 using TMPro;
 using UnityEngine;

@@ -4,7 +4,6 @@ using Game.Context;
 using Game.Railroad;
 using JetBrains.Annotations;
 using TMPro;
-using UI.StationSelector;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;

@@ -5,7 +5,6 @@ using Game.Context;
 using Game.Hud.Menu;
 using JetBrains.Annotations;
 using TMPro;
-using UI.StationSelector;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Game.Contract;
 using Game.Context;
-using Game.Events;
 using Game.LevelEditor;
 using Game.Railroad;
 using JetBrains.Annotations;

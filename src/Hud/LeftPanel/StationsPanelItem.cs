@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Board.Build;
-using Game.Configuration;
 using Game.Context;
 using Game.Contract;
 using Game.LevelEditor;

@@ -1,7 +1,6 @@
 using Game.Board;
 using Game.Board.Build;
 using Game.Context;
-using Game.Events;
 using Game.LevelEditor;
 using Game.Railroad;
 using JetBrains.Annotations;

@@ -5,11 +5,9 @@ using Game.Hud.LeftPanel;
 using Game.Hud.MainMenu.Saves;
 using Game.Level;
 using JetBrains.Annotations;
-using Game.Utils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
-using UI.Utils;
 using Utils;
 using Random = System.Random;
 

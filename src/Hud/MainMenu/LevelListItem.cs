@@ -16,7 +16,6 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Utils;
-using AnalyticsController = Game.Analytics.AnalyticsController;
 
 namespace Game.Hud.MainMenu
 {

@@ -1,7 +1,6 @@
 using Game.Controller;
 using Game.Hud.Modals;
 using Game.Level;
-using Game.Utilities;
 using TMPro;
 using UIElements;
 using UnityEngine;

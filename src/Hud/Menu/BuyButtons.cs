@@ -1,4 +1,3 @@
-using Hud;
 using UnityEngine;
 
 namespace Game.Hud.Menu {

@@ -124,7 +124,7 @@ namespace Game.Hud.Modals
             // Only the increasing score model shows a score. Otherwise the score element is hidden
             // and stays hidden on this instance.
             if (Context.Ctx.Deps.LevelController.CurrentLevel.LevelDefinition.ScoringModel ==
-                LevelData.ScoreModel.Increasing)
+                Game.Level.ScoringModel.Score)
             {
                 LsScoreText.FillLocalizedString(s => ScoreText.text = s, 
                     Context.Ctx.Deps.GameControllers.IncreasingScore.Score.ToString());

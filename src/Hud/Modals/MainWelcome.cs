@@ -1,7 +1,5 @@
 using Game.Context;
 using Game.Score;
-using Game.State;
-using Game.Track;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,4 @@
 using Game.Context;
-using Game.Track;
-using Map.Navigation;
 using UnityEngine;
 
 namespace Game.Hud.Modals

@@ -1,9 +1,7 @@
 using FMODUnity;
 using Game.Context;
 using Game.Contract;
-using Game.Hud.Navigation.Sprites;
 using Game.Score;
-using Game.Track;
 using TMPro;
 using UnityEngine.UI;
 using Utils;

@@ -7,7 +7,6 @@ using Game.Context;
 using Game.Contract;
 using Game.Railroad;
 using Game.Railroad.Sensor;
-using Game.Railroad.Station.Platform;
 using TMPro;
 using UIElements;
 using UnityEngine;

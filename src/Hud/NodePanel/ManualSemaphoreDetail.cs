@@ -4,7 +4,7 @@ using Game.Railroad;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Direction = Game.Board.Direction;
+using Direction = Game.Railroad.Connection.Direction;
 
 namespace Game.Hud.NodePanel {
     /// <summary>

@@ -1,5 +1,4 @@
 using Game.Hud.LeftPanel;
-using Game.Load;
 using Game.Railroad;
 using Game.Railroad.Sensor;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using System;
-using Game.Utils;
+using Utils;
 using UnityEngine;
 
 namespace Game.Hud.Notification

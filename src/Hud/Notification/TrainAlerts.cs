@@ -8,7 +8,6 @@ using Game.Controller;
 using Game.Hud.Notification;
 using Game.Railroad;
 using Game.Schedule;
-using Game.Signals;
 using Game.Train;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,5 @@
 using System;
-using Deps;
+using static Game.Context.Ctx;
 using Game.Achievements;
 using Game.Context;
 using Game.Controller;

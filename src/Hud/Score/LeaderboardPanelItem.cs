@@ -1,14 +1,13 @@
 using System;
 using System.Linq;
 using Castle.Core.Internal;
-using Deps;
+using static Game.Context.Ctx;
 using Game.Level;
 using Game.Steam;
 using TMPro;
 using UIElements;
 using UnityEngine;
 using Utils;
-using Utils.ModalDialog;
 
 namespace Game.Hud.Score
 {

@@ -1,4 +1,4 @@
-using Game.LevelStorage.LevelContent;
+using static Game.LevelStorage.LevelContent;
 
 namespace Game.LevelEditor.RushHour
 {

@@ -4,10 +4,10 @@ using System.Linq;
 using Castle.Core.Internal;
 using DG.Tweening;
 using Game.Level;
-using Game.LevelStorage.LevelContent;
+using static Game.LevelStorage.LevelContent;
 using Game.Train;
 using UnityEngine;
-using static DelegateExtension;
+using static Extensions.DelegateExtensions;
 
 namespace Game.LevelEditor.RushHour
 {

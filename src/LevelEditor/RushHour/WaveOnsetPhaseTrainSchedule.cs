@@ -1,4 +1,3 @@
-using Dependencies.Sequence;
 using Game.Hud;
 using Game.Hud.LeftPanel;
 using Game.Train;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Game.Hud;
-using Game.LevelStorage.LevelContent;
+using static Game.LevelStorage.LevelContent;
 using Game.Train;
 using TMPro;
 

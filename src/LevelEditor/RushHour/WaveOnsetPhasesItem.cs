@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Game.Hud.LeftPanel;
-using Game.LevelStorage.LevelContent;
+using static Game.LevelStorage.LevelContent;
 using TMPro;
 using UIElements;
 using UnityEngine;

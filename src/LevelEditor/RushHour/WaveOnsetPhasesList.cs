@@ -1,6 +1,6 @@
 using Game.Hud;
 using Game.Context;
-using Game.LevelStorage.LevelContent;
+using static Game.LevelStorage.LevelContent;
 using System.Collections.Generic;
 
 namespace Game.LevelEditor.RushHour

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Hud;
-using Game.LevelStorage.LevelContent;
+using static Game.LevelStorage.LevelContent;
 using UnityEngine;
 
 namespace Game.LevelEditor.RushHour

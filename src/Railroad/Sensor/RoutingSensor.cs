@@ -4,7 +4,6 @@ using System.Linq;
 using Game.Board.Sensor;
 using Game.Context;
 using Game.Contract;
-using Game.Model;
 using Game.Schedule;
 using Game.Train;
 using UnityEngine;

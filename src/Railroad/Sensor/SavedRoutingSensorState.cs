@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Game.Context;
 using Game.Contract;
-using Game.Model;
-using Game.Serialize;
 
 namespace Game.Railroad.Sensor {
     [Serializable]

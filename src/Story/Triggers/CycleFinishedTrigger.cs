@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Game.Context;
-using Game.Managers;
 using Object = UnityEngine.Object;
 
 namespace Game.Story.Triggers

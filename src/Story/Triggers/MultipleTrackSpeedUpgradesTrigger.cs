@@ -1,6 +1,5 @@
 using Game.Context;
 using Game.Contract;
-using Game.Models;
 using Game.Story.Triggers;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Game.Context;
-using Game.Managers;
 using UnityEngine.Events;
 
 namespace Game.Story.Triggers

@@ -1,13 +1,11 @@
 using Game.Achievements;
 using Game.Context;
-using Game.Controllers;
 using Game.Narrations;
 using Game.Railroad;
 using Game.Tasks.SubTasks;
 using Game.Train;
 using System;
 using System.Linq;
-using UnityCommon;
 using static Game.Tasks.SubTasks.SubTask;
 
 namespace Game.Story.Tutorial

@@ -4,7 +4,7 @@ using Game.Narrations;
 using Game.Railroad;
 using Game.Tasks;
 using System;
-using static Game.UI.IllustrationController;
+using static Game.IllustrationController;
 
 namespace Game.Story.Tutorial
 {

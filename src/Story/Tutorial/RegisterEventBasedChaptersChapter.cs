@@ -1,11 +1,9 @@
 using Game.Context;
 using Game.Level;
 using Game.Railroad;
-using Game.Story.Loop;
 using Game.Story.Tutorial.EventBasedChapters;
 using Game.Tasks;
 using System;
-using UnityCommon;
 
 namespace Game.Story.Tutorial
 {

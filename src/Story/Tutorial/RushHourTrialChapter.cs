@@ -1,10 +1,8 @@
 using System;
 using Game.Context;
 using Game.Level;
-using Game.Story.Loop;
 using Game.Story.Tutorial;
 using Game.Story.Tutorial.EventBasedChapters;
-using Game.UI;
 
 namespace Game.Story.Tutorial
 {

@@ -1,6 +1,6 @@
 using System;
 using Game.Context;
-using Game.Level.Campaign;
+using static Game.Level.Campaign;
 using Game.Narrations;
 using Game.Story.Triggers;
 using Game.Story.Tutorial.EventBasedChapters;

@@ -6,8 +6,6 @@ using Game.Narrations;
 using Game.Railroad;
 using Game.Schedule;
 using Game.Tasks;
-using Game.Tasks.Comparing;
-using Game.Tasks.Comparing.Comparison;
 using Game.Train;
 using MessagePack;
 using UnityEngine.Events;

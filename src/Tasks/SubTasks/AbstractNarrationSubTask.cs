@@ -1,5 +1,4 @@
 using System;
-using Game.Narration;
 
 namespace Game.Tasks.SubTasks
 {

@@ -35,7 +35,7 @@ namespace Game.Tasks.SubTasks
     protected override SubTaskStatus EvaluateState(bool anyPreviousToDo)
     {
       // Fulfilled rather than done, so choosing a build type again reopens the step.
-      return Ctx.Deps.GameGrid.CurrentTypeToBuild != Board.Grid.Grid.BoardType.None
+      return Ctx.Deps.GameGrid.CurrentTypeToBuild != Board.Build.GameGrid.TypeToBuild.Nothing
         ? SubTaskStatus.ToDo
         : SubTaskStatus.Fulfilled;
     }

@@ -42,7 +42,7 @@ namespace Game.Tasks.SubTasks
 
         protected override SubTaskStatus EvaluateState(bool anyPreviousToDo)
         {
-            return Ctx.Deps.GameGrid.CurrentTypeToBuild == TrackType.None || anyPreviousToDo ? SubTaskStatus.ToDo :
+            return Ctx.Deps.GameGrid.CurrentTypeToBuild == Board.Build.GameGrid.TypeToBuild.Nothing || anyPreviousToDo ? SubTaskStatus.ToDo :
                 doneWhenOpenedOnce ? SubTaskStatus.Done : SubTaskStatus.Fulfilled;
         }
 

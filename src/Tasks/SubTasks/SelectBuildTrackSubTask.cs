@@ -14,7 +14,7 @@ namespace Game.Tasks.SubTasks
     public class SelectBuildTrackSubTask
     {
         [Serializable]
-        public class SelectBuildTrackSubTaskState : SavedSubTaskState
+        public class SelectBuildTrackSubTaskState : SubTask.SavedSubTaskState
         {
             public override SubTask Load()
             {

@@ -4,7 +4,6 @@ using Game.Board;
 using Game.Context;
 using Game.Railroad;
 using JetBrains.Annotations;
-using UI.WorldEditor;
 using UnityEngine;
 using Object = System.Object;
 

@@ -2,8 +2,7 @@ using System.Linq;
 using Game.Board;
 using Game.Context;
 using Game.Narrations;
-using Game.Tasks.SubTasks.Meta;
-using Game.Utils;
+using Utils;
 using UnityEngine;
 
 namespace Game.Tasks.SubTasks {

@@ -1,7 +1,7 @@
 using System.Linq;
 using Game.Board;
 using Game.Hud.Menu;
-using Game.Utils;
+using Utils;
 using UnityEngine;
 
 namespace Game.Tasks.SubTasks {

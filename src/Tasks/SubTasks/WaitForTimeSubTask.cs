@@ -1,7 +1,7 @@
 using System;
 using Game.Board;
 using Game.Context;
-using Game.Utils;
+using Utils;
 using UnityEngine;
 
 namespace Game.Tasks.SubTasks {

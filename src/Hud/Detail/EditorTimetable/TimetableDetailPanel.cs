@@ -11,7 +11,6 @@ using Game.Railroad;
 using Game.Schedule;
 using Game.Train;
 using TMPro;
-using UI.Sorting;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;

@@ -1,12 +1,9 @@
-using Game.Hud.Detail.Timetable;
 using Game.Hud.LeftPanel;
 using Game.Level;
 using Game.Train;
 using TMPro;
-using UISoundFX;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using Utils;
 
 namespace Game.Hud.Detail.EditorTimetable {

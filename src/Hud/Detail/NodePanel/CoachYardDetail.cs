@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Game.Context;
 using Game.Contract;
 using Game.Hud.NodePanel;
-using Game.Localization;
-using Game.Localization.Extensions;
 using Game.Railroad;
 using JetBrains.Annotations;
 using UIElements;

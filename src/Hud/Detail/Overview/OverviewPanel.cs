@@ -1,8 +1,6 @@
 using System;
 using Game.Level;
-using Game.State;
 using Game.Schedule;
-using Game.UI;
 using UnityEngine.UI;
 
 namespace Game.Hud.Detail.Overview

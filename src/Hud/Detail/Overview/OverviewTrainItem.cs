@@ -6,7 +6,6 @@ using Game.Level;
 using Game.Schedule;
 using Game.Train;
 using TMPro;
-using UI.Overview;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Localization.PropertyVariants;

@@ -1,5 +1,4 @@
 using Game.Context;
-using Game.Player;
 using Game.Train;
 
 namespace Game.Hud.Detail.Overview

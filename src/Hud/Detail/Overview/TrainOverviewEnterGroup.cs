@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace Game.Hud.Detail.Overview
 {
-    using UI;
 
     /// <summary>
     /// Collapsible entry control for a train that has not yet entered the map.

@@ -1,9 +1,8 @@
 using System;
-using Controller;
+using Game.Controller;
 using Game.Context;
 using UnityEngine.UI;
 using UIElements;
-using Game.Events;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,16 +1,13 @@
 using System;
 using System.Linq;
-using Controller;
+using Game.Controller;
 using Game.Context;
-using Game.Coach;
 using Game.Contract;
-using Game.Events;
 using Game.Hud.Menu;
 using Game.Train;
 using Game.Time;
 using TMPro;
 using UnityEngine.UI;
-using Game.Tutorial;
 using JetBrains.Annotations;
 using UnityEngine;
 using Utils;

@@ -1,10 +1,9 @@
 using System.Linq;
-using Controller;
+using Game.Controller;
 using Game.Context;
 using Game.Train;
 using UIElements;
 using UnityEngine.UI;
-using Game.Events;
 using Game.Schedule;
 
 namespace Game.Hud.Detail.TrainPanel {

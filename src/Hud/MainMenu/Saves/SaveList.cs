@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Game.Controller;
-using Game.Event;
 using Game.Hud.LeftPanel;
 using Game.Level;
 using TMPro;

@@ -3,7 +3,6 @@ using Game.Context;
 using Game.Contract;
 using Game.Narrations;
 using Game.Story.Triggers;
-using Game.Trains.WagonComponents;
 using static Game.Contract.ContractStatus;
 using static Game.Contract.ContractType;
 

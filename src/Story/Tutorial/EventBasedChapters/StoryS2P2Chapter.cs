@@ -3,7 +3,6 @@ using Game.Context;
 using Game.Hud.Modals;
 using Game.Narrations;
 using Game.Story.Triggers;
-using Game.Tutorials;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Tables;

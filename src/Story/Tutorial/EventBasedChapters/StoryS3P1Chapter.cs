@@ -2,7 +2,6 @@ using System;
 using Game.Context;
 using Game.Narrations;
 using Game.Story.Triggers;
-using Game.Tutorials;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Tables;
 

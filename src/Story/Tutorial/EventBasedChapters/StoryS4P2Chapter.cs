@@ -2,7 +2,6 @@ using System;
 using Game.Context;
 using Game.Narrations;
 using Game.Story.Triggers;
-using Game.Tutorials;
 
 namespace Game.Story.Tutorial.EventBasedChapters;
 

@@ -5,7 +5,6 @@ using Game.Hud;
 using Game.Hud.Modals;
 using Game.Narrations;
 using Game.Story.Triggers;
-using Game.Tutorials;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Tables;

@@ -1,7 +1,6 @@
 using System;
 using Game.Context;
 using Game.Narrations;
-using Game.Tutorials;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Tables;
 

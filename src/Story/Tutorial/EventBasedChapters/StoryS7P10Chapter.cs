@@ -4,7 +4,7 @@ using Game.Achievements;
 using Game.Context;
 using Game.Hud;
 using Game.Hud.Modals;
-using Game.Level.Campaign;
+using static Game.Level.Campaign;
 using Game.Narrations;
 using UnityEngine;
 

@@ -4,10 +4,9 @@ using Game.Achievements;
 using Game.Context;
 using Game.Hud;
 using Game.Hud.Modals;
-using Game.Level.Campaign;
+using static Game.Level.Campaign;
 using Game.Narrations;
 using Game.Story.Triggers;
-using Ui;
 using UnityEngine;
 
 namespace Game.Story.Tutorial.EventBasedChapters

@@ -7,13 +7,11 @@ using Game.Railroad;
 using Game.Tasks;
 using Game.Train;
 using Game.Context;
-using Game.Gameplay;
 using Game.Contract;
 using UnityEngine.Events;
 
 namespace Game.Story.Tutorial.WavesOfChaosChapters
 {
-    using EventManager;    
     
     /// <summary>
     /// Runs the intro of the waves of chaos mode: it connects two stations, accepts a train, then

@@ -1,0 +1,213 @@
+// Stand-in for TextMeshPro: TMP_Dropdown with real options, value and onValueChanged; the list is not drawn (stand-in-only SelectOption picks an item).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public partial class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
+    {
+        [Serializable]
+        public partial class OptionData
+        {
+            [SerializeField] private string m_Text;
+            [SerializeField] private Sprite m_Image;
+            [SerializeField] private Color m_Color = Color.white;
+
+            public OptionData() { }
+
+            public OptionData(string text) { this.text = text; }
+
+            public OptionData(Sprite image) { this.image = image; }
+
+            public OptionData(string text, Sprite image)
+            {
+                this.text = text;
+                this.image = image;
+            }
+
+            public OptionData(string text, Sprite image, Color color)
+            {
+                this.text = text;
+                this.image = image;
+                this.color = color;
+            }
+
+            public string text { get { return m_Text; } set { m_Text = value; } }
+            public Sprite image { get { return m_Image; } set { m_Image = value; } }
+            public Color color { get { return m_Color; } set { m_Color = value; } }
+        }
+
+        [Serializable]
+        public partial class OptionDataList
+        {
+            [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
+
+            public List<OptionData> options { get { return m_Options; } set { m_Options = value; } }
+        }
+
+        [Serializable]
+        public partial class DropdownEvent : UnityEvent<int>
+        {
+        }
+
+        [SerializeField] private RectTransform m_Template;
+        [SerializeField] private TMP_Text m_CaptionText;
+        [SerializeField] private Image m_CaptionImage;
+        [SerializeField] private Graphic m_Placeholder;
+        [SerializeField] private TMP_Text m_ItemText;
+        [SerializeField] private Image m_ItemImage;
+        [SerializeField] private int m_Value;
+        [SerializeField] private OptionDataList m_Options = new OptionDataList();
+        [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
+        [SerializeField] private float m_AlphaFadeSpeed = 0.15f;
+        [SerializeField] private bool m_MultiSelect;
+
+        private bool m_Expanded;
+
+        public RectTransform template { get { return m_Template; } set { m_Template = value; RefreshShownValue(); } }
+        public TMP_Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
+        public Image captionImage { get { return m_CaptionImage; } set { m_CaptionImage = value; RefreshShownValue(); } }
+        public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; RefreshShownValue(); } }
+        public TMP_Text itemText { get { return m_ItemText; } set { m_ItemText = value; RefreshShownValue(); } }
+        public Image itemImage { get { return m_ItemImage; } set { m_ItemImage = value; RefreshShownValue(); } }
+        public List<OptionData> options { get { return m_Options.options; } set { m_Options.options = value; RefreshShownValue(); } }
+        public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public float alphaFadeSpeed { get { return m_AlphaFadeSpeed; } set { m_AlphaFadeSpeed = value; } }
+        public bool MultiSelect { get { return m_MultiSelect; } set { m_MultiSelect = value; } }
+        public bool IsExpanded { get { return m_Expanded; } }
+
+        public int value
+        {
+            get { return m_Value; }
+            set { SetValue(value); }
+        }
+
+        public void SetValueWithoutNotify(int input)
+        {
+            SetValue(input, false);
+        }
+
+        private void SetValue(int value, bool sendCallback = true)
+        {
+            if (value == m_Value || options.Count == 0)
+            {
+                return;
+            }
+            m_Value = m_MultiSelect ? value : Mathf.Clamp(value, m_Placeholder != null ? -1 : 0, options.Count - 1);
+            RefreshShownValue();
+            if (sendCallback)
+            {
+                UISystemProfilerApi.AddMarker("Dropdown.value", this);
+                m_OnValueChanged.Invoke(m_Value);
+            }
+        }
+
+        public void RefreshShownValue()
+        {
+            var data = new OptionData();
+            if (options.Count > 0 && m_Value >= 0)
+            {
+                data = options[Mathf.Clamp(m_Value, 0, options.Count - 1)];
+            }
+            if (m_CaptionText != null)
+            {
+                m_CaptionText.text = data != null && data.text != null ? data.text : string.Empty;
+            }
+            if (m_CaptionImage != null)
+            {
+                m_CaptionImage.sprite = data?.image;
+                m_CaptionImage.enabled = m_CaptionImage.sprite != null;
+            }
+            if (m_Placeholder != null)
+            {
+                m_Placeholder.enabled = options.Count == 0 || m_Value == -1;
+            }
+        }
+
+        public void AddOptions(List<OptionData> options)
+        {
+            this.options.AddRange(options);
+            RefreshShownValue();
+        }
+
+        public void AddOptions(List<string> options)
+        {
+            foreach (var option in options)
+            {
+                this.options.Add(new OptionData(option));
+            }
+            RefreshShownValue();
+        }
+
+        public void AddOptions(List<Sprite> options)
+        {
+            foreach (var option in options)
+            {
+                this.options.Add(new OptionData(option));
+            }
+            RefreshShownValue();
+        }
+
+        public void ClearOptions()
+        {
+            options.Clear();
+            m_Value = m_Placeholder != null ? -1 : 0;
+            RefreshShownValue();
+        }
+
+        public void Show()
+        {
+            if (!IsActive() || !IsInteractable() || m_Expanded)
+            {
+                return;
+            }
+            m_Expanded = true;
+        }
+
+        public void Hide()
+        {
+            m_Expanded = false;
+            if (IsActive())
+            {
+                Select();
+            }
+        }
+
+        public void SelectOption(int index)
+        {
+            value = index;
+            Hide();
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            Show();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            Show();
+        }
+
+        public virtual void OnCancel(BaseEventData eventData)
+        {
+            Hide();
+        }
+
+        protected override void Start()
+        {
+            base.Start();
+            RefreshShownValue();
+        }
+
+        protected override void OnDisable()
+        {
+            m_Expanded = false;
+            base.OnDisable();
+        }
+    }
+}

@@ -1,0 +1,221 @@
+// Stand-in for UnityEngine.UI: layout interfaces, LayoutGroup family, LayoutElement and AspectRatioFitter (values kept, no layout pass).
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public interface ILayoutElement
+    {
+        void CalculateLayoutInputHorizontal();
+        void CalculateLayoutInputVertical();
+        float minWidth { get; }
+        float preferredWidth { get; }
+        float flexibleWidth { get; }
+        float minHeight { get; }
+        float preferredHeight { get; }
+        float flexibleHeight { get; }
+        int layoutPriority { get; }
+    }
+
+    public interface ILayoutController
+    {
+        void SetLayoutHorizontal();
+        void SetLayoutVertical();
+    }
+
+    public interface ILayoutGroup : ILayoutController { }
+
+    public interface ILayoutSelfController : ILayoutController { }
+
+    public interface ILayoutIgnorer
+    {
+        bool ignoreLayout { get; }
+    }
+
+    public abstract partial class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
+    {
+        [SerializeField] protected RectOffset m_Padding = new RectOffset();
+        [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
+
+        public RectOffset padding
+        {
+            get { return m_Padding; }
+            set { m_Padding = value; SetDirty(); }
+        }
+
+        public TextAnchor childAlignment
+        {
+            get { return m_ChildAlignment; }
+            set { m_ChildAlignment = value; SetDirty(); }
+        }
+
+        protected RectTransform rectTransform { get { return transform as RectTransform; } }
+
+        protected List<RectTransform> rectChildren
+        {
+            get
+            {
+                var list = new List<RectTransform>();
+                for (var i = 0; i < transform.childCount; i++)
+                {
+                    var rect = transform.GetChild(i) as RectTransform;
+                    if (rect == null || !rect.gameObject.activeInHierarchy)
+                    {
+                        continue;
+                    }
+                    var ignorer = rect.GetComponent<ILayoutIgnorer>();
+                    if (ignorer != null && ignorer.ignoreLayout)
+                    {
+                        continue;
+                    }
+                    list.Add(rect);
+                }
+                return list;
+            }
+        }
+
+        public virtual void CalculateLayoutInputHorizontal() { }
+        public abstract void CalculateLayoutInputVertical();
+        public virtual float minWidth { get; protected set; }
+        public virtual float preferredWidth { get; protected set; }
+        public virtual float flexibleWidth { get; protected set; }
+        public virtual float minHeight { get; protected set; }
+        public virtual float preferredHeight { get; protected set; }
+        public virtual float flexibleHeight { get; protected set; }
+        public virtual int layoutPriority { get { return 0; } }
+        public abstract void SetLayoutHorizontal();
+        public abstract void SetLayoutVertical();
+
+        protected void SetDirty()
+        {
+            if (IsActive())
+            {
+                LayoutRebuilder.MarkLayoutForRebuild(rectTransform);
+            }
+        }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            SetDirty();
+        }
+
+        protected override void OnRectTransformDimensionsChange()
+        {
+            base.OnRectTransformDimensionsChange();
+            SetDirty();
+        }
+    }
+
+    public abstract partial class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    {
+        [SerializeField] protected float m_Spacing = 0;
+        [SerializeField] protected bool m_ChildForceExpandWidth = true;
+        [SerializeField] protected bool m_ChildForceExpandHeight = true;
+        [SerializeField] protected bool m_ChildControlWidth = true;
+        [SerializeField] protected bool m_ChildControlHeight = true;
+        [SerializeField] protected bool m_ChildScaleWidth = false;
+        [SerializeField] protected bool m_ChildScaleHeight = false;
+        [SerializeField] protected bool m_ReverseArrangement = false;
+
+        public float spacing { get { return m_Spacing; } set { m_Spacing = value; SetDirty(); } }
+        public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; SetDirty(); } }
+        public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; SetDirty(); } }
+        public bool childControlWidth { get { return m_ChildControlWidth; } set { m_ChildControlWidth = value; SetDirty(); } }
+        public bool childControlHeight { get { return m_ChildControlHeight; } set { m_ChildControlHeight = value; SetDirty(); } }
+        public bool childScaleWidth { get { return m_ChildScaleWidth; } set { m_ChildScaleWidth = value; SetDirty(); } }
+        public bool childScaleHeight { get { return m_ChildScaleHeight; } set { m_ChildScaleHeight = value; SetDirty(); } }
+        public bool reverseArrangement { get { return m_ReverseArrangement; } set { m_ReverseArrangement = value; SetDirty(); } }
+    }
+
+    public partial class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+        public override void CalculateLayoutInputVertical() { }
+        public override void SetLayoutHorizontal() { }
+        public override void SetLayoutVertical() { }
+    }
+
+    public partial class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+        public override void CalculateLayoutInputVertical() { }
+        public override void SetLayoutHorizontal() { }
+        public override void SetLayoutVertical() { }
+    }
+
+    public partial class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
+    {
+        [SerializeField] private bool m_IgnoreLayout = false;
+        [SerializeField] private float m_MinWidth = -1;
+        [SerializeField] private float m_MinHeight = -1;
+        [SerializeField] private float m_PreferredWidth = -1;
+        [SerializeField] private float m_PreferredHeight = -1;
+        [SerializeField] private float m_FlexibleWidth = -1;
+        [SerializeField] private float m_FlexibleHeight = -1;
+        [SerializeField] private int m_LayoutPriority = 1;
+
+        public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; SetDirty(); } }
+        public virtual void CalculateLayoutInputHorizontal() { }
+        public virtual void CalculateLayoutInputVertical() { }
+        public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; SetDirty(); } }
+        public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; SetDirty(); } }
+        public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; SetDirty(); } }
+        public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; SetDirty(); } }
+        public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; SetDirty(); } }
+        public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; SetDirty(); } }
+        public virtual int layoutPriority { get { return m_LayoutPriority; } set { m_LayoutPriority = value; SetDirty(); } }
+
+        protected void SetDirty()
+        {
+            if (IsActive())
+            {
+                LayoutRebuilder.MarkLayoutForRebuild(transform as RectTransform);
+            }
+        }
+    }
+
+    public partial class AspectRatioFitter : UIBehaviour, ILayoutSelfController
+    {
+        public enum AspectMode
+        {
+            None,
+            WidthControlsHeight,
+            HeightControlsWidth,
+            FitInParent,
+            EnvelopeParent
+        }
+
+        [SerializeField] private AspectMode m_AspectMode = AspectMode.None;
+        [SerializeField] private float m_AspectRatio = 1;
+
+        public AspectMode aspectMode { get { return m_AspectMode; } set { m_AspectMode = value; SetDirty(); } }
+        public float aspectRatio { get { return m_AspectRatio; } set { m_AspectRatio = value; SetDirty(); } }
+
+        public virtual void SetLayoutHorizontal() { }
+        public virtual void SetLayoutVertical() { }
+
+        protected void SetDirty()
+        {
+            if (IsActive())
+            {
+                LayoutRebuilder.MarkLayoutForRebuild(transform as RectTransform);
+            }
+        }
+
+        public bool IsComponentValidOnObject()
+        {
+            return true;
+        }
+
+        public bool IsAspectModeValid()
+        {
+            return true;
+        }
+    }
+
+    public partial class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+
+        public static void MarkLayoutForRebuild(RectTransform rect) { }
+    }
+}

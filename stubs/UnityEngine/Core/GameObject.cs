@@ -1,0 +1,342 @@
+// Stand-in for the Unity engine: GameObject (components, active state, scenes, tags, layers, finding by name).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public sealed partial class GameObject : Object
+    {
+        private static readonly List<GameObject> AllObjects = new List<GameObject>();
+        internal readonly List<Component> components = new List<Component>();
+        private bool activeSelfValue = true;
+        internal SceneData sceneData;
+
+        public GameObject() : this("New Game Object")
+        {
+        }
+
+        public GameObject(string name) : this(name, Type.EmptyTypes)
+        {
+        }
+
+        public GameObject(string name, params Type[] components)
+        {
+            this.name = name;
+            bool rect = components.Any(c => typeof(RectTransform).IsAssignableFrom(c));
+            AddComponentInternal(rect ? typeof(RectTransform) : typeof(Transform));
+            sceneData = SceneManager.SceneForNewObjects;
+            AllObjects.Add(this);
+            foreach (Type type in components.Where(c => !typeof(Transform).IsAssignableFrom(c)))
+            {
+                AddComponentInternal(type);
+            }
+            if (sceneData != null)
+            {
+                WakeHierarchy();
+            }
+        }
+
+        private GameObject(string name, bool asset)
+        {
+            this.name = name;
+            AddComponentInternal(typeof(Transform));
+            AllObjects.Add(this);
+        }
+
+        internal static GameObject CreateAsset(string name, bool rect)
+        {
+            var go = new GameObject(name, true);
+            if (rect)
+            {
+                go.ReplaceTransform(typeof(RectTransform));
+            }
+            return go;
+        }
+
+        public Transform transform { get; private set; }
+
+        public GameObject gameObject => this;
+
+        public Scene scene => new Scene(sceneData);
+
+        public int layer { get; set; }
+
+        public string tag { get; set; } = "Untagged";
+
+        public bool isStatic { get; set; }
+
+        public bool activeSelf => activeSelfValue;
+
+        public bool activeInHierarchy => activeSelfValue && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+
+        internal bool IsLive => !isDestroyed && sceneData != null && sceneData.awake;
+
+        internal static IEnumerable<GameObject> LiveObjects() => AllObjects.Where(g => g.IsLive).ToList();
+
+        internal static void ForgetAll() => AllObjects.Clear();
+
+        internal static void Forget(GameObject go) => AllObjects.Remove(go);
+
+        public bool CompareTag(string tag) => this.tag == tag;
+
+        public void SetActive(bool value)
+        {
+            if (value == activeSelfValue)
+            {
+                return;
+            }
+            var before = HierarchyObjects().Where(g => g.activeInHierarchy).ToList();
+            activeSelfValue = value;
+            if (!IsLive)
+            {
+                return;
+            }
+            if (value)
+            {
+                WakeHierarchy();
+            }
+            else
+            {
+                foreach (GameObject go in before)
+                {
+                    go.Deactivated();
+                }
+            }
+        }
+
+        internal IEnumerable<GameObject> HierarchyObjects()
+        {
+            yield return this;
+            foreach (Transform child in transform.children.ToList())
+            {
+                foreach (GameObject go in child.gameObject.HierarchyObjects())
+                {
+                    yield return go;
+                }
+            }
+        }
+
+        internal void WakeHierarchy()
+        {
+            if (!IsLive || !activeInHierarchy)
+            {
+                return;
+            }
+            foreach (GameObject go in HierarchyObjects().ToList())
+            {
+                if (go.activeInHierarchy && !go.isDestroyed)
+                {
+                    foreach (Component c in go.components.ToList())
+                    {
+                        (c as Behaviour)?.Activated();
+                    }
+                }
+            }
+        }
+
+        private void Deactivated()
+        {
+            foreach (Component c in components.ToList())
+            {
+                (c as Behaviour)?.Deactivated();
+            }
+        }
+
+        internal void MoveToScene(Scene target, bool wake = true)
+        {
+            foreach (GameObject go in HierarchyObjects())
+            {
+                go.sceneData = target.data;
+            }
+            if (wake)
+            {
+                WakeHierarchy();
+            }
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type componentType)
+        {
+            if (typeof(Transform).IsAssignableFrom(componentType))
+            {
+                if (!componentType.IsInstanceOfType(transform))
+                {
+                    ReplaceTransform(componentType);
+                }
+                return transform;
+            }
+            Component c = AddComponentInternal(componentType);
+            if (IsLive && activeInHierarchy)
+            {
+                (c as Behaviour)?.Activated();
+            }
+            return c;
+        }
+
+        internal Component AddComponentInternal(Type componentType)
+        {
+            var c = (Component)Activator.CreateInstance(componentType, true);
+            c.gameObject = this;
+            components.Add(c);
+            if (c is Transform t)
+            {
+                transform = t;
+            }
+            return c;
+        }
+
+        private void ReplaceTransform(Type type)
+        {
+            Transform old = transform;
+            components.Remove(old);
+            var t = (Transform)Activator.CreateInstance(type, true);
+            t.gameObject = this;
+            components.Insert(0, t);
+            transform = t;
+            t.TakeOver(old);
+            old.isDestroyed = true;
+        }
+
+        internal void RemoveComponent(Component c) => components.Remove(c);
+
+        public T GetComponent<T>() => transform.GetComponent<T>();
+
+        public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.isDestroyed);
+
+        public Component GetComponent(string type) => components.FirstOrDefault(c => c.GetType().Name == type && !c.isDestroyed);
+
+        public bool TryGetComponent<T>(out T component) => transform.TryGetComponent(out component);
+
+        public T[] GetComponents<T>() => transform.GetComponents<T>();
+
+        public void GetComponents<T>(List<T> results) => transform.GetComponents(results);
+
+        public Component[] GetComponents(Type type) => transform.GetComponents(type);
+
+        public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
+
+        public T GetComponentInChildren<T>(bool includeInactive) => transform.GetComponentInChildren<T>(includeInactive);
+
+        public Component GetComponentInChildren(Type type) => transform.GetComponentInChildren(type);
+
+        public T[] GetComponentsInChildren<T>() => transform.GetComponentsInChildren<T>();
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => transform.GetComponentsInChildren<T>(includeInactive);
+
+        public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
+
+        public T GetComponentInParent<T>(bool includeInactive) => transform.GetComponentInParent<T>(includeInactive);
+
+        public T[] GetComponentsInParent<T>() => transform.GetComponentsInParent<T>();
+
+        public T[] GetComponentsInParent<T>(bool includeInactive) => transform.GetComponentsInParent<T>(includeInactive);
+
+        public void SendMessage(string methodName) => transform.SendMessage(methodName);
+
+        public void SendMessage(string methodName, object value) => transform.SendMessage(methodName, value);
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => transform.SendMessage(methodName, value, options);
+
+        public void SendMessage(string methodName, SendMessageOptions options) => transform.SendMessage(methodName, options);
+
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
+            transform.BroadcastMessage(methodName, parameter, options);
+
+        public static GameObject Find(string name)
+        {
+            string[] path = name.Trim('/').Split('/');
+            foreach (GameObject go in LiveObjects().Where(g => g.activeInHierarchy && g.name == path[path.Length - 1]))
+            {
+                Transform t = go.transform;
+                bool matches = true;
+                for (int i = path.Length - 2; i >= 0 && matches; i--)
+                {
+                    t = t.parent;
+                    matches = t != null && t.name == path[i];
+                }
+                if (matches && (!name.StartsWith("/") || t.parent == null))
+                {
+                    return go;
+                }
+            }
+            return null;
+        }
+
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+
+        public static GameObject FindGameObjectWithTag(string tag) => LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
+
+        public static GameObject[] FindGameObjectsWithTag(string tag) => LiveObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
+
+        internal static GameObject CloneHierarchy(GameObject original, Dictionary<Object, Object> map)
+        {
+            var clone = new GameObject(original.name, true)
+            {
+                layer = original.layer,
+                tag = original.tag,
+                isStatic = original.isStatic,
+                activeSelfValue = original.activeSelfValue
+            };
+            map[original] = clone;
+            if (original.transform.GetType() != typeof(Transform))
+            {
+                clone.ReplaceTransform(original.transform.GetType());
+            }
+            map[original.transform] = clone.transform;
+            foreach (Component c in original.components.Where(c => !(c is Transform) && !c.isDestroyed))
+            {
+                map[c] = clone.AddComponentInternal(c.GetType());
+            }
+            foreach (Transform child in original.transform.children)
+            {
+                GameObject childClone = CloneHierarchy(child.gameObject, map);
+                childClone.transform.SetParent(clone.transform, false);
+            }
+            return clone;
+        }
+
+        internal override void DestroyNow()
+        {
+            if (isDestroyed)
+            {
+                return;
+            }
+            bool wasActive = IsLive && activeInHierarchy;
+            foreach (Transform child in transform.children.ToList())
+            {
+                child.gameObject.DestroyNow();
+            }
+            foreach (Component c in components.ToList())
+            {
+                if (c is Behaviour b)
+                {
+                    b.Destroyed(wasActive);
+                }
+                c.isDestroyed = true;
+            }
+            transform.SetParent(null, false);
+            isDestroyed = true;
+            AllObjects.Remove(this);
+        }
+    }
+
+    public enum SendMessageOptions
+    {
+        RequireReceiver,
+        DontRequireReceiver
+    }
+
+    public enum PrimitiveType
+    {
+        Sphere,
+        Capsule,
+        Cylinder,
+        Cube,
+        Plane,
+        Quad
+    }
+}

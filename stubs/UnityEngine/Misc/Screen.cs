@@ -1,0 +1,243 @@
+// Stand-in for the Unity engine: Screen, Resolution, FullScreenMode, Display, Cursor and SystemInfo (plain values).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public enum FullScreenMode
+    {
+        ExclusiveFullScreen = 0,
+        FullScreenWindow = 1,
+        MaximizedWindow = 2,
+        Windowed = 3,
+    }
+
+    public enum ScreenOrientation
+    {
+        Portrait = 1,
+        PortraitUpsideDown = 2,
+        LandscapeLeft = 3,
+        LandscapeRight = 4,
+        AutoRotation = 5,
+        Landscape = 3,
+    }
+
+    public partial struct RefreshRate : IEquatable<RefreshRate>
+    {
+        public uint numerator;
+        public uint denominator;
+
+        public double value => denominator == 0 ? 0.0 : (double)numerator / denominator;
+
+        public bool Equals(RefreshRate other) => numerator == other.numerator && denominator == other.denominator;
+        public override bool Equals(object obj) => obj is RefreshRate r && Equals(r);
+        public override int GetHashCode() => HashCode.Combine(numerator, denominator);
+        public override string ToString() => value.ToString(CultureInfo.InvariantCulture);
+    }
+
+    public partial struct Resolution : IEquatable<Resolution>
+    {
+        private int m_Width;
+        private int m_Height;
+        private RefreshRate m_RefreshRate;
+
+        public int width { get => m_Width; set => m_Width = value; }
+        public int height { get => m_Height; set => m_Height = value; }
+
+        public RefreshRate refreshRateRatio { get => m_RefreshRate; set => m_RefreshRate = value; }
+
+        public int refreshRate
+        {
+            get => (int)Math.Round(m_RefreshRate.value);
+            set => m_RefreshRate = new RefreshRate { numerator = (uint)value, denominator = 1 };
+        }
+
+        public bool Equals(Resolution other) => m_Width == other.m_Width && m_Height == other.m_Height && m_RefreshRate.Equals(other.m_RefreshRate);
+        public override bool Equals(object obj) => obj is Resolution r && Equals(r);
+        public override int GetHashCode() => HashCode.Combine(m_Width, m_Height, m_RefreshRate);
+        public override string ToString() => m_Width + " x " + m_Height + " @ " + m_RefreshRate.value.ToString(CultureInfo.InvariantCulture) + "Hz";
+    }
+
+    public sealed partial class Screen
+    {
+        private static int screenWidth = 1920;
+        private static int screenHeight = 1080;
+        private static Resolution current = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        private static Resolution[] available;
+        private static Rect? safeAreaOverride;
+
+        public static int width
+        {
+            get => screenWidth;
+            set => screenWidth = value;
+        }
+
+        public static int height
+        {
+            get => screenHeight;
+            set => screenHeight = value;
+        }
+
+        public static float dpi { get; set; } = 96f;
+
+        public static Resolution currentResolution
+        {
+            get => current;
+            set => current = value;
+        }
+
+        public static Resolution[] resolutions
+        {
+            get => (Resolution[])(available ?? new[] { current }).Clone();
+            set => available = value;
+        }
+
+        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
+
+        public static bool fullScreen
+        {
+            get => fullScreenMode != FullScreenMode.Windowed;
+            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
+        }
+
+        public static Rect safeArea
+        {
+            get => safeAreaOverride ?? new Rect(0f, 0f, screenWidth, screenHeight);
+            set => safeAreaOverride = value;
+        }
+
+        public static Rect[] cutouts => new Rect[0];
+
+        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+
+        public static int sleepTimeout { get; set; } = -2;
+
+        public static float brightness { get; set; } = 1f;
+
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
+        }
+
+        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
+        {
+            SetResolution(width, height, fullscreen);
+        }
+
+        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
+        {
+            screenWidth = width;
+            screenHeight = height;
+            fullScreenMode = fullscreenMode;
+            if (fullscreenMode == FullScreenMode.ExclusiveFullScreen)
+            {
+                current.width = width;
+                current.height = height;
+            }
+        }
+
+        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, RefreshRate preferredRefreshRate)
+        {
+            SetResolution(width, height, fullscreenMode);
+        }
+    }
+
+    public partial class Display
+    {
+        private static Display[] all;
+
+        public static Display main => displays[0];
+
+        public static Display[] displays
+        {
+            get => all ??= new[] { new Display() };
+            set => all = value;
+        }
+
+        public static event Action onDisplaysUpdated;
+
+        public int renderingWidth => Screen.width;
+        public int renderingHeight => Screen.height;
+        public int systemWidth => Screen.currentResolution.width;
+        public int systemHeight => Screen.currentResolution.height;
+        public bool active { get; private set; } = true;
+
+        public void Activate() => active = true;
+
+        public void Activate(int width, int height, int refreshRate) => active = true;
+
+        public void SetRenderingResolution(int w, int h)
+        {
+            Screen.width = w;
+            Screen.height = h;
+        }
+    }
+
+    public enum CursorLockMode
+    {
+        None = 0,
+        Locked = 1,
+        Confined = 2,
+    }
+
+    public enum CursorMode
+    {
+        Auto = 0,
+        ForceSoftware = 1,
+    }
+
+    public partial class Cursor
+    {
+        public static bool visible { get; set; } = true;
+
+        public static CursorLockMode lockState { get; set; } = CursorLockMode.None;
+    }
+
+    public enum DeviceType
+    {
+        Unknown = 0,
+        Handheld = 1,
+        Console = 2,
+        Desktop = 3,
+    }
+
+    public enum OperatingSystemFamily
+    {
+        Other = 0,
+        MacOSX = 1,
+        Windows = 2,
+        Linux = 3,
+    }
+
+    public sealed partial class SystemInfo
+    {
+        public const string unsupportedIdentifier = "n/a";
+
+        public static string operatingSystem => Environment.OSVersion.VersionString;
+
+        public static OperatingSystemFamily operatingSystemFamily =>
+            OperatingSystem.IsWindows() ? OperatingSystemFamily.Windows :
+            OperatingSystem.IsMacOS() ? OperatingSystemFamily.MacOSX :
+            OperatingSystem.IsLinux() ? OperatingSystemFamily.Linux : OperatingSystemFamily.Other;
+
+        public static int processorCount => Environment.ProcessorCount;
+
+        public static string processorType => System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
+
+        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
+
+        public static string deviceName => Environment.MachineName;
+
+        public static string deviceModel => unsupportedIdentifier;
+
+        public static string deviceUniqueIdentifier => unsupportedIdentifier;
+
+        public static DeviceType deviceType => DeviceType.Desktop;
+
+        public static string graphicsDeviceName => unsupportedIdentifier;
+
+        public static string graphicsDeviceVendor => unsupportedIdentifier;
+
+        public static int graphicsMemorySize => 0;
+    }
+}

@@ -1,0 +1,316 @@
+// Stand-in for the Unity engine: Physics2D queries (point, circle, box, ray) over the live 2D colliders, RaycastHit2D and the contact messages.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum SimulationMode2D
+    {
+        FixedUpdate = 0,
+        Update = 1,
+        Script = 2
+    }
+
+    public partial struct RaycastHit2D
+    {
+        private Collider2D m_Collider;
+
+        internal RaycastHit2D(Collider2D collider, Vector2 point, Vector2 normal, float distance, float fraction, Vector2 centroid)
+        {
+            m_Collider = collider;
+            this.point = point;
+            this.normal = normal;
+            this.distance = distance;
+            this.fraction = fraction;
+            this.centroid = centroid;
+        }
+
+        public Vector2 point { get; set; }
+
+        public Vector2 normal { get; set; }
+
+        public Vector2 centroid { get; set; }
+
+        public float distance { get; set; }
+
+        public float fraction { get; set; }
+
+        public Collider2D collider => m_Collider;
+
+        public Rigidbody2D rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
+
+        public Transform transform => m_Collider != null ? m_Collider.transform : null;
+
+        public static implicit operator bool(RaycastHit2D hit) => hit.m_Collider != null;
+    }
+
+    public static partial class Physics2D
+    {
+        public const int IgnoreRaycastLayer = 1 << 2;
+        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+        public const int AllLayers = -1;
+
+        private static readonly HashSet<(Collider2D, Collider2D)> CurrentContacts = new HashSet<(Collider2D, Collider2D)>();
+
+        public static bool queriesHitTriggers { get; set; } = true;
+
+        public static bool queriesStartInColliders { get; set; } = true;
+
+        public static bool autoSyncTransforms { get; set; } = true;
+
+        public static SimulationMode2D simulationMode { get; set; } = SimulationMode2D.FixedUpdate;
+
+        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
+
+        private static ContactFilter2D Filter(int layerMask, float minDepth, float maxDepth) => new ContactFilter2D
+        {
+            useTriggers = queriesHitTriggers,
+            useLayerMask = true,
+            layerMask = layerMask,
+            useDepth = !float.IsNegativeInfinity(minDepth) || !float.IsPositiveInfinity(maxDepth),
+            minDepth = minDepth,
+            maxDepth = maxDepth
+        };
+
+        internal static IEnumerable<Collider2D> Candidates(ContactFilter2D filter)
+        {
+            Collider2D[] all;
+            lock (Collider2D.Registry)
+            {
+                Collider2D.Registry.RemoveAll(c => c.isDestroyed || c.gameObject == null || c.gameObject.isDestroyed);
+                all = Collider2D.Registry.ToArray();
+            }
+            return all.Where(c => c.IsLiveCollider && filter.Accepts(c));
+        }
+
+        internal static int Fill<T>(IList<T> found, T[] results)
+        {
+            int n = Math.Min(found.Count, results.Length);
+            for (int i = 0; i < n; i++)
+            {
+                results[i] = found[i];
+            }
+            return n;
+        }
+
+        private static int Fill<T>(IList<T> found, List<T> results)
+        {
+            results.Clear();
+            results.AddRange(found);
+            return results.Count;
+        }
+
+        private static List<Collider2D> Overlap(Shape2D query, ContactFilter2D filter) =>
+            Candidates(filter).Where(c => Shape2D.Overlaps(query, c.WorldShape())).OrderBy(c => c.Depth).ToList();
+
+        private static List<Collider2D> OverlapPointList(Vector2 point, ContactFilter2D filter) =>
+            Candidates(filter).Where(c => c.WorldShape().Contains(point)).OrderBy(c => c.Depth).ToList();
+
+        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            OverlapPointList(point, Filter(layerMask, minDepth, maxDepth)).FirstOrDefault();
+
+        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            OverlapPointList(point, Filter(layerMask, minDepth, maxDepth)).ToArray();
+
+        public static int OverlapPointNonAlloc(Vector2 point, Collider2D[] results, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Fill(OverlapPointList(point, Filter(layerMask, minDepth, maxDepth)), results);
+
+        public static int OverlapPoint(Vector2 point, ContactFilter2D contactFilter, Collider2D[] results) => Fill(OverlapPointList(point, contactFilter), results);
+
+        public static int OverlapPoint(Vector2 point, ContactFilter2D contactFilter, List<Collider2D> results) => Fill(OverlapPointList(point, contactFilter), results);
+
+        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Overlap(Shape2D.Circle(point, radius), Filter(layerMask, minDepth, maxDepth)).FirstOrDefault();
+
+        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Overlap(Shape2D.Circle(point, radius), Filter(layerMask, minDepth, maxDepth)).ToArray();
+
+        public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Fill(Overlap(Shape2D.Circle(point, radius), Filter(layerMask, minDepth, maxDepth)), results);
+
+        public static int OverlapCircle(Vector2 point, float radius, ContactFilter2D contactFilter, Collider2D[] results) =>
+            Fill(Overlap(Shape2D.Circle(point, radius), contactFilter), results);
+
+        public static int OverlapCircle(Vector2 point, float radius, ContactFilter2D contactFilter, List<Collider2D> results) =>
+            Fill(Overlap(Shape2D.Circle(point, radius), contactFilter), results);
+
+        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Overlap(Shape2D.Box(point, size, angle), Filter(layerMask, minDepth, maxDepth)).FirstOrDefault();
+
+        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Overlap(Shape2D.Box(point, size, angle), Filter(layerMask, minDepth, maxDepth)).ToArray();
+
+        public static int OverlapBoxNonAlloc(Vector2 point, Vector2 size, float angle, Collider2D[] results, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Fill(Overlap(Shape2D.Box(point, size, angle), Filter(layerMask, minDepth, maxDepth)), results);
+
+        public static int OverlapBox(Vector2 point, Vector2 size, float angle, ContactFilter2D contactFilter, List<Collider2D> results) =>
+            Fill(Overlap(Shape2D.Box(point, size, angle), contactFilter), results);
+
+        public static Collider2D OverlapArea(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            OverlapAreaAll(pointA, pointB, layerMask, minDepth, maxDepth).FirstOrDefault();
+
+        public static Collider2D[] OverlapAreaAll(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+        {
+            Vector2 min = Vector2.Min(pointA, pointB), max = Vector2.Max(pointA, pointB);
+            return Overlap(Shape2D.Box((min + max) * 0.5f, max - min, 0f), Filter(layerMask, minDepth, maxDepth)).ToArray();
+        }
+
+        private static List<RaycastHit2D> Cast(Vector2 origin, Vector2 direction, float distance, ContactFilter2D filter)
+        {
+            Vector2 dir = direction.sqrMagnitude > 0f ? direction.normalized : Vector2.zero;
+            float max = distance < 0f || float.IsNaN(distance) ? float.PositiveInfinity : distance;
+            var hits = new List<(RaycastHit2D hit, float depth)>();
+            foreach (Collider2D c in Candidates(filter))
+            {
+                Shape2D shape = c.WorldShape();
+                if (!queriesStartInColliders && shape.Contains(origin))
+                {
+                    continue;
+                }
+                if (shape.Raycast(origin, dir, max, out float d, out Vector2 normal))
+                {
+                    Vector2 point = origin + dir * d;
+                    float fraction = float.IsPositiveInfinity(max) || max == 0f ? 0f : d / max;
+                    hits.Add((new RaycastHit2D(c, point, normal, d, fraction, point), c.Depth));
+                }
+            }
+            return hits.OrderBy(h => h.hit.distance).ThenBy(h => h.depth).Select(h => h.hit).ToList();
+        }
+
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Cast(origin, direction, distance, Filter(layerMask, minDepth, maxDepth)).FirstOrDefault();
+
+        public static int Raycast(Vector2 origin, Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance = float.PositiveInfinity) =>
+            Fill(Cast(origin, direction, distance, contactFilter), results);
+
+        public static int Raycast(Vector2 origin, Vector2 direction, ContactFilter2D contactFilter, List<RaycastHit2D> results, float distance = float.PositiveInfinity) =>
+            Fill(Cast(origin, direction, distance, contactFilter), results);
+
+        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Cast(origin, direction, distance, Filter(layerMask, minDepth, maxDepth)).ToArray();
+
+        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Fill(Cast(origin, direction, distance, Filter(layerMask, minDepth, maxDepth)), results);
+
+        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
+            Raycast(start, end - start, (end - start).magnitude, layerMask, minDepth, maxDepth);
+
+        private static List<RaycastHit2D> Intersect(Ray ray, float distance, int layerMask)
+        {
+            var hits = new List<(RaycastHit2D hit, float depth)>();
+            Vector3 o = ray.origin, d = ray.direction.normalized;
+            foreach (Collider2D c in Candidates(Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity)))
+            {
+                float z = c.Depth;
+                float t = Math.Abs(d.z) > 1e-9f ? (z - o.z) / d.z : (Math.Abs(o.z - z) < 1e-6f ? 0f : -1f);
+                if (t < 0f || t > distance)
+                {
+                    continue;
+                }
+                Vector3 p = o + d * t;
+                if (c.WorldShape().Contains(new Vector2(p.x, p.y)))
+                {
+                    float fraction = float.IsPositiveInfinity(distance) || distance == 0f ? 0f : t / distance;
+                    hits.Add((new RaycastHit2D(c, new Vector2(p.x, p.y), new Vector2(-d.x, -d.y), t, fraction, new Vector2(p.x, p.y)), z));
+                }
+            }
+            return hits.OrderBy(h => h.hit.distance).ThenBy(h => h.depth).Select(h => h.hit).ToList();
+        }
+
+        public static RaycastHit2D GetRayIntersection(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Intersect(ray, distance, layerMask).FirstOrDefault();
+
+        public static RaycastHit2D[] GetRayIntersectionAll(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Intersect(ray, distance, layerMask).ToArray();
+
+        public static int GetRayIntersectionNonAlloc(Ray ray, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Fill(Intersect(ray, distance, layerMask), results);
+
+        public static void SyncTransforms()
+        {
+        }
+
+        public static bool Simulate(float step)
+        {
+            var pairs = new HashSet<(Collider2D, Collider2D)>();
+            var live = Candidates(ContactFilter2D.noFilter).ToList();
+            var shapes = live.ToDictionary(c => c, c => c.WorldShape());
+            for (int i = 0; i < live.Count; i++)
+            {
+                for (int j = i + 1; j < live.Count; j++)
+                {
+                    Collider2D a = live[i], b = live[j];
+                    if (Interacts(a, b) && Shape2D.Overlaps(shapes[a], shapes[b]))
+                    {
+                        pairs.Add(a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a));
+                    }
+                }
+            }
+            var entered = pairs.Where(p => !CurrentContacts.Contains(p)).ToList();
+            var stayed = pairs.Where(p => CurrentContacts.Contains(p)).ToList();
+            var exited = CurrentContacts.Where(p => !pairs.Contains(p)).ToList();
+            CurrentContacts.Clear();
+            CurrentContacts.UnionWith(pairs);
+            foreach (var p in entered)
+            {
+                Notify(p, "Enter");
+            }
+            foreach (var p in stayed)
+            {
+                Notify(p, "Stay");
+            }
+            foreach (var p in exited)
+            {
+                Notify(p, "Exit");
+            }
+            return true;
+        }
+
+        private static bool Interacts(Collider2D a, Collider2D b)
+        {
+            Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+            if ((ra == null && rb == null) || (ra != null && ra == rb) || (ra != null && !ra.simulated) || (rb != null && !rb.simulated))
+            {
+                return false;
+            }
+            if (a.isTrigger || b.isTrigger)
+            {
+                return true;
+            }
+            bool Dynamic(Rigidbody2D r) => r != null && r.bodyType == RigidbodyType2D.Dynamic;
+            bool FullKinematic(Rigidbody2D r) => r != null && r.bodyType == RigidbodyType2D.Kinematic && r.useFullKinematicContacts;
+            return Dynamic(ra) || Dynamic(rb) || FullKinematic(ra) || FullKinematic(rb);
+        }
+
+        private static void Notify((Collider2D a, Collider2D b) pair, string phase)
+        {
+            Collider2D a = pair.a, b = pair.b;
+            bool trigger = a.isTrigger || b.isTrigger;
+            if (trigger)
+            {
+                Send(a, "OnTrigger" + phase + "2D", b);
+                Send(b, "OnTrigger" + phase + "2D", a);
+                return;
+            }
+            Vector2 va = a.attachedRigidbody != null ? a.attachedRigidbody.velocity : Vector2.zero;
+            Vector2 vb = b.attachedRigidbody != null ? b.attachedRigidbody.velocity : Vector2.zero;
+            Send(a, "OnCollision" + phase + "2D", new Collision2D(b, a, vb - va));
+            Send(b, "OnCollision" + phase + "2D", new Collision2D(a, b, va - vb));
+        }
+
+        private static void Send(Collider2D target, string message, object argument)
+        {
+            if (target.isDestroyed || target.gameObject == null || target.gameObject.isDestroyed)
+            {
+                return;
+            }
+            target.gameObject.SendMessage(message, argument, SendMessageOptions.DontRequireReceiver);
+            Rigidbody2D body = target.attachedRigidbody;
+            if (body != null && body.gameObject != target.gameObject && !body.isDestroyed)
+            {
+                body.gameObject.SendMessage(message, argument, SendMessageOptions.DontRequireReceiver);
+            }
+        }
+    }
+}
