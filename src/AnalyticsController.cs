@@ -271,7 +271,7 @@ namespace Game
             // model returns null and leaves all counters unchanged.
             var reportedSegment = Deps.CurrentMode switch {
                 GameMode.Play => Deps.LevelController.CurrentLevel.LevelDefinition.ScoringModel switch {
-                    ScoringModel.Timetable => (IPlayTimeDivisionSegment) new TimetablePlayTime(),
+                    ScoringModel.Score => (IPlayTimeDivisionSegment) new TimetablePlayTime(),
                     ScoringModel.Economy => new EndlessPlayTime(),
                     ScoringModel.RushHour => new WavesPlayTime(),
                     _ => null,
@@ -343,8 +343,8 @@ namespace Game
         private void LevelCompleted(object[] args)
         {
             var data = new Dictionary<string, object>();
-            // Only Timetable levels include a score. Other models send an empty payload.
-            if (currentLevelScoringModel == ScoringModel.Timetable)
+            // Only Score levels include a score. Other models send an empty payload.
+            if (currentLevelScoringModel == ScoringModel.Score)
             {
                 data.Add("score", IncreasingScore.Score);
             }

@@ -93,7 +93,7 @@ namespace Game
 				return;
 			}
 
-			BoardCamera.MoveToBound(cameraBounds, instant: true, changeZoom: true);
+			BoardCamera.MoveToBound(cameraBounds, instant: true, zoom: true);
 		}
 
 		public Bounds UpdateBounds()
@@ -195,7 +195,7 @@ namespace Game
 				return;
 			}
 
-			BoardCamera.MoveToBound(station.StationSign.GetBounds(), changeZoom: changeZoom, slowMove: slowMove, moveBackAfter: moveBackAfter);
+			BoardCamera.MoveToBound(station.StationSign.GetBounds(), zoom: changeZoom, slowMove: slowMove, moveBackAfter: moveBackAfter);
 		}
 
 		public void SetRaycastForGrid()

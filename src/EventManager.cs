@@ -1,4 +1,5 @@
 using System;
+using Extensions;
 using System.Collections;
 using System.Collections.Generic;
 using Game;

@@ -114,7 +114,7 @@ namespace Game
             }
 
             var modal = ModalDialogUiController.CreateCustom<HintsModal>();
-            modal?.Show(id, showAll: false);
+            modal?.Show(id, showMenu: false);
             this.seenHintIds.Add(id);
         }
 
@@ -169,7 +169,7 @@ namespace Game
             if (this.hints.Count > 0)
             {
                 // First throws if no registered hint is visible in the menu.
-                modal.Show(this.hints.First(hint => hint.VisibleInMenu).Id);
+                modal.Show(this.hints.First(hint => hint.VisibleInMenu).Id, showMenu: true);
             }
         }
 

@@ -198,15 +198,15 @@ namespace Game
                 }
 
                 // Guarded cases are matched top to bottom. Economy and RushHour prepare contracts
-                // or nothing only in Game mode; in Editor mode they fall through to timetable
+                // or nothing only in Play mode; in Editor mode they fall through to timetable
                 // preparation. Any other mode for those two reaches the default and is not
                 // prepared.
                 switch (level.LevelDefinition.ScoringModel)
                 {
-                    case ScoringModel.Economy when Deps.CurrentMode == GameMode.Game:
+                    case ScoringModel.Economy when Deps.CurrentMode == GameMode.Play:
                         PrepareContracts(trains);
                         break;
-                    case ScoringModel.RushHour when Deps.CurrentMode == GameMode.Game:
+                    case ScoringModel.RushHour when Deps.CurrentMode == GameMode.Play:
                         // No preparation needed
                         break;
                     case ScoringModel.Score:
@@ -303,9 +303,14 @@ namespace Game
                         ContractController.GenerateContractNumber().Value,
                         train.TrainType == TrainType.COMMUTER,
                         Deps.GameControllers.TimeController.CyclePeriod,
-                        repetitionCycle: 3,
-                        maxCardinality: 2000,
-                        reward: 50);
+                        mandatoryCount: 3,
+                        maxCount: 2000,
+                        paymentPerTrain: 50,
+                        delayPenalization: 0,
+                        wrongPlatformPenalization: 0,
+                        primaryResearchPoints: 1,
+                        secondaryResearchPoints: 0,
+                        expectedAvgSpeed: null);
                     Deps.TrainRepository.AddTrain(train);
                     ContractController.AcceptContract(contract);
                     // This patches the first contract in the list. That is the trial contract only
@@ -321,9 +326,11 @@ namespace Game
                         ContractController.GenerateContractNumber().Value,
                         train.TrainType == TrainType.COMMUTER,
                         Deps.GameControllers.TimeController.CyclePeriod,
-                        repetitionCycle: 3,
-                        maxCardinality: 2000,
-                        reward: 50);
+                        mandatoryCount: 3,
+                        maxCount: 2000,
+                        paymentPerTrain: 50,
+                        delayPenalization: 0,
+                        wrongPlatformPenalization: 0);
                 }
             }
 

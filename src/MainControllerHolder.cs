@@ -1,3 +1,4 @@
+using Game.Hud;
 using Game.LevelEditor;
 using UnityEngine;
 

@@ -40,6 +40,15 @@ namespace Game
             {
                 this.original = manualRoutingController;
             }
+
+            public void Load(ManualRoutingController manualRoutingController)
+            {
+                // Allocations are not saved. They are rebuilt from the manual signals whose
+                // restored state is Allocated.
+                manualRoutingController.allocatedSemaphores.Clear();
+                manualRoutingController.allocatedSemaphores.AddRange(Ctx.Deps.NodeRepository.GetSemaphores()
+                    .Where(semaphore => semaphore.Type == Semaphore.SemaphoreType.Manual && semaphore.AllocationState == Node.State.Allocated));
+            }
         }
 
         private void FixedUpdate()
@@ -87,7 +96,7 @@ namespace Game
             var path = from.PathToNextSemaphore().FindAll(node => !(node is TrackEnd));
             pointOfFailure = null;
             for (var i = 1; i < path.Count; i++) {
-                if (!path[i].CanEnter(path[i - 1])) {        // Board has been updated since route was allocated
+                if (!path[i].CanEnter(path[i - 1], false, false)) {        // Board has been updated since route was allocated
                     pointOfFailure = path[i];
                     return false;
                 }
@@ -206,7 +215,7 @@ namespace Game
             for (var i = pathFound.Count - 1; i >= 0; --i) {
                 if (pathFound[i] is Track track) {
                     previewPathDestination = track.Connection;
-                    candidate = new Path(selectedSemaphore, previewPathDestination, pathFound);
+                    candidate = new Path(selectedSemaphore, previewPathDestination, pathFound, null);
                 }
             }
 
@@ -216,7 +225,7 @@ namespace Game
                 return; // no change
             }
 
-            routingController.RemoveCandidatePathHighlight(candidatePath, keepCurrentTarget: true);
+            routingController.RemoveCandidatePathHighlight(candidatePath, previewPath: true);
             candidatePath = candidate;
             routingController.HighlightCandidatePath(candidatePath, true);
         }

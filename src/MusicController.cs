@@ -69,7 +69,7 @@ namespace Game
                     StopPlaying();
                     // With a 480-second pause, the next check falls 240 to 480 seconds after the
                     // track ends.
-                    nextCheckForTrack = Time.time +
+                    nextCheckForTrack = UnityEngine.Time.time +
                                         UnityEngine.Random.Range(PauseBetweenTracks / 2f, PauseBetweenTracks);
                 }
             }
@@ -81,7 +81,7 @@ namespace Game
                     return;
                 }
 
-                if (Time.time > nextCheckForTrack)
+                if (UnityEngine.Time.time > nextCheckForTrack)
                     ChooseRandomTrack();
             }
         }
@@ -102,7 +102,7 @@ namespace Game
                 .ToList();
 
             if (chooseFrom.Count == 0) {
-                nextCheckForTrack = Time.time + PauseBetweenCheck;
+                nextCheckForTrack = UnityEngine.Time.time + PauseBetweenCheck;
                 return;
             }
 

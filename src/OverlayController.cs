@@ -202,7 +202,7 @@ namespace Game
 
             // Only the first show in game mode records the time state; repeated shows while
             // already visible would otherwise record "stopped" and lose the real value.
-            if (Ctx.Deps.CurrentMode == GameMode.Game && FadeOverlay.enabled == false)
+            if (Ctx.Deps.CurrentMode == GameMode.Play && FadeOverlay.enabled == false)
             {
                 stoppedBeforeOverlay = Deps.GameControllers.TimeController.Stopped;
                 Deps.GameControllers.TimeController.Stopped = true;
@@ -218,7 +218,7 @@ namespace Game
             {
                 return;
             }
-            if (Ctx.Deps.CurrentMode == GameMode.Game)
+            if (Ctx.Deps.CurrentMode == GameMode.Play)
             {
                 // Stays visible while a modal that needs the fade or the pause menu is open, since
                 // each of them relies on the same overlay.

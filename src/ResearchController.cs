@@ -546,7 +546,7 @@ namespace Game
 
             // Side effects that touch stations and interface preferences run only when a level is
             // loaded and that level scores. Otherwise only the Researched flag changes.
-            if (Deps.GameControllers != null && Deps.LevelController.CurrentLevel != null && Deps.LevelController.CurrentLevel.LevelDefinition.ScoringModel != ScoringModel.NotAvailable)
+            if (Deps.GameControllers != null && Deps.LevelController.CurrentLevel != null && Deps.LevelController.CurrentLevel.LevelDefinition.ScoringModel != Level.ScoringModel.None)
             {
                 switch (research)
                 {
@@ -585,9 +585,9 @@ namespace Game
                 }
             }
 
-            // The event and the unlock popup fire only in regular mode after the game has loaded,
+            // The event and the unlock popup fire only in Play mode after the game has loaded,
             // so bulk unlocking through ResearchAll or a level setup stays silent during loading.
-            if (Deps.CurrentMode == GameMode.Regular && Deps.GameController.Loaded)
+            if (Deps.CurrentMode == Context.GameMode.Play && Deps.GameController.Loaded)
             {
                 Deps.EventManager.TriggerResearchCompleted(item);
 

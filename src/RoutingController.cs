@@ -299,7 +299,6 @@ namespace Game
 				    && path != null
 				    && path.NextSemaphore is
 					    {
-						    Type: not Semaphore.SemaphoreType.None,
 						    // Do not automatically start a path if a perpetual path already exists
 						    PerpetualAutoRouteTo: null
 					    } nextSemaphore)
@@ -346,7 +345,7 @@ namespace Game
 						return false;
 					}
 
-					Deps.GameControllers.TrainSpawnController.SpawnTrainInCoachYard(trainSelectedToSpawn, coachYard);
+					Deps.GameControllers.TrainSpawnController.SpawnTrainInCoachYard(trainSelectedToSpawn, coachYard, Deps.InputController.SecondaryModifKeyPressed());
 				}
 				else
 				{
@@ -389,7 +388,7 @@ namespace Game
 
 			// The shunting flag changes which destinations are reachable, so the check uses the
 			// flag this call received instead of the cached list.
-			if (!Deps.GameControllers.Interlocking.GetPossibleDestinations(semaphore, shunting, QueuingAllowed).Contains(connection))
+			if (!Deps.GameControllers.Interlocking.GetPossibleDestinations(semaphore, shunting, QueuingAllowed, false).Contains(connection))
 			{
 				return null;
 			}
@@ -508,7 +507,7 @@ namespace Game
 			var newPossibleDestinations = new List<Connection>();
 			if (selectedSemaphore != null)
 			{
-				newPossibleDestinations = Deps.GameControllers.Interlocking.GetPossibleDestinations(selectedSemaphore, shunting: ShuntingModifKeyPressed(), queueing: QueuingAllowed).ToList();
+				newPossibleDestinations = Deps.GameControllers.Interlocking.GetPossibleDestinations(selectedSemaphore, shunting: ShuntingModifKeyPressed(), allowNonFreeNodes: QueuingAllowed, allowInactiveNodes: false).ToList();
 			}
 			else if (trainSelectedToSpawn != null)
 			{
@@ -579,7 +578,7 @@ namespace Game
 
 		public void AddPossibleDestinations(Semaphore semaphore, bool allowNonFreeNodes = false)
 		{
-			var toAdd = Deps.GameControllers.Interlocking.GetPossibleDestinations(semaphore, ShuntingModifKeyPressed(), allowNonFreeNodes).ToList();
+			var toAdd = Deps.GameControllers.Interlocking.GetPossibleDestinations(semaphore, ShuntingModifKeyPressed(), allowNonFreeNodes, false).ToList();
 			// Destinations are added without removing duplicates, so a connection reachable from
 			// both sources appears twice.
 			if (possibleDestinations.IsNullOrEmpty())

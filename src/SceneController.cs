@@ -164,7 +164,7 @@ namespace Game
 
             if (lastSave)
             {
-                StorageController.SaveFile saveFile = storageController.LastSave(level);
+                StorageController.SaveFile saveFile = storageController.LastSave(level, null);
                 if (saveFile != null)
                 {
                     LoadSavedGame(saveFile);
@@ -317,7 +317,7 @@ namespace Game
             {
                 return;
             }
-            Level level = LevelStorage.Codec.ParseLevel(levelString);
+            Level.Level level = LevelStorage.Codec.ParseLevel(levelString);
             
             StartCoroutine(StartNewGameCoroutine(level.LevelDefinition, settings, level));
         }
@@ -437,7 +437,7 @@ namespace Game
             IGameController gameController = controllers.GameController;
 
             Ctx.Deps.StationRepository.Clear();
-            Level level = controllers.StorageController.LoadLevel(levelDefinition);
+            Level.Level level = controllers.StorageController.LoadLevel(levelDefinition);
             yield return gameController.StartNewGameAsync(level, settings);
 
             while (!gameController.Loaded)

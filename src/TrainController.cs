@@ -122,7 +122,7 @@ namespace Game
 
             Station station = platform.Station;
             StationVisit toBeVisitedNext = train.NextStationVisit()?.Station == station ? train.NextStationVisit() : null;
-            bool isImplicit = train.ImplicitUnvisited(platform);
+            bool isImplicit = train.ImplicitUnvisited(platform.Connection);
             if (toBeVisitedNext == null && !isImplicit)
             {
                 Debug.Log("Destination not found in train schedule");
@@ -228,7 +228,7 @@ namespace Game
 
             if (train.Head is Platform platform && platform.Station != null)
             {
-                platform.Station.AutomateTrainDeparture(train, canAuthorize: true);
+                platform.Station.AutomateTrainDeparture(train, fromDeparture: true);
             }
         }
 
@@ -377,7 +377,7 @@ namespace Game
 
             Train.Train train = new TrainBuilder(
                     trainNumber,
-                    time: Deps.GameControllers.TimeController.CurrentTime)
+                    spawnTime: Deps.GameControllers.TimeController.CurrentTime)
                 .HavingVehicles(TrainBuilder.ConstructVehicles(trainType))
                 .Build();
 

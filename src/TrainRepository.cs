@@ -439,11 +439,11 @@ namespace Game
                 }
 
                 // Only the first saved occupied node is used. The rest of the occupied span is
-                // derived from it by the recalculation, ignoring the restored head position.
+                // derived from it by the recalculation, which fires no enter events after a load.
                 if (occupiedNodes.Count > 0)
                 {
                     var recalculateFirstNode = occupiedNodes.First().GetNode() as Connection;
-                    train.RecalculateOccupiedNodes(recalculateFirstNode, ignoreCurrentPosition: true);
+                    train.RecalculateOccupiedNodes(recalculateFirstNode, afterLoad: true);
                 }
 
                 return train;

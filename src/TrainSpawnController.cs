@@ -387,9 +387,9 @@ namespace Game
 
         public Train.Train SpawnFreeLocomotive(Track nextTo, RailroadDirection inDirection)
         {
-            // Going in the AllowedStart direction the signal is at the far end, EndPoints[1];
-            // otherwise it is at EndPoints[0].
-            var semaphore = (inDirection == RailroadDirection.AllowedStart ? nextTo.EndPoints[1] : nextTo.EndPoints[0]) as Semaphore;
+            // Going East the signal is at the far end, EndPoints[1]; otherwise it is at
+            // EndPoints[0].
+            var semaphore = (inDirection == RailroadDirection.East ? nextTo.EndPoints[1] : nextTo.EndPoints[0]) as Semaphore;
             if (semaphore == null)
             {
                 return null;

@@ -86,13 +86,7 @@ namespace Game.Board
         {
             switch (State)
             {
-                case VisualState.HighlightedForRouteConstruction:
-                case VisualState.HighlightedForRouteRemoval:
-                case VisualState.ConstructionLocked:
-                case VisualState.RemovalLocked:
                 case VisualState.HighlightedForRouteDestination:
-                case VisualState.HighlightedForRouteOrigin:
-                case VisualState.DerailmentLocked:
                     SetElevation(2.0f);
                     break;
 
@@ -206,7 +200,7 @@ namespace Game.Board
         {
             // Hover is tracked only when entered in the default state, so exit refreshes only what
             // enter changed.
-            if (State == VisualState.Default)
+            if (State == VisualState.Normal)
             {
                 mouseOver = true;
                 Refresh();

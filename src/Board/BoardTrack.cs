@@ -65,7 +65,7 @@ namespace Game.Board
 
             TrackPoints = trackPoints.Select(vector2 => GameBoard.ScalePoint(vector2, 0f)).ToList();
             // Length needs at least two points; one point gives 0.
-            Length = TrackPoints.Count > 1 ? TrackPoints.Length() : 0;
+            Length = TrackPoints.Count > 1 ? MathUtils.Length(TrackPoints) : 0;
 
             // The conflicting tracks are cleared here so they can be worked out again for the new
             // shape.
@@ -124,13 +124,8 @@ namespace Game.Board
 
             switch (State)
             {
-                case VisualState.HighlightedForWaiting:
                 case VisualState.HighlightedForSelection:
-                case VisualState.HighlightedForSignal:
-                case VisualState.HighlightedForStop:
-                case VisualState.HighlightedForHelp:
                 case VisualState.Selected:
-                case VisualState.SelectedForSignal:
                     // Highlighted tracks lift their colliders to z = -5 so they win clicks; during
                     // a route preview in play mode they stay where they were.
                     if (InEditor || !Ctx.Deps.GameControllers.ManualRoutingController.SemaphoreSelectedForRoutePreview)
@@ -149,7 +144,7 @@ namespace Game.Board
             // Plays the pulse only when the colour really changes to a highlighted one, so calling
             // Refresh again does not replay it.
             if (BoardTrackLine.LineRenderer.startColor != CurrentColor &&
-                State is VisualState.HighlightedForPoints or VisualState.HighlightedForSelection or VisualState.Selected)
+                State is VisualState.HighlightedForSelection or VisualState.Selected)
                 HighlightedAnimation();
             BoardTrackLine.SetColor(CurrentColor);
             BoardTrackLinePlatform.SetColor(CurrentColor);

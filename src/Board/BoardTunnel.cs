@@ -122,8 +122,6 @@ namespace Game.Board
             switch (State)
             {
                 case VisualState.BySpeed:
-                case VisualState.AllowedBySpeed:
-                case VisualState.DisallowedBySpeed:
                 case VisualState.HighlightedBySpeed:
                     SetElevation(0.1f);
                     break;

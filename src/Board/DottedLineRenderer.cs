@@ -14,7 +14,7 @@ namespace Game.Board
             UpdateScale();
         }
 
-        public void UpdatePositions(Vector3[] positions)
+        public void UpdatePositions(params Vector3[] positions)
         {
             if (LineRenderer == null)
                 return;

@@ -742,8 +742,8 @@ namespace Game.Board
             var signBounds = stationSign.GetBounds();
 
             stationSignCell.Content = wasStationRemoved
-                ? Build.GridCell.ContentType.StationSignBackgroundCell
-                : Build.GridCell.ContentType.FakeStationSignCell;
+                ? Build.GridCell.ContentType.Null
+                : Build.GridCell.ContentType.Sign;
 
             // The EAST direction
             var actualCell = stationSignCell;
@@ -766,8 +766,8 @@ namespace Game.Board
                     {
                         actualCell.Content =
                             wasStationRemoved
-                                ? Build.GridCell.ContentType.StationSignBackgroundCell
-                                : Build.GridCell.ContentType.HighlightedCell;
+                                ? Build.GridCell.ContentType.Null
+                                : Build.GridCell.ContentType.FakeWall;
                     }
 
                     if (previousCell.Column ==
@@ -797,8 +797,8 @@ namespace Game.Board
                     {
                         actualCell.Content =
                             wasStationRemoved
-                                ? Build.GridCell.ContentType.StationSignBackgroundCell
-                                : Build.GridCell.ContentType.HighlightedCell;
+                                ? Build.GridCell.ContentType.Null
+                                : Build.GridCell.ContentType.FakeWall;
                     }
 
                     if (previousCell.Column ==

@@ -103,10 +103,10 @@ namespace Game.Board
                             var direction = level.SemaphoreContent.GetSemaphoreDirection(gridCell.Column, gridCell.Row) ?? GridDirection.Zero;
                             var semaphoreType = gridCell.Content == GridCell.ContentType.AutoSemaphoreEast 
                                                 || gridCell.Content == GridCell.ContentType.AutoSemaphoreWest
-                                    ? Semaphore.SemaphoreType.Entry
+                                    ? Semaphore.SemaphoreType.Auto
                                     :  gridCell.Content == GridCell.ContentType.ManualSemaphoreEast 
                                        || gridCell.Content == GridCell.ContentType.ManualSemaphoreWest
-                                            ? Semaphore.SemaphoreType.Exit
+                                            ? Semaphore.SemaphoreType.Manual
                                             : Semaphore.SemaphoreType.Shunting;
                                                     
                             semaphore = CreateAndConnectSemaphore(column, row, direction, semaphoreType);
@@ -437,7 +437,7 @@ namespace Game.Board
             var autoBlockSearchTimeouted = false;
             // The search has a 10-second real-time budget that counts across the frame yields as
             // well.
-            var topologySearchDeadline = Time.realtimeSinceStartup + 10f;
+            var topologySearchDeadline = UnityEngine.Time.realtimeSinceStartup + 10f;
             
             GameBoard.ReachableAutoBlocks = new Dictionary<Connection, ISet<AutoBlock>>();
             // Reachability is computed for every station platform and every autoblock. The
@@ -446,7 +446,7 @@ namespace Game.Board
             foreach (var connection in inputTracks)
             {
                 if (IsEnoughForFrame) yield return null;
-                if (Time.realtimeSinceStartup > topologySearchDeadline) // Search can time out in case the map is too big for extensive search
+                if (UnityEngine.Time.realtimeSinceStartup > topologySearchDeadline) // Search can time out in case the map is too big for extensive search
                 {
                     autoBlockSearchTimeouted = true;
                     break;

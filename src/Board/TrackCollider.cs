@@ -1,5 +1,6 @@
 namespace Game.Board {
     using System.Collections.Generic;
+    using System.Linq;
     using Game.Railroad;
     using UnityEngine;
 
@@ -54,6 +55,27 @@ namespace Game.Board {
                 collider = CreateBoxCollider(current, next, 96, mouseGameObject);
                 MouseColliders.Add(collider);
             }
+        }
+
+        /// <summary>
+        /// A segment of another track that overlaps this one without sharing an end point with it
+        /// crosses it, so each track is marked as conflicting with the other.
+        /// </summary>
+        private void CheckConflictingTrack(Collider2D other) {
+            var otherBoardTrack = other.GetComponentInParent<BoardTrack>();
+            if (this.boardTrack == null || otherBoardTrack == null || otherBoardTrack == this.boardTrack) {
+                return;
+            }
+
+            var track = this.boardTrack.Track;
+            var otherTrack = otherBoardTrack.Track;
+            if (track == null || otherTrack == null ||
+                track.EndPoints.Any(point => point != null && otherTrack.EndPoints.Contains(point))) {
+                return;
+            }
+
+            track.ConflictingTracks.Add(otherTrack);
+            otherTrack.ConflictingTracks.Add(track);
         }
 
         /// <summary>

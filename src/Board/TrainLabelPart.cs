@@ -23,8 +23,8 @@ namespace Game.Board {
 
         public void SetDirection(RailroadDirection direction)
         {
-            // Any direction other than EastWest gets the west icon.
-            if (direction == RailroadDirection.EastWest)
+            // Any direction other than East gets the west icon.
+            if (direction == RailroadDirection.East)
             {
                 DirectionIcon.text = TrainMetrics.DirectionEastIcon;
             }

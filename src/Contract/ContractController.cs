@@ -484,15 +484,15 @@ namespace Game.Contract
                 {
                     return IContractController.CustomContractResult.SameStation;
                 }
-                // Chosen from which ends are border stations: both gives HANDOVER, origin only
-                // REUSE_AFTER_STAY, destination only REUSE_STAY, and neither REUSE_EXIT.
+                // Chosen from which ends are border stations: both gives ARRIVE_EXIT, origin only
+                // ARRIVE_KEEP, destination only REUSE_EXIT, and neither REUSE_KEEP.
                 ReuseMode reuseMode = originVisit.Station.BorderStation
                     ? destinationVisit.Station.BorderStation
-                        ? ReuseMode.HANDOVER
-                        : ReuseMode.REUSE_AFTER_STAY
+                        ? ReuseMode.ARRIVE_EXIT
+                        : ReuseMode.ARRIVE_KEEP
                     : destinationVisit.Station.BorderStation
-                        ? ReuseMode.REUSE_STAY
-                        : ReuseMode.REUSE_EXIT;
+                        ? ReuseMode.REUSE_EXIT
+                        : ReuseMode.REUSE_KEEP;
 
                 Contract contract = new Contract(null, ContractType.Recurrent, TrainType.COMMUTER, reuseMode, contractNumber, originVisit, destinationVisit, null, true,
                     Deps.GameControllers.TimeController.CyclePeriod, 0, null, null)
@@ -1240,7 +1240,7 @@ namespace Game.Contract
             Train.Train train = new Train.Train(uuid,
                 contract.TrainNumber(0), contract.MaxSpeed / 3.6f,
                 scheduled, Vehicle.DeepCopy(protoPrototype.Vehicles, !protoPrototype.VehiclesInOriginalOrder),
-                isPrototype: true, repeatSchedule: true,
+                vehiclesInOriginalOrder: true, isPrototype: true,
                 contract: contract);
             Deps.TrainRepository.AddTrain(train);
             contract.Prototype = train;

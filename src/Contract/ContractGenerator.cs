@@ -189,8 +189,8 @@ namespace Game.Contract
             
             var origin = new ContractedStationVisit(
                 station: originStation,
-                isHandover: !randomOriginStop,
-                isDestination: false);
+                nonStop: !randomOriginStop,
+                isTerminus: false);
 
             var destinationStation = RandomStation(routing == TrainRouting.BORDER2BORDER || routing == TrainRouting.STATION2BORDER, TrainType.FREIGHT);
             if (destinationStation == null)
@@ -202,15 +202,15 @@ namespace Game.Contract
             {
                 destination = new ContractedStationVisit(
                     station: destinationStation,
-                    isHandover: true,
-                    isDestination: false);
+                    nonStop: true,
+                    isTerminus: false);
             }
             else
             {
                 destination = new ContractedStationVisit(
                     station: destinationStation,
-                    stopDuration: RandomFreightStopDuration(),
-                    isDestination: true);
+                    duration: RandomFreightStopDuration(),
+                    isTerminus: true);
             }
 
             // some freights will have mandatory stop
@@ -231,8 +231,8 @@ namespace Game.Contract
                     }
                     return new ContractedStationVisit(
                         station: station,
-                        stopDuration: RandomFreightStopDuration(),
-                        isHandover: false);
+                        duration: RandomFreightStopDuration(),
+                        isTerminus: false);
                 });
                 // When origin and destination coincide, a route without a stop in between is not
                 // accepted, so the whole freight contract is abandoned if no stop could be found.
@@ -250,16 +250,16 @@ namespace Game.Contract
             }
 
             var contract = new Contract(
-                description: null,
+                uuid: null,
                 contractType: ContractType.OneOff,
                 trainType: TrainType.FREIGHT,
                 reuseMode: reuseModeEnd,
-                number: contractNumber.Value,
+                contractNumber: contractNumber.Value,
                 origin,
                 destination: destination,
                 mandatoryStop: mandatoryStop,
-                isReversible: false,
-                pathLength: pathLength
+                stopsAtEveryStation: false,
+                expectedAverageSpeed: pathLength
             );
             contract.RoutingResult = contractController.DetermineNoShuntingRouting(contract);
             // Payment is drawn around 1000 per distance unit with a spread of 1000; a distance of
@@ -363,12 +363,12 @@ namespace Game.Contract
 
                         origin = new ContractedStationVisit(
                             station: originStation,
-                            isHandover: true,
-                            isDestination: false);
+                            nonStop: true,
+                            isTerminus: false);
                         destination = new ContractedStationVisit(
                             station: destinationStation,
-                            isHandover: true,
-                            isDestination: false);
+                            nonStop: true,
+                            isTerminus: false);
 
                         // some routes might go through mandatory stop
                         List<Station> candidates = 
@@ -400,8 +400,8 @@ namespace Game.Contract
                             .OrderByDescending(station => station.Weights[TrainType.IC])
                             .FirstOrDefault(station => station.Weights[TrainType.IC] > 0);
                         if (firstByStationWeight != null)
-                            mandatoryStop = new ContractedStationVisit(firstByStationWeight, isHandover: false,
-                                isDestination: false);
+                            mandatoryStop = new ContractedStationVisit(firstByStationWeight, nonStop: false,
+                                isTerminus: false);
 
                         break;
                     case TrainRouting.BORDER2STATION:
@@ -413,8 +413,8 @@ namespace Game.Contract
                         }
                         origin = new ContractedStationVisit(
                             station: originBorder,
-                            isHandover: false,
-                            isDestination: false);
+                            nonStop: false,
+                            isTerminus: false);
                         var destinationStation2 = RandomStation(false, TrainType.IC);
                         if (destinationStation2 == null)
                         {
@@ -422,8 +422,8 @@ namespace Game.Contract
                         }
                         destination = new ContractedStationVisit(
                             station: destinationStation2,
-                            isHandover: false,
-                            isDestination: true);
+                            nonStop: false,
+                            isTerminus: true);
                         // paymentMultiplier and secondaryResearchReward are also captured outside
                         // the lambda, so these changes carry into later retries; for
                         // STATION2BORDER the reward grows by one on every attempt that gets this
@@ -439,8 +439,8 @@ namespace Game.Contract
                         }
                         origin = new ContractedStationVisit(
                             station: originStation2,
-                            isHandover: false,
-                            isDestination: false);
+                            nonStop: false,
+                            isTerminus: false);
                         
                         var destinationStation3 = RandomStation(TrainType.IC, station => station.BorderStation && station.Active);
                         if (destinationStation3 == null)
@@ -449,8 +449,8 @@ namespace Game.Contract
                         }
                         destination = new ContractedStationVisit(
                             station: destinationStation3,
-                            isHandover: false,
-                            isDestination: false);
+                            nonStop: false,
+                            isTerminus: false);
                         paymentMultiplier = 2;
                         secondaryResearchReward += 1;
                         break;
@@ -472,19 +472,19 @@ namespace Game.Contract
                     var maxSpeed = RandomUtils.Random.Next(Connection.Speeds[1], (int) (Connection.Speeds[(Connection.Speeds.Count - 1)] * .7f));
             
                     contract = new Contract(
-                        description: null,
+                        uuid: null,
                         contractType: ContractType.Recurrent,
                         trainType: TrainType.IC,
                         reuseMode: reuseModeEnd,
-                        number: contractNumber.Value,
+                        contractNumber: contractNumber.Value,
                         origin,
                         destination: destination,
                         mandatoryStop: mandatoryStop,
-                        isReversible: false,
-                        pathLength: Game.Context.Ctx.Deps.GameControllers.TimeController.CyclePeriod,
-                        engineCoaches: 5,
-                        urbanStabling: null,
-                        maxSpeed: maxSpeed
+                        stopsAtEveryStation: false,
+                        period: Game.Context.Ctx.Deps.GameControllers.TimeController.CyclePeriod,
+                        mandatoryCount: 5,
+                        maxCount: null,
+                        expectedAverageSpeed: maxSpeed
                     );
                     contract.RoutingResult = contractController.DetermineNoShuntingRouting(contract);
                     contract.PaymentPerTrainMaximum =
@@ -507,15 +507,15 @@ namespace Game.Contract
                     }
                     
                     contract = new Contract(
-                        description: null,
+                        uuid: null,
                         contractType: ContractType.OneOff,
                         trainType: TrainType.IC,
                         reuseMode: reuseModeEnd,
-                        number: contractNumber.Value,
+                        contractNumber: contractNumber.Value,
                         origin,
                         destination: destination,
                         mandatoryStop: mandatoryStop,
-                        isReversible: false,
+                        stopsAtEveryStation: false,
                         maxSpeed
                     );
 
@@ -574,8 +574,8 @@ namespace Game.Contract
                         }
                         origin = new ContractedStationVisit(
                             station: originBorder,
-                            isHandover: false,
-                            isDestination: false);
+                            nonStop: false,
+                            isTerminus: false);
 
                         // A border-to-border commuter train returns to its own border 70% of the
                         // time. The other border is not null-checked, so ContractedStationVisit
@@ -584,15 +584,15 @@ namespace Game.Contract
                         {
                             destination = new ContractedStationVisit(
                                 station: origin.Station,
-                                isHandover: false,
-                                isDestination: false);
+                                nonStop: false,
+                                isTerminus: false);
                         }
                         else
                         {
                             destination = new ContractedStationVisit(
                                 station: RandomStation(true, TrainType.COMMUTER),
-                                isHandover: false,
-                                isDestination: false);
+                                nonStop: false,
+                                isTerminus: false);
                         }
 
                         var mandatoryStopWithinNetwork = RandomStation(false, TrainType.COMMUTER);
@@ -603,8 +603,8 @@ namespace Game.Contract
                         
                         mandatoryStop = new ContractedStationVisit(
                             station: mandatoryStopWithinNetwork,
-                            isHandover: false,
-                            isDestination: false);
+                            nonStop: false,
+                            isTerminus: false);
                         
                         break;
                     case TrainRouting.BORDER2STATION:
@@ -616,8 +616,8 @@ namespace Game.Contract
                         }
                         origin = new ContractedStationVisit(
                             station: originCommuterStation,
-                            isHandover: false,
-                            isDestination: false);
+                            nonStop: false,
+                            isTerminus: false);
                         
                         var destinationCommuterStation = RandomStation(false, TrainType.COMMUTER);
                         if (destinationCommuterStation == null)
@@ -626,8 +626,8 @@ namespace Game.Contract
                         }
                         destination = new ContractedStationVisit(
                             station: destinationCommuterStation,
-                            isHandover: false,
-                            isDestination: true);
+                            nonStop: false,
+                            isTerminus: true);
                         paymentMultiplier = 2;
                         break;
                     case TrainRouting.STATION2BORDER:
@@ -639,8 +639,8 @@ namespace Game.Contract
                         }
                         origin = new ContractedStationVisit(
                             station: originStation,
-                            isHandover: false,
-                            isDestination: false);
+                            nonStop: false,
+                            isTerminus: false);
                         
                         var destinationStation = RandomStation(TrainType.COMMUTER, station => station.BorderStation && station.Active);
                         if (destinationStation == null)
@@ -649,8 +649,8 @@ namespace Game.Contract
                         }
                         destination = new ContractedStationVisit(
                             station: destinationStation,
-                            isHandover: false,
-                            isDestination: false);
+                            nonStop: false,
+                            isTerminus: false);
                         secondaryResearchReward += 1;
                         paymentMultiplier = 2;
                         break;
@@ -669,19 +669,19 @@ namespace Game.Contract
                     return null;
                 }
                 contract = new Contract(
-                    description: null,
+                    uuid: null,
                     contractType: ContractType.Recurrent,
                     trainType: TrainType.COMMUTER,
                     reuseMode: reuseModeEnd,
-                    number: contractNumber.Value,
+                    contractNumber: contractNumber.Value,
                     origin,
                     destination: destination,
                     mandatoryStop: mandatoryStop,
-                    isReversible: true,
-                    pathLength: Game.Context.Ctx.Deps.GameControllers.TimeController.CyclePeriod,
-                    engineCoaches: 5,
-                    urbanStabling: null,
-                    maxSpeed: maxSpeed
+                    stopsAtEveryStation: true,
+                    period: Game.Context.Ctx.Deps.GameControllers.TimeController.CyclePeriod,
+                    mandatoryCount: 5,
+                    maxCount: null,
+                    expectedAverageSpeed: maxSpeed
                 );
 
                 contract.RoutingResult = contractController.DetermineBidirectionalRouting(contract);
@@ -722,12 +722,12 @@ namespace Game.Contract
                 }
                 origin = new ContractedStationVisit(
                     station: station,
-                    isHandover: false,
-                    isDestination: false);
+                    nonStop: false,
+                    isTerminus: false);
                 destination = new ContractedStationVisit(
                     station: station,
-                    isHandover: false,
-                    isDestination: true);
+                    nonStop: false,
+                    isTerminus: true);
 
                 var trainTypeMaxSpeed = TrainTypeConfig.MaxSpeed(TrainType.URBAN);
                 var maxSpeed = RandomUtils.Random.Next((int) (.5f * trainTypeMaxSpeed), (int) (.7f * trainTypeMaxSpeed));
@@ -739,19 +739,19 @@ namespace Game.Contract
                 }
 
                 contract = new Contract(
-                    description: null,
+                    uuid: null,
                     contractType: ContractType.Recurrent,
                     trainType: TrainType.URBAN,
                     reuseMode: reuseModeEnd,
-                    number: contractNumber.Value,
+                    contractNumber: contractNumber.Value,
                     origin,
                     destination: destination,
                     mandatoryStop: null,
-                    isReversible: true,
-                    pathLength: Game.Context.Ctx.Deps.GameControllers.TimeController.CyclePeriod,
-                    engineCoaches: 5,
-                    urbanStabling: null,
-                    maxSpeed: maxSpeed
+                    stopsAtEveryStation: true,
+                    period: Game.Context.Ctx.Deps.GameControllers.TimeController.CyclePeriod,
+                    mandatoryCount: 5,
+                    maxCount: null,
+                    expectedAverageSpeed: maxSpeed
                 );
                 contract.RoutingResult = contractController.DetermineBidirectionalRouting(contract);
                 // Urban contracts are paid per station served rather than per train.

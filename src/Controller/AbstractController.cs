@@ -41,13 +41,13 @@ namespace Game.Controller
 
         private bool InternalIsEnoughForFrame(ref int? currentFrame, ref float frameStart, float FrameYieldTime)
         {
-            if ((this.currentFrame == null) || (this.currentFrame.Value != Time.frameCount))
+            if ((this.currentFrame == null) || (this.currentFrame.Value != UnityEngine.Time.frameCount))
             {
-                currentFrame = Time.frameCount;
-                frameStart = Time.realtimeSinceStartup;
+                currentFrame = UnityEngine.Time.frameCount;
+                frameStart = UnityEngine.Time.realtimeSinceStartup;
             }
 
-            return (Time.realtimeSinceStartup - frameStart) > FrameYieldTime;
+            return (UnityEngine.Time.realtimeSinceStartup - frameStart) > FrameYieldTime;
         }
 
         protected virtual void Awake()
@@ -79,7 +79,7 @@ namespace Game.Controller
         {
             // Keyed to frameCount, not fixed steps. A matching frame may run SparseFixedUpdate
             // several times or, with no fixed step, not at all.
-            if (Time.frameCount % fixedUpdateFrameModulus == fixedUpdateFrameReminder)
+            if (UnityEngine.Time.frameCount % fixedUpdateFrameModulus == fixedUpdateFrameReminder)
             {
                 SparseFixedUpdate();
             }

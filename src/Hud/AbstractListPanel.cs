@@ -128,7 +128,7 @@ namespace Game.Hud {
 
         protected override void OnUiUpdate() {
             // Stagger checks with up to 20 other panels
-            if (updateFrame < 0 || (Time.frameCount % AbstractListHelper.MaxFrameCounter) == this.updateFrame) { 
+            if (updateFrame < 0 || (UnityEngine.Time.frameCount % AbstractListHelper.MaxFrameCounter) == this.updateFrame) { 
                 
                 // Check whether the scrollbar has changed. In that case, update the list - otherwise an error will cause the list to be uninitiated
                 bool scrollBarStateChanged = false;

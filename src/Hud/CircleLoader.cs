@@ -12,7 +12,7 @@ namespace Game.Hud {
 
         void Update() {
             // Clockwise at 200 degrees per second, independent of frame rate.
-            rectComponent.Rotate(0f, 0f, -rotateSpeed * Time.deltaTime);
+            rectComponent.Rotate(0f, 0f, -rotateSpeed * UnityEngine.Time.deltaTime);
         }
     }
 }

@@ -45,7 +45,7 @@ namespace Game.Hud
 
                     // Real time is used, so the fade continues while the game is paused or its
                     // time is scaled.
-                    animationStarted = Time.realtimeSinceStartup;
+                    animationStarted = UnityEngine.Time.realtimeSinceStartup;
                 }
                 else
                 {
@@ -62,7 +62,7 @@ namespace Game.Hud
         {
             const float period = 5;
 
-            float time = Time.realtimeSinceStartup - animationStarted;
+            float time = UnityEngine.Time.realtimeSinceStartup - animationStarted;
             // After 5 s the message is released, and the next frame dequeues the following one or
             // hides the panel.
             if (time > period)

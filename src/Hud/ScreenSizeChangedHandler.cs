@@ -31,7 +31,7 @@ namespace Game.Hud
 			
 			if (Screen.width != previousScreenWidth || Screen.height != previousScreenHeight)
 			{
-				Options.ApplyUIScale(UiScalingUtils.GetUiScaleSafeDefault());
+				Modals.Options.ApplyUIScale(UiScalingUtils.GetUiScaleSafeDefault());
 			}
 
 			// Stored even when unchanged, so the next callback compares against the latest size.

@@ -229,7 +229,7 @@ namespace Game.Hud
         /// </summary>
         private void AnimateState()
         {
-            var t = Time.realtimeSinceStartup % 1f;
+            var t = UnityEngine.Time.realtimeSinceStartup % 1f;
             // blinkWhole is on for 0.4s of each second (0.3 to 0.7); flashLeft is on for the first
             // 0.4s.
             bool blinkWhole = t > 0.3 && t < 0.7;

@@ -33,7 +33,7 @@ namespace Game.Hud
 			ResetDestination();
 
 			// A visit without a station falls back to white.
-			StopIndicatorColor.color = stationVisit.Station ? stationVisit.Station.StationSign.DefaultColor : Color.white;
+			StopIndicatorColor.color = stationVisit.Station != null ? stationVisit.Station.StationSign.DefaultColor : Color.white;
 			StationSign.SetStation(stationVisit.Station);
 
 			// First and last stops are checked before the minimal-schedule rule, so they always

@@ -144,7 +144,7 @@ namespace InputControl
 
         private void OnResetUIScale(InputAction.CallbackContext callbackContext)
         {
-            UIScale.ApplyUIScale(UiScalingUtils.GetUiScaleSafeDefault());
+            ApplyUIScale(UiScalingUtils.GetUiScaleSafeDefault());
         }
 
         /// <summary>
@@ -433,9 +433,9 @@ namespace InputControl
             if (!ModalDialogUiController.CloseWithEscape())
             {
                 bool buttonWasActive = false;
-                // The pause menu only toggles in ActiveGame or Editor mode. In any other mode,
+                // The pause menu only toggles in Play or Editor mode. In any other mode,
                 // Escape does nothing once there is no modal to close.
-                if (GameMode.ActiveGame == Deps.CurrentMode)
+                if (GameMode.Play == Deps.CurrentMode)
                 {
                     buttonWasActive = Deps.GameButtons.DeactivateAll();
                 }
@@ -446,7 +446,7 @@ namespace InputControl
 
                 if (!buttonWasActive)
                 {
-                    if (GameMode.ActiveGame == Deps.CurrentMode)
+                    if (GameMode.Play == Deps.CurrentMode)
                     {
                         Deps.GameControllers.PauseController.TogglePauseMenu();
                     }

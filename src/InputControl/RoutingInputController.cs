@@ -15,6 +15,7 @@ using UnityEngine;
 using Utils;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
+using StationPanel = Game.Hud.Detail.StationPanel;
 
 namespace InputControl
 {
@@ -350,7 +351,8 @@ namespace InputControl
             }
             else
             {
-                boardTrain.Train.ToggleReverse();
+                var train = boardTrain.Train;
+                train.ToggleReverse(!(train.OperationMode == OperationMode.Shunting ? train.StopAndReverse : train.ReverseOnceStopped));
             }
 
         }

@@ -45,9 +45,9 @@ namespace Game.Level
                     Trains = new List<Train.Train>(),
                     TextRefsTrains = new List<TextRefTrain>(),
                     Inventory = new InventoryState(),
-                    ResearchState = new AvailableResearchState(),
+                    ResearchState = new AvailableResearchState(null),
                     RushHourConfiguration = new RushHourConfiguration(),
-                    SemaphoreContent = new SemaphoreContent()
+                    SemaphoreContent = new SemaphoreContent(null)
                 };
         }
 

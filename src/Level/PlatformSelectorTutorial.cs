@@ -115,7 +115,7 @@ namespace Game.Level {
                         // notification.
                         if (station != controlledSignal) {
                             item.Status(unsuccessful);
-                            item.Dismiss(time: 2);
+                            item.Dismiss(2);
                             LinkingSignal();
                             return true;
                         }
@@ -156,7 +156,7 @@ namespace Game.Level {
                         // Compares with object.Equals, so any Equals override on Station applies.
                         if (!Equals(station, central)) {
                             item.Status(unsuccessful);
-                            item.Dismiss(time: 2);
+                            item.Dismiss(2);
                             LinkingStation();
                             return true;
                         }

@@ -56,7 +56,7 @@ namespace Game.Level {
                 Railroad.Semaphore semaphore = (train.BoardTrain.Direction == Railroad.RailroadDirection.East ? track.EndPoints[1] : track.EndPoints[0]) as Railroad.Semaphore;
                 if (semaphore == null) return;
                 // Picks the first reachable track that holds a free locomotive.
-                Railroad.Track possibleStation = Context.Ctx.Deps.GameControllers.Interlocking.GetPossibleDestinations(semaphore).OfType<Railroad.Track>().FirstOrDefault(t => t.Trains.Any(tr => freeLocomotiveNumbers.Contains(tr.ReportingNumber)));
+                Railroad.Track possibleStation = Context.Ctx.Deps.GameControllers.Interlocking.GetPossibleDestinations(semaphore, true, false, false).OfType<Railroad.Track>().FirstOrDefault(t => t.Trains.Any(tr => freeLocomotiveNumbers.Contains(tr.ReportingNumber)));
                 if (possibleStation == null) return;
                 dialogUp = true;
                 // Reverses the train and unsubscribes, so only the first qualifying change acts.

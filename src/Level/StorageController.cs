@@ -63,12 +63,12 @@ namespace Game.Level
 
         private void OnEnable()
         {
-            EventManager.StartListening(EventManager.LevelCompleted, LevelCompleted);
+            Deps.EventManager.StartListening(Deps.EventManager.LevelCompleted, LevelCompleted);
         }
 
         private void OnDisable()
         {
-            EventManager.StopListening(EventManager.LevelCompleted, LevelCompleted);
+            Deps.EventManager.StopListening(Deps.EventManager.LevelCompleted, LevelCompleted);
         }
 
         private void LevelCompleted(object[] args)
@@ -330,7 +330,7 @@ namespace Game.Level
         
         private string[] GetSaveFilesFrameCached()
         {
-            var frameCount = Time.frameCount;
+            var frameCount = UnityEngine.Time.frameCount;
             if (frameCount == saveFilesCacheFrame)
             {
                 return saveFilesFrameCached;

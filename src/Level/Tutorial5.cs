@@ -391,7 +391,7 @@ namespace Game.Level
                         {
                             // Clicking the completion notice leaves the level back to the saved
                             // game.
-                            GameController.ReturnBackToSave(Ctx.Deps.GameController);
+                            GameController.ReturnBackToSave((GameController)Ctx.Deps.GameController);
                         });
                 Ctx.Deps.AnalyticsController.SendTutorialStep(uuid, 7);
             }

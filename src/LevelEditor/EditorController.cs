@@ -280,8 +280,8 @@ namespace Game.LevelEditor
             levelDefinition.Trains = Deps.Timetable.GetScheduledTrainsCount();
             // Only stations with at least one track are counted.
             levelDefinition.Stations = Deps.StationRepository.GetStations().Count(station => !station.Tracks.IsNullOrEmpty());
-            // TotalTime is set only for Scheduled scoring; it is null for every other model.
-            levelDefinition.TotalTime = levelDefinition.ScoringModel == ScoringModel.Scheduled ? (TimeSpan?)Deps.Timetable.Duration() : null;
+            // TotalTime is set only for Score scoring; it is null for every other model.
+            levelDefinition.TotalTime = levelDefinition.ScoringModel == ScoringModel.Score ? (TimeSpan?)Deps.Timetable.Duration() : null;
             if (asNew)
             {
                 // Saving as new only swaps the Uuid. Because the saved definition is the current

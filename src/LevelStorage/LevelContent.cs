@@ -214,7 +214,7 @@ namespace Game.LevelStorage {
 
           // Only these two scoring models unlock the rest of the research; the explicitly
           // configured items are passed so their overrides are kept.
-          if (scoringModel == ScoringModel.Default || scoringModel == ScoringModel.RushHour) {
+          if (scoringModel == ScoringModel.Score || scoringModel == ScoringModel.RushHour) {
             researchController.ResearchAll(compatibleWithVersion, configuredExplicitly);
           }
         }

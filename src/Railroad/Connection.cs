@@ -26,6 +26,10 @@ namespace Game.Railroad
         /// </summary>
         public static readonly List<int> Speeds = new List<int> { 40, 80, 120, 200 };
         /// <summary>
+        /// Length of one grid track piece; a 1000-long auto block counts as 10 pieces.
+        /// </summary>
+        public const int TenCentimetrosInMilimeters = 100;
+        /// <summary>
         /// Converts km/h to m/s; for example 120 gives about 33.3.
         /// </summary>
         public override float MaxSpeed => MaxSpeedKmph / 3.6f;

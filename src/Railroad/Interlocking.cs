@@ -155,7 +155,7 @@ namespace Game.Railroad
                     // and idx - 1 stays in range.
                     var previous = path.Route[idx - 1];
                     var next = idx + 1 >= path.Route.Count ? path.Destination : path.Route[idx + 1];
-                    @switch.SetConnected(previous, next);
+                    @switch.SetConnected(previous as Connection, next as Connection);
                     continue;
                 }
 
@@ -164,7 +164,7 @@ namespace Game.Railroad
                 if (node is Semaphore semaphore && idx != 0)
                 {
                     var from = path.Route[idx - 1];
-                    if (!semaphore.IsActingFrom(from))
+                    if (!semaphore.IsActingFrom(from as Connection))
                     {
                         semaphore.AllocationState = Node.State.Free;
                         semaphore.IsActing = false;

@@ -81,10 +81,10 @@ namespace Game.Railroad
         {
             switch (trackAccessory)
             {
-                case ArrivalSensor:
+                case ArrivalSensor _:
                     ArrivalSensor = null;
                     break;
-                case RoutingSensor:
+                case RoutingSensor _:
                     RoutingSensor = null;
                     break;
                 default:

@@ -633,14 +633,14 @@ namespace Game.Score
         {
             var targetNode = train.OccupiedNodes.FirstOrDefault();
 
-            if (train.LastMessageTime + 1f > Time.fixedUnscaledTime)
+            if (train.LastMessageTime + 1f > UnityEngine.Time.fixedUnscaledTime)
             {
-                train.LastMessageTime = Time.fixedUnscaledTime + 1f;
+                train.LastMessageTime = UnityEngine.Time.fixedUnscaledTime + 1f;
                 yield return new WaitForSeconds(1f);
             }
             else
             {
-                train.LastMessageTime = Time.fixedUnscaledTime;
+                train.LastMessageTime = UnityEngine.Time.fixedUnscaledTime;
             }
 
             // The message is dropped when the train occupies no node or that node has no board

@@ -121,7 +121,7 @@ namespace Game.Score {
                 Deps.EventManager.TriggerEvent(Deps.EventManager.LevelCompleted, new object[] {Deps.LevelController.CurrentLevel});
                 var level = Deps.LevelController.CurrentLevel.LevelDefinition;
                 StorageController.SubmitScore(level, null, Score);
-                Deps.StorageController.FlagFinished(level);
+                Deps.StorageController.FlagFinished(level, null);
             }
             var dialog = ModalDialogUiController.CreateCustom<VictoryScreen>();
             dialog?.Show(Score, perfectScore, PenalizationLog);

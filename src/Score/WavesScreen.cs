@@ -706,7 +706,7 @@ namespace Game.Score
                 _x => $"{_x}",
                 _y => $"{_y:mm\\:ss}",
                 LsBenchmarkGraphXDescription.GetLocalizedString(), LsBenchmarkGraphYDescription.GetLocalizedString(),
-                xUnitStep: 10
+                maxVisibleValues: 10
             );
             // Graph points are zero-based, so wave N is point N-1. After a game over this
             // highlights the wave that failed.

@@ -57,7 +57,7 @@ namespace Game.Steam
             // A queued store request is retried here once the 30-second interval has passed since
             // the last attempt.
             if (storeUserStatsQueued &&
-                Time.time - lastStoreUserStatsCallTime.TotalSeconds > StoreSteamUserStatsMinInterval)
+                UnityEngine.Time.time - lastStoreUserStatsCallTime.TotalSeconds > StoreSteamUserStatsMinInterval)
             {
                 storeUserStatsQueued = false;
                 StoreUserStats();
@@ -610,7 +610,7 @@ namespace Game.Steam
         {
             // Calls made within 30 seconds of the previous attempt are deferred, and Update
             // performs them later.
-            if (Time.time - lastStoreUserStatsCallTime.TotalSeconds < StoreSteamUserStatsMinInterval)
+            if (UnityEngine.Time.time - lastStoreUserStatsCallTime.TotalSeconds < StoreSteamUserStatsMinInterval)
             {
                 // Too soon since the last call, queue it for later
                 storeUserStatsQueued = true;
@@ -620,7 +620,7 @@ namespace Game.Steam
             var storeOk = SteamUserStats.StoreStats();
 
             // Write the last call time whether it succeeds or not to avoid hammering Steam
-            lastStoreUserStatsCallTime = TimeSpan.FromSeconds(Time.time);
+            lastStoreUserStatsCallTime = TimeSpan.FromSeconds(UnityEngine.Time.time);
 
             if (!storeOk)
             {

@@ -13,7 +13,7 @@ namespace Game.Tasks
     /// </summary>
     public class AcceptTrainTask : Task
     {
-        public AcceptTrainTask(Train.Train train)
+        public AcceptTrainTask(Train.Train train) : base(null)
         {
             var taskText = new CachedLocalizedString(Ctx.Deps.LocalizationController.TutorialTableReference,
                 "task_accept_train_text");

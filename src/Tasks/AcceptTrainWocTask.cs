@@ -18,10 +18,10 @@ namespace Game.Tasks
         {
             var task = new AcceptTrainWocTask();
             task.AddSubTask(new ClickTrainCircleSubTask(fromStation, "accept_train_woc",
-                checkForArrow: true, waitUntilArrowDisappears: false, checkForFollowUpDialog: false));
+                hasNarrationStart: true, hasNarrationRepeat: false, hasNarrationEnd: false));
             // The empty key means this subtask shows no hint text of its own.
             task.AddSubTask(new SelectPlatformSubTask(fromStation, "",
-                checkForArrow: false, waitUntilArrowDisappears: false, waitForPanelToClose: false, true));
+                hasNarrationStart: false, hasNarrationRepeat: false, hasNarrationEnd: false, true));
             task.SubTaskIconPosition(0, SubTask.TaskIconPlacement.Above);
             return task;
         }

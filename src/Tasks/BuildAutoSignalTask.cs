@@ -23,17 +23,16 @@ namespace Game.Tasks
             task.AddSubTask(new GetMoneySubTask(amountOfMoneyToHave, "get_money_auto_signal"));
             
             task.AddSubTask(new OpenBuildMenuSubTask("click_build_button_automatic_routing2",
-                checkForArrow: true, waitUntilArrowDisappears: true, checkForFollowUpDialog: false,
-                checkForAutomaticRoutingSelected: true, waitForPanelToClose: false));
+                hasNarrationStart: true, hasNarrationRepeat: true, hasNarrationEnd: false));
             
             task.AddSubTask(new SelectBuildingItemSubTask(Ctx.Deps.BuildingItemRepository.GetItem<AutoSignalItem>(),
                 "click_auto_signal_button"));
             
-            // The auto signal's side follows the manual signal's direction: right when it faces
-            // east, left otherwise.
+            // The auto signal's side follows the manual signal's direction: east when it faces
+            // east, west otherwise.
             task.AddSubTask(new BuildNodeSubTask(manualSignal.GridPoint,
-                manualSignal.GridDirection.IsEast ? GridCell.ContentType.AutoSignalRight :
-                GridCell.ContentType.AutoSignalLeft, "upgrade_manual_signal", "subtask_build_auto_signal"));
+                manualSignal.GridDirection.IsEast ? GridCell.ContentType.AutoSemaphoreEast :
+                GridCell.ContentType.AutoSemaphoreWest, "upgrade_manual_signal", "subtask_build_auto_signal"));
 
             task.SubTaskIconPosition(0, SubTask.TaskIconPlacement.Above);
             return task;

@@ -22,12 +22,11 @@ namespace Game.Tasks
         {
             var task = new ConnectStationsTask(fromStation, toStation);
             task.AddSubTask(new OpenBuildMenuSubTask("connect_stations_woc",
-                checkForArrow: true, waitUntilArrowDisappears: true, checkForFollowUpDialog: false,
-                checkForAutomaticRoutingSelected: false, waitForPanelToClose: false));
+                hasNarrationStart: true, hasNarrationRepeat: true, hasNarrationEnd: false));
             // Single throws unless exactly one track item has speed index 1.
             task.AddSubTask(new SelectBuildingItemSubTask(Ctx.Deps.BuildingItemRepository.GetItems<TrackItem>()
-                .Single(trackItem => trackItem.TrackSpeedIdx == 1), "", checkForArrow: false,
-                waitUntilArrowDisappears: false));
+                .Single(trackItem => trackItem.TrackSpeedIdx == 1), "", hasNarrationStart: false,
+                hasNarrationRepeat: false));
             task.AddSubTask(new ConnectStationsSubTask(fromStation, toStation));
             task.AddSubTask(new CloseBuildMenuSubTask("", false, false, false));
             task.SubTaskIconPosition(0, SubTask.TaskIconPlacement.Above);

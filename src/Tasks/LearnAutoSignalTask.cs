@@ -98,7 +98,7 @@ namespace Game.Tasks
         {
             // A manual signal built at the same grid point means the player replaced the automatic
             // signal, so the goal can no longer be reached.
-            if (semaphore.GridPoint.Equals(autoSignal.GridPoint) && semaphore.Type == Semaphore.SignalType.Manual)
+            if (semaphore.GridPoint.Equals(autoSignal.GridPoint) && semaphore.Type == Semaphore.SemaphoreType.Manual)
             {
                 OnPrincipalGoalFailed();
             }

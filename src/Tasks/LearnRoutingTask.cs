@@ -6,7 +6,6 @@ using UnityEngine;
 using Utils;
 using static Game.Tasks.SubTasks.SignalChangeStateSubTask;
 using static Game.Tasks.SubTasks.SubTask;
-using static Game.Tasks.SubTasks.SwitchClickSubTask;
 
 namespace Game.Tasks
 {

@@ -85,16 +85,13 @@ namespace Game.Tasks
                 return;
             }
 
-            if (path.Origin.Type != Semaphore.SignalType.Manual)
+            if (path.Origin.Type != Semaphore.SemaphoreType.Manual)
             {
                 Debug.LogWarning("Signal is not manual for ManualRoutingTask");
                 return;
             }
             
             var pathList = path.Route.ToList();
-
-            // Only the "route2" narration makes the signal step not skippable.
-            var lastSignal = narrationKey != "route2";
 
             // The first and last route elements are skipped, since each switch needs a neighbour
             // on both sides to set its position.
@@ -115,7 +112,7 @@ namespace Game.Tasks
                 }
             }
             
-            InsertSubTask(2, new SignalChangeStateSubTask(path.Origin, Node.State.Allocated, narrationKey + "_signal", unlocking: true, isSkippable:lastSignal));
+            InsertSubTask(2, new SignalChangeStateSubTask(path.Origin, Node.State.Allocated, narrationKey + "_signal"));
 
             base.OnActivate();
         }

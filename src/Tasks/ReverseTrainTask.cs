@@ -69,7 +69,7 @@ namespace Game.Tasks
             {
                 return;
             }
-            Ctx.Deps.NarrationController.Play(new NarrationDefinition("reverse_start", inQueueBefore: false).Immediately());
+            Ctx.Deps.NarrationController.Play(new NarrationDefinition("reverse_start").Immediately());
         }
 
         private void CheckAlreadyDone(object[] arg0)

@@ -44,8 +44,7 @@ namespace Game.Tasks
         public static SignalGoRedTask Create(Semaphore semaphore, SubTask.TaskIconPlacement taskIconPlacement = SubTask.TaskIconPlacement.Below)
         {
             var task = new SignalGoRedTask(semaphore);
-            // Passes unlocking: false for the Free target state.
-            task.AddSubTask(new SignalChangeStateSubTask(semaphore, Node.State.Free, "signal_stop", unlocking: false));
+            task.AddSubTask(new SignalChangeStateSubTask(semaphore, Node.State.Free, "signal_stop"));
             task.SubTaskIconPosition(0, taskIconPlacement);
             
             return task;

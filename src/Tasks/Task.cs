@@ -123,6 +123,17 @@ namespace Game.Tasks
 
       protected SavedTaskState() { }
 
+      protected SavedTaskState(Task item)
+      {
+        description = item.Description;
+        active = item.Active;
+        fulfilled = item.Fulfilled;
+        uuid = item.Uuid;
+        subTasks = item.subTasks.Select(subTask => subTask.GetSavedState()).ToList();
+        iconPlacement = item.iconPlacement.ToDictionary(
+          pair => Tuple.Create((int) pair.Key.x, (int) pair.Key.y), pair => pair.Value);
+      }
+
       public abstract Task Load();
 
       // Fields and subtasks are restored before the activation hook runs, so the hook sees the

@@ -88,6 +88,11 @@ namespace Game.Tasks
       readonly List<Task.SavedTaskState> tasks = new List<Task.SavedTaskState>();
       private SavedTaskController() { }
 
+      public SavedTaskController(TasksController tasksController)
+      {
+        tasks = tasksController.tasks.Select(task => task.GetSavedState()).ToList();
+      }
+
       /// <summary>
       /// Tasks are appended in saved order, so the same task is first and displayed after loading.
       /// </summary>

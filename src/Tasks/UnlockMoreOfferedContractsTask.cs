@@ -22,7 +22,7 @@ namespace Game.Tasks
             task.AddSubTask(new SelectUpgradeSubtask(r, "click_upgrade_button_more_offered_contracts", true, false, false));
             task.AddSubTask(new ClickUpgradeButtonSubtask(r, "click_upgrade_button_more_offered_contracts", false, true, true, 10f));
 
-            task.SubTaskIconPosition(0, SubTasks.SubTask.TaskIconPlacement.Above);
+            task.SubTaskIconPosition(0, SubTask.TaskIconPlacement.Above);
 
             return task;
         }

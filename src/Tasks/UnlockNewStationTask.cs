@@ -19,7 +19,7 @@ namespace Game.Tasks
             task.AddSubTask(new ClickBuyPlatformButtonSubTask(stationToUnlock));
             task.AddSubTask(new FindContractSubTask(stationToUnlock));
 
-            task.SubTaskIconPosition(0, SubTasks.SubTask.TaskIconPlacement.Above);
+            task.SubTaskIconPosition(0, SubTask.TaskIconPlacement.Above);
 
             return task;
         }

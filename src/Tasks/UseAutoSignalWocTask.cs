@@ -16,7 +16,7 @@ namespace Game.Tasks
             task.AddSubTask(new LeftClickAutoSignalSubTask(autoSignal, "click_auto_signal_woc", true, false, false));
             task.AddSubTask(new RouteUsingAutoSignalSubTask(autoSignal));
 
-            task.SubTaskIconPosition(0, SubTasks.SubTask.TaskIconPlacement.Above);
+            task.SubTaskIconPosition(0, SubTask.TaskIconPlacement.Above);
 
             return task;
         }

@@ -4,6 +4,8 @@ namespace Game.Train
 {
     public class CargoCar : Vehicle
     {
+        public const char Char = 'C';
+
         /// <summary>
         /// A cargo car cannot be driven from.
         /// </summary>
@@ -14,7 +16,7 @@ namespace Game.Train
         /// </summary>
         public override char GetChar()
         {
-            return 'C';
+            return Char;
         }
     }
 }

@@ -4,6 +4,8 @@ namespace Game.Train
 {
     public class Locomotive : Vehicle
     {
+        public const char Char = 'L';
+
         /// <summary>
         /// A locomotive has a control post.
         /// </summary>
@@ -14,7 +16,7 @@ namespace Game.Train
         /// </summary>
         public override char GetChar()
         {
-            return 'L';
+            return Char;
         }
     }
 }

@@ -4,6 +4,8 @@ namespace Game.Train
 {
     public class PassengerCar : Vehicle
     {
+        public const char Char = 'P';
+
         /// <summary>
         /// A passenger car has no control post.
         /// </summary>
@@ -14,7 +16,7 @@ namespace Game.Train
         /// </summary>
         public override char GetChar()
         {
-            return 'P';
+            return Char;
         }
     }
 }

@@ -64,15 +64,20 @@ namespace Utils
 		/// Share of <paramref name="maximum"/> in whole percent, rounded down and kept within 0 to
 		/// 100: 45 of 60 gives "75 %".
 		/// </summary>
-		public static string PercentCeiling100(this int value, int maximum)
+		public static string PercentCeiling100(this double value, double maximum)
 		{
-			if (maximum <= 0)
+			if (!(maximum > 0))
 			{
 				return "0 %";
 			}
 
-			var percent = (int)Math.Floor(value * 100.0 / maximum);
-			return $"{Math.Clamp(percent, 0, 100)} %";
+			var percent = Math.Floor(value * 100.0 / maximum);
+			return $"{Math.Clamp(percent, 0, 100):0} %";
+		}
+
+		public static string PercentCeiling100(this int value, int maximum)
+		{
+			return PercentCeiling100((double)value, maximum);
 		}
 
 		public static string Score(this int score)
@@ -126,7 +131,7 @@ namespace Utils
 		/// <summary>
 		/// Turns icon codes such as "[f85d]" into that glyph of the icon font.
 		/// </summary>
-		public static string ReplaceHighlight(this string text)
+		public static string ReplaceHighlight(string text)
 		{
 			if (string.IsNullOrEmpty(text) || text.IndexOf('[') < 0)
 			{

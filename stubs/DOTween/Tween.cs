@@ -527,7 +527,7 @@ namespace DG.Tweening
 
     public partial class Sequence : Tween
     {
-        private sealed class Item
+        private sealed partial class Item
         {
             public float At;
             public Tween Tween;

@@ -31,7 +31,7 @@ namespace Steamworks
 {
     public static partial class SteamUGC
     {
-        internal sealed class WorkshopItem
+        internal sealed partial class WorkshopItem
         {
             public ulong Id;
             public uint ConsumerApp;

@@ -9,7 +9,7 @@ namespace Steamworks
 {
     public static partial class SteamUserStats
     {
-        internal sealed class BoardEntry
+        internal sealed partial class BoardEntry
         {
             public ulong User;
             public int Score;
@@ -17,7 +17,7 @@ namespace Steamworks
             public long Order;
         }
 
-        internal sealed class Board
+        internal sealed partial class Board
         {
             public string Name;
             public LeaderboardSort Sort;
@@ -32,7 +32,7 @@ namespace Steamworks
                 .ToList();
         }
 
-        internal sealed class AchievementData
+        internal sealed partial class AchievementData
         {
             public string Name;
             public string Description;

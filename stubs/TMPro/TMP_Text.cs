@@ -399,6 +399,7 @@ namespace TMPro
         }
     }
 
+    [RequireComponent(typeof(MeshRenderer))]
     public partial class TextMeshPro : TMP_Text
     {
         [SerializeField] private int m_SortingOrder;

@@ -408,10 +408,10 @@ public class GameGrid : AbstractController
                 {
                     symbol = TrackDefinition.PossibleTracksReversed[gridCell.Tracks];
                 }
-                // Signs, sets, fake walls, platforms and autoblocks keep the exact char they were
+                // Signs, walls, fake walls, platforms and autoblocks keep the exact char they were
                 // loaded or built with, such as a station letter.
                 if (gridCell.Symbol != 0 && 
-                    (gridCell.Content == GridCell.ContentType.Sign || gridCell.Content == GridCell.ContentType.Set ||
+                    (gridCell.Content == GridCell.ContentType.Sign || gridCell.Content == GridCell.ContentType.Wall ||
                      gridCell.Content == GridCell.ContentType.FakeWall || gridCell.Content == GridCell.ContentType.Platform ||
                      gridCell.Content == GridCell.ContentType.AutoBlock))
                 {
@@ -1915,7 +1915,7 @@ public class GameGrid : AbstractController
         Func<GridCell, P> entryAccessor,
         Action<C> connectionRemover,
         Action<P> entryRemover,
-        Func<C, Wallet.BalanceChange> walletUpdater)
+        Func<C, Wallet.BalanceChange> walletUpdater = null)
         where C : Connection // Track or CoachYard
         where P : Point // TunnelPortal or FreightPlatformEntry
     {
@@ -2099,8 +2099,8 @@ public class GameGrid : AbstractController
         }
 
         var cell = GetGridCellFromWorldPoint(stationSign.transform.position);
-        // A Set cell keeps its content and gets '#' back instead of being emptied.
-        if (cell.Content != GridCell.ContentType.Set)
+        // A wall cell keeps its content and gets '#' back instead of being emptied.
+        if (cell.Content != GridCell.ContentType.Wall)
         {
             cell.Content = GridCell.ContentType.Null;
             cell.Symbol = default;
@@ -3248,7 +3248,7 @@ public class GameGrid : AbstractController
             Debug.LogError("Mixed money and inventory change not supported");
             return;
         }
-        ScrollText.Type type = change.IsPurelyNegative ? ScrollText.Type.Inventory_LossOnly : ScrollText.Type.Inventory;
+        ScrollText.Type type = change.IsPurelyNegative ? ScrollText.Type.Default : ScrollText.Type.Positive;
         string text;
         if (change.IsInventoryChange)
         {
@@ -3586,7 +3586,7 @@ public class GameGrid : AbstractController
         var semaphore = GameBoard.CreateSemaphore(gridCell.GetPoint(), Semaphore.SemaphoreType.Manual, facing);
         semaphore.Active = true;
         semaphore.Locked = true;
-        gridCell.Content = facing.IsEast ? GridCell.ContentType.SignalLockedNormalEast : GridCell.ContentType.SignalLockedNormalWest; 
+        gridCell.Content = facing.IsEast ? GridCell.ContentType.ManualSemaphoreEast : GridCell.ContentType.ManualSemaphoreWest; 
         // The track half goes on the side opposite the facing, toward the track it connects to.
         gridCell.AddTrack(facing.IsEast ? GridDirection.W : GridDirection.E);
         Node.Connect(semaphore, track);

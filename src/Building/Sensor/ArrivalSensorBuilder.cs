@@ -31,10 +31,10 @@ namespace Game.Building.Sensor
             // fall to the station refusal.
             switch (expandedNode)
             {
-                case Track track when track.Station == null:
+                case Railroad.Track track when track.Station == null:
                     canBuild = true;
                     return;
-                case Track _:
+                case Railroad.Track _:
                     buildingMessage = LsOnPlainTrackOnly;
                     return;
                 case TrackAccessoryContainer trackAccessoryContainer:
@@ -45,7 +45,7 @@ namespace Game.Building.Sensor
                     }
                     buildingMessage = LsArrivalSensorAlreadyBuilt;
                     return;
-                case AutoBlock _:
+                case Railroad.AutoBlock _:
                     canBuild = true;
                     return;
                 default:
@@ -65,9 +65,9 @@ namespace Game.Building.Sensor
         {
             var arrivalSensor = expandedNode switch
             {
-                Track _ => BuildOnTrack(),
+                Railroad.Track _ => BuildOnTrack(),
                 TrackAccessoryContainer { AutoBlock: null } => BuildOnTrack(),
-                AutoBlock autoBlock => BuildInAutoBlock(autoBlock),
+                Railroad.AutoBlock autoBlock => BuildInAutoBlock(autoBlock),
                 TrackAccessoryContainer { AutoBlock: not null } trackAccessoryContainer => BuildInAutoBlock(
                     trackAccessoryContainer.AutoBlock),
                 _ => throw new InvalidOperationException("Building neither on track nor in autoblock. OnCellEnter omitted?")

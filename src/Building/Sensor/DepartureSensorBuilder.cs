@@ -41,7 +41,7 @@ namespace Game.Building.Sensor
                 }
                 return;
             }
-            if (!(expandedNode is Track track))
+            if (!(expandedNode is Railroad.Track track))
             {
                 buildingMessage = LsCantBuildSensorOutsidePlatform;
                 return;

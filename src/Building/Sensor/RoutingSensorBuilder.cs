@@ -25,10 +25,10 @@ namespace Game.Building.Sensor
             }
             switch (expandedNode)
             {
-                case Track track when track.Station == null:
+                case Railroad.Track track when track.Station == null:
                     canBuild = true;
                     return;
-                case Track _:
+                case Railroad.Track _:
                     buildingMessage = LsOnPlainTrackOnly;
                     return;
                 case TrackAccessoryContainer trackAccessoryContainer:
@@ -39,7 +39,7 @@ namespace Game.Building.Sensor
                     }
                     buildingMessage = LsRoutingSensorAlreadyBuilt;
                     return;
-                case AutoBlock _:
+                case Railroad.AutoBlock _:
                     canBuild = true;
                     return;
                 default:
@@ -53,9 +53,9 @@ namespace Game.Building.Sensor
         {
             var routingSensor = expandedNode switch
             {
-                Track _ => BuildOnTrack(),
+                Railroad.Track _ => BuildOnTrack(),
                 TrackAccessoryContainer { AutoBlock: null } => BuildOnTrack(),
-                AutoBlock autoBlock => BuildInAutoBlock(autoBlock),
+                Railroad.AutoBlock autoBlock => BuildInAutoBlock(autoBlock),
                 TrackAccessoryContainer { AutoBlock: not null } trackAccessoryContainer => BuildInAutoBlock(
                     trackAccessoryContainer.AutoBlock),
                 _ => throw new InvalidOperationException("Building neither on track nor in autoblock. OnCellEnter omitted?")

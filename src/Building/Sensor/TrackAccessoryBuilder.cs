@@ -116,9 +116,9 @@ namespace Game.Building.Sensor
                 {
                     case TrackAccessoryContainer n:
                         return n;
-                    case AutoBlock n:
+                    case Railroad.AutoBlock n:
                         return GameBoard.GetTrackAccessoryContainer(n);
-                    case Track track:
+                    case Railroad.Track track:
                         // Plain track is split at this cell so a new container sits in between;
                         // this changes the board even when called only to look up a container.
                         return (TrackAccessoryContainer) GameBoard.SplitTrack(

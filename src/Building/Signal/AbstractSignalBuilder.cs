@@ -175,7 +175,7 @@ namespace Game.Building.Signal
                 // With no track to split, a standalone signal is created and activated here.
                 if (boardTrackToBuildAt == null)
                 {
-                    semaphore = GameBoard.CreateSemaphore(GridPoint, semaphoreType);
+                    semaphore = GameBoard.CreateSemaphore(GridPoint, semaphoreType, Board.Build.GridDirection.E);
                     semaphore.Active = true;
                 }
                 else

@@ -19,12 +19,12 @@ namespace Game.Hud.Elements
 
         /// <summary>
         /// Argument 0 is the tutorial id; an optional argument 1 of "1" picks Tutorial storage,
-        /// anything else Education.
+        /// anything else Main.
         /// </summary>
         public override void InitElement(string[] arguments)
         {
             tutorialId = arguments[0];
-            storage = arguments.Length > 1 && arguments[1] == "1" ? Storage.Tutorial : Storage.Education;
+            storage = arguments.Length > 1 && arguments[1] == "1" ? Storage.Tutorial : Storage.Main;
 
             FinishedContent.SetActive(Ctx.Deps.StorageController.IsFinished(tutorialId));
         }

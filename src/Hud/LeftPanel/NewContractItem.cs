@@ -161,7 +161,7 @@ namespace Game.Hud.LeftPanel
 
                 PriceTooltip.DynamicLocalizedText = Item.TrainType == TrainType.URBAN? LsUpToUrbanHint : LsUpToHint;
 
-                ResearchReward.SetResearchCost(contract.PrimaryResearchAward, contract.SecondaryResearchAward, ignoreZero: true, isUrban:Item.TrainType == TrainType.URBAN);
+                ResearchReward.SetResearchCost(contract.PrimaryResearchAward, contract.SecondaryResearchAward, hideZeros: true);
             }
 
             RecurrentIcon.gameObject.SetActive(contract.ContractType == ContractType.Recurrent);

@@ -149,7 +149,7 @@ namespace Game.Hud.MainMenu {
         private IEnumerable<LevelDefinition> LevelSeriesEntryPoints(IEnumerable<LevelDefinition> levelDefinitions) {
             var finishedLevels = StorageController.FinishedLevels;
             return levelDefinitions
-                .Where(levelDefinition => levelDefinition.Storage == Storage.Official ||
+                .Where(levelDefinition => levelDefinition.Storage == Storage.Main ||
                                           levelDefinition.Storage == Storage.Tutorial)
                 .Where(levelDefinition => !finishedLevels.Contains(levelDefinition.Uuid))
                 .GroupBy(levelDefinition => levelDefinition.Uuid.Substring(0, 5))

@@ -505,7 +505,7 @@ namespace Game.Hud.MainMenu
                     .Build()
                 : new DefaultSettings();
 
-            Deps.AnalyticsController.SendFirstActionAfterStart(IsCurrentMap() ? AnalyticsController.FirstActionAfterStart.PlayNow : AnalyticsController.FirstActionAfterStart.PlayedLevel);
+            Deps.AnalyticsController.SendFirstActionAfterStart(IsCurrentMap() ? AnalyticsController.FirstActionAfterStart.NewCurrent : AnalyticsController.FirstActionAfterStart.NewOther);
             SceneController.Get().StartNewGame(item, mapSettings);
         }
 
@@ -522,7 +522,7 @@ namespace Game.Hud.MainMenu
         {
             Level.StorageController.SaveFile save = Deps.StorageController.LastSave(item, Discriminator);
             if (save == null) return;
-            Deps.AnalyticsController.SendFirstActionAfterStart(IsCurrentMap() ? AnalyticsController.FirstActionAfterStart.ContinueNow : AnalyticsController.FirstActionAfterStart.ContinuedLevel);
+            Deps.AnalyticsController.SendFirstActionAfterStart(IsCurrentMap() ? AnalyticsController.FirstActionAfterStart.LoadCurrent : AnalyticsController.FirstActionAfterStart.LoadOther);
             SceneController.Get().LoadSavedGame(save);
         }
 

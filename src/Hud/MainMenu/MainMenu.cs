@@ -161,7 +161,7 @@ namespace Game.Hud.MainMenu
 
         public void OptionsClicked()
         {
-            Deps.AnalyticsController.SendFirstActionAfterStart(Analytics.AnalyticsController.FirstActionAfterStart.Options);
+            Deps.AnalyticsController.SendFirstActionAfterStart(AnalyticsController.FirstActionAfterStart.Options);
             ModalDialogUiController.CreateCustom<ModalOptions>()?.Show();
         }
 
@@ -173,7 +173,7 @@ namespace Game.Hud.MainMenu
         public void AddLevelClicked()
         {
             if (AddLevelPanel.gameObject.activeSelf) return;
-            Deps.AnalyticsController.SendFirstActionAfterStart(Analytics.AnalyticsController.FirstActionAfterStart.AddMap);
+            Deps.AnalyticsController.SendFirstActionAfterStart(AnalyticsController.FirstActionAfterStart.AddMap);
             ClearHighlight();
 
             AddLevelButton.Highlight();

@@ -49,9 +49,9 @@ namespace Game.Hud.Menu
             ResearchCost.gameObject.SetActive(!inEditor);
             if (inEditor)
             {
-                // The researchable toggle is hidden when the level's scoring model is Unlimited.
+                // The researchable toggle is hidden when the level has no scoring model.
                 ResearchableStateToggle.gameObject.SetActiveWithCheck(Deps.LevelController.CurrentLevel.LevelDefinition
-                    .ScoringModel != ScoringModel.Unlimited);
+                    .ScoringModel != ScoringModel.None);
             }
         }
 

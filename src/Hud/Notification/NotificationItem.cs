@@ -45,8 +45,8 @@ namespace Game.Hud.Notification
 
             ClickButton.interactable = notification.Clickable;
 
-            // Non-interactible notifications never take focus here and never run InitCallback.
-            if (this.Notification.NotificationType != NotificationType.Interactible)
+            // Side notifications never take focus here and never run InitCallback.
+            if (this.Notification.NotificationType != NotificationType.Central)
                 return;
 
             DoFocus();

@@ -371,7 +371,7 @@ namespace Game.Hud.Notification
             // Re-pulse with exponential back-off: the n-th repeat waits defaultAlertInterval * 2^n
             // seconds after the first show. With alertShownTimes starting at 1, repeats come at
             // 2s, then 4s, then 8s after timeOfLastAlert, which is never moved forward here.
-            if (Time.time > timeOfLastAlert + defaultAlertInterval * Mathf.Pow(2, alertShownTimes))
+            if (UnityEngine.Time.time > timeOfLastAlert + defaultAlertInterval * Mathf.Pow(2, alertShownTimes))
             {
                 alertShownTimes++;
                 // Restart animation to show it again
@@ -471,7 +471,7 @@ namespace Game.Hud.Notification
                 {
                     showAlertOnScreenSequence.Restart();
                     PlayAlertSound(newAlertType);
-                    timeOfLastAlert = Time.time;
+                    timeOfLastAlert = UnityEngine.Time.time;
                     alertShownTimes = 1;
                 }
             }
@@ -500,7 +500,7 @@ namespace Game.Hud.Notification
                 {
                     showAlertOffScreenSequence.Restart();
                     PlayAlertSound(newAlertType);
-                    timeOfLastAlert = Time.time;
+                    timeOfLastAlert = UnityEngine.Time.time;
                     alertShownTimes = 1;
                 }
             }

@@ -12,7 +12,7 @@ using Steamworks.Data;
 using TMPro;
 using UnityEngine;
 using static Game.Score.IWavesScore;
-using SortingIcon = Game.Hud.Detail.AbstractSortingPanel.SortingIcon;
+using SortingIcon = Game.Hud.SortingIcon;
 
 namespace Game.Hud.Score {
     public class LeaderboardPanel : AbstractSortedListPanel<

@@ -118,7 +118,7 @@ namespace Game.Hud.Score
 
         public void OpenSteamProfile()
         {
-            SocialLinks.OpenSteamProfilePage(Item.User.Value.Id);
+            Deps.SocialLinks.OpenSteamProfilePage(Item.User.Value.Id);
         }
 
         public void PlayWithSeed()

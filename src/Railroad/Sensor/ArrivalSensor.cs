@@ -88,7 +88,7 @@ namespace Game.Railroad.Sensor
                 return true;
             }
 
-            var possibleDestinations = Ctx.Deps.GameControllers.Interlocking.GetPossibleDestinations(Semaphore);
+            var possibleDestinations = Ctx.Deps.GameControllers.Interlocking.GetPossibleDestinations(Semaphore, false, true, true);
             foreach (var destination in possibleDestinations)
             {
                 if (destination is Track track && station.Tracks.ContainsValue(track))
@@ -107,7 +107,7 @@ namespace Game.Railroad.Sensor
         public IEnumerable<int> GetPlatforms()
         {
             return Ctx.Deps.GameControllers.Interlocking
-                .GetPossiblePaths(Semaphore)
+                .GetPossiblePaths(Semaphore, false, true, true)
                 .Select((path) => path.Destination)
                 .Select((connection) => Station.Tracks.FirstOrDefault((pair) => pair.Value.Equals(connection)))
                 .Where((pair) => pair.Value != null)
@@ -232,7 +232,7 @@ namespace Game.Railroad.Sensor
             }
 
             // Reaching here guarantees targetPlatform is non-null.
-            Ctx.Deps.GameControllers.RoutingController.CreatePath(Semaphore, targetPlatform.Connection);
+            Ctx.Deps.GameControllers.RoutingController.CreatePath(Semaphore, targetPlatform.Connection, false, false);
             return true;
         }
 
@@ -275,7 +275,7 @@ namespace Game.Railroad.Sensor
                 }
 
                 IEnumerable<Connection> possibleDestinations =
-                    Ctx.Deps.GameControllers.Interlocking.GetPossibleDestinations(Semaphore);
+                    Ctx.Deps.GameControllers.Interlocking.GetPossibleDestinations(Semaphore, false, true, true);
 
                 // In advanced mode every listed platform must be reachable from the signal, not
                 // just one.
@@ -291,7 +291,7 @@ namespace Game.Railroad.Sensor
                     return false;
                 }
                 
-                IEnumerable<Connection> possibleDestinations = Ctx.Deps.GameControllers.Interlocking.GetPossibleDestinations(Semaphore);
+                IEnumerable<Connection> possibleDestinations = Ctx.Deps.GameControllers.Interlocking.GetPossibleDestinations(Semaphore, false, true, true);
                 return possibleDestinations.Contains(AdvancedConfiguration[0].Platform);
             }
 

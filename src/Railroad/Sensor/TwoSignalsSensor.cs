@@ -1,3 +1,4 @@
+using System.Linq;
 using Game.Board.Sensor;
 using Game.Context;
 using Game.Schedule;
@@ -68,7 +69,7 @@ namespace Game.Railroad.Sensor {
                 }
             } else {
                 // Engines with a finished schedule are never routed here.
-                if (config.FinishedScheduleRoute != null && train.TrainType != TrainType.Engine) {
+                if (config.FinishedScheduleRoute != null && !train.Vehicles.All(vehicle => vehicle is Locomotive)) {
                     semaphore = CreatePathFromOneOfSemaphores(config.FinishedScheduleRoute);
                 }
             }

@@ -24,7 +24,7 @@ namespace Game.Story.Triggers
         /// <summary>
         /// The latest event overwrites any earlier context while the flag stays set until Clear.
         /// </summary>
-        protected void OnEventTriggered(T context)
+        protected void OnEventTriggered(T context = default)
         {
             Context = context;
             triggered = true;

@@ -44,7 +44,7 @@ namespace Game.Story.Triggers
 		{
 			Contract.Contract contract = (Contract.Contract)args[0];
 			ContractStatus status = (ContractStatus)args[1];
-			if (status == ContractStatus.SUGGESTED) 
+			if (status == ContractStatus.OFFERED) 
 				return;
 			if (!Timer.ShouldActivate)
 				return;

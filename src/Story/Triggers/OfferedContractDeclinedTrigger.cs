@@ -56,8 +56,8 @@ namespace Game.Story.Triggers
 			if (HasBeenTriggered())
 				return;
 			
-			// Rejections of non-suggested contracts are not counted.
-			if ((ContractStatus)args[1] != ContractStatus.SUGGESTED)
+			// Rejections of contracts that were not offered are not counted.
+			if ((ContractStatus)args[1] != ContractStatus.OFFERED)
 				return;
 
 			numOfDeclinedContracts++;

@@ -60,7 +60,7 @@ namespace Game.Story.Triggers
 			if (node.Type != Semaphore.SemaphoreType.Auto)
 				return;
 
-			var possibleDestinations = Ctx.Deps.GameControllers.Interlocking.GetPossibleDestinations(node, false, true).ToList();
+			var possibleDestinations = Ctx.Deps.GameControllers.Interlocking.GetPossibleDestinations(node, false, true, false).ToList();
 
 			// Signals with no destinations never fire, even with a threshold of zero.
 			if (possibleDestinations.Count == 0)

@@ -12,14 +12,14 @@ namespace Game.Story.Triggers
     {
         public StoryS3P1Trigger(Timer timer = null) : base(timer)
         {
-            Context.Ctx.Deps.EventManager.TrackSpeedChanged += OnTrackSpeedChanged;
-            Context.Ctx.Deps.EventManager.StartListening(Context.Ctx.Deps.EventManager.TrackBuilt, OnTrackBuilt);
+            Game.Context.Ctx.Deps.EventManager.TrackSpeedChanged += OnTrackSpeedChanged;
+            Game.Context.Ctx.Deps.EventManager.StartListening(Game.Context.Ctx.Deps.EventManager.TrackBuilt, OnTrackBuilt);
         }
 
         public override void Destroy()
         {
-            Context.Ctx.Deps.EventManager.TrackSpeedChanged -= OnTrackSpeedChanged;
-            Context.Ctx.Deps.EventManager.StopListening(Context.Ctx.Deps.EventManager.TrackBuilt, OnTrackBuilt);
+            Game.Context.Ctx.Deps.EventManager.TrackSpeedChanged -= OnTrackSpeedChanged;
+            Game.Context.Ctx.Deps.EventManager.StopListening(Game.Context.Ctx.Deps.EventManager.TrackBuilt, OnTrackBuilt);
         }
 
         private void OnTrackBuilt(object[] args)

@@ -18,12 +18,12 @@ namespace Game.Story.Triggers
 		{
 			this.numOfClicksToTrigger = numOfClicksToTrigger;
 
-			Context.Ctx.Deps.EventManager.StartListening(Context.Ctx.Deps.EventManager.NodeClicked, OnNodeClicked);
+			Game.Context.Ctx.Deps.EventManager.StartListening(Game.Context.Ctx.Deps.EventManager.NodeClicked, OnNodeClicked);
 		}
 
 		public override void Destroy()
 		{
-			Context.Ctx.Deps.EventManager.StopListening(Context.Ctx.Deps.EventManager.NodeClicked, OnNodeClicked);
+			Game.Context.Ctx.Deps.EventManager.StopListening(Game.Context.Ctx.Deps.EventManager.NodeClicked, OnNodeClicked);
         }
 
 		private void OnNodeClicked(object[] args)

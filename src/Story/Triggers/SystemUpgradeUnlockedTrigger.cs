@@ -10,12 +10,12 @@ namespace Game.Story.Triggers
     {
         public SystemUpgradeUnlockedTrigger(Timer timer) : base(timer)
         {
-            Context.Ctx.Deps.EventManager.ResearchCompleted += OnResearchCompleted;
+            Game.Context.Ctx.Deps.EventManager.ResearchCompleted += OnResearchCompleted;
         }
 
         public override void Destroy()
         {
-            Context.Ctx.Deps.EventManager.ResearchCompleted -= OnResearchCompleted;
+            Game.Context.Ctx.Deps.EventManager.ResearchCompleted -= OnResearchCompleted;
         }
 
         private void OnResearchCompleted(ResearchController.ResearchItem researchItem)

@@ -11,12 +11,12 @@ namespace Game.Story.Triggers
     {
         public TrackBuiltTrigger() : base(null)
         {
-            Context.Ctx.Deps.EventManager.StartListening(Context.Ctx.Deps.EventManager.TrackBuilt, OnTrackBuilt);
+            Game.Context.Ctx.Deps.EventManager.StartListening(Game.Context.Ctx.Deps.EventManager.TrackBuilt, OnTrackBuilt);
         }
 
         public override void Destroy()
         {
-            Context.Ctx.Deps.EventManager.StopListening(Context.Ctx.Deps.EventManager.TrackBuilt, OnTrackBuilt);
+            Game.Context.Ctx.Deps.EventManager.StopListening(Game.Context.Ctx.Deps.EventManager.TrackBuilt, OnTrackBuilt);
         }
 
         private void OnTrackBuilt(object[] args)

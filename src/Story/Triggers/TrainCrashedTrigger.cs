@@ -15,7 +15,7 @@ namespace Game.Story.Triggers
 
         public override void Destroy()
         {
-            Context.Ctx.Deps.EventManager.TrainCrashed -= OnTrainCrashed;
+            Ctx.Deps.EventManager.TrainCrashed -= OnTrainCrashed;
         }
 
         private void OnTrainCrashed(string firstTrainName, string secondTrainName)
@@ -23,13 +23,13 @@ namespace Game.Story.Triggers
             if (HasBeenTriggered())
                 return;
 
-            if (Context.Ctx.Deps.StoryController.ActiveChapter != null)
+            if (Ctx.Deps.StoryController.ActiveChapter != null)
             {
                 //Skip the story chapter if a train crashed, because the tutorial is skippable in such a case
-                Context.Ctx.Deps.StoryController.SkipActiveChapter();
+                Ctx.Deps.StoryController.SkipActiveChapter();
                 // Tasks are cleared after skipping so none from the abandoned chapter stay
                 // visible.
-                Context.Ctx.Deps.GameControllers.TasksController.Clear();
+                Ctx.Deps.GameControllers.TasksController.Clear();
             }
             
             // Fires even when no chapter was active.

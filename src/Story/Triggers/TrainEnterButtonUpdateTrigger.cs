@@ -17,12 +17,12 @@ namespace Game.Story.Triggers
         {
             this.numOfTrainsToActivate = numOfTrainsToActivate;
 
-            Context.Ctx.Deps.EventManager.ManuallyAcceptedTrainInStation += OnManuallyAcceptedTrainInStation;
+            Ctx.Deps.EventManager.ManuallyAcceptedTrainInStation += OnManuallyAcceptedTrainInStation;
         }
         
         public override void Destroy()
         {
-            Context.Ctx.Deps.EventManager.ManuallyAcceptedTrainInStation -= OnManuallyAcceptedTrainInStation;
+            Ctx.Deps.EventManager.ManuallyAcceptedTrainInStation -= OnManuallyAcceptedTrainInStation;
         }
 
         private void OnManuallyAcceptedTrainInStation(Train.Train train)

@@ -14,7 +14,7 @@ namespace Game.Story.Triggers
         {
             this.maxWaitingTime = maxWaitingTime;
             
-            Context.Ctx.Deps.EventManager.TrainNotMovingReassured += CheckAndTrigger;
+            Ctx.Deps.EventManager.TrainNotMovingReassured += CheckAndTrigger;
         }
 
         private void CheckAndTrigger(Train.Train train)
@@ -46,7 +46,7 @@ namespace Game.Story.Triggers
         {
             base.Destroy();
             
-            Context.Ctx.Deps.EventManager.TrainNotMovingReassured -= CheckAndTrigger;
+            Ctx.Deps.EventManager.TrainNotMovingReassured -= CheckAndTrigger;
         }
 
         [Serializable]

@@ -11,12 +11,12 @@ namespace Game.Story.Triggers
     {
         public TrainScheduleFinishedTrigger(Timer timer = null) : base(timer)
         {
-            Context.Ctx.Deps.EventManager.StartListening(Context.Ctx.Deps.EventManager.TrainScheduleFinished, OnTrainScheduleFinished);
+            Game.Context.Ctx.Deps.EventManager.StartListening(Game.Context.Ctx.Deps.EventManager.TrainScheduleFinished, OnTrainScheduleFinished);
         }
 
         public override void Destroy()
         {
-            Context.Ctx.Deps.EventManager.StopListening(Context.Ctx.Deps.EventManager.TrainScheduleFinished, OnTrainScheduleFinished);
+            Game.Context.Ctx.Deps.EventManager.StopListening(Game.Context.Ctx.Deps.EventManager.TrainScheduleFinished, OnTrainScheduleFinished);
         }
 
         private void OnTrainScheduleFinished(object[] args)

@@ -42,7 +42,7 @@ namespace Game.Story.Triggers
         {
             base.Destroy();
             
-            Context.Ctx.Deps.EventManager.TrainNotMovingReassured -= CheckAndTrigger;
+            Ctx.Deps.EventManager.TrainNotMovingReassured -= CheckAndTrigger;
         }
         
         [Serializable]

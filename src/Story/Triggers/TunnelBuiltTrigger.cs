@@ -10,12 +10,12 @@ namespace Game.Story.Triggers
     {
         public TunnelBuiltTrigger(Timer timer = null) : base(timer)
         {
-            Context.Ctx.Deps.EventManager.TunnelBuilt += TunnelBuilt;
+            Game.Context.Ctx.Deps.EventManager.TunnelBuilt += TunnelBuilt;
         }
         
         public override void Destroy()
         {
-            Context.Ctx.Deps.EventManager.TunnelBuilt -= TunnelBuilt;
+            Game.Context.Ctx.Deps.EventManager.TunnelBuilt -= TunnelBuilt;
         }
         
         private void TunnelBuilt(Tunnel tunnel)

@@ -24,20 +24,20 @@ namespace Game.Story.Triggers
         {
             this.numOfClicksToTrigger = numOfClicksToTrigger;
 
-            Context.Ctx.Deps.EventManager.StartListening(Context.Ctx.Deps.EventManager.NodeClicked, OnNodeClicked);
-            Context.Ctx.Deps.EventManager.NarrationStopped += OnNarrationStopped;
+            Game.Context.Ctx.Deps.EventManager.StartListening(Game.Context.Ctx.Deps.EventManager.NodeClicked, OnNodeClicked);
+            Game.Context.Ctx.Deps.EventManager.NarrationStopped += OnNarrationStopped;
         }
         public override void Destroy()
         {
-            Context.Ctx.Deps.EventManager.StopListening(Context.Ctx.Deps.EventManager.NodeClicked, OnNodeClicked);
-            Context.Ctx.Deps.EventManager.NarrationStopped -= OnNarrationStopped;
+            Game.Context.Ctx.Deps.EventManager.StopListening(Game.Context.Ctx.Deps.EventManager.NodeClicked, OnNodeClicked);
+            Game.Context.Ctx.Deps.EventManager.NarrationStopped -= OnNarrationStopped;
         }
 
         void OnNarrationStopped(Narration narration)
         {
             // Each narration end pushes the earliest trigger time to five minutes later in game
             // time.
-            timeToTrigger = Context.Ctx.Deps.GameControllers.TimeController.CurrentTime.Add(TimeSpan.FromMinutes(5));
+            timeToTrigger = Game.Context.Ctx.Deps.GameControllers.TimeController.CurrentTime.Add(TimeSpan.FromMinutes(5));
         }
 
         private void OnNodeClicked(object[] args)
@@ -53,14 +53,14 @@ namespace Game.Story.Triggers
             Node.State state = (Node.State)args[1];
 
             // Only block signals count, and only when the new state is not Allocated.
-            if (semaphore == null || semaphore.Type != Semaphore.SemType.Block || state == Node.State.Allocated)
+            if (semaphore == null || semaphore.Type != Semaphore.SemaphoreType.Manual || state == Node.State.Allocated)
                 return;
 
             // Clicks keep counting during the wait, so once five minutes have passed the next
             // qualifying click can fire at once.
             numOfSignalsClicks = numOfSignalsClicks + 1;
 
-            if (Context.Ctx.Deps.GameControllers.TimeController.CurrentTime >= timeToTrigger && numOfSignalsClicks >= numOfClicksToTrigger)
+            if (Game.Context.Ctx.Deps.GameControllers.TimeController.CurrentTime >= timeToTrigger && numOfSignalsClicks >= numOfClicksToTrigger)
             {
                 OnEventTriggered();
             }

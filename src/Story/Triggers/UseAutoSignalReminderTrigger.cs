@@ -17,12 +17,12 @@ namespace Game.Story.Triggers
         {
             this.numOfClicksToTrigger = numOfClicksToTrigger;
 
-            Context.Ctx.Deps.EventManager.StartListening(Context.Ctx.Deps.EventManager.NodeClicked, OnNodeClicked);
+            Game.Context.Ctx.Deps.EventManager.StartListening(Game.Context.Ctx.Deps.EventManager.NodeClicked, OnNodeClicked);
         }
 
         public override void Destroy()
         {
-            Context.Ctx.Deps.EventManager.StopListening(Context.Ctx.Deps.EventManager.NodeClicked, OnNodeClicked);
+            Game.Context.Ctx.Deps.EventManager.StopListening(Game.Context.Ctx.Deps.EventManager.NodeClicked, OnNodeClicked);
         }
 
         private void OnNodeClicked(object[] args)
@@ -37,7 +37,7 @@ namespace Game.Story.Triggers
             }
 
             // Clicks before the research is done are not counted at all.
-            if (!Context.Ctx.Deps.ResearchController.HasResearched(ResearchController.Research.AutomaticRouting))
+            if (!Game.Context.Ctx.Deps.ResearchController.HasResearched(ResearchController.Research.AutomaticRouting))
             {
                 return;
             }
@@ -49,7 +49,7 @@ namespace Game.Story.Triggers
             Node.State state = (Node.State)args[1];
 
             // Only block signals leaving the Allocated state add to the count.
-            if (semaphore == null || semaphore.Type != Semaphore.SemType.Block || state == Node.State.Allocated)
+            if (semaphore == null || semaphore.Type != Semaphore.SemaphoreType.Manual || state == Node.State.Allocated)
                 return;
 
             numOfSignalsClicks = numOfSignalsClicks + 1;

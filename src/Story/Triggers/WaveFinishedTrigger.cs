@@ -11,12 +11,12 @@ namespace Game.Story.Triggers
     {
         public WaveFinishedTrigger() : base(null)
         {
-            Context.Ctx.Deps.EventManager.OnWaveFinished += OnWaveFinished;
+            Game.Context.Ctx.Deps.EventManager.OnWaveFinished += OnWaveFinished;
         }
 
         public override void Destroy()
         {
-            Context.Ctx.Deps.EventManager.OnWaveFinished -= OnWaveFinished;
+            Game.Context.Ctx.Deps.EventManager.OnWaveFinished -= OnWaveFinished;
         }
 
         private void OnWaveFinished(int waveOrdinal, bool wasFailed)

@@ -97,8 +97,8 @@ namespace Game.Story.Tutorial
 						TrainType.COMMUTER,
 						ReuseMode.ARRIVE_EXIT,
 						contractIndex,
-						true, TimeSpan.FromHours(1), 3);
-					Ctx.Deps.GameControllers.TasksController.AddTask(AcceptContractTask.Create(contractToAccept));
+						true, TimeSpan.FromHours(1), 3, null, 4000, 400, 100, 1, 0, null);
+					Ctx.Deps.GameControllers.TasksController.AddTask(Tasks.AcceptContractTask.Create(contractToAccept));
 					break;
 			}
 		}
@@ -144,7 +144,7 @@ namespace Game.Story.Tutorial
 			Ctx.Deps.GameControllers.TimeController.TimeNormal();
 			switch (task)
 			{
-				case AcceptContractTask _:
+				case Tasks.AcceptContractTask _:
 					// The accept task is fulfilled by either choice, so membership in
 					// ActiveContracts is what tells acceptance apart from a decline.
 					if (!Ctx.Deps.GameControllers.ContractController.ActiveContracts.Contains(contractToAccept))
@@ -210,8 +210,8 @@ namespace Game.Story.Tutorial
 				TrainType.COMMUTER,
 				ReuseMode.ARRIVE_EXIT,
 				contractIndex,
-				true, TimeSpan.FromHours(1), 3);
-			Ctx.Deps.GameControllers.TasksController.AddTask(AcceptContractTask.Create(contractToAccept));
+				true, TimeSpan.FromHours(1), 3, null, 4000, 400, 100, 1, 0, null);
+			Ctx.Deps.GameControllers.TasksController.AddTask(Tasks.AcceptContractTask.Create(contractToAccept));
 		}
 
 		public override void OnFinish()

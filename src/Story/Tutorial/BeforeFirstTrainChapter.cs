@@ -59,7 +59,7 @@ namespace Game.Story.Tutorial
 			var train = TrainLibray.DejviceBubnyDejvice("Com101", initialTime);
 			Ctx.Deps.GameControllers.ContractController.CreateAcceptedContractFromSchedule(train, TrainType.COMMUTER,
 				ReuseMode.ARRIVE_EXIT, 101,
-				true, TimeSpan.FromHours(1), 1);
+				true, TimeSpan.FromHours(1), 1, null, 4000, 400, 100);
 			// Spawns immediately, so the accepted contract's train appears without waiting for the
 			// next timetable pass.
 			Ctx.Deps.GameControllers.TrainSpawnController.SpawnFromTimetable();

@@ -106,7 +106,7 @@ namespace Game.Story.Tutorial
             {
                 lastTask = Ctx.Deps.GameControllers.TasksController.AddTask(DispatchTrainsOnTimeTask.Create(4, startTime));
             }
-            else if (task is BuildTrackTask)
+            else if (task is Tasks.BuildTrackTask)
             {
                 Ctx.Deps.AchievementController.UnlockAchievement(AchievementController.AchievementIdentifier.StoryTrackBuilder);
             }
@@ -351,7 +351,7 @@ namespace Game.Story.Tutorial
 
             // Cleared first so a later stop of any narration cannot add a second BuildTrackTask.
             buildingIntroNarration = null;
-            Ctx.Deps.GameControllers.TasksController.AddTask(BuildTrackTask.Create(buildStartCell, buildEndCell));
+            Ctx.Deps.GameControllers.TasksController.AddTask(Tasks.BuildTrackTask.Create(buildStartCell, buildEndCell));
             buildTaskCreated = true;
         }
 
@@ -384,7 +384,7 @@ namespace Game.Story.Tutorial
             }
             else if (node is Semaphore semaphore)
             {
-                if (semaphore.Type == Semaphore.SemaphoreType.SINGLE)
+                if (semaphore.Type == Semaphore.SemaphoreType.Manual)
                 {
                     if (arg0[1] is Node.State && (Node.State)arg0[1] == Node.State.Allocated)
                     {
@@ -426,8 +426,8 @@ namespace Game.Story.Tutorial
                 Train.Train comTrain = TrainLibray.DejviceBubnyDejvice($"Com10{index + 1}0", startTime + offset);
                 Train.Train froTrain = TrainLibray.DejviceToPort($"Fr10{index + 1}0", startTime + TimeSpan.FromMinutes(10) + offset + TimeSpan.FromMinutes(2));
                 
-                Ctx.Deps.GameControllers.ContractController.CreateAcceptedContractFromSchedule(comTrain, TrainType.COMMUTER, ReuseMode.ARRIVE_EXIT, 101 + index, true, TimeSpan.FromHours(1), 3, null, 4000, 400, 100, passengerSpeedProbability: 1, minutesToFixedTime: 0, contractType: ContractType.Recurrent);
-                Ctx.Deps.GameControllers.ContractController.CreateAcceptedContractFromSchedule(froTrain, TrainType.FREIGHT, ReuseMode.ARRIVE_EXIT, 201 + index, true, TimeSpan.FromHours(1), 3, null, 2000, 100, 1000, passengerSpeedProbability: 1, minutesToFixedTime: 0, contractType: ContractType.Recurrent);
+                Ctx.Deps.GameControllers.ContractController.CreateAcceptedContractFromSchedule(comTrain, TrainType.COMMUTER, ReuseMode.ARRIVE_EXIT, 101 + index, true, TimeSpan.FromHours(1), 3, null, 4000, 400, 100, primaryResearchPoints: 1, secondaryResearchPoints: 0, type: ContractType.Recurrent);
+                Ctx.Deps.GameControllers.ContractController.CreateAcceptedContractFromSchedule(froTrain, TrainType.FREIGHT, ReuseMode.ARRIVE_EXIT, 201 + index, true, TimeSpan.FromHours(1), 3, null, 2000, 100, 1000, primaryResearchPoints: 1, secondaryResearchPoints: 0, type: ContractType.Recurrent);
             }
         }
 

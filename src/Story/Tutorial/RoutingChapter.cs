@@ -1,5 +1,6 @@
 using Game.Achievements;
 using Game.Context;
+using Game.Narrations;
 using Game.Railroad;
 using Game.Tasks;
 using System;

@@ -115,14 +115,14 @@ namespace Game.Tasks.SubTasks {
                 // While a step is not the current one, the repeat timer keeps moving forward, so
                 // the first repeat comes 5 seconds after the step becomes current.
                 if (!FirstToDo ) {
-                    nextRepeatNarrationTime = Time.realtimeSinceStartup + TimeBetweenRepeatNarrations;
+                    nextRepeatNarrationTime = UnityEngine.Time.realtimeSinceStartup + TimeBetweenRepeatNarrations;
                 }
                 if (FirstToDo && HasNarrationRepeat) {
-                    if (repeatNarration == null && nextRepeatNarrationTime < Time.realtimeSinceStartup) {
+                    if (repeatNarration == null && nextRepeatNarrationTime < UnityEngine.Time.realtimeSinceStartup) {
                         repeatNarration = Context.Ctx.Deps.NarrationController.Play(GetRepeatNarration());
                     } else if (repeatNarration != null && repeatNarration.Finished) {
                         repeatNarration = null;
-                        nextRepeatNarrationTime = Time.realtimeSinceStartup + TimeBetweenRepeatNarrations;
+                        nextRepeatNarrationTime = UnityEngine.Time.realtimeSinceStartup + TimeBetweenRepeatNarrations;
                     }
                 }
             }

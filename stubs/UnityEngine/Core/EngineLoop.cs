@@ -54,7 +54,7 @@ namespace UnityEngine
             GameObject go = GameObject.CreateAsset(name, components.Any(typeof(RectTransform).IsAssignableFrom));
             foreach (Type type in components.Where(c => !typeof(Transform).IsAssignableFrom(c)))
             {
-                go.AddComponentInternal(type);
+                go.AddComponentInternal(type, true);
             }
             return go;
         }
@@ -98,6 +98,7 @@ namespace UnityEngine
                 {
                     Guard(e.FixedUpdate);
                 }
+                Physics2D.StandInFixedUpdate(Time.fixedDeltaTime);
                 ResumeCoroutines(c => c.Waiting is WaitForFixedUpdate);
             }
             Time.inFixedTimeStep = false;
@@ -106,6 +107,7 @@ namespace UnityEngine
             {
                 Guard(e.Update);
             }
+            Physics2D.StandInUpdate(Time.deltaTime);
             ResumeCoroutines(IsReady);
             DG.Tweening.DOTween.StandInUpdate(Time.deltaTime, Time.unscaledDeltaTime);
             foreach (Entry e in Active(e => e.LateUpdate))

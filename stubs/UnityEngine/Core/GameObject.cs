@@ -31,7 +31,7 @@ namespace UnityEngine
             AllObjects.Add(this);
             foreach (Type type in components.Where(c => !typeof(Transform).IsAssignableFrom(c)))
             {
-                AddComponentInternal(type);
+                AddComponentInternal(type, true);
             }
             if (sceneData != null)
             {
@@ -169,7 +169,7 @@ namespace UnityEngine
                 }
                 return transform;
             }
-            Component c = AddComponentInternal(componentType);
+            Component c = AddComponentInternal(componentType, true);
             if (IsLive && activeInHierarchy)
             {
                 (c as Behaviour)?.Activated();
@@ -177,8 +177,18 @@ namespace UnityEngine
             return c;
         }
 
-        internal Component AddComponentInternal(Type componentType)
+        internal Component AddComponentInternal(Type componentType, bool addRequired = false)
         {
+            foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (Type type in new[] { required.m_Type0, required.m_Type1, required.m_Type2 })
+                {
+                    if (addRequired && type != null && !typeof(Transform).IsAssignableFrom(type) && GetComponent(type) == null)
+                    {
+                        AddComponentInternal(type, true);
+                    }
+                }
+            }
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.gameObject = this;
             components.Add(c);

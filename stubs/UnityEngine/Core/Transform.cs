@@ -487,4 +487,44 @@ namespace UnityEngine
         {
         }
     }
+
+    public static partial class RectTransformUtility
+    {
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            Vector3 world = cam == null ? (Vector3)screenPoint : cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, cam.nearClipPlane));
+            localPoint = rect.InverseTransformPoint(world);
+            return true;
+        }
+
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam = null) =>
+            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local) && rect.rect.Contains(local);
+
+        public static Bounds CalculateRelativeRectTransformBounds(Transform trans) => CalculateRelativeRectTransformBounds(trans, trans);
+
+        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
+        {
+            var corners = new Vector3[4];
+            var bounds = new Bounds();
+            bool first = true;
+            foreach (RectTransform rect in child.GetComponentsInChildren<RectTransform>(true))
+            {
+                rect.GetWorldCorners(corners);
+                foreach (Vector3 corner in corners)
+                {
+                    Vector3 local = root.InverseTransformPoint(corner);
+                    if (first)
+                    {
+                        bounds = new Bounds(local, Vector3.zero);
+                        first = false;
+                    }
+                    else
+                    {
+                        bounds.Encapsulate(local);
+                    }
+                }
+            }
+            return bounds;
+        }
+    }
 }

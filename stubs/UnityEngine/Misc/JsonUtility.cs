@@ -105,7 +105,7 @@ namespace UnityEngine
             (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
-        private sealed class ObjectReferenceConverter : JsonConverter
+        private sealed partial class ObjectReferenceConverter : JsonConverter
         {
             public override bool CanConvert(Type objectType) => typeof(Object).IsAssignableFrom(objectType);
 
@@ -124,7 +124,7 @@ namespace UnityEngine
             }
         }
 
-        private sealed class EngineContractResolver : DefaultContractResolver
+        private sealed partial class EngineContractResolver : DefaultContractResolver
         {
             private const int MaxDepth = 10;
 
@@ -246,7 +246,7 @@ namespace UnityEngine
             }
         }
 
-        private sealed class FieldProvider : IValueProvider
+        private sealed partial class FieldProvider : IValueProvider
         {
             private readonly FieldInfo field;
 

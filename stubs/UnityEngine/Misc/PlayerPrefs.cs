@@ -16,7 +16,7 @@ namespace UnityEngine
 
     public partial class PlayerPrefs
     {
-        private sealed class Store
+        private sealed partial class Store
         {
             public Dictionary<string, int> ints = new Dictionary<string, int>();
             public Dictionary<string, float> floats = new Dictionary<string, float>();

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Resources, TextAsset and ScriptableObject (assets read from files under Resources.RootPath).
+// Stand-in for the Unity engine: Resources, TextAsset and ScriptableObject (text and PNG assets read from files under Resources.RootPath).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -89,6 +89,8 @@ namespace UnityEngine
     public static partial class Resources
     {
         private static readonly string[] textExtensions = { ".txt", ".json", ".bytes", ".csv", ".xml", ".html", ".htm", ".yaml", ".fnt" };
+        private static readonly string[] imageExtensions = { ".png" };
+        private static readonly Dictionary<string, Object> imageCache = new Dictionary<string, Object>(StringComparer.Ordinal);
         private static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>(StringComparer.Ordinal);
         private static readonly Dictionary<string, TextAsset> textCache = new Dictionary<string, TextAsset>(StringComparer.Ordinal);
         private static string rootPath;
@@ -100,6 +102,7 @@ namespace UnityEngine
             {
                 rootPath = value;
                 textCache.Clear();
+                imageCache.Clear();
             }
         }
 
@@ -140,6 +143,14 @@ namespace UnityEngine
                     return text;
                 }
             }
+            if (systemTypeInstance.IsAssignableFrom(typeof(Texture2D)) || systemTypeInstance == typeof(Sprite))
+            {
+                Object image = LoadImage(Path.Combine(RootPath, key), systemTypeInstance == typeof(Sprite));
+                if (image != null)
+                {
+                    return image;
+                }
+            }
             Object loaded = AssetLoader?.Invoke(key, systemTypeInstance);
             return loaded != null && systemTypeInstance.IsInstanceOfType(loaded) ? loaded : null;
         }
@@ -169,6 +180,42 @@ namespace UnityEngine
                 }
                 return asset;
             }
+        }
+
+        private static Object LoadImage(string pathWithoutExtension, bool asSprite)
+        {
+            foreach (string ext in imageExtensions)
+            {
+                string file = Path.GetFullPath(pathWithoutExtension + ext);
+                if (!File.Exists(file))
+                {
+                    continue;
+                }
+                string cacheKey = (asSprite ? "sprite:" : "texture:") + file;
+                lock (imageCache)
+                {
+                    if (imageCache.TryGetValue(cacheKey, out Object cached) && cached != null)
+                    {
+                        return cached;
+                    }
+                    var texture = new Texture2D(2, 2);
+                    if (!texture.LoadImage(File.ReadAllBytes(file)))
+                    {
+                        return null;
+                    }
+                    texture.name = Path.GetFileNameWithoutExtension(file);
+                    Object asset = texture;
+                    if (asSprite)
+                    {
+                        Sprite sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100f);
+                        sprite.name = texture.name;
+                        asset = sprite;
+                    }
+                    imageCache[cacheKey] = asset;
+                    return asset;
+                }
+            }
+            return null;
         }
 
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();

@@ -231,17 +231,49 @@ namespace UnityEngine
         {
         }
 
+        public static void StandInFixedUpdate(float step)
+        {
+            if (simulationMode == SimulationMode2D.FixedUpdate)
+            {
+                Simulate(step);
+            }
+        }
+
+        public static void StandInUpdate(float deltaTime)
+        {
+            if (simulationMode == SimulationMode2D.Update)
+            {
+                Simulate(deltaTime);
+            }
+        }
+
         public static bool Simulate(float step)
         {
             var pairs = new HashSet<(Collider2D, Collider2D)>();
             var live = Candidates(ContactFilter2D.noFilter).ToList();
-            var shapes = live.ToDictionary(c => c, c => c.WorldShape());
-            for (int i = 0; i < live.Count; i++)
+            var bodies = live.ToDictionary(c => c, c => c.attachedRigidbody);
+            var shapes = new Dictionary<Collider2D, (Shape2D shape, Bounds bounds)>();
+            (Shape2D shape, Bounds bounds) ShapeOf(Collider2D c)
             {
-                for (int j = i + 1; j < live.Count; j++)
+                if (!shapes.TryGetValue(c, out var entry))
                 {
-                    Collider2D a = live[i], b = live[j];
-                    if (Interacts(a, b) && Shape2D.Overlaps(shapes[a], shapes[b]))
+                    Shape2D shape = c.WorldShape();
+                    entry = (shape, shape.GetBounds());
+                    shapes[c] = entry;
+                }
+                return entry;
+            }
+            foreach (Collider2D a in live.Where(c => bodies[c] != null && bodies[c].simulated))
+            {
+                foreach (Collider2D b in live)
+                {
+                    if (a == b || !Interacts(a, b, bodies[a], bodies[b]))
+                    {
+                        continue;
+                    }
+                    var (sa, ba) = ShapeOf(a);
+                    var (sb, bb) = ShapeOf(b);
+                    if (ba.min.x <= bb.max.x && bb.min.x <= ba.max.x && ba.min.y <= bb.max.y && bb.min.y <= ba.max.y && Shape2D.Overlaps(sa, sb))
                     {
                         pairs.Add(a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a));
                     }
@@ -267,9 +299,8 @@ namespace UnityEngine
             return true;
         }
 
-        private static bool Interacts(Collider2D a, Collider2D b)
+        private static bool Interacts(Collider2D a, Collider2D b, Rigidbody2D ra, Rigidbody2D rb)
         {
-            Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
             if ((ra == null && rb == null) || (ra != null && ra == rb) || (ra != null && !ra.simulated) || (rb != null && !rb.simulated))
             {
                 return false;

@@ -191,7 +191,7 @@ namespace Game.Hud.Detail.EditorTimetable
         private Train NewTrain(string reportingNum, TrainType trainType, List<StationVisit> visits, List<Vehicle> vehicles) {
             // Every new train is added to the timetable right away, before any edit in the detail
             // view.
-            Train train = new Train(null, reportingNum, 33.333336f, visits, vehicles, true) {
+            Train train = new Train(null, reportingNum, 33.333336f, visits, vehicles, true, false, null) {
                 TrainType = trainType
             };
             Timetable.AddTrain(train);

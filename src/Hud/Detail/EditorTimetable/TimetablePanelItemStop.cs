@@ -95,7 +95,7 @@ namespace Game.Hud.Detail.EditorTimetable {
 
         private void UpdateStop()
         {
-            if (Deps.LevelController.CurrentLevel.LevelDefinition.ScoringModel==ScoringModel.RushHour)
+            if (Deps.LevelController.CurrentLevel.LevelDefinition.ScoringModel==Game.Level.ScoringModel.RushHour)
             {
                 AnyPlatform.interactable = false;
                 AnyPlatformDisabledTooltip.enabled = true;
@@ -258,7 +258,7 @@ namespace Game.Hud.Detail.EditorTimetable {
                     StationSelect.Text = $"{stationVisit.Station.Name} ({s})";
                     // Inside this branch the toggle is on, so the label uses the localized
                     // any-platform text.
-                    StationSelect.OnNodeSelected(selectedTrack, $"{stationVisit.Station.Name} ({(AnyPlatform.isOn ? s : selectedTrack.StationNumber.ToString())})", false);
+                    StationSelect.OnNodeSelected(selectedTrack?.Connection, $"{stationVisit.Station.Name} ({(AnyPlatform.isOn ? s : selectedTrack.StationNumber.ToString())})", false);
                 });
             }
             else
@@ -272,7 +272,7 @@ namespace Game.Hud.Detail.EditorTimetable {
                 }
                 else
                 {
-                    LsAnyPlatform.FillLocalizedString(s => StationSelect.OnNodeSelected(selectedTrack, $"{stationVisit.Station.Name} ({(AnyPlatform.isOn ? s : selectedTrack.StationNumber.ToString())})", false));
+                    LsAnyPlatform.FillLocalizedString(s => StationSelect.OnNodeSelected(selectedTrack.Connection, $"{stationVisit.Station.Name} ({(AnyPlatform.isOn ? s : selectedTrack.StationNumber.ToString())})", false));
                 }
             }
         }

@@ -112,12 +112,12 @@ namespace Game.Hud.Detail.StationPanel {
             // placed afterwards.
             UpdateLabels();
             UpdateTrains();
-            if (Time.fixedTime < nextUpdate) {
+            if (UnityEngine.Time.fixedTime < nextUpdate) {
                 return;
             }
 
             // The delayed-train list is rebuilt at most every half second of game time.
-            nextUpdate = Time.fixedTime + 0.5f;
+            nextUpdate = UnityEngine.Time.fixedTime + 0.5f;
             UpdateBadlyDelayed();
         }
 

@@ -123,7 +123,7 @@ namespace Game.Hud.Detail.TrainPanel {
             
             TrialIcon.gameObject.SetActive(Train.IsPrototype);
             BrakingPenaltyIcon.gameObject.SetActive(
-                Ctx.Deps.LevelController.CurrentLevel.LevelDefinition.ScoringModel == Level.Level.ScoringModelEnum.Standard &&
+                Ctx.Deps.LevelController.CurrentLevel.LevelDefinition.ScoringModel == Level.ScoringModel.Score &&
                 !Train.NoBrakingPenalization);
 
             // Compared first so the object is only toggled when its state differs.
@@ -146,7 +146,7 @@ namespace Game.Hud.Detail.TrainPanel {
             // Timetable editing is offered only on a loaded level without the standard scoring
             // model, and only for a non-trial train on a recurring contract.
             AdjustTimetable.gameObject.SetActiveWithCheck(Ctx.Deps.LevelController.CurrentLevel != null &&
-                                                          Ctx.Deps.LevelController.CurrentLevel.LevelDefinition.ScoringModel != Level.Level.ScoringModelEnum.Standard &&
+                                                          Ctx.Deps.LevelController.CurrentLevel.LevelDefinition.ScoringModel != Level.ScoringModel.Score &&
                                                           Train is { IsPrototype: false, Contract.ContractType: ContractType.Recurrent });
 
             // The all-destinations selector appears only while timetable editing is visible and

@@ -189,7 +189,7 @@ namespace Game.Hud.Detail.TrainPanel
             AnyPlatform.isOn = false;
 
             PlatformSelector.OnNodeSelected(
-                StationVisit.Platform,
+                StationVisit.Platform.Connection,
                 StationVisit.Station.Name + " (" + StationVisit.Platform.StationNumber + ")");
         }
 
@@ -312,7 +312,7 @@ namespace Game.Hud.Detail.TrainPanel
         {
             // Nothing is set up in sandbox, without a level, or for prototype trains.
             if (Ctx.Deps.LevelController.CurrentLevel == null
-                || Ctx.Deps.LevelController.CurrentLevel.LevelDefinition.ScoringModel == ScoringModel.Sandbox
+                || Ctx.Deps.LevelController.CurrentLevel.LevelDefinition.ScoringModel == ScoringModel.None
                 || Train == null
                 || Train.IsPrototype)
             {

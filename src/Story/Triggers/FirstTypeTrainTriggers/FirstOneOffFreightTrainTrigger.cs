@@ -9,13 +9,13 @@ namespace Game.Story.Triggers.FirstTypeTrainTriggers
     {
         public FirstOneOffFreightTrainTrigger() : base(null)
         {
-            Context.Ctx.Deps.EventManager.StartListening(Context.Ctx.Deps.EventManager.TrainDetailShown, OnTrainDetailsShown);
+            Game.Context.Ctx.Deps.EventManager.StartListening(Game.Context.Ctx.Deps.EventManager.TrainDetailShown, OnTrainDetailsShown);
         }
 
         public override void Destroy()
         {
             base.Destroy();
-            Context.Ctx.Deps.EventManager.StopListening(Context.Ctx.Deps.EventManager.TrainDetailShown, OnTrainDetailsShown);
+            Game.Context.Ctx.Deps.EventManager.StopListening(Game.Context.Ctx.Deps.EventManager.TrainDetailShown, OnTrainDetailsShown);
         }
 
         void OnTrainDetailsShown(object[] args)

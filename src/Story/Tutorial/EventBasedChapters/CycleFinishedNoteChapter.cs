@@ -100,7 +100,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
                 // Holds the same note objects as the chapter, so played flags are saved as they
                 // stand at save time.
                 item.narrations.ForEach(narration => narrations.Add(narration));
-                trigger = new CycleFinishedTrigger.CycleFinishedTriggerState(item.trigger);
+                trigger = new CycleFinishedTrigger.CycleFinishedTriggerState((CycleFinishedTrigger)item.trigger);
             }
 
             public override Chapter Load()

@@ -78,7 +78,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
             public FunChapterState(FunChapter item) : base(item)
             {
                 narrations = new MultipleChapterNarrations.SavedMultipleChapterNarrationsState(item.narrations);
-                trigger = new TimerTrigger.TimerTriggerState(item.trigger);
+                trigger = new TimerTrigger.TimerTriggerState((TimerTrigger)item.trigger);
             }
 
             public override Chapter Load()

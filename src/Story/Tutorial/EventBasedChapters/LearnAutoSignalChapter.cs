@@ -85,7 +85,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
             // An automatic signal at the spot before the task is handed out marks the chapter as
             // failed.
             if (semaphore.GridPoint.Equals(manualSignalToReplace.GridPoint) &&
-                semaphore.Type == SemaphoreType.Automatic)
+                semaphore.Type == Semaphore.SemaphoreType.Auto)
             {
                 chapterWasFailed = true;
             }
@@ -163,7 +163,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
 
                 chapterWasFailed = item.chapterWasFailed;
                 pathCreated = item.pathCreated;
-                trigger = new LearnAutoSignalTrigger.LearnAutoSignalTriggerState(item.trigger);
+                trigger = new LearnAutoSignalTrigger.LearnAutoSignalTriggerState((LearnAutoSignalTrigger)item.trigger);
             }
 
             public override Chapter Load()

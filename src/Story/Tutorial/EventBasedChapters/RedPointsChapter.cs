@@ -133,7 +133,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
             public RedPointsChapterState(RedPointsChapter item) : base(item)
             {
                 hasOfferFinished = item.hasOfferFinished;
-                trigger = new TimerTrigger.TimerTriggerState(item.trigger);
+                trigger = new TimerTrigger.TimerTriggerState((TimerTrigger)item.trigger);
             }
 
             public override Chapter Load()

@@ -50,7 +50,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
             
             public RoutingQueueChapterState(RoutingQueueChapter item) : base(item)
             {
-                trigger = new RoutingQueueTrigger.RoutingQueueTriggerState(item.trigger);
+                trigger = new RoutingQueueTrigger.RoutingQueueTriggerState((RoutingQueueTrigger)item.trigger);
             }
 
             public override Chapter Load()

@@ -56,7 +56,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
 
             public StoryS1P1ChapterState(StoryS1P1Chapter item) : base(item)
             {
-                trigger = new CycleFinishedTrigger.CycleFinishedTriggerState(item.trigger);
+                trigger = new CycleFinishedTrigger.CycleFinishedTriggerState((CycleFinishedTrigger)item.trigger);
             }
 
             public override Chapter Load()

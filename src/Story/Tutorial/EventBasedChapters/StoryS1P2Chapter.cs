@@ -54,7 +54,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
             public StoryS1P2ChapterState(StoryS1P2Chapter item) : base(item)
             {
                 // Trigger state is saved so the timer's progress survives a reload.
-                trigger = new TimerTrigger.TimerTriggerState(item.trigger);
+                trigger = new TimerTrigger.TimerTriggerState((TimerTrigger)item.trigger);
             }
 
             public override Chapter Load()

@@ -55,7 +55,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
             public StoryS2P1ChapterState(StoryS2P1Chapter item) : base(item)
             {
                 // Timer progress is saved so the wait resumes where it stopped after a reload.
-                trigger = new TimerTrigger.TimerTriggerState(item.trigger);
+                trigger = new TimerTrigger.TimerTriggerState((TimerTrigger)item.trigger);
             }
 
             public override Chapter Load()

@@ -63,7 +63,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
             {
                 // The trigger state is captured here so a save made while waiting keeps its
                 // progress.
-                trigger = new CycleFinishedTrigger.CycleFinishedTriggerState(item.trigger);
+                trigger = new CycleFinishedTrigger.CycleFinishedTriggerState((CycleFinishedTrigger)item.trigger);
             }
 
             public override Chapter Load()

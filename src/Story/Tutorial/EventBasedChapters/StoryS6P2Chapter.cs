@@ -60,7 +60,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
             public StoryS6P2ChapterState(StoryS6P2Chapter item) : base(item)
             {
                 // Saving the trigger state lets a reload resume waiting with its progress intact.
-                trigger = new CycleFinishedTrigger.CycleFinishedTriggerState(item.trigger);
+                trigger = new CycleFinishedTrigger.CycleFinishedTriggerState((CycleFinishedTrigger)item.trigger);
             }
 
             public override Chapter Load()

@@ -87,7 +87,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
             // Restores normal time and locks the speed to Normal while the screen fades back in
             // over 1.2 seconds.
             Ctx.Deps.GameControllers.TimeController.TimeNormal();
-            Ctx.Deps.GameControllers.TimeController.TimeSpeedConstraint = (int) TimeController.TimeState.Normal;
+            Ctx.Deps.GameControllers.TimeController.TimeSpeedConstraint = Game.Time.TimeController.TimeNormalMultiplier;
             Ctx.Deps.OverlayController.FadeIn(1.2f);
             // Recorded so a reload can reapply the time and overlay state.
             hasFadedIn = true;
@@ -112,7 +112,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
             public StoryS6P3ChapterState(StoryS6P3Chapter item) : base(item)
             {
                 hasFadedIn = item.hasFadedIn;
-                trigger = new CycleFinishedTrigger.CycleFinishedTriggerState(item.trigger);
+                trigger = new CycleFinishedTrigger.CycleFinishedTriggerState((CycleFinishedTrigger)item.trigger);
             }
 
             public override Chapter Load()

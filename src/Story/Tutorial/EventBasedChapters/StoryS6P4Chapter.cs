@@ -40,7 +40,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
             // Applied on both activation and load-as-active so a reload restores the pause and
             // lock.
             Ctx.Deps.GameControllers.TimeController.PauseTime();
-            Ctx.Deps.GameControllers.TimeController.TimeSpeedConstraint = (int) TimeController.TimeState.Pause;
+            Ctx.Deps.GameControllers.TimeController.TimeSpeedConstraint = Game.Time.TimeController.PauseMultiplier;
 
             // Skipping the fade when already faded avoids replaying it over an existing overlay.
             if (!Ctx.Deps.OverlayController.IsFaded())
@@ -86,7 +86,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
 
             public StoryS6P4ChapterState(StoryS6P4Chapter item) : base(item)
             {
-                trigger = new TimerTrigger.TimerTriggerState(item.trigger);
+                trigger = new TimerTrigger.TimerTriggerState((TimerTrigger)item.trigger);
             }
 
             public override Chapter Load()

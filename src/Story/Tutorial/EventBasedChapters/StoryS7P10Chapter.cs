@@ -49,7 +49,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
         {
             // Any visible modal is hidden when a narration starts, so dialogs never overlap
             // voiceover.
-            FindObjectsOfType<GenericModal>().ForEach(modal => modal.Hide());
+            UnityEngine.Object.FindObjectsOfType<GenericModal>().ForEach(modal => modal.Hide());
         }
 
         private void OnNarrationStopped(Narration narration)

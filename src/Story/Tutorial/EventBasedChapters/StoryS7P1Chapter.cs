@@ -76,7 +76,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
                     "modal_record_offer_title");
                 
                 Ctx.Deps.GameControllers.TimeController.PauseTime();
-                Ctx.Deps.GameControllers.TimeController.TimeSpeedConstraint = (int) TimeController.TimeState.Pause;
+                Ctx.Deps.GameControllers.TimeController.TimeSpeedConstraint = Game.Time.TimeController.PauseMultiplier;
             }
         }
 
@@ -84,7 +84,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
         {
             // Open modals are hidden whenever any narration starts, so a dialog never sits over
             // voiceover.
-            FindObjectsOfType<GenericModal>().ForEach(modal => modal.Hide());
+            UnityEngine.Object.FindObjectsOfType<GenericModal>().ForEach(modal => modal.Hide());
         }
 
         private void OnNarrationStopped(Narration narration)
@@ -138,7 +138,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
             // The timer is reset to 3 seconds and held paused until the offer ends, so it counts
             // only after the choice.
             trigger.ResetTimer();
-            trigger.AdjustTimer(TimeSpan.FromSeconds(3));
+            trigger.AdjustTimer(TimeSpan.FromSeconds(3), TimeSpan.Zero);
             trigger.PauseTimer();
         }
 
@@ -320,7 +320,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
                 hasHelpedMilos = item.hasHelpedMilos;
                 hasJozicReturned = item.hasJozicReturned;
                 // The timer's state is saved so the remaining delay survives a reload.
-                trigger = new TimerTrigger.TimerTriggerState(item.trigger);
+                trigger = new TimerTrigger.TimerTriggerState((TimerTrigger)item.trigger);
             }
 
             public override Chapter Load()

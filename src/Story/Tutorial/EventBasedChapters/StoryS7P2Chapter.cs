@@ -69,7 +69,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
 
             public StoryS7P2ChapterState(StoryS7P2Chapter item) : base(item)
             {
-                trigger = new AutoSignalBuiltTrigger.AutoSignalBuiltTriggerState(item.trigger);
+                trigger = new AutoSignalBuiltTrigger.AutoSignalBuiltTriggerState((AutoSignalBuiltTrigger)item.trigger);
             }
 
             public override Chapter Load()
