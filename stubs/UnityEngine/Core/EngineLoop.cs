@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -31,6 +32,17 @@ namespace UnityEngine
         public static List<Exception> Exceptions { get; } = new List<Exception>();
 
         internal static float LevelLoadTime;
+
+        private static EngineSynchronizationContext mainThreadContext;
+
+        internal static void EnsureMainThreadContext()
+        {
+            if (mainThreadContext == null || SynchronizationContext.Current != mainThreadContext)
+            {
+                mainThreadContext = new EngineSynchronizationContext();
+                SynchronizationContext.SetSynchronizationContext(mainThreadContext);
+            }
+        }
 
         public static void Reset()
         {
@@ -81,6 +93,7 @@ namespace UnityEngine
 
         public static void Frame(float dt)
         {
+            EnsureMainThreadContext();
             Time.unscaledDeltaTime = dt;
             Time.unscaledTime += dt;
             Time.deltaTime = Math.Min(dt, Time.maximumDeltaTime) * Time.timeScale;
@@ -109,6 +122,7 @@ namespace UnityEngine
             }
             Physics2D.StandInUpdate(Time.deltaTime);
             ResumeCoroutines(IsReady);
+            mainThreadContext.Run();
             DG.Tweening.DOTween.StandInUpdate(Time.deltaTime, Time.unscaledDeltaTime);
             foreach (Entry e in Active(e => e.LateUpdate))
             {

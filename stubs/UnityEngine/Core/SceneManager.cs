@@ -174,6 +174,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void ProcessPending()
         {
+            EngineLoop.EnsureMainThreadContext();
             while (Pending.Count > 0 && Pending[0].op.allowSceneActivation)
             {
                 var (op, run) = Pending[0];

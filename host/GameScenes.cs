@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using FMODUnity;
+using Game;
+using Game.Music;
+using Game.Context;
+using Game.Level;
+using Game.Steam;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Host.SceneKit;
+
+namespace Host
+{
+    /// <summary>
+    /// The game's scenes, composed in code from the classes that each scene's code looks up.
+    /// </summary>
+    public static partial class GameScenes
+    {
+        public const string Boot = "Boot";
+
+        private static readonly string[] MusicTracks = { "Recollection", "Brittle Omens", "By Passage", "From Wanderlust to Dawn", "Lower Locus" };
+
+        public static void Register()
+        {
+            SceneManager.StandInRegisterScene(Boot, BuildBoot);
+            SceneManager.StandInRegisterScene("Menu", BuildMenu);
+            SceneManager.StandInRegisterScene("Loader", BuildLoader);
+            SceneManager.StandInRegisterScene("Main", BuildMain);
+            SceneManager.StandInRegisterScene("Editor", BuildEditor);
+        }
+
+        public static void Start() => SceneManager.LoadScene(Boot);
+
+        private static void BuildBoot()
+        {
+            GameObject controllers = Object("Controllers");
+            Add<Controllers>(controllers);
+            Add<AnalyticsController>("AnalyticsController", controllers.transform);
+            Add<StorageController>("StorageController", controllers.transform);
+            Add<EventManager>("EventManager", controllers.transform);
+            var localization = Add<LocalizationController>("LocalizationController", controllers.transform);
+            localization.UiTable = UiTable;
+            localization.TutorialTable = "Tutorial";
+            Add<SteamController>("SteamController", controllers.transform);
+            var music = Add<MusicController>("MusicController");
+            music.AvailableTracks = new List<MusicTrack>();
+            foreach (string trackName in MusicTracks)
+            {
+                var track = Add<MusicTrack>(trackName, music.transform);
+                track.TrackName = trackName;
+                track.FmodTrackDefinition = EventReference.Find("event:/Music/" + trackName);
+                music.AvailableTracks.Add(track);
+            }
+
+            var sceneController = Add<SceneController>("SceneController");
+            var mods = Add<ModController>("ModController", sceneController.transform);
+            mods.enabled = false;
+            sceneController.ModController = mods;
+        }
+    }
+}

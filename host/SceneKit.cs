@@ -1,0 +1,308 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using FMODUnity;
+using Game;
+using UnityEngine;
+using UnityEngine.Localization;
+using UnityEngine.UI;
+using Utils;
+
+namespace Host
+{
+    /// <summary>
+    /// Composes scenes in code, as the engine would load them from scene files: objects, their
+    /// components and the inspector fields that the game's code reads.
+    /// </summary>
+    public static class SceneKit
+    {
+        public const string UiTable = "UI";
+
+        /// <summary>
+        /// Art kept per level of detail (the board camera reports levels 0 to 2) is indexed by level.
+        /// </summary>
+        private const int LodLevels = 3;
+
+        private static readonly System.Collections.Generic.Dictionary<Type, Type> Concrete = new System.Collections.Generic.Dictionary<Type, Type>
+        {
+            { typeof(TMPro.TMP_Text), typeof(TMPro.TextMeshProUGUI) },
+            { typeof(Graphic), typeof(Image) },
+            { typeof(MaskableGraphic), typeof(Image) },
+            { typeof(Selectable), typeof(Button) },
+            { typeof(Collider2D), typeof(BoxCollider2D) },
+            { typeof(Renderer), typeof(SpriteRenderer) }
+        };
+
+        public static GameObject Object(string name, Transform parent = null, bool active = true)
+        {
+            var go = new GameObject(name);
+            go.SetActive(active);
+            if (parent != null)
+            {
+                go.transform.SetParent(parent, false);
+            }
+            return go;
+        }
+
+        public static GameObject UiObject(string name, Transform parent = null, bool active = true)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.SetActive(active);
+            if (parent != null)
+            {
+                go.transform.SetParent(parent, false);
+            }
+            return go;
+        }
+
+        public static T Add<T>(GameObject go) where T : Component
+        {
+            var component = go.AddComponent<T>();
+            FillTexts(component);
+            return component;
+        }
+
+        public static T Add<T>(string name, Transform parent = null, bool active = true) where T : Component =>
+            Add<T>(Object(name, parent, active));
+
+        public static T AddUi<T>(string name, Transform parent = null, bool active = true) where T : Component =>
+            Add<T>(UiObject(name, parent, active));
+
+        public static Component Add(Type type, Transform parent) => Add(type, Object(type.Name, parent));
+
+        public static Component AddUi(Type type, Transform parent) => Add(type, UiObject(type.Name, parent));
+
+        private static Component Add(Type type, GameObject go)
+        {
+            Component component = go.AddComponent(type);
+            FillTexts(component);
+            return component;
+        }
+
+        /// <summary>
+        /// A screen-space overlay canvas whose root rectangle covers the screen, as the engine
+        /// keeps it.
+        /// </summary>
+        public static Canvas UiCanvas(string name, Transform parent)
+        {
+            var canvas = AddUi<Canvas>(name, parent);
+            canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+            var rect = (RectTransform)canvas.transform;
+            rect.sizeDelta = new Vector2(Screen.width, Screen.height);
+            rect.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+            Add<CanvasScaler>(canvas.gameObject);
+            Add<GraphicRaycaster>(canvas.gameObject);
+            return canvas;
+        }
+
+        public static GameObject Prefab(string name, params Type[] components)
+        {
+            GameObject prefab = EngineLoop.CreatePrefab(name, components);
+            foreach (Component component in prefab.GetComponents<Component>())
+            {
+                FillTexts(component);
+            }
+            return prefab;
+        }
+
+        public static void Set(object target, string field, object value)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null)
+                {
+                    f.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        /// <summary>
+        /// Sets what a scene file would have set for the inspector fields left empty under root:
+        /// a field of one of the game's types, or a camera, canvas or scaler, gets the one object
+        /// of that type in the scene; any other component, object or prefab field gets a blank one
+        /// of its own (art is blank), so that the code that reads it runs.
+        /// </summary>
+        public static void Wire(GameObject root)
+        {
+            var scene = root.GetComponentsInChildren<Component>(true).ToList();
+            foreach (Component component in scene.ToList())
+            {
+                WireFields(component, scene, false, 0);
+            }
+        }
+
+        /// <summary>
+        /// Views, details, modals and popups are shown by the code when needed, so they start
+        /// hidden.
+        /// </summary>
+        private static bool StartsHidden(Type type) =>
+            typeof(Game.Controller.AbstractUiView).IsAssignableFrom(type) || typeof(Game.Hud.NodePanel.INodeDetail).IsAssignableFrom(type) ||
+            new[] { "Modal", "Detail", "Popup", "Screen" }.Any(type.Name.EndsWith);
+
+        private static Component Art(Component component)
+        {
+            if (component is Renderer renderer && renderer.sharedMaterial == null)
+            {
+                renderer.sharedMaterial = new Material((Shader)null);
+            }
+            return component;
+        }
+
+        private static bool IsSceneSingletonType(Type type) =>
+            type.Assembly.GetName().Name == "Game" || type == typeof(Camera) || type == typeof(Canvas) || type == typeof(CanvasScaler);
+
+        private static void WireFields(Component component, System.Collections.Generic.List<Component> scene, bool inPrefab, int depth)
+        {
+            FillTexts(component);
+            if (depth > 4 || component.GetType().Assembly.GetName().Name != "Game")
+            {
+                return;
+            }
+            for (Type t = component.GetType(); t != null && t.Assembly.GetName().Name == "Game"; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    bool serialized = (f.IsPublic || f.GetCustomAttributes(true).Any(a => a is SerializeField)) && !f.IsNotSerialized && !f.IsInitOnly;
+                    object current = f.GetValue(component);
+                    if (!serialized || (current is UnityEngine.Object o && o != null))
+                    {
+                        continue;
+                    }
+                    if (current is EventReference reference && reference.IsNull)
+                    {
+                        f.SetValue(component, EventReference.Find($"event:/{t.Name}/{f.Name}"));
+                        continue;
+                    }
+                    if (current != null && !(current is UnityEngine.Object))
+                    {
+                        continue;
+                    }
+                    object value = Blank(f.Name, f.FieldType, component.transform, scene, inPrefab, depth);
+                    if (value != null)
+                    {
+                        f.SetValue(component, value);
+                    }
+                }
+            }
+        }
+
+        private static object Blank(string name, Type type, Transform owner, System.Collections.Generic.List<Component> scene, bool inPrefab, int depth)
+        {
+            if (type == typeof(GameObject))
+            {
+                return Object(name, owner);
+            }
+            if (type == typeof(Sprite))
+            {
+                return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+            }
+            if (type == typeof(Material))
+            {
+                return new Material((Shader)null);
+            }
+            if (type == typeof(string))
+            {
+                return "";
+            }
+            if (type.IsArray)
+            {
+                Type element = type.GetElementType();
+                bool art = element == typeof(Material) || element == typeof(Sprite);
+                Array array = Array.CreateInstance(element, art ? LodLevels : 0);
+                for (int i = 0; art && i < LodLevels; i++)
+                {
+                    array.SetValue(Blank(name, element, owner, scene, inPrefab, depth), i);
+                }
+                return array;
+            }
+            if (type == typeof(LocalizedStringTable))
+            {
+                return new LocalizedStringTable(UiTable);
+            }
+            if (!typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract && type.IsSerializable && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                return Activator.CreateInstance(type);
+            }
+            if (type == typeof(Transform) || type == typeof(RectTransform))
+            {
+                return (owner is RectTransform || type == typeof(RectTransform) ? UiObject(name, owner) : Object(name, owner)).transform;
+            }
+            if (type == typeof(Renderer) && owner.GetComponent<Renderer>() != null)
+            {
+                return owner.GetComponent<Renderer>();
+            }
+            type = Concrete.TryGetValue(type, out Type concrete) ? concrete : type;
+            if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
+            {
+                return null;
+            }
+            Component existing = !inPrefab && IsSceneSingletonType(type) ? scene.FirstOrDefault(c => type.IsInstanceOfType(c) && c != null) : null;
+            if (existing != null)
+            {
+                return existing;
+            }
+            Component sibling = owner.GetComponent(type);
+            if (sibling != null && !typeof(Renderer).IsAssignableFrom(type) && !typeof(Graphic).IsAssignableFrom(type))
+            {
+                return sibling;
+            }
+            if (typeof(Collider2D).IsAssignableFrom(type) && owner.GetComponent<Collider2D>() == null)
+            {
+                return owner.gameObject.AddComponent(type);
+            }
+            bool prefab = name.Contains("Prefab") || name.Contains("prefab");
+            bool ui = typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(type) || typeof(TMPro.TMP_Text).IsAssignableFrom(type);
+            GameObject go;
+            if (prefab)
+            {
+                go = EngineLoop.CreatePrefab(name, ui ? new[] { typeof(RectTransform), type } : new[] { type });
+                if (typeof(BoardNode).IsAssignableFrom(type) && go.GetComponent<Collider2D>() == null)
+                {
+                    go.AddComponent<BoxCollider2D>();
+                }
+            }
+            else
+            {
+                go = ui ? UiObject(name, owner, !StartsHidden(type)) : Object(name, owner, !StartsHidden(type));
+                go.AddComponent(type);
+            }
+            Component created = Art(go.GetComponent(type));
+            if (!inPrefab && !prefab)
+            {
+                scene.Add(created);
+            }
+            WireFields(created, scene, inPrefab || prefab, depth + 1);
+            return created;
+        }
+
+        /// <summary>
+        /// Inspector texts are localized entries: each one left empty is pointed at the UI table,
+        /// keyed by its field's name (the table itself is not shipped, so the key is shown).
+        /// </summary>
+        public static void FillTexts(object target)
+        {
+            for (Type t = target.GetType(); t != null && t.Assembly.GetName().Name == "Game"; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.GetValue(target) != null)
+                    {
+                        continue;
+                    }
+                    if (f.FieldType == typeof(CachedLocalizedString))
+                    {
+                        f.SetValue(target, new CachedLocalizedString(UiTable, f.Name));
+                    }
+                    else if (f.FieldType == typeof(LocalizedString))
+                    {
+                        f.SetValue(target, new LocalizedString(UiTable, f.Name));
+                    }
+                }
+            }
+        }
+    }
+}
