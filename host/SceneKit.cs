@@ -24,6 +24,11 @@ namespace Host
         /// </summary>
         private const int LodLevels = 3;
 
+        /// <summary>
+        /// Half a grid cell (the board scales a cell to 96 units).
+        /// </summary>
+        private const float ClickSize = 48f;
+
         private static readonly System.Collections.Generic.Dictionary<Type, Type> Concrete = new System.Collections.Generic.Dictionary<Type, Type>
         {
             { typeof(TMPro.TMP_Text), typeof(TMPro.TextMeshProUGUI) },
@@ -96,12 +101,27 @@ namespace Host
             return canvas;
         }
 
-        public static GameObject Prefab(string name, params Type[] components)
+        public static GameObject Prefab(string name, params Type[] components) => EngineLoop.CreatePrefab(name, components);
+
+        /// <summary>
+        /// A child of a prefab, with the given components.
+        /// </summary>
+        public static GameObject PrefabChild(GameObject prefab, string name, params Type[] components)
         {
-            GameObject prefab = EngineLoop.CreatePrefab(name, components);
-            foreach (Component component in prefab.GetComponents<Component>())
+            GameObject child = EngineLoop.CreatePrefab(name, components);
+            child.transform.SetParent(prefab.transform, false);
+            return child;
+        }
+
+        /// <summary>
+        /// Sets the empty inspector fields of a prefab's components, as <see cref="Wire"/> does for a
+        /// scene; a prefab holds no references to scene objects.
+        /// </summary>
+        public static GameObject WirePrefab(GameObject prefab)
+        {
+            foreach (Component component in prefab.GetComponentsInChildren<Component>(true))
             {
-                FillTexts(component);
+                WireFields(component, new System.Collections.Generic.List<Component>(), true, 0);
             }
             return prefab;
         }
@@ -142,6 +162,52 @@ namespace Host
         private static bool StartsHidden(Type type) =>
             typeof(Game.Controller.AbstractUiView).IsAssignableFrom(type) || typeof(Game.Hud.NodePanel.INodeDetail).IsAssignableFrom(type) ||
             new[] { "Modal", "Detail", "Popup", "Screen" }.Any(type.Name.EndsWith);
+
+        /// <summary>
+        /// The game's types that stand as prefabs of their own (the type of a field named as a
+        /// prefab): inside another prefab such a field is set by the code at run time.
+        /// </summary>
+        private static readonly System.Collections.Generic.HashSet<Type> PrefabTypes = new System.Collections.Generic.HashSet<Type>(
+            typeof(BoardNode).Assembly.GetTypes()
+                .SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(f => f.Name.Contains("Prefab") && typeof(Component).IsAssignableFrom(f.FieldType))
+                .Select(f => f.FieldType));
+
+        /// <summary>
+        /// The layers of the board's prefabs, which the game's pointer raycasts select by.
+        /// </summary>
+        private static readonly (Type type, string layer)[] BoardLayers =
+        {
+            (typeof(Game.Board.BoardSemaphore), "Signals"),
+            (typeof(Game.Board.BoardTunnelPortal), "TunnelPortals"),
+            (typeof(Game.Board.BoardSink), "Sinks"),
+            (typeof(Game.Board.BoardSinkEntry), "Sinks"),
+            (typeof(Game.Board.BoardTrackAccessory), "Sensors"),
+            (typeof(Game.Board.BoardTrack), "Tracks"),
+            (typeof(BoardNode), "ActiveBoardElement"),
+            (typeof(Game.Board.BoardVehicle), "ActiveBoardElement")
+        };
+
+        /// <summary>
+        /// A board element's pointer target: a collider a little nearer the camera than the tracks
+        /// it sits on, so that a click on it wins over the track under it.
+        /// </summary>
+        private static void ClickCollider(GameObject prefab, bool onRoot)
+        {
+            if (onRoot && prefab.GetComponent<Collider2D>() == null)
+            {
+                prefab.AddComponent<BoxCollider2D>().size = new Vector2(ClickSize, ClickSize);
+            }
+            GameObject click = PrefabChild(prefab, "Click", typeof(BoxCollider2D));
+            click.layer = prefab.layer;
+            click.transform.localPosition = new Vector3(0f, 0f, -1f);
+            click.GetComponent<BoxCollider2D>().size = new Vector2(ClickSize, ClickSize);
+        }
+
+        /// <summary>
+        /// Fields that the game's code instantiates though their names don't say they are prefabs.
+        /// </summary>
+        private static readonly string[] InstantiatedFields = { "PathDecoration", "HintMenuItem", "AutoBlockTrack", "ItemHolder", "ChildrenHolder" };
 
         private static Component Art(Component component)
         {
@@ -245,24 +311,33 @@ namespace Host
             {
                 return existing;
             }
+            if (inPrefab && type.Assembly == typeof(BoardNode).Assembly && !name.Contains("Prefab"))
+            {
+                Component ancestor = owner.GetComponentInParent(type, true);
+                if (ancestor != null || PrefabTypes.Contains(type))
+                {
+                    return ancestor;
+                }
+            }
             Component sibling = owner.GetComponent(type);
             if (sibling != null && !typeof(Renderer).IsAssignableFrom(type) && !typeof(Graphic).IsAssignableFrom(type))
             {
                 return sibling;
             }
-            if (typeof(Collider2D).IsAssignableFrom(type) && owner.GetComponent<Collider2D>() == null)
+            if (typeof(Collider2D).IsAssignableFrom(type))
             {
-                return owner.gameObject.AddComponent(type);
+                return owner.GetComponentInChildren(type, true) ?? owner.gameObject.AddComponent(type);
             }
-            bool prefab = name.Contains("Prefab") || name.Contains("prefab");
+            bool prefab = name.Contains("Prefab") || name.Contains("prefab") || InstantiatedFields.Contains(name);
             bool ui = typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(type) || typeof(TMPro.TMP_Text).IsAssignableFrom(type);
             GameObject go;
             if (prefab)
             {
                 go = EngineLoop.CreatePrefab(name, ui ? new[] { typeof(RectTransform), type } : new[] { type });
-                if (typeof(BoardNode).IsAssignableFrom(type) && go.GetComponent<Collider2D>() == null)
+                go.layer = LayerMask.NameToLayer(BoardLayers.FirstOrDefault(l => l.type.IsAssignableFrom(type)).layer ?? "Default");
+                if (typeof(BoardNode).IsAssignableFrom(type) && !typeof(Game.Board.BoardTrack).IsAssignableFrom(type))
                 {
-                    go.AddComponent<BoxCollider2D>();
+                    ClickCollider(go, typeof(Game.Board.BoardTunnelPortal).IsAssignableFrom(type));
                 }
             }
             else

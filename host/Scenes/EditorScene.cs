@@ -55,7 +55,7 @@ namespace Host
         /// <summary>The editor's own services.</summary>
         private static readonly Type[] EditorOnlyControllers =
         {
-            typeof(EditorBuildInputController), typeof(WaveOnsetConfigController)
+            typeof(EditorBuildInputController), typeof(WaveOnsetConfigController), typeof(UnlimitedWallet)
         };
 
         /// <summary>
@@ -87,6 +87,11 @@ namespace Host
                 Add(type, root.transform);
             }
             EditorBoard(root.transform);
+            // The editor builds for free: the grid and the board pay from the unlimited wallet
+            // (no code names UnlimitedWallet; the scene does).
+            var unlimited = root.GetComponentInChildren<UnlimitedWallet>();
+            root.GetComponentInChildren<GameGrid>().CurrencyWallet = unlimited;
+            root.GetComponentInChildren<GameBoard>().Wallet = unlimited;
             EditorUi(root.transform, editor);
             Add<EventSystem>("EventSystem", root.transform);
             WireWithout(root, EditorAbsent);
@@ -106,7 +111,8 @@ namespace Host
             camera.orthographic = true;
             Add<BoardCamera>(camera.gameObject);
             Add<Physics2DRaycaster>(camera.gameObject);
-            Add<GameGrid>("GameGrid", hub);
+            // Building raycasts the grid's collider on its own layer.
+            Add<GameGrid>("GameGrid", hub).gameObject.layer = LayerMask.NameToLayer("BuildGrid");
             Add<GameBoard>("GameBoard", hub);
             var colors = hub.GetComponentInChildren<Colors>();
             colors.StationColorPool = EditorStationColors.ToArray();
@@ -128,13 +134,127 @@ namespace Host
             editor.TimeSlider = AddUi<TimeSlider>("TimeSlider", editor.BottomPanel.transform);
             var buttons = AddUi<EditorGameButtons>("EditorGameButtons", ui);
             buttons.Enabled = true;
+            Children(buttons, "BuildButton", "StationsButton", "ResearchButton", "SettingsButton", "ShareButton",
+                "ModeConfigurationButton", "PlayMapButton");
+            buttons.BuildButtons = EditorBuildButtons(buttons.transform);
+            buttons.SettingsPanel = EditorSettingsPanel(buttons.transform);
+            buttons.ResearchPanel = EditorResearchPanel(buttons.transform);
+            buttons.ShareLevelPanel = EditorShareLevelPanel(buttons.transform);
             AddUi<DetailPanel>("DetailPanel", ui);
             // The game's button bar is in the scene (EditorController.ClearBoard deactivates it)
             // but switched off: the editor's bar is EditorGameButtons.
             AddUi<GameButtons>("GameButtons", ui).enabled = false;
         }
 
+        /// <summary>
+        /// The build bar. BuildButtons looks its building buttons up under the category objects,
+        /// so each section sits in its category; its Awake makes one button per building item
+        /// from the prefab. It stays active (hidden by its own canvas): the editor calls it
+        /// before it is first shown.
+        /// </summary>
+        private static BuildButtons EditorBuildButtons(Transform parent)
+        {
+            var build = AddUi<BuildButtons>("BuildButtons", parent);
+            build.ControlVisibilityByCanvas = true;
+            build.ConnectionsCategory = UiObject("ConnectionsCategory", build.transform);
+            build.ConnectionsSection = UiObject("ConnectionsSection", build.ConnectionsCategory.transform);
+            build.ControlsCategory = UiObject("ControlsCategory", build.transform);
+            build.SignalsSection = UiObject("SignalsSection", build.ControlsCategory.transform);
+            build.SensorsSection = UiObject("SensorsSection", build.ControlsCategory.transform);
+            build.WallsCategory = UiObject("WallsCategory", build.transform);
+            build.BuildWallButton = EditorGameButton("BuildWallButton", build.WallsCategory.transform);
+            build.RemoveWallButton = EditorGameButton("RemoveWallButton", build.WallsCategory.transform);
+            Children(build, "Tracks", "Controls", "Walls", "Bulldoze");
+            build.BuildingButtonPrefab = BuildingButtonPrefab();
+            return build;
+        }
+
+        /// <summary>
+        /// The level settings, shown when the editor starts (hidden until then). Its Awake reads
+        /// the colour of the money field's background image and of the error message's text.
+        /// </summary>
+        private static SettingsPanel EditorSettingsPanel(Transform parent)
+        {
+            var settings = AddUi<SettingsPanel>("SettingsPanel", parent, false);
+            settings.StartingMoneyField = AddUi<TMPro.TMP_InputField>("StartingMoneyField", settings.transform);
+            settings.StartingMoneyField.image = Add<UnityEngine.UI.Image>(settings.StartingMoneyField.gameObject);
+            settings.ErrorMessage = UiObject("ErrorMessage", settings.transform);
+            AddUi<TMPro.TextMeshProUGUI>("Text", settings.ErrorMessage.transform);
+            return settings;
+        }
+
+        /// <summary>
+        /// The research tree. It is awake from the start (hidden by its own canvas), because it
+        /// fills itself when the level's research state is set. Its Awake opens the contracts tab
+        /// through the content panel, whose own Awake must have run: that panel comes first and
+        /// holds the four tabs' panels (awake, so that it finds them).
+        /// </summary>
+        private static Game.Hud.Menu.ResearchPanel EditorResearchPanel(Transform parent)
+        {
+            var content = AddUi<Game.Hud.Panels.ContentPanel>("ResearchContent", parent);
+            var research = AddUi<Game.Hud.Menu.ResearchPanel>("ResearchPanel", parent);
+            research.ControlVisibilityByCanvas = true;
+            research.ResearchContent = content;
+            research.ContractResearch = AddUi<Game.Hud.Panels.VisibilityPanel>("ContractResearch", content.transform);
+            research.AutomationResearch = AddUi<Game.Hud.Panels.VisibilityPanel>("AutomationResearch", content.transform);
+            research.ControlsResearch = AddUi<Game.Hud.Panels.VisibilityPanel>("ControlsResearch", content.transform);
+            research.InterfaceResearch = AddUi<Game.Hud.Panels.VisibilityPanel>("InterfaceResearch", content.transform);
+            Children(research, "ContractResearchButton", "AutomationResearchButton", "ControlsResearchButton", "InterfaceResearchButton");
+            return research;
+        }
+
+        /// <summary>
+        /// Sharing the level: the share button carries its tooltip, and the error message holds
+        /// its text.
+        /// </summary>
+        private static Game.Hud.MainMenu.ShareLevelPanel EditorShareLevelPanel(Transform parent)
+        {
+            var share = AddUi<Game.Hud.MainMenu.ShareLevelPanel>("ShareLevelPanel", parent, false);
+            share.ShareButton = AddUi<UnityEngine.UI.Button>("ShareButton", share.transform);
+            Add<Tooltip>(share.ShareButton.gameObject);
+            share.ErrorMessage = UiObject("ErrorMessage", share.transform);
+            AddUi<TMPro.TextMeshProUGUI>("Text", share.ErrorMessage.transform);
+            return share;
+        }
+
+        private static GameButton EditorGameButton(string name, Transform parent)
+        {
+            var button = AddUi<GameButton>(name, parent);
+            button.Button = Add<UIElements.MultiTargetButton>(button.gameObject);
+            return button;
+        }
+
+        /// <summary>
+        /// A building button: its GameButton and TextChangeButton sit on the same object, and the
+        /// inventory count is read back as a number.
+        /// </summary>
+        private static BuildingButton BuildingButtonPrefab()
+        {
+            GameObject prefab = Prefab("BuildingButton", typeof(RectTransform), typeof(UIElements.MultiTargetButton),
+                typeof(GameButton), typeof(TextChangeButton), typeof(BuildingButton));
+            WirePrefab(prefab);
+            var button = prefab.GetComponent<BuildingButton>();
+            button.InventoryAmountPlayMode.text = "0";
+            button.InventoryAmountEditor.text = "0";
+            return button;
+        }
+
         // ---- helpers ----
+
+        /// <summary>
+        /// Points each named field of target at a child of its own, named after the field (Wire
+        /// would give every field of one of the game's types the same object).
+        /// </summary>
+        private static void Children(Component target, params string[] fields)
+        {
+            foreach (string name in fields)
+            {
+                FieldInfo field = target.GetType().GetField(name);
+                Component child = UiObject(name, target.transform).AddComponent(field.FieldType);
+                FillTexts(child);
+                field.SetValue(target, child);
+            }
+        }
 
         /// <summary>
         /// Wire(root), leaving out the given types: stand-ins for them are put last under root so

@@ -1,4 +1,5 @@
 using System;
+using Cinemachine;
 using Game;
 using Game.Achievements;
 using Game.Board;
@@ -55,6 +56,13 @@ namespace Host
             Color.red, Color.green, Color.blue, Color.yellow, Color.cyan, Color.magenta, Color.white, Color.gray
         };
 
+        private static BoardTrain TrainPrefab()
+        {
+            GameObject train = Prefab("Train", typeof(BoardTrain));
+            PrefabChild(train, "Sounds", typeof(BoardTrainSounds));
+            return WirePrefab(train).GetComponent<BoardTrain>();
+        }
+
         private static void BuildMain()
         {
             GameObject controllers = Object("Controllers");
@@ -70,7 +78,11 @@ namespace Host
             Camera camera = Add<Camera>("Main Camera", controllers.transform);
             camera.tag = "MainCamera";
             camera.orthographic = true;
-            Add<BoardCamera>(camera.gameObject);
+            Add<CinemachineBrain>(camera.gameObject);
+            var boardCamera = Add<BoardCamera>(camera.gameObject);
+            boardCamera.GameCamera = Add<CinemachineVirtualCamera>("Game Camera", controllers.transform);
+            boardCamera.RenderTextureCamera = Add<Camera>("Render Texture Camera", controllers.transform);
+            boardCamera.RenderTextureCamera.enabled = false;
             Add<Physics2DRaycaster>(camera.gameObject);
             Add<GameGrid>("GameGrid", controllers.transform);
             Add<GameBoard>("GameBoard", controllers.transform);
@@ -81,7 +93,12 @@ namespace Host
                 AddUi(type, canvas.transform);
             }
             Add<EventSystem>("EventSystem", controllers.transform);
-            controllers.GetComponentInChildren<Colors>().StationColorPool = StationColors;
+            var colors = controllers.GetComponentInChildren<Colors>();
+            colors.StationColorPool = StationColors;
+            colors.StationColorRequireContrastMaterial = new bool[StationColors.Length];
+            BoardTrain train = TrainPrefab();
+            controllers.GetComponentInChildren<TrainSpawnController>().TrainPrefab = train;
+            controllers.GetComponentInChildren<TrainRepository>().TrainPrefab = train;
             Wire(controllers);
         }
     }

@@ -1,12 +1,424 @@
+using Game;
+using Game.Board;
+using Game.Context;
+using Game.Hud;
+using Game.Hud.Elements;
+using Game.Hud.MainMenu;
+using Game.Hud.MainMenu.Saves;
+using Game.Hud.Modals;
+using Game.Level;
+using Game.LevelStorage;
+using Game.Steam;
+using InputControl;
+using TMPro;
+using UIElements;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Localization.Components;
+using UnityEngine.UI;
 using static Host.SceneKit;
 
 namespace Host
 {
     public static partial class GameScenes
     {
-        private static void BuildMenu()
+        private static void BuildMenu() => MenuUi.Menu();
+
+        /// <summary>
+        /// The Menu and Loader scenes and their small builders. A node made under an asset (a
+        /// prefab) is an asset too; otherwise it belongs to the scene being composed.
+        /// </summary>
+        internal static partial class MenuUi
         {
+            /// <summary>
+            /// The main menu: one Controllers root holding the menu's services and, under them,
+            /// the UI canvas (every AbstractController finds its Deps by searching its parents for
+            /// Controllers). The Steam workshop storage and the EventSystem are roots of their own.
+            /// </summary>
+            public static void Menu()
+            {
+                GameObject controllers = Object("Controllers");
+                Add<Controllers>(controllers);
+                Transform root = controllers.transform;
+
+                // MenuController wakes first: its Awake makes this Controllers the current
+                // Ctx.Deps, which the services and views below read in their own Awake.
+                var menu = Add<MenuController>("MenuController", root);
+                var camera = Add<Camera>("Main Camera", root);
+                camera.gameObject.tag = "MainCamera";
+                var colors = Add<Colors>("Colors", root);
+                colors.StationColorPool = new Color[0];
+                colors.StationColorRequireContrastMaterial = new bool[0];
+                Add<AnalyticsController>("AnalyticsController", root);
+                var storage = Add<StorageController>("StorageController", root);
+                Add<EventManager>("EventManager", root);
+                var localization = Add<LocalizationController>("LocalizationController", root);
+                localization.UiTable = UiTable;
+                localization.TutorialTable = "Tutorial";
+                Add<SteamController>("SteamController", root);
+                Add<SocialLinks>("SocialLinks", root);
+                GameObject input = Object("InputController", root);
+                Add<EmptyInputController>(input);
+                Add<InputController>(input);
+                Add<CameraController>("CameraController", root);
+                var overlay = Add<OverlayController>("OverlayController", root);
+
+                GameObject canvas = MenuCanvas(root, out CanvasScaler scaler);
+                menu.UICanvasScaler = scaler;
+                Stretch(Add<Image>(Node("Background", canvas.transform)).gameObject);
+                MainMenuView(canvas.transform, storage);
+                var modals = Comp<ModalDialogUiController>("ModalDialog", canvas.transform);
+                modals.ModalPrefabs = new AbstractModal[0];
+                menu.PreviewText = Label("Version", canvas.transform);
+                menu.Overlay = Overlays(canvas.transform, overlay);
+                HoverPanelView(canvas.transform);
+                SetLayer(canvas, LayerMask.NameToLayer("UI"));
+
+                Add<SteamUGCStorageController>("SteamUGCStorageController");
+                Add<EventSystem>("EventSystem");
+            }
+
+            private static void MainMenuView(Transform canvas, StorageController storage)
+            {
+                var mainMenu = Comp<MainMenu>("MainMenu", canvas);
+                Stretch(mainMenu.gameObject);
+                Transform view = mainMenu.transform;
+                mainMenu.StorageController = storage;
+
+                // Left: the menu buttons (or, for a first-time player, the intro choice); right: the
+                // panel the buttons open.
+                GameObject buttons = Node("MenuButtons", view);
+                Area(buttons, 0, 0, 0.3f, 1);
+                mainMenu.PlayNowButton = Btn("PlayNowButton", buttons.transform, 0, mainMenu.PlayNowClicked);
+                mainMenu.OptionsButton = Btn("OptionsButton", buttons.transform, 1, mainMenu.OptionsClicked);
+                mainMenu.AddLevelButton = Btn("AddLevelButton", buttons.transform, 2, mainMenu.AddLevelClicked);
+                mainMenu.CreditsButton = Btn("CreditsButton", buttons.transform, 3, mainMenu.CreditsClicked);
+                Btn("EditorButton", buttons.transform, 4, mainMenu.EditorClicked);
+                Btn("ExitButton", buttons.transform, 5, mainMenu.ExitClicked);
+
+                GameObject firstPlay = Node("FirstPlay", view);
+                Area(firstPlay, 0, 0, 0.3f, 1);
+                Btn("TutorialButton", firstPlay.transform, 0, mainMenu.StartTutorial);
+                mainMenu.SkipIntroButton = Btn("SkipIntroButton", firstPlay.transform, 1, mainMenu.SkipToMenu);
+                mainMenu.FirstPlayerObjectsDisable = new[] { buttons };
+                mainMenu.FirstPlayerObjectsEnable = new[] { firstPlay };
+
+                mainMenu.StoryBanner = Node("StoryBanner", view);
+                mainMenu.RailRouteBanner = Node("RailRouteBanner", view);
+                mainMenu.StoryWakefieldLevelItem = Node("StoryWakefieldLevelItem", view);
+                mainMenu.StoryRushHourLevelItem = Node("StoryRushHourLevelItem", view);
+
+                SaveList saves = SaveListView(view, storage);
+                LevelListItem rowPrefab = LevelListItemPrefab();
+                mainMenu.PlayNowPanel = RightPanel("PlayNowPanel", view);
+                Transform playNow = mainMenu.PlayNowPanel.transform;
+                mainMenu.PlayNowLevelsPanel = LevelListView("PlayNowLevels", playNow, 0, storage, saves, rowPrefab);
+                mainMenu.WavesLevelsPanel = LevelListView("WavesLevels", playNow, 1, storage, saves, rowPrefab);
+                mainMenu.EndlessLevelsPanel = LevelListView("EndlessLevels", playNow, 2, storage, saves, rowPrefab);
+                mainMenu.TimetableLevelsPanel = LevelListView("TimetableLevels", playNow, 3, storage, saves, rowPrefab);
+                ContestView(playNow, rowPrefab);
+
+                mainMenu.AddLevelPanel = RightPanel("AddLevelPanel", view);
+                AddLevelView(mainMenu.AddLevelPanel.transform, storage);
+                mainMenu.CreditsPanel = RightPanel("CreditsPanel", view);
+                saves.transform.SetAsLastSibling();
+            }
+
+            private static GameObject RightPanel(string name, Transform view)
+            {
+                GameObject panel = Node(name, view, false);
+                Area(panel, 0.3f, 0, 1, 1);
+                return panel;
+            }
+
+            /// <summary>
+            /// One of the play panel's lists, in band index of five (the fifth is the contest tile).
+            /// </summary>
+            private static LevelList LevelListView(string name, Transform parent, int band,
+                StorageController storage, SaveList saves, LevelListItem rowPrefab)
+            {
+                var list = Comp<LevelList>(name, parent);
+                Band(list.gameObject, band, 5);
+                list.StorageController = storage;
+                list.SaveList = saves;
+                list.LevelListItemPrefab = rowPrefab;
+                list.ItemList = Node("ItemList", list.transform).transform;
+                Stretch(list.ItemList.gameObject);
+                list.ZeroContent = Node("ZeroContent", list.transform).transform;
+                list.LoadingContent = Node("LoadingContent", list.transform).transform;
+                return list;
+            }
+
+            /// <summary>
+            /// The row the level lists instantiate (an asset). Its buttons are not wired: listeners
+            /// added in code are not copied by Instantiate (the game's prefab has persistent calls).
+            /// </summary>
+            private static LevelListItem LevelListItemPrefab()
+            {
+                GameObject row = Prefab("LevelListItem", typeof(RectTransform));
+                Size(row, 0, 160);
+                var item = Add<LevelListItem>(row);
+                Transform t = row.transform;
+                item.MainButton = Btn("MainButton", t);
+                item.ItemTooltip = Tip(item.MainButton.gameObject);
+                item.ImageView = View("Screenshot", item.MainButton.transform);
+
+                item.NameRect = (RectTransform)Node("NameRect", t).transform;
+                item.Name = Label("Name", item.NameRect);
+                item.NameTooltip = Tip(item.Name.gameObject);
+                item.CategoryText = Label("Category", t);
+                item.DifficultyText = Label("Difficulty", t);
+                item.Time = Node("Time", t);
+                item.TimeText = Label("TimeText", item.Time.transform);
+                item.Trains = Node("Trains", t);
+                item.TrainsText = Label("TrainsText", item.Trains.transform);
+                item.Stations = Node("Stations", t);
+                item.StationsText = Label("StationsText", item.Stations.transform);
+
+                item.ScoreHolder = Node("ScoreHolder", t);
+                Transform score = item.ScoreHolder.transform;
+                item.Score = Label("Score", score);
+                item.LeaderboardIcon = Node("LeaderboardIcon", score);
+                item.Rank = Label("Rank", score);
+                item.RankTooltip = Tip(item.Rank.gameObject);
+                item.Percentile = Label("Percentile", score);
+                item.PercentileTooltip = Tip(item.Percentile.gameObject);
+
+                item.AdditionalActionsRect = (RectTransform)Node("AdditionalActions", t).transform;
+                Transform actions = item.AdditionalActionsRect;
+                item.PlayButton = Btn("PlayButton", actions);
+                item.ShowSavesButton = Btn("ShowSavesButton", actions);
+                item.LeaderboardButton = Btn("LeaderboardButton", actions);
+                item.EditButton = Btn("EditButton", actions);
+                item.DeleteButton = Btn("DeleteButton", actions);
+                item.DeleteConfirmationContent = Node("DeleteConfirmation", actions, false);
+                Btn("DeleteYesButton", item.DeleteConfirmationContent.transform);
+                Btn("DeleteNoButton", item.DeleteConfirmationContent.transform);
+
+                item.MapStartSettings = Comp<MapStartSettingsPanel>("MapStartSettings", t);
+                item.MapStartSettings.RandomGeneratorSeed = TextInput("RandomGeneratorSeed", item.MapStartSettings.transform);
+                return item;
+            }
+
+            /// <summary>
+            /// The featured contest tile: a LevelListItem copy inside; it hides itself when the live
+            /// contest config cannot be downloaded.
+            /// </summary>
+            private static void ContestView(Transform parent, LevelListItem rowPrefab)
+            {
+                var contest = Comp<ContestLevelItem>("ContestLevelItem", parent);
+                Band(contest.gameObject, 4, 5);
+                Transform t = contest.transform;
+                contest.TileButton = Btn("TileButton", t, -1, contest.ContestClicked);
+                contest.LevelListItem = UnityEngine.Object.Instantiate(rowPrefab, t);
+                contest.ContestTitleHolder = Node("ContestTitleHolder", t);
+                contest.ContestTitle = Label("ContestTitle", contest.ContestTitleHolder.transform);
+                contest.ImageView = View("ContestImage", t);
+                contest.RandomisedIcon = Btn("RandomisedIcon", t);
+                contest.RandomisedIconTooltip = Add<LocalizeStringEvent>(contest.RandomisedIcon.gameObject);
+                contest.NotRandomisedIcon = Node("NotRandomisedIcon", t);
+                contest.ContestTooltip = Tip(contest.TileButton.gameObject);
+                contest.EndsIn = Label("EndsIn", t);
+            }
+
+            private static SaveList SaveListView(Transform parent, StorageController storage)
+            {
+                var saves = Comp<SaveList>("SaveList", parent, false);
+                Area(saves.gameObject, 0.3f, 0, 1, 1);
+                Transform t = saves.transform;
+                saves.StorageController = storage;
+                saves.Title = Label("Title", t);
+                saves.ItemList = Node("ItemList", t).transform;
+                Stretch(saves.ItemList.gameObject);
+                saves.ZeroContent = Node("ZeroContent", t).transform;
+                saves.LoadingContent = Node("LoadingContent", t).transform;
+                saves.NewSaveGameObject = Node("NewSave", t);
+                saves.DiscriminatorAppliedInfo = Node("DiscriminatorAppliedInfo", t);
+                Btn("ClearDiscriminatorButton", saves.DiscriminatorAppliedInfo.transform, 1, saves.ClearDiscriminatorClicked);
+                Btn("CancelButton", t, 0, saves.CancelClicked);
+
+                GameObject row = Prefab("SaveListItem", typeof(RectTransform));
+                Size(row, 0, 120);
+                var item = Add<SaveListItem>(row);
+                Btn("MainButton", row.transform);
+                item.ImageView = View("Screenshot", row.transform);
+                item.Name = Label("Name", row.transform);
+                item.NameEdit = TextInput("NameEdit", row.transform);
+                item.InGameTime = Label("InGameTime", row.transform);
+                item.LastWriteTime = Label("LastWriteTime", row.transform);
+                saves.SaveListItemPrefab = item;
+                return saves;
+            }
+
+            private static void AddLevelView(Transform parent, StorageController storage)
+            {
+                var panel = Comp<AddCommunityLevelPanel>("AddCommunityLevelPanel", parent);
+                Transform t = panel.transform;
+                panel.StorageController = storage;
+                panel.LevelText = TextInput("LevelText", t);
+                panel.LevelText.onValueChanged.AddListener(_ => panel.LevelTextChanged());
+                panel.InvalidFormatMessage = Node("InvalidFormatMessage", t);
+                panel.WriteFailedMessage = Node("WriteFailedMessage", t);
+                panel.DuplicitySection = Node("DuplicitySection", t);
+                Btn("AddAsNewButton", panel.DuplicitySection.transform, 0, panel.AddAsNewClicked);
+                Btn("OverwriteButton", panel.DuplicitySection.transform, 1, panel.OverwriteExistingClicked);
+                Btn("CancelButton", panel.DuplicitySection.transform, 2, panel.CancelClicked);
+                panel.SteamSection = Node("SteamSection", t);
+                panel.DiscordSection = Node("DiscordSection", t);
+                panel.DisabledSection = Node("DisabledSection", t);
+            }
+
+            /// <summary>
+            /// The fade overlay (dims and blocks input while a modal is open) and the transition
+            /// overlay (clear until FadeIn), both off the raycast until shown.
+            /// </summary>
+            private static Image Overlays(Transform canvas, OverlayController overlay)
+            {
+                GameObject fade = Node("FadeOverlay", canvas);
+                Stretch(fade);
+                var fadeCanvas = Add<Canvas>(fade);
+                fadeCanvas.overrideSorting = true;
+                overlay.FadeOverlay = Add<Image>(fade);
+                overlay.FadeOverlayRaycaster = Add<GraphicRaycaster>(fade);
+
+                GameObject transition = Node("TransitionOverlay", canvas);
+                Stretch(transition);
+                overlay.TransitionOverlay = Add<Image>(transition);
+                overlay.TransitionOverlay.color = Color.clear;
+                overlay.TransitionOverlay.raycastTarget = false;
+                overlay.TransitionOverlayText = Label("TransitionText", transition.transform);
+                return overlay.FadeOverlay;
+            }
+
+            private static void HoverPanelView(Transform canvas)
+            {
+                var hover = Comp<HoverPanel>("HoverPanel", canvas);
+                hover.Panel = Node("Panel", hover.transform);
+                hover.Text = Label("Text", hover.Panel.transform);
+                hover.Text.raycastTarget = false;
+                hover.CustomContentHolder = Node("CustomContent", hover.Panel.transform);
+            }
+
+            private static GameObject Node(string name, Transform parent, bool active = true)
+            {
+                if (parent == null || parent.gameObject.scene.IsValid())
+                {
+                    return UiObject(name, parent, active);
+                }
+                GameObject go = Prefab(name, typeof(RectTransform));
+                go.SetActive(active);
+                go.transform.SetParent(parent, false);
+                return go;
+            }
+
+            private static T Comp<T>(string name, Transform parent, bool active = true) where T : Component =>
+                Add<T>(Node(name, parent, active));
+
+            /// <summary>
+            /// A tooltip whose text the code sets: its optional localized sources stay empty, as
+            /// they would override that text.
+            /// </summary>
+            private static Tooltip Tip(GameObject go)
+            {
+                var tip = Add<Tooltip>(go);
+                tip.LocalizedText = null;
+                tip.DynamicLocalizedText = null;
+                return tip;
+            }
+
+            private static TextMeshProUGUI Label(string name, Transform parent) => Comp<TextMeshProUGUI>(name, parent);
+
+            /// <summary>
+            /// A button with its image as target graphic; index places it in a column (480 x 80
+            /// slots from the parent's centre downwards), -1 stretches it over the parent.
+            /// </summary>
+            private static MultiTargetButton Btn(string name, Transform parent, int index = -1,
+                UnityEngine.Events.UnityAction onClick = null)
+            {
+                GameObject go = Node(name, parent);
+                var image = Add<Image>(go);
+                var button = Add<MultiTargetButton>(go);
+                button.targetGraphic = image;
+                button.m_TargetGraphics = new Graphic[] { image };
+                if (index < 0)
+                {
+                    Stretch(go);
+                }
+                else
+                {
+                    Size(go, 480, 80);
+                    ((RectTransform)go.transform).anchoredPosition = new Vector2(0, 200 - index * 100);
+                }
+                if (onClick != null)
+                {
+                    button.onClick.AddListener(onClick);
+                }
+                return button;
+            }
+
+            private static TMP_InputField TextInput(string name, Transform parent)
+            {
+                GameObject go = Node(name, parent);
+                var field = Add<TMP_InputField>(go);
+                field.targetGraphic = Add<Image>(go);
+                field.textComponent = Label("Text", go.transform);
+                return field;
+            }
+
+            private static ImageView View(string name, Transform parent)
+            {
+                var view = Comp<ImageView>(name, parent);
+                GameObject image = Node("Image", view.transform);
+                view.Image = Add<RawImage>(image);
+                view.Image.raycastTarget = false;
+                view.AspectRatioFitter = Add<AspectRatioFitter>(image);
+                return view;
+            }
+
+            private static GameObject MenuCanvas(Transform parent, out CanvasScaler scaler)
+            {
+                GameObject go = Node("Canvas", parent);
+                Add<Canvas>(go).renderMode = RenderMode.ScreenSpaceOverlay;
+                scaler = Add<CanvasScaler>(go);
+                Add<GraphicRaycaster>(go);
+                var rect = (RectTransform)go.transform;
+                rect.sizeDelta = new Vector2(Screen.width, Screen.height);
+                rect.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+                return go;
+            }
+
+            private static void Stretch(GameObject go) => Area(go, 0, 0, 1, 1);
+
+            /// <summary>
+            /// Fills the given fraction of the parent (there is no layout pass, so panels that sit
+            /// side by side in the game are placed by their anchors).
+            /// </summary>
+            private static void Area(GameObject go, float xMin, float yMin, float xMax, float yMax)
+            {
+                var rect = (RectTransform)go.transform;
+                rect.anchorMin = new Vector2(xMin, yMin);
+                rect.anchorMax = new Vector2(xMax, yMax);
+                rect.sizeDelta = Vector2.zero;
+                rect.anchoredPosition = Vector2.zero;
+            }
+
+            /// <summary>
+            /// Band index of count horizontal bands, from the top.
+            /// </summary>
+            private static void Band(GameObject go, int index, int count) =>
+                Area(go, 0, 1 - (index + 1f) / count, 1, 1 - (float)index / count);
+
+            private static void Size(GameObject go, float width, float height) =>
+                ((RectTransform)go.transform).sizeDelta = new Vector2(width, height);
+
+            private static void SetLayer(GameObject go, int layer)
+            {
+                go.layer = layer;
+                foreach (Transform child in go.transform)
+                {
+                    SetLayer(child.gameObject, layer);
+                }
+            }
         }
     }
 }

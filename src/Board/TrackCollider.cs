@@ -70,7 +70,7 @@ namespace Game.Board {
             var track = this.boardTrack.Track;
             var otherTrack = otherBoardTrack.Track;
             if (track == null || otherTrack == null ||
-                track.EndPoints.Any(point => point != null && otherTrack.EndPoints.Contains(point))) {
+                track.EndPointGridPoints.Any(point => otherTrack.EndPointGridPoints.Contains(point))) {
                 return;
             }
 

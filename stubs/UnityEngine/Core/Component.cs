@@ -70,8 +70,10 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive) => InChildren<T>(includeInactive).FirstOrDefault();
 
-        public Component GetComponentInChildren(Type type) =>
-            InChildren<Component>(false).FirstOrDefault(type.IsInstanceOfType);
+        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
+
+        public Component GetComponentInChildren(Type type, bool includeInactive) =>
+            InChildren<Component>(includeInactive).FirstOrDefault(type.IsInstanceOfType);
 
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
@@ -86,6 +88,11 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 
         public T GetComponentInParent<T>(bool includeInactive) => InParents<T>(includeInactive).FirstOrDefault();
+
+        public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
+
+        public Component GetComponentInParent(Type type, bool includeInactive) =>
+            InParents<Component>(includeInactive).FirstOrDefault(type.IsInstanceOfType);
 
         public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
 

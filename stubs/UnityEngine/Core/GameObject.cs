@@ -297,6 +297,7 @@ namespace UnityEngine
                 clone.ReplaceTransform(original.transform.GetType());
             }
             map[original.transform] = clone.transform;
+            clone.transform.CopyPlacement(original.transform);
             foreach (Component c in original.components.Where(c => !(c is Transform) && !c.isDestroyed))
             {
                 map[c] = clone.AddComponentInternal(c.GetType());

@@ -266,6 +266,13 @@ namespace UnityEngine
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
+        internal virtual void CopyPlacement(Transform original)
+        {
+            localPositionValue = original.localPositionValue;
+            localRotationValue = original.localRotationValue;
+            localScaleValue = original.localScaleValue;
+        }
+
         internal virtual void TakeOver(Transform old)
         {
             localPositionValue = old.localPositionValue;
@@ -480,6 +487,18 @@ namespace UnityEngine
             for (int i = 0; i < 4; i++)
             {
                 fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
+            }
+        }
+
+        internal override void CopyPlacement(Transform original)
+        {
+            base.CopyPlacement(original);
+            if (original is RectTransform rect)
+            {
+                anchorMinValue = rect.anchorMinValue;
+                anchorMaxValue = rect.anchorMaxValue;
+                pivotValue = rect.pivotValue;
+                sizeDeltaValue = rect.sizeDeltaValue;
             }
         }
 
