@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using Cinemachine;
 using Game;
 using Game.Board;
 using Game.Board.Build;
@@ -23,7 +24,6 @@ using Game.Score;
 using Game.Steam;
 using Game.Story;
 using Game.Time;
-using Game.Train;
 using InputControl;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -100,18 +100,22 @@ namespace Host
         // ---- parts that a game board needs as well (Main) ----
 
         /// <summary>
-        /// The camera, grid and board, and the settings the code reads from them: the main camera
-        /// is the first Camera under Controllers (Ctx.Deps.MainCamera); CameraController takes the
-        /// Physics2DRaycaster and the CinemachineVirtualCamera from BoardCamera's children.
+        /// The camera, grid and board, and the settings the code reads from them. The main camera
+        /// is the first Camera under Controllers (Ctx.Deps.MainCamera) and carries BoardCamera;
+        /// CameraController takes the Physics2DRaycaster and the CinemachineVirtualCamera from
+        /// BoardCamera's children. The grid's collider is on the layer that building raycasts.
         /// </summary>
         private static void EditorBoard(Transform hub)
         {
             Camera camera = Add<Camera>("Main Camera", hub);
             camera.tag = "MainCamera";
             camera.orthographic = true;
-            Add<BoardCamera>(camera.gameObject);
+            Add<CinemachineBrain>(camera.gameObject);
+            var boardCamera = Add<BoardCamera>(camera.gameObject);
             Add<Physics2DRaycaster>(camera.gameObject);
-            // Building raycasts the grid's collider on its own layer.
+            boardCamera.GameCamera = Add<CinemachineVirtualCamera>("Game Camera", camera.transform);
+            boardCamera.RenderTextureCamera = Add<Camera>("Render Texture Camera", hub);
+            boardCamera.RenderTextureCamera.enabled = false;
             Add<GameGrid>("GameGrid", hub).gameObject.layer = LayerMask.NameToLayer("BuildGrid");
             Add<GameBoard>("GameBoard", hub);
             var colors = hub.GetComponentInChildren<Colors>();
@@ -136,6 +140,8 @@ namespace Host
             buttons.Enabled = true;
             Children(buttons, "BuildButton", "StationsButton", "ResearchButton", "SettingsButton", "ShareButton",
                 "ModeConfigurationButton", "PlayMapButton");
+            buttons.SecondaryButtonsPanel = AddUi<Game.Hud.Panels.VisibilityPanel>("SecondaryButtonsPanel", buttons.transform, false);
+            buttons.StationsPanel = AddUi<Game.Hud.LeftPanel.StationsPanel>("StationsPanel", buttons.transform, false);
             buttons.BuildButtons = EditorBuildButtons(buttons.transform);
             buttons.SettingsPanel = EditorSettingsPanel(buttons.transform);
             buttons.ResearchPanel = EditorResearchPanel(buttons.transform);

@@ -85,8 +85,24 @@ namespace Host
                 Transform view = mainMenu.transform;
                 mainMenu.StorageController = storage;
 
-                // Left: the menu buttons (or, for a first-time player, the intro choice); right: the
-                // panel the buttons open.
+                // Right: the panel the buttons open; the save list (opened from a level row) on top.
+                SaveList saves = SaveListView(view, storage);
+                LevelListItem rowPrefab = LevelListItemPrefab();
+                mainMenu.PlayNowPanel = RightPanel("PlayNowPanel", view);
+                Transform playNow = mainMenu.PlayNowPanel.transform;
+                mainMenu.PlayNowLevelsPanel = LevelListView("PlayNowLevels", playNow, 0, storage, saves, rowPrefab);
+                mainMenu.WavesLevelsPanel = LevelListView("WavesLevels", playNow, 1, storage, saves, rowPrefab);
+                mainMenu.EndlessLevelsPanel = LevelListView("EndlessLevels", playNow, 2, storage, saves, rowPrefab);
+                mainMenu.TimetableLevelsPanel = LevelListView("TimetableLevels", playNow, 3, storage, saves, rowPrefab);
+                ContestView(playNow, rowPrefab);
+
+                mainMenu.AddLevelPanel = RightPanel("AddLevelPanel", view);
+                AddLevelView(mainMenu.AddLevelPanel.transform, storage);
+                mainMenu.CreditsPanel = RightPanel("CreditsPanel", view);
+                saves.transform.SetAsLastSibling();
+
+                // Left, drawn over the panels: the menu buttons (or, for a first-time player, the
+                // intro choice).
                 GameObject buttons = Node("MenuButtons", view);
                 Area(buttons, 0, 0, 0.3f, 1);
                 mainMenu.PlayNowButton = Btn("PlayNowButton", buttons.transform, 0, mainMenu.PlayNowClicked);
@@ -107,21 +123,6 @@ namespace Host
                 mainMenu.RailRouteBanner = Node("RailRouteBanner", view);
                 mainMenu.StoryWakefieldLevelItem = Node("StoryWakefieldLevelItem", view);
                 mainMenu.StoryRushHourLevelItem = Node("StoryRushHourLevelItem", view);
-
-                SaveList saves = SaveListView(view, storage);
-                LevelListItem rowPrefab = LevelListItemPrefab();
-                mainMenu.PlayNowPanel = RightPanel("PlayNowPanel", view);
-                Transform playNow = mainMenu.PlayNowPanel.transform;
-                mainMenu.PlayNowLevelsPanel = LevelListView("PlayNowLevels", playNow, 0, storage, saves, rowPrefab);
-                mainMenu.WavesLevelsPanel = LevelListView("WavesLevels", playNow, 1, storage, saves, rowPrefab);
-                mainMenu.EndlessLevelsPanel = LevelListView("EndlessLevels", playNow, 2, storage, saves, rowPrefab);
-                mainMenu.TimetableLevelsPanel = LevelListView("TimetableLevels", playNow, 3, storage, saves, rowPrefab);
-                ContestView(playNow, rowPrefab);
-
-                mainMenu.AddLevelPanel = RightPanel("AddLevelPanel", view);
-                AddLevelView(mainMenu.AddLevelPanel.transform, storage);
-                mainMenu.CreditsPanel = RightPanel("CreditsPanel", view);
-                saves.transform.SetAsLastSibling();
             }
 
             private static GameObject RightPanel(string name, Transform view)
