@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using FMODUnity;
 using Game;
+using Game.Controller;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
@@ -161,17 +162,7 @@ namespace Host
         /// </summary>
         private static bool StartsHidden(Type type) =>
             typeof(Game.Controller.AbstractUiView).IsAssignableFrom(type) || typeof(Game.Hud.NodePanel.INodeDetail).IsAssignableFrom(type) ||
-            new[] { "Modal", "Detail", "Popup", "Screen" }.Any(type.Name.EndsWith);
-
-        /// <summary>
-        /// The game's types that stand as prefabs of their own (the type of a field named as a
-        /// prefab): inside another prefab such a field is set by the code at run time.
-        /// </summary>
-        private static readonly System.Collections.Generic.HashSet<Type> PrefabTypes = new System.Collections.Generic.HashSet<Type>(
-            typeof(BoardNode).Assembly.GetTypes()
-                .SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                .Where(f => f.Name.Contains("Prefab") && typeof(Component).IsAssignableFrom(f.FieldType))
-                .Select(f => f.FieldType));
+            typeof(Game.Hud.Tag).IsAssignableFrom(type) || new[] { "Modal", "Detail", "Popup", "Screen" }.Any(type.Name.EndsWith);
 
         /// <summary>
         /// The layers of the board's prefabs, which the game's pointer raycasts select by.
@@ -219,7 +210,8 @@ namespace Host
         }
 
         private static bool IsSceneSingletonType(Type type) =>
-            type.Assembly.GetName().Name == "Game" || type == typeof(Camera) || type == typeof(Canvas) || type == typeof(CanvasScaler);
+            (type.Assembly.GetName().Name == "Game" && !typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(type)) ||
+            type == typeof(Camera) || type == typeof(Canvas) || type == typeof(CanvasScaler);
 
         private static void WireFields(Component component, System.Collections.Generic.List<Component> scene, bool inPrefab, int depth)
         {
@@ -232,7 +224,8 @@ namespace Host
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    bool serialized = (f.IsPublic || f.GetCustomAttributes(true).Any(a => a is SerializeField)) && !f.IsNotSerialized && !f.IsInitOnly;
+                    bool serialized = (f.IsPublic || f.GetCustomAttributes(true).Any(a => a is SerializeField)) && !f.IsNotSerialized && !f.IsInitOnly &&
+                        !f.GetCustomAttributes(true).Any(a => a is HideInInspector);
                     object current = f.GetValue(component);
                     if (!serialized || (current is UnityEngine.Object o && o != null))
                     {
@@ -260,7 +253,7 @@ namespace Host
         {
             if (type == typeof(GameObject))
             {
-                return Object(name, owner);
+                return Child(name, owner, false, true, inPrefab);
             }
             if (type == typeof(Sprite))
             {
@@ -295,26 +288,38 @@ namespace Host
             }
             if (type == typeof(Transform) || type == typeof(RectTransform))
             {
-                return (owner is RectTransform || type == typeof(RectTransform) ? UiObject(name, owner) : Object(name, owner)).transform;
+                return Child(name, owner, owner is RectTransform || type == typeof(RectTransform), true, inPrefab).transform;
             }
             if (type == typeof(Renderer) && owner.GetComponent<Renderer>() != null)
             {
                 return owner.GetComponent<Renderer>();
             }
-            type = Concrete.TryGetValue(type, out Type concrete) ? concrete : type;
-            if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
+            if (!typeof(Component).IsAssignableFrom(type))
             {
                 return null;
             }
-            Component existing = !inPrefab && IsSceneSingletonType(type) ? scene.FirstOrDefault(c => type.IsInstanceOfType(c) && c != null) : null;
-            if (existing != null)
+            if (IsSceneSingletonType(type))
             {
-                return existing;
+                Component existing = scene.FirstOrDefault(c => c != null && (type.IsAbstract ? type.IsInstanceOfType(c) : c.GetType() == type));
+                if (inPrefab && ((typeof(AbstractController).IsAssignableFrom(type) && !typeof(AbstractUiView).IsAssignableFrom(type)) || type == typeof(Game.Hud.HoverPanel) || type.Assembly != typeof(BoardNode).Assembly))
+                {
+                    return null;
+                }
+                if (existing != null)
+                {
+                    return existing;
+                }
             }
-            if (inPrefab && type.Assembly == typeof(BoardNode).Assembly && !name.Contains("Prefab"))
+            type = Concrete.TryGetValue(type, out Type concrete) ? concrete : type;
+            if (type.IsAbstract)
+            {
+                return null;
+            }
+            bool prefab = name.Contains("Prefab") || name.Contains("prefab") || InstantiatedFields.Contains(name);
+            if (inPrefab && type.Assembly == typeof(BoardNode).Assembly && !prefab)
             {
                 Component ancestor = owner.GetComponentInParent(type, true);
-                if (ancestor != null || PrefabTypes.Contains(type))
+                if (ancestor != null || typeof(BoardNode).IsAssignableFrom(type) || type == typeof(Game.Board.BoardTrain))
                 {
                     return ancestor;
                 }
@@ -328,7 +333,6 @@ namespace Host
             {
                 return owner.GetComponentInChildren(type, true) ?? owner.gameObject.AddComponent(type);
             }
-            bool prefab = name.Contains("Prefab") || name.Contains("prefab") || InstantiatedFields.Contains(name);
             bool ui = typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(type) || typeof(TMPro.TMP_Text).IsAssignableFrom(type);
             GameObject go;
             if (prefab)
@@ -342,7 +346,7 @@ namespace Host
             }
             else
             {
-                go = ui ? UiObject(name, owner, !StartsHidden(type)) : Object(name, owner, !StartsHidden(type));
+                go = Child(name, owner, ui, !StartsHidden(type), inPrefab);
                 go.AddComponent(type);
             }
             Component created = Art(go.GetComponent(type));
@@ -352,6 +356,20 @@ namespace Host
             }
             WireFields(created, scene, inPrefab || prefab, depth + 1);
             return created;
+        }
+
+        /// <summary>
+        /// A new object under owner: part of the scene, or of the prefab that owner belongs to.
+        /// </summary>
+        private static GameObject Child(string name, Transform owner, bool ui, bool active, bool inPrefab)
+        {
+            if (!inPrefab)
+            {
+                return ui ? UiObject(name, owner, active) : Object(name, owner, active);
+            }
+            GameObject child = PrefabChild(owner.gameObject, name, ui ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
+            child.SetActive(active);
+            return child;
         }
 
         /// <summary>

@@ -325,13 +325,13 @@ namespace UnityEngine
         public Vector2 anchorMin
         {
             get => anchorMinValue;
-            set => KeepAnchored(() => anchorMinValue = value);
+            set => KeepChildrenAnchored(() => KeepAnchored(() => anchorMinValue = value));
         }
 
         public Vector2 anchorMax
         {
             get => anchorMaxValue;
-            set => KeepAnchored(() => anchorMaxValue = value);
+            set => KeepChildrenAnchored(() => KeepAnchored(() => anchorMaxValue = value));
         }
 
         public Vector2 pivot
@@ -355,10 +355,20 @@ namespace UnityEngine
         private void SetSizeDelta(Vector2 value)
         {
             Vector2 old = sizeDeltaValue;
-            sizeDeltaValue = value;
+            KeepChildrenAnchored(() => sizeDeltaValue = value);
             if (old != value)
             {
                 DimensionsChanged();
+            }
+        }
+
+        private void KeepChildrenAnchored(Action change)
+        {
+            var kept = children.OfType<RectTransform>().Select(c => (rect: c, anchored: c.anchoredPosition)).ToList();
+            change();
+            foreach (var (rect, anchored) in kept)
+            {
+                rect.anchoredPosition = anchored;
             }
         }
 
