@@ -299,6 +299,7 @@ namespace Game
 				    && path != null
 				    && path.NextSemaphore is
 					    {
+						    Type: not Semaphore.SemaphoreType.None,
 						    // Do not automatically start a path if a perpetual path already exists
 						    PerpetualAutoRouteTo: null
 					    } nextSemaphore)

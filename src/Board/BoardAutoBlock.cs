@@ -86,7 +86,13 @@ namespace Game.Board
         {
             switch (State)
             {
+                case VisualState.HighlightedForRouteConstruction:
+                case VisualState.HighlightedForRouteRemoval:
+                case VisualState.ConstructionLocked:
+                case VisualState.RemovalLocked:
                 case VisualState.HighlightedForRouteDestination:
+                case VisualState.HighlightedForRouteOrigin:
+                case VisualState.DerailmentLocked:
                     SetElevation(2.0f);
                     break;
 

@@ -76,6 +76,7 @@ namespace Game.Board
             {
                 // Clears any route preselection made on enter, before base exit handling runs.
                 case VisualState.HighlightedForRouteDestination:
+                case VisualState.HighlightedForRouteOrigin:
                     Ctx.Deps.GameControllers.RoutingController.ConnectionPreselectedForRoute(null);
                     break;
             }

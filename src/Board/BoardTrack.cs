@@ -124,8 +124,13 @@ namespace Game.Board
 
             switch (State)
             {
+                case VisualState.HighlightedForWaiting:
                 case VisualState.HighlightedForSelection:
+                case VisualState.HighlightedForSignal:
+                case VisualState.HighlightedForStop:
+                case VisualState.HighlightedForHelp:
                 case VisualState.Selected:
+                case VisualState.SelectedForSignal:
                     // Highlighted tracks lift their colliders to z = -5 so they win clicks; during
                     // a route preview in play mode they stay where they were.
                     if (InEditor || !Ctx.Deps.GameControllers.ManualRoutingController.SemaphoreSelectedForRoutePreview)
@@ -144,7 +149,7 @@ namespace Game.Board
             // Plays the pulse only when the colour really changes to a highlighted one, so calling
             // Refresh again does not replay it.
             if (BoardTrackLine.LineRenderer.startColor != CurrentColor &&
-                State is VisualState.HighlightedForSelection or VisualState.Selected)
+                State is VisualState.HighlightedForPoints or VisualState.HighlightedForSelection or VisualState.Selected)
                 HighlightedAnimation();
             BoardTrackLine.SetColor(CurrentColor);
             BoardTrackLinePlatform.SetColor(CurrentColor);

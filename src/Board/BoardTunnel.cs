@@ -122,6 +122,8 @@ namespace Game.Board
             switch (State)
             {
                 case VisualState.BySpeed:
+                case VisualState.AllowedBySpeed:
+                case VisualState.DisallowedBySpeed:
                 case VisualState.HighlightedBySpeed:
                     SetElevation(0.1f);
                     break;

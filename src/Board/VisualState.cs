@@ -22,6 +22,20 @@ namespace Game.Board
         HighlightedForRouteDestination,
         HighlightedForRouteThrough,
         HighlightedForBuy,
-        Hidden
+        Hidden,
+        HighlightedForRouteConstruction,
+        HighlightedForRouteRemoval,
+        ConstructionLocked,
+        RemovalLocked,
+        HighlightedForRouteOrigin,
+        DerailmentLocked,
+        HighlightedForWaiting,
+        HighlightedForSignal,
+        HighlightedForStop,
+        HighlightedForHelp,
+        SelectedForSignal,
+        HighlightedForPoints,
+        AllowedBySpeed,
+        DisallowedBySpeed
     }
 }

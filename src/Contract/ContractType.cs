@@ -13,5 +13,6 @@ namespace Game.Contract
         /// A contract run a single time.
         /// </summary>
         OneOff = 1,
+        Tutorial = 2,
     }
 }

@@ -31,6 +31,12 @@ namespace Game.Railroad
             var out_paths = new List<Path>();
             foreach (var semaphore in Ctx.Deps.NodeRepository.GetSemaphores())
             {
+                // Semaphores of type None originate no routes.
+                if (semaphore.Type == Semaphore.SemaphoreType.None)
+                {
+                    continue;
+                }
+
                 out_paths.AddRange(FindPathsFrom(semaphore));
             }
 

@@ -16,7 +16,8 @@ namespace Game.Railroad
         {
             Manual,
             Auto,
-            Shunting
+            Shunting,
+            None
         }
 
         [Obsolete]

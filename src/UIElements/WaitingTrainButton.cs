@@ -3,6 +3,7 @@ using DG.Tweening;
 using FMODUnity;
 using Game.Board;
 using Game.Context;
+using Game.Contract;
 using Game.Controller;
 using Game.Train;
 using UnityEngine;
@@ -141,6 +142,14 @@ namespace UIElements
                 if (train.OnBoard)
                 {
                     fill = 0;
+                }
+                else if (train.IsPrototype && train.Contract.ContractType == ContractType.Tutorial)
+                {
+                    // Tutorial prototype trains get a fixed 60 s window from when they stopped; 15
+                    // s left gives a fill of 1 - 15/60 = 0.75. Once the window is over, fill falls
+                    // back to 0.
+                    var timePassed = (train.NotMovingSince!.Value + TimeSpan.FromMinutes(1)) - Deps.GameControllers.TimeController.CurrentTime;
+                    fill = timePassed.TotalSeconds < 0 ? 0 : 1 - Math.Min((float)(timePassed.TotalSeconds / 60), 1);
                 }
                 else if (train.FirstScheduled.From < Deps.GameControllers.TimeController.CurrentTime)
                 {
