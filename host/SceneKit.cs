@@ -115,6 +115,15 @@ namespace Host
         }
 
         /// <summary>
+        /// A prefab of every modal dialog the game opens, for the dialog controller's list.
+        /// </summary>
+        public static Game.Hud.Modals.AbstractModal[] Modals() =>
+            typeof(BoardNode).Assembly.GetTypes()
+                .Where(t => typeof(Game.Hud.Modals.AbstractModal).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
+                .Select(t => (Game.Hud.Modals.AbstractModal)WirePrefab(Prefab(t.Name, typeof(RectTransform), t)).GetComponent(t))
+                .ToArray();
+
+        /// <summary>
         /// Sets the empty inspector fields of a prefab's components, as <see cref="Wire"/> does for a
         /// scene; a prefab holds no references to scene objects.
         /// </summary>

@@ -95,6 +95,10 @@ namespace Host
             EditorUi(root.transform, editor);
             Add<EventSystem>("EventSystem", root.transform);
             WireWithout(root, EditorAbsent);
+            foreach (ModalDialogUiController modals in root.GetComponentsInChildren<ModalDialogUiController>(true))
+            {
+                modals.ModalPrefabs = Modals();
+            }
         }
 
         // ---- parts that a game board needs as well (Main) ----

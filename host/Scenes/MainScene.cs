@@ -92,6 +92,7 @@ namespace Host
             {
                 AddUi(type, canvas.transform);
             }
+            Add<UiHider>(canvas.gameObject);
             Add<EventSystem>("EventSystem", controllers.transform);
             var colors = controllers.GetComponentInChildren<Colors>();
             colors.StationColorPool = StationColors;
@@ -100,6 +101,7 @@ namespace Host
             controllers.GetComponentInChildren<TrainSpawnController>().TrainPrefab = train;
             controllers.GetComponentInChildren<TrainRepository>().TrainPrefab = train;
             Wire(controllers);
+            controllers.GetComponentInChildren<ModalDialogUiController>(true).ModalPrefabs = Modals();
         }
     }
 }

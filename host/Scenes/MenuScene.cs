@@ -68,7 +68,7 @@ namespace Host
                 Stretch(Add<Image>(Node("Background", canvas.transform)).gameObject);
                 MainMenuView(canvas.transform, storage);
                 var modals = Comp<ModalDialogUiController>("ModalDialog", canvas.transform);
-                modals.ModalPrefabs = new AbstractModal[0];
+                modals.ModalPrefabs = Modals();
                 menu.PreviewText = Label("Version", canvas.transform);
                 menu.Overlay = Overlays(canvas.transform, overlay);
                 HoverPanelView(canvas.transform);

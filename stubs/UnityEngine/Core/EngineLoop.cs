@@ -56,6 +56,8 @@ namespace UnityEngine
             Destroys.Clear();
             Exceptions.Clear();
             SceneManager.StandInReset();
+            DG.Tweening.DOTween.KillAll();
+            FMODUnity.RuntimeManager.StandInReset();
             Time.Reset();
             QuitRequested = false;
             ExitCode = 0;
