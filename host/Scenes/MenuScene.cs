@@ -52,6 +52,7 @@ namespace Host
                 Add<AnalyticsController>("AnalyticsController", root);
                 var storage = Add<StorageController>("StorageController", root);
                 Add<EventManager>("EventManager", root);
+                Add<StationRepository>("StationRepository", root);
                 var localization = Add<LocalizationController>("LocalizationController", root);
                 localization.UiTable = UiTable;
                 localization.TutorialTable = "Tutorial";

@@ -74,7 +74,30 @@ namespace UnityEngine
             }
             object target = EngineContractResolver.CreateInstance(type);
             Populate(json, target);
+            FillDefaults(target, 0);
             return target;
+        }
+
+        private static void FillDefaults(object target, int depth)
+        {
+            if (target == null || depth > 10 || !(settings.ContractResolver.ResolveContract(target.GetType()) is JsonObjectContract contract))
+            {
+                return;
+            }
+            foreach (JsonProperty p in contract.Properties)
+            {
+                object value = p.ValueProvider.GetValue(target);
+                Type t = p.PropertyType;
+                if (value == null && !typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface)
+                {
+                    value = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : EngineContractResolver.CreateInstance(t);
+                    p.ValueProvider.SetValue(target, value);
+                }
+                if (value != null && !t.IsValueType && t != typeof(string) && !(value is System.Collections.IEnumerable))
+                {
+                    FillDefaults(value, depth + 1);
+                }
+            }
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
