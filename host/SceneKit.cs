@@ -115,6 +115,27 @@ namespace Host
         }
 
         /// <summary>
+        /// The builders' prefabs that the building items load by their addressable keys: each is
+        /// the board element it builds, with its builder.
+        /// </summary>
+        public static void RegisterBuilders()
+        {
+            Builder("Assets/Prefabs/Semaphore Prefab.prefab", typeof(Game.Board.BoardSemaphore), typeof(Game.Building.Signal.ManualSignalBuilder), typeof(Game.Building.Signal.AutoSignalBuilder));
+            Builder("Assets/Prefabs/Tunnel Portal Prefab.prefab", typeof(Game.Board.BoardTunnelPortal), typeof(Game.Building.Tunnel.TunnelBuilder));
+            Builder("Assets/Prefabs/Automation/Station Sensor Prefab Variant.prefab", typeof(Game.Board.Sensor.BoardDepartureSensor), typeof(Game.Building.Sensor.DepartureSensorBuilder));
+            Builder("Assets/Prefabs/Automation/Platform Selector Prefab Variant.prefab", typeof(Game.Board.Sensor.BoardArrivalSensor), typeof(Game.Building.Sensor.ArrivalSensorBuilder));
+            Builder("Assets/Prefabs/Automation/Station Selector Prefab.prefab", typeof(Game.Board.Sensor.BoardRoutingSensor), typeof(Game.Building.Sensor.RoutingSensorBuilder));
+        }
+
+        private static void Builder(string address, Type boardType, params Type[] builders)
+        {
+            GameObject prefab = Prefab(boardType.Name, new[] { boardType }.Concat(builders).ToArray());
+            prefab.layer = LayerMask.NameToLayer(BoardLayers.First(l => l.type.IsAssignableFrom(boardType)).layer);
+            ClickCollider(prefab, typeof(Game.Board.BoardTunnelPortal).IsAssignableFrom(boardType));
+            UnityEngine.AddressableAssets.Addressables.StandInRegister(address, WirePrefab(prefab));
+        }
+
+        /// <summary>
         /// A prefab of every modal dialog the game opens, for the dialog controller's list.
         /// </summary>
         public static Game.Hud.Modals.AbstractModal[] Modals() =>
@@ -262,7 +283,12 @@ namespace Host
         {
             if (type == typeof(GameObject))
             {
-                return Child(name, owner, false, true, inPrefab);
+                GameObject child = Child(name, owner, false, true, inPrefab);
+                if (name.EndsWith("Sizer"))
+                {
+                    child.AddComponent<LayoutElement>();
+                }
+                return child;
             }
             if (type == typeof(Sprite))
             {

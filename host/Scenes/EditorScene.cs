@@ -70,11 +70,6 @@ namespace Host
             typeof(BuyController), typeof(TrainController), typeof(ManualRoutingController), typeof(Interlocking)
         };
 
-        private static readonly Color[] EditorStationColors =
-        {
-            Color.red, Color.green, Color.blue, Color.yellow, Color.cyan, Color.magenta, Color.white, Color.gray
-        };
-
         private static void BuildEditor()
         {
             GameObject root = Object("Controllers");
@@ -99,6 +94,7 @@ namespace Host
             {
                 modals.ModalPrefabs = Modals();
             }
+            RegisterBuilders();
         }
 
         // ---- parts that a game board needs as well (Main) ----
@@ -123,8 +119,8 @@ namespace Host
             Add<GameGrid>("GameGrid", hub).gameObject.layer = LayerMask.NameToLayer("BuildGrid");
             Add<GameBoard>("GameBoard", hub);
             var colors = hub.GetComponentInChildren<Colors>();
-            colors.StationColorPool = EditorStationColors.ToArray();
-            colors.StationColorRequireContrastMaterial = new bool[EditorStationColors.Length];
+            colors.StationColorPool = StationColors.ToArray();
+            colors.StationColorRequireContrastMaterial = new bool[StationColors.Length];
             var localization = Add<LocalizationController>("LocalizationController", hub);
             localization.UiTable = UiTable;
             localization.TutorialTable = "Tutorial";

@@ -102,6 +102,7 @@ namespace Host
             controllers.GetComponentInChildren<TrainRepository>().TrainPrefab = train;
             Wire(controllers);
             controllers.GetComponentInChildren<ModalDialogUiController>(true).ModalPrefabs = Modals();
+            RegisterBuilders();
         }
     }
 }

@@ -47,8 +47,8 @@ namespace Host
                 var camera = Add<Camera>("Main Camera", root);
                 camera.gameObject.tag = "MainCamera";
                 var colors = Add<Colors>("Colors", root);
-                colors.StationColorPool = new Color[0];
-                colors.StationColorRequireContrastMaterial = new bool[0];
+                colors.StationColorPool = StationColors;
+                colors.StationColorRequireContrastMaterial = new bool[StationColors.Length];
                 Add<AnalyticsController>("AnalyticsController", root);
                 var storage = Add<StorageController>("StorageController", root);
                 Add<EventManager>("EventManager", root);

@@ -1,0 +1,138 @@
+using System;
+using System.IO;
+using System.Linq;
+using Game;
+using Game.Context;
+using Game.Level;
+using Game.Railroad;
+using Game.Time;
+using Host;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Path = System.IO.Path;
+
+namespace Tests
+{
+    [Collection("Engine")]
+    public class MendTests : IDisposable
+    {
+        private const string AutoSignalLevel =
+            "{\"GameVersion\":\"1.9.0\",\"Name\":\"Auto Signal\",\"Uuid\":\"auto-signal\",\"InitialScore\":10000,\"ContractsEnabled\":false," +
+            "\"ConfirmEachContract\":false,\"SaveLoadPossible\":true,\"BuildingEnabled\":true,\"Endless\":false,\"HasInventory\":false," +
+            "\"ScoringModel\":3,\"PerfectScore\":0,\"TrainEnterTimeout\":0,\"Difficulty\":0,\"Trains\":1,\"Stations\":2,\"TotalMinutes\":30}\n" +
+            "   A       B\n" +
+            "~\u2844\u20D6_A1_\u2844\u20D1\u2844\u2844\u20D6_B1_\u2844\u20D7~\n" +
+            "+++stations\nA = Alpha\nB = Beta\n+++timetable\nR1 REG 80 LCC 0B 0 B#1#08:01:00#1 A#1#08:10:00#1#1\n";
+
+        private readonly string dataPath = Path.Combine(Path.GetTempPath(), "mend-tests-" + Guid.NewGuid().ToString("N"));
+
+        public MendTests()
+        {
+            EngineLoop.Reset();
+            InputSystem.StandInReset();
+            SteamClient.StandInReset();
+            Application.persistentDataPath = dataPath;
+            PlayerPrefs.FilePath = Path.Combine(dataPath, "playerprefs.json");
+            GameScenes.Register();
+            SteamClient.StandInOwned = true;
+            GameScenes.Start();
+            EngineLoop.RunUntil(() => SceneController.Instance != null && SceneController.Instance.Bootstrapped, 300);
+            // The mod assembly that the host does not build fails to load at boot.
+            EngineLoop.Exceptions.Clear();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            SteamClient.StandInReset();
+            Directory.Delete(dataPath, true);
+        }
+
+        [Fact]
+        public void EscapeTogglesThePauseMenuInALevelAndNotInTheMenu()
+        {
+            Escape();
+            Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+
+            Play(Storage.Main, "two-stations");
+            var pause = (PauseController)Ctx.Deps.GameControllers.PauseController;
+            var time = (TimeController)Ctx.Deps.GameControllers.TimeController;
+            Assert.False(pause.IsShown());
+            Escape();
+            Assert.True(pause.IsShown());
+            Assert.True(time.Stopped);
+            Escape();
+            Assert.False(pause.IsShown());
+            Assert.False(time.Stopped);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void AnAutoSignalOffersBoughtFreePlatformsAndOccupiedOnesOnlyWithQueueing()
+        {
+            // A level with an auto signal, as a player's community level is stored.
+            string levelDir = Path.Combine(dataPath, "community levels", "auto-signal");
+            Directory.CreateDirectory(levelDir);
+            File.WriteAllText(Path.Combine(levelDir, "level.txt"), AutoSignalLevel);
+            Play(Storage.Community, "auto-signal");
+            IControllers deps = Ctx.Deps;
+            Track[] platforms = deps.StationRepository.GetStations().OrderBy(s => s.Name).Select(s => s.Tracks.Values.Single()).ToArray();
+            Track beta = platforms[1];
+            Semaphore signal = deps.NodeRepository.GetSemaphores().Single(s => s.Type == Semaphore.SemaphoreType.Auto);
+            IRoutingController routing = deps.GameControllers.RoutingController;
+
+            deps.GameControllers.BuyController.BuyNode(platforms[0], false);
+            Click(signal.GetBoardNode().transform.position);
+            Assert.Equal(signal, routing.SelectedSemaphore);
+            Assert.False(routing.IsPossibleDestination(beta));
+            deps.GameControllers.BuyController.BuyNode(beta, false);
+            EngineLoop.Run(3);
+            Assert.True(routing.IsPossibleDestination(beta));
+
+            ((TimeController)deps.GameControllers.TimeController).Time25();
+            var spawn = (TrainSpawnController)deps.GameControllers.TrainSpawnController;
+            EngineLoop.RunUntil(() => spawn.WaitingTrains.Count > 0, 600);
+            spawn.SpawnManuallyAcceptedTrainInStation(spawn.WaitingTrains.Single(), 1);
+            EngineLoop.Run(20);
+            Assert.Equal(Node.State.Occupied, beta.AllocationState);
+            Assert.False(routing.IsPossibleDestination(beta));
+
+            deps.ResearchController.CompleteResearch(ResearchController.Research.AutoRoutingQueue);
+            EngineLoop.Run(3);
+            Assert.True(routing.IsPossibleDestination(beta));
+            // The platform's far end from the standing train, so that the click reaches the track.
+            Vector3 west = beta.EndPoints.First().GetBoardNode().transform.position, east = beta.EndPoints.Last().GetBoardNode().transform.position;
+            Click(east + (west - east) * 0.1f);
+            Assert.Equal(beta, signal.AutoRouteQueue.Single());
+            Assert.Equal(Node.State.Free, signal.AllocationState);
+        }
+
+        private static void Play(Storage storage, string uuid)
+        {
+            SceneController.Instance.StartNewGame(Ctx.Deps.StorageController.GetLevelDefinition(storage, uuid), new DefaultSettings());
+            EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameController>()?.Loaded == true && SceneManager.sceneCount == 1, 600);
+        }
+
+        private static void Escape()
+        {
+            InputAction close = Ctx.Deps.InputActions.UiControls.ClosePanel;
+            close.StandInSetValue(1f);
+            EngineLoop.Frame();
+            close.StandInSetValue(0f);
+            EngineLoop.Run(3);
+        }
+
+        private static void Click(Vector3 world)
+        {
+            InputActions actions = Ctx.Deps.InputActions;
+            actions.GameControls.CurrentInteractionPosition.StandInSetValue((Vector2)Camera.main.WorldToScreenPoint(world));
+            actions.GameControls.PrimaryAction.StandInSetValue(1f);
+            EngineLoop.Frame();
+            actions.GameControls.PrimaryAction.StandInSetValue(0f);
+            EngineLoop.Run(3);
+        }
+    }
+}
