@@ -180,9 +180,9 @@ namespace Host
         public static void Wire(GameObject root)
         {
             var scene = root.GetComponentsInChildren<Component>(true).ToList();
-            foreach (Component component in scene.ToList())
+            for (int i = 0; i < scene.Count; i++)
             {
-                WireFields(component, scene, false, 0);
+                WireFields(scene[i], scene, false, 0);
             }
         }
 
@@ -333,7 +333,7 @@ namespace Host
             {
                 return null;
             }
-            if (IsSceneSingletonType(type))
+            if (IsSceneSingletonType(type) && !(inPrefab && (type == typeof(Canvas) || type == typeof(CanvasScaler))))
             {
                 Component existing = scene.FirstOrDefault(c => c != null && (type.IsAbstract ? type.IsInstanceOfType(c) : c.GetType() == type));
                 if (inPrefab && ((typeof(AbstractController).IsAssignableFrom(type) && !typeof(AbstractUiView).IsAssignableFrom(type)) || type == typeof(Game.Hud.HoverPanel) || type.Assembly != typeof(BoardNode).Assembly))
@@ -368,7 +368,8 @@ namespace Host
             {
                 return owner.GetComponentInChildren(type, true) ?? owner.gameObject.AddComponent(type);
             }
-            bool ui = typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(type) || typeof(TMPro.TMP_Text).IsAssignableFrom(type);
+            bool ui = typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(type) || typeof(TMPro.TMP_Text).IsAssignableFrom(type) ||
+                type == typeof(Canvas) || owner is RectTransform;
             GameObject go;
             if (prefab)
             {

@@ -142,7 +142,7 @@ namespace Host
                 "ModeConfigurationButton", "PlayMapButton");
             buttons.SecondaryButtonsPanel = AddUi<Game.Hud.Panels.VisibilityPanel>("SecondaryButtonsPanel", buttons.transform, false);
             buttons.StationsPanel = AddUi<Game.Hud.LeftPanel.StationsPanel>("StationsPanel", buttons.transform, false);
-            buttons.BuildButtons = EditorBuildButtons(buttons.transform);
+            buttons.BuildButtons = BuildBar(buttons.transform);
             buttons.SettingsPanel = EditorSettingsPanel(buttons.transform);
             buttons.ResearchPanel = EditorResearchPanel(buttons.transform);
             buttons.ShareLevelPanel = EditorShareLevelPanel(buttons.transform);
@@ -158,7 +158,7 @@ namespace Host
         /// from the prefab. It stays active (hidden by its own canvas): the editor calls it
         /// before it is first shown.
         /// </summary>
-        private static BuildButtons EditorBuildButtons(Transform parent)
+        private static BuildButtons BuildBar(Transform parent)
         {
             var build = AddUi<BuildButtons>("BuildButtons", parent);
             build.ControlVisibilityByCanvas = true;

@@ -84,14 +84,17 @@ namespace Host
             boardCamera.RenderTextureCamera = Add<Camera>("Render Texture Camera", controllers.transform);
             boardCamera.RenderTextureCamera.enabled = false;
             Add<Physics2DRaycaster>(camera.gameObject);
-            Add<GameGrid>("GameGrid", controllers.transform);
+            Add<GameGrid>("GameGrid", controllers.transform).gameObject.layer = LayerMask.NameToLayer("BuildGrid");
             Add<GameBoard>("GameBoard", controllers.transform);
 
             Canvas canvas = UiCanvas("Canvas", controllers.transform);
-            foreach (Type type in new[] { typeof(DetailPanel), typeof(GameButtons), typeof(NewContractsPanel) })
+            foreach (Type type in new[] { typeof(DetailPanel), typeof(NewContractsPanel) })
             {
                 AddUi(type, canvas.transform);
             }
+            var gameButtons = AddUi<GameButtons>("GameButtons", canvas.transform);
+            gameButtons.Enabled = true;
+            gameButtons.BuildButtons = BuildBar(gameButtons.transform);
             Add<UiHider>(canvas.gameObject);
             Add<EventSystem>("EventSystem", controllers.transform);
             var colors = controllers.GetComponentInChildren<Colors>();
