@@ -141,6 +141,9 @@ namespace Game.LevelEditor
             
             DeactivateSecondaryMenu(BuildButtons);
             StationsPanel.Hide();
+            SettingsPanel.Hide();
+            ResearchPanel.Hide();
+            ShareLevelPanel.Hide();
             MapStartSettingsPanel.Hide();
            
             BuildButton.ClearHighlight();
