@@ -42,6 +42,7 @@ namespace FMOD.Studio
         private double pausedAt;
         private double length;
         private bool soundPlaying;
+        private bool startReported;
         private IntPtr programmerSound;
 
         private double Elapsed => (Paused ? pausedAt : StudioRuntime.Now) - startedAt;
@@ -57,6 +58,7 @@ namespace FMOD.Studio
             }
 
             Playback = PLAYBACK_STATE.PLAYING;
+            startReported = false;
             startedAt = StudioRuntime.Now;
             pausedAt = startedAt;
             length = StudioRuntime.EventLengthSeconds;
@@ -102,7 +104,7 @@ namespace FMOD.Studio
 
         public void Advance()
         {
-            if (Playback == PLAYBACK_STATE.PLAYING && !Paused && Elapsed >= length)
+            if (Playback == PLAYBACK_STATE.PLAYING && !Paused && startReported && Elapsed >= length)
             {
                 End();
             }
@@ -127,6 +129,7 @@ namespace FMOD.Studio
             {
                 Fire(pending.Dequeue());
             }
+            startReported = Playback == PLAYBACK_STATE.PLAYING;
 
             if (Released && Playback == PLAYBACK_STATE.STOPPED)
             {

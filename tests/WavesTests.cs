@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Linq;
+using FMODUnity;
+using Game;
+using Game.Context;
+using Game.Level;
+using Game.Level.Waves;
+using Game.Time;
+using Host;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Path = System.IO.Path;
+
+namespace Tests
+{
+    [Collection("Engine")]
+    public class WavesTests : IDisposable
+    {
+        private readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+        public WavesTests()
+        {
+            EngineLoop.Reset();
+            InputSystem.StandInReset();
+            SteamClient.StandInReset();
+            RuntimeManager.StandInReset();
+            Application.persistentDataPath = dataPath;
+            PlayerPrefs.FilePath = Path.Combine(dataPath, "playerprefs.json");
+            GameScenes.Register();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            SteamClient.StandInReset();
+            RuntimeManager.StandInReset();
+            Directory.Delete(dataPath, true);
+        }
+
+        [Fact]
+        public void ARushHourWaveSpawnsItsTrainsAndFailsWhenATrainWaitsPastTheTimeout()
+        {
+            SteamClient.StandInOwned = true;
+            RuntimeManager.StandInEventLength = TimeSpan.FromSeconds(0.5);
+            GameScenes.Start();
+            EngineLoop.RunUntil(() => SceneController.Instance != null && SceneController.Instance.Bootstrapped, 300);
+            PlayerSettings.SetPlayedWavesOfChaos(true);
+
+            LevelDefinition level = Ctx.Deps.StorageController.GetLevelDefinition(Storage.Main, "prague-waves");
+            // A fixed seed makes wave 1 bring a second train to an occupied one-platform station.
+            SceneController.Instance.StartNewGame(level, new MapStartSettings.MapSettingsBuilder().RandomGeneratorSeed("2").Build());
+            EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameController>()?.Loaded == true && SceneManager.sceneCount == 1, 600);
+            IControllers deps = Ctx.Deps;
+            WavesLevel.WavesLevelScript script = WavesLevel.CurrentScript;
+            Assert.Equal(1, script.WaveOrdinal);
+            Assert.Equal(new[] { "Bubny", "Dejvice" }, script.UnlockedBeforeWave(2).Select(s => s.Name).OrderBy(n => n));
+            Assert.False(deps.StationRepository.GetStationByName("Holesovice").Active);
+            var wave = deps.TrainRepository.Trains.Where(t => !t.IsPrototype && t.OrdinalInContract == 1).ToList();
+            Assert.True(wave.Count > 1);
+            Assert.All(wave.SelectMany(t => t.ScheduledVisits), v => Assert.Contains(v.Station, script.UnlockedBeforeWave(2)));
+
+            bool? failed = null;
+            deps.EventManager.OnWaveFinished += (ordinal, wasFailed) => failed = wasFailed;
+            var time = (TimeController)deps.GameControllers.TimeController;
+            time.Time25();
+            var spawn = deps.GameControllers.TrainSpawnController;
+            EngineLoop.RunUntil(() => failed != null, 3000);
+
+            Assert.True(failed);
+            Assert.Contains(spawn.TrainsOnBoard, wave.Contains);
+            Game.Train.Train waiting = spawn.WaitingTrains.Single(wave.Contains);
+            Assert.True(time.CurrentTime - waiting.NotMovingSince >= level.TrainEnterTimeout);
+            Assert.True(time.Stopped);
+            EngineLoop.RunUntil(() => deps.StorageController.GetLastFinished(level, null) != null, 100);
+            Assert.NotNull(deps.StorageController.GetLastFinished(level, null));
+            Assert.Equal(0, deps.WavesScore.Score);
+        }
+    }
+}
