@@ -228,7 +228,7 @@ namespace Host
         /// <summary>
         /// Fields that the game's code instantiates though their names don't say they are prefabs.
         /// </summary>
-        private static readonly string[] InstantiatedFields = { "PathDecoration", "HintMenuItem", "AutoBlockTrack", "ItemHolder", "ChildrenHolder" };
+        private static readonly string[] InstantiatedFields = { "PathDecoration", "HintMenuItem", "AutoBlockTrack", "ItemHolder", "ChildrenHolder", "ContractsPanelItem" };
 
         private static Component Art(Component component)
         {

@@ -144,7 +144,7 @@ namespace Host
             buttons.StationsPanel = AddUi<Game.Hud.LeftPanel.StationsPanel>("StationsPanel", buttons.transform, false);
             buttons.BuildButtons = BuildBar(buttons.transform);
             buttons.SettingsPanel = EditorSettingsPanel(buttons.transform);
-            buttons.ResearchPanel = EditorResearchPanel(buttons.transform);
+            buttons.ResearchPanel = ResearchTree(buttons.transform);
             buttons.ShareLevelPanel = EditorShareLevelPanel(buttons.transform);
             AddUi<DetailPanel>("DetailPanel", ui);
             // The game's button bar is in the scene (EditorController.ClearBoard deactivates it)
@@ -195,7 +195,7 @@ namespace Host
         /// through the content panel, whose own Awake must have run: that panel comes first and
         /// holds the four tabs' panels (awake, so that it finds them).
         /// </summary>
-        private static Game.Hud.Menu.ResearchPanel EditorResearchPanel(Transform parent)
+        private static Game.Hud.Menu.ResearchPanel ResearchTree(Transform parent)
         {
             var content = AddUi<Game.Hud.Panels.ContentPanel>("ResearchContent", parent);
             var research = AddUi<Game.Hud.Menu.ResearchPanel>("ResearchPanel", parent);

@@ -10,6 +10,7 @@ using Game.Context;
 using Game.Decoration;
 using Game.Hud;
 using Game.Hud.Detail;
+using Game.Hud.Detail.TrainPanel;
 using Game.Hud.LeftPanel;
 using Game.Hud.Menu;
 using Game.Hud.Notification;
@@ -95,6 +96,7 @@ namespace Host
             var gameButtons = AddUi<GameButtons>("GameButtons", canvas.transform);
             gameButtons.Enabled = true;
             gameButtons.BuildButtons = BuildBar(gameButtons.transform);
+            gameButtons.ResearchPanel = ResearchTree(gameButtons.transform);
             Add<UiHider>(canvas.gameObject);
             Add<EventSystem>("EventSystem", controllers.transform);
             var colors = controllers.GetComponentInChildren<Colors>();
@@ -104,6 +106,10 @@ namespace Host
             controllers.GetComponentInChildren<TrainSpawnController>().TrainPrefab = train;
             controllers.GetComponentInChildren<TrainRepository>().TrainPrefab = train;
             Wire(controllers);
+            foreach (TrainDetail detail in controllers.GetComponentsInChildren<TrainDetail>(true))
+            {
+                detail.ControlVisibilityByCanvas = true;
+            }
             controllers.GetComponentInChildren<ModalDialogUiController>(true).ModalPrefabs = Modals();
             RegisterBuilders();
         }

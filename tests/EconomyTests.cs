@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Game;
+using Game.Context;
+using Game.Contract;
+using Game.Hud.LeftPanel;
+using Game.Railroad;
+using Game.Time;
+using Host;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Path = System.IO.Path;
+using Research = Game.ResearchController.Research;
+
+namespace Tests
+{
+    [Collection("Engine")]
+    public class EconomyTests : IDisposable
+    {
+        private readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+        public EconomyTests()
+        {
+            EngineLoop.Reset();
+            InputSystem.StandInReset();
+            SteamClient.StandInReset();
+            Application.persistentDataPath = dataPath;
+            PlayerPrefs.FilePath = Path.Combine(dataPath, "playerprefs.json");
+            GameScenes.Register();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            SteamClient.StandInReset();
+            Directory.Delete(dataPath, true);
+        }
+
+        [Fact]
+        public void AnOfferedContractIsAcceptedAndItsTrialTrainComes()
+        {
+            IControllers deps = StartEconomyTwoStations();
+            var contracts = (ContractController)deps.GameControllers.ContractController;
+            var spawn = (TrainSpawnController)deps.GameControllers.TrainSpawnController;
+            ((TimeController)deps.GameControllers.TimeController).Time25();
+            EngineLoop.RunUntil(() => contracts.OfferedContracts.Any(), 60000);
+            Contract offered = contracts.OfferedContracts.First();
+
+            deps.GameButtons.ShowContracts();
+            NewContractItem row = null;
+            EngineLoop.RunUntil(() => (row = UnityEngine.Object.FindObjectsOfType<NewContractItem>().FirstOrDefault(r => r.Item == offered)) != null, 40);
+            Assert.True(row.AcceptButton.interactable);
+            row.AcceptClicked();
+            Assert.Equal(ContractStatus.TRIAL, offered.Status);
+
+            EngineLoop.RunUntil(() => spawn.WaitingTrains.Any(t => t.Contract == offered), 2000);
+            Game.Train.Train train = spawn.WaitingTrains.First(t => t.Contract == offered);
+            spawn.SpawnManuallyAcceptedTrainInStation(train, train.FirstScheduled.Platform?.StationNumber ?? 1);
+            EngineLoop.Run(10);
+            Assert.True(train.OnBoard);
+        }
+
+        [Fact]
+        public void ResearchPointsSpentOnOfferedContractsLetMoreContractsBeOffered()
+        {
+            IControllers deps = StartEconomyTwoStations();
+            var contracts = (ContractController)deps.GameControllers.ContractController;
+            var time = (TimeController)deps.GameControllers.TimeController;
+            IResearchController research = deps.ResearchController;
+            time.Time25();
+            EngineLoop.RunUntil(() => contracts.LimitReached, 60000);
+            time.TimeZero();
+            // Offers are generated off the main thread: those under way may overshoot the limit and are turned down with their Reject button.
+            for (int i = 0; i < 50; i++)
+            {
+                Thread.Sleep(10);
+                EngineLoop.Frame();
+            }
+            foreach (Contract extra in contracts.OfferedContracts.Skip(3).ToList())
+            {
+                ((NewContractsPanel)deps.GameButtons.ContractsPanel).RejectClicked(extra);
+            }
+            time.Time25();
+            EngineLoop.Run(2000);
+            Assert.Equal(3, contracts.OfferedContracts.Count());
+
+            ResearchController.ResearchItem item = research.GetResearchItem(Research.OfferedContracts);
+            Assert.False(research.CanResearch(Research.OfferedContracts));
+            // A contract train run on time pays its points this way.
+            deps.GameControllers.Wallet.AddResearchPointsPrimary(item.PrimaryPointsNeeded);
+            Assert.True(research.CanResearch(Research.OfferedContracts));
+            // What the research detail's Upgrade button does (ResearchDetail.ResearchClicked).
+            deps.GameControllers.Wallet.AddResearchPointsPrimary(-item.PrimaryPointsNeeded);
+            research.CompleteResearch(Research.OfferedContracts);
+
+            EngineLoop.RunUntil(() => contracts.OfferedContracts.Count() > 3, 30000);
+            Assert.True(contracts.OfferedContracts.Count() > 3);
+        }
+
+        private static IControllers StartEconomyTwoStations()
+        {
+            SteamClient.StandInOwned = true;
+            GameScenes.Start();
+            EngineLoop.RunUntil(() => SceneController.Instance != null && SceneController.Instance.Bootstrapped, 300);
+            // An endless Economy level with contracts; its platforms end at the borders and the stations draw IC contracts.
+            string level = Resources.Load<TextAsset>("Levels/main/two-stations/level").text
+                .Replace("\"ContractsEnabled\":false", "\"ContractsEnabled\":true")
+                .Replace("\"Endless\":false", "\"Endless\":true")
+                .Replace("\"ScoringModel\":0", "\"ScoringModel\":1")
+                .Replace("~⡄⃖_A1_⡄⃗⡄⡄⃖_B1_⡄⃗~", "~⡄_A1_⡄⃗⡄⡄⃖_B1_⡄~")
+                .Replace("A = Alpha", "A = Alpha | 0 0 | 0 1 0 0")
+                .Replace("B = Beta", "B = Beta | 0 0 | 0 1 0 0");
+            SceneController.Instance.StartNewGame(Utils.CompressUtils.Compress(level), new Game.Level.DefaultSettings());
+            EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameController>()?.Loaded == true && SceneManager.sceneCount == 1, 600);
+            IControllers deps = Ctx.Deps;
+            foreach (Track track in deps.StationRepository.GetStations().SelectMany(s => s.Tracks.Values))
+            {
+                deps.GameControllers.BuyController.BuyNode(track, false);
+            }
+            return deps;
+        }
+    }
+}
