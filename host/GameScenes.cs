@@ -20,8 +20,17 @@ namespace Host
 
         private static readonly string[] MusicTracks = { "Recollection", "Brittle Omens", "By Passage", "From Wanderlust to Dawn", "Lower Locus" };
 
+        /// <summary>
+        /// The project's own layers (its settings), after the engine's built-in ones.
+        /// </summary>
+        private static readonly string[] ProjectLayers = { "ActiveBoardElement", "Sensors", "Tracks", "TunnelPortals", "Signals", "Sinks", "BuildGrid", "Placeable" };
+
         public static void Register()
         {
+            for (int i = 0; i < ProjectLayers.Length; i++)
+            {
+                LayerMask.SetLayerName(8 + i, ProjectLayers[i]);
+            }
             SceneManager.StandInRegisterScene(Boot, BuildBoot);
             SceneManager.StandInRegisterScene("Menu", BuildMenu);
             SceneManager.StandInRegisterScene("Loader", BuildLoader);

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: LayerMask and the project's layer names.
+// Stand-in for the Unity engine: LayerMask and the layer names.
 using System;
 
 namespace UnityEngine
@@ -15,11 +15,6 @@ namespace UnityEngine
             layerNames[2] = "Ignore Raycast";
             layerNames[4] = "Water";
             layerNames[5] = "UI";
-            string[] projectLayers = { "ActiveBoardElement", "Sensors", "Tracks", "TunnelPortals", "Signals", "Sinks", "BuildGrid", "Placeable" };
-            for (int i = 0; i < projectLayers.Length; i++)
-            {
-                layerNames[8 + i] = projectLayers[i];
-            }
         }
 
         [SerializeField] private int m_Mask;
