@@ -16,7 +16,7 @@ namespace Game.LevelStorage {
   public class SteamUGCStorageController : MonoBehaviour, ISteamUGCStorageController {
     public static ISteamUGCStorageController Instance;
 
-    private const uint WorkshopAppId = 0;
+    private const uint WorkshopAppId = Game.Steam.SteamController.MainAppId;
 
     private Action finishInMainThread;
 
