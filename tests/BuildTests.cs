@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Game;
@@ -8,38 +6,13 @@ using Game.Building;
 using Game.Context;
 using Game.Railroad;
 using Game.Score;
-using Host;
-using Steamworks;
 using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
 using Xunit;
-using Path = System.IO.Path;
 
 namespace Tests
 {
-    [Collection("Engine")]
-    public class BuildTests : IDisposable
+    public class BuildTests : GameTest
     {
-        private readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-        public BuildTests()
-        {
-            EngineLoop.Reset();
-            InputSystem.StandInReset();
-            SteamClient.StandInReset();
-            Application.persistentDataPath = dataPath;
-            PlayerPrefs.FilePath = Path.Combine(dataPath, "playerprefs.json");
-            GameScenes.Register();
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            SteamClient.StandInReset();
-            Directory.Delete(dataPath, true);
-        }
-
         [Fact]
         public void ATrackAndASignalAreBuiltWithClicksAndPaidFromTheWallet()
         {
@@ -51,9 +24,9 @@ namespace Tests
             IBuildingItem track = Select(deps, "track0");
             var tracksBefore = deps.NodeRepository.GetNodes().OfType<Track>().ToList();
             int money = wallet.MoneyAmount;
-            Click(deps, 7, 0);
-            Click(deps, 8, 1);
-            Click(deps, 10, 1);
+            Click(Cell(7, 0), 1);
+            Click(Cell(8, 1), 1);
+            Click(Cell(10, 1), 1);
 
             Game.Board.BoardTrack boardTrack = grid.GetGridCell(9, 1).GetBoardTrack();
             Assert.NotNull(boardTrack);
@@ -64,7 +37,7 @@ namespace Tests
 
             IBuildingItem signal = Select(deps, "manualSignal");
             money = wallet.MoneyAmount;
-            Click(deps, 9, 1);
+            Click(Cell(9, 1), 1);
 
             Semaphore semaphore = Assert.Single(deps.NodeRepository.GetSemaphores(), s => s.GridPoint == new Vector2(9, 1));
             Assert.Equal(Semaphore.SemaphoreType.Manual, semaphore.Type);
@@ -73,13 +46,9 @@ namespace Tests
 
         private static IControllers StartEndlessTwoStations()
         {
-            SteamClient.StandInOwned = true;
-            GameScenes.Start();
-            EngineLoop.RunUntil(() => SceneController.Instance != null && SceneController.Instance.Bootstrapped, 300);
+            Boot();
             // Shipped as a timetable level without inventory, where nothing can be paid for; played here as an endless one.
-            string level = Resources.Load<TextAsset>("Levels/main/two-stations/level").text.Replace("\"ScoringModel\":0", "\"ScoringModel\":1");
-            SceneController.Instance.StartNewGame(Utils.CompressUtils.Compress(level), new Game.Level.DefaultSettings());
-            EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameController>()?.Loaded == true && SceneManager.sceneCount == 1, 600);
+            PlayText(MainLevelText("two-stations").Replace("\"ScoringModel\":0", "\"ScoringModel\":1"));
             return Ctx.Deps;
         }
 
@@ -90,16 +59,6 @@ namespace Tests
             EngineLoop.RunUntil(() => builder.IsCompleted, 60);
             deps.GameGrid.SetBuilder(builder.Result, item);
             return item;
-        }
-
-        private static void Click(IControllers deps, int column, int row)
-        {
-            InputActions actions = deps.InputActions;
-            actions.GameControls.CurrentInteractionPosition.StandInSetValue((Vector2)Camera.main.WorldToScreenPoint(new Vector3(column * 96, row * 96, 0)));
-            actions.GameControls.PrimaryAction.StandInSetValue(1f);
-            EngineLoop.Frame();
-            actions.GameControls.PrimaryAction.StandInSetValue(0f);
-            EngineLoop.Frame();
         }
     }
 }

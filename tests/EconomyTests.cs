@@ -1,46 +1,18 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using Game;
 using Game.Context;
 using Game.Contract;
 using Game.Hud.LeftPanel;
-using Game.Railroad;
 using Game.Time;
-using Host;
-using Steamworks;
 using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
 using Xunit;
-using Path = System.IO.Path;
 using Research = Game.ResearchController.Research;
 
 namespace Tests
 {
-    [Collection("Engine")]
-    public class EconomyTests : IDisposable
+    public class EconomyTests : GameTest
     {
-        private readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-        public EconomyTests()
-        {
-            EngineLoop.Reset();
-            InputSystem.StandInReset();
-            SteamClient.StandInReset();
-            Application.persistentDataPath = dataPath;
-            PlayerPrefs.FilePath = Path.Combine(dataPath, "playerprefs.json");
-            GameScenes.Register();
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            SteamClient.StandInReset();
-            Directory.Delete(dataPath, true);
-        }
-
         [Fact]
         public void AnOfferedContractIsAcceptedAndItsTrialTrainComes()
         {
@@ -104,25 +76,17 @@ namespace Tests
 
         private static IControllers StartEconomyTwoStations()
         {
-            SteamClient.StandInOwned = true;
-            GameScenes.Start();
-            EngineLoop.RunUntil(() => SceneController.Instance != null && SceneController.Instance.Bootstrapped, 300);
+            Boot();
             // An endless Economy level with contracts; its platforms end at the borders and the stations draw IC contracts.
-            string level = Resources.Load<TextAsset>("Levels/main/two-stations/level").text
+            PlayText(MainLevelText("two-stations")
                 .Replace("\"ContractsEnabled\":false", "\"ContractsEnabled\":true")
                 .Replace("\"Endless\":false", "\"Endless\":true")
                 .Replace("\"ScoringModel\":0", "\"ScoringModel\":1")
                 .Replace("~⡄⃖_A1_⡄⃗⡄⡄⃖_B1_⡄⃗~", "~⡄_A1_⡄⃗⡄⡄⃖_B1_⡄~")
                 .Replace("A = Alpha", "A = Alpha | 0 0 | 0 1 0 0")
-                .Replace("B = Beta", "B = Beta | 0 0 | 0 1 0 0");
-            SceneController.Instance.StartNewGame(Utils.CompressUtils.Compress(level), new Game.Level.DefaultSettings());
-            EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameController>()?.Loaded == true && SceneManager.sceneCount == 1, 600);
-            IControllers deps = Ctx.Deps;
-            foreach (Track track in deps.StationRepository.GetStations().SelectMany(s => s.Tracks.Values))
-            {
-                deps.GameControllers.BuyController.BuyNode(track, false);
-            }
-            return deps;
+                .Replace("B = Beta", "B = Beta | 0 0 | 0 1 0 0"));
+            BuyStationTracks();
+            return Ctx.Deps;
         }
     }
 }

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using FMODUnity;
 using Game;
 using Game.Context;
@@ -15,29 +13,8 @@ using Xunit;
 
 namespace Tests
 {
-    [Collection("Engine")]
-    public class InputActionsTests : IDisposable
+    public class InputActionsTests : GameTest
     {
-        private readonly string dataPath = Path.Combine(Path.GetTempPath(), "input-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly string prefsPath;
-
-        public InputActionsTests()
-        {
-            EngineLoop.Reset();
-            InputSystem.StandInReset();
-            Application.persistentDataPath = dataPath;
-            prefsPath = Path.Combine(dataPath, "playerprefs.json");
-            PlayerPrefs.FilePath = prefsPath;
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            InputSystem.StandInReset();
-            PlayerPrefs.FilePath = prefsPath;
-            Directory.Delete(dataPath, true);
-        }
-
         [Fact]
         public void Time5ActionSpeedsUpTheGameClock()
         {
@@ -76,7 +53,7 @@ namespace Tests
             // A restart: the scene and input go, and the prefs are read back from the file.
             EngineLoop.Reset();
             InputSystem.StandInReset();
-            PlayerPrefs.FilePath = prefsPath;
+            PlayerPrefs.FilePath = PrefsPath;
 
             var controllers = new GameObject("Controllers").AddComponent<Controllers>();
             var keyboard = InputSystem.AddDevice<Keyboard>();

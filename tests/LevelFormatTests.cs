@@ -1,25 +1,14 @@
-using System;
-using System.IO;
 using System.Linq;
-using Game;
 using Game.Board.Build;
 using Game.Context;
-using Game.Level;
 using Game.LevelStorage;
 using Game.Railroad;
-using Host;
-using Steamworks;
 using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
-using Utils;
 using Xunit;
-using Path = System.IO.Path;
 
 namespace Tests
 {
-    [Collection("Engine")]
-    public class LevelFormatTests : IDisposable
+    public class LevelFormatTests : GameTest
     {
         private const string Definition = "{'GameVersion':'1.9.0','Name':'Round Trip','Uuid':'round-trip','InitialScore':10000,'ContractsEnabled':false,'ConfirmEachContract':false,'SaveLoadPossible':true,'BuildingEnabled':true,'Endless':false,'HasInventory':false,'ScoringModel':0,'PerfectScore':0,'TrainEnterTimeout':0.0,'Difficulty':0,'Trains':1,'Stations':2,'TotalMinutes':30.0}";
 
@@ -37,25 +26,6 @@ namespace Tests
             "{'uuid':'B','name':'Beta','mayBeInitial':false,'freight':0,'ic':0,'com':0,'stationColorIndex':0,'platformsData':[{'platformNum':2,'trackRef':'Node:Track:16,0-21,0:0'},{'platformNum':1,'trackRef':'Node:Track:17,1-22,1:0'}]}";
 
         private static readonly (int X, int Y, int Azimuth)[] Facings = { (1, 1, 270), (6, 1, 90), (7, 2, 270), (17, 1, 270), (21, 0, 270), (22, 1, 90) };
-
-        private readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-        public LevelFormatTests()
-        {
-            EngineLoop.Reset();
-            InputSystem.StandInReset();
-            SteamClient.StandInReset();
-            Application.persistentDataPath = dataPath;
-            PlayerPrefs.FilePath = Path.Combine(dataPath, "playerprefs.json");
-            GameScenes.Register();
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            SteamClient.StandInReset();
-            Directory.Delete(dataPath, true);
-        }
 
         [Fact]
         public void ALevelTextComesBackFromTheGridAndBoardUnchanged()
@@ -103,11 +73,8 @@ namespace Tests
         // Plays the text as a shared level, then writes it as a save does (the live grid back into the rail network).
         private static string PlayAndSave(string text)
         {
-            SteamClient.StandInOwned = true;
-            GameScenes.Start();
-            EngineLoop.RunUntil(() => SceneController.Instance != null && SceneController.Instance.Bootstrapped, 300);
-            SceneController.Instance.StartNewGame(CompressUtils.Compress(text), new DefaultSettings());
-            EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<Game.GameController>()?.Loaded == true && SceneManager.sceneCount == 1, 600);
+            Boot();
+            PlayText(text);
             Assert.True(UnityEngine.Object.FindObjectOfType<Game.GameController>()?.Loaded);
             IControllers deps = Ctx.Deps;
             Game.Level.Level level = deps.LevelController.CurrentLevel;

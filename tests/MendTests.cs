@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using Game;
@@ -6,18 +5,14 @@ using Game.Context;
 using Game.Level;
 using Game.Railroad;
 using Game.Time;
-using Host;
-using Steamworks;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Path = System.IO.Path;
 
 namespace Tests
 {
-    [Collection("Engine")]
-    public class MendTests : IDisposable
+    public class MendTests : GameTest
     {
         private const string AutoSignalLevel =
             "{\"GameVersion\":\"1.9.0\",\"Name\":\"Auto Signal\",\"Uuid\":\"auto-signal\",\"InitialScore\":10000,\"ContractsEnabled\":false," +
@@ -27,28 +22,11 @@ namespace Tests
             "~\u2844\u20D6_A1_\u2844\u20D1\u2844\u2844\u20D6_B1_\u2844\u20D7~\n" +
             "+++stations\nA = Alpha\nB = Beta\n+++timetable\nR1 REG 80 LCC 0B 0 B#1#08:01:00#1 A#1#08:10:00#1#1\n";
 
-        private readonly string dataPath = Path.Combine(Path.GetTempPath(), "mend-tests-" + Guid.NewGuid().ToString("N"));
-
         public MendTests()
         {
-            EngineLoop.Reset();
-            InputSystem.StandInReset();
-            SteamClient.StandInReset();
-            Application.persistentDataPath = dataPath;
-            PlayerPrefs.FilePath = Path.Combine(dataPath, "playerprefs.json");
-            GameScenes.Register();
-            SteamClient.StandInOwned = true;
-            GameScenes.Start();
-            EngineLoop.RunUntil(() => SceneController.Instance != null && SceneController.Instance.Bootstrapped, 300);
+            Boot();
             // The mod assembly that the host does not build fails to load at boot.
             EngineLoop.Exceptions.Clear();
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            SteamClient.StandInReset();
-            Directory.Delete(dataPath, true);
         }
 
         [Fact]
@@ -74,7 +52,7 @@ namespace Tests
         public void AnAutoSignalOffersBoughtFreePlatformsAndOccupiedOnesOnlyWithQueueing()
         {
             // A level with an auto signal, as a player's community level is stored.
-            string levelDir = Path.Combine(dataPath, "community levels", "auto-signal");
+            string levelDir = Path.Combine(DataPath, "community levels", "auto-signal");
             Directory.CreateDirectory(levelDir);
             File.WriteAllText(Path.Combine(levelDir, "level.txt"), AutoSignalLevel);
             Play(Storage.Community, "auto-signal");
@@ -85,18 +63,14 @@ namespace Tests
             IRoutingController routing = deps.GameControllers.RoutingController;
 
             deps.GameControllers.BuyController.BuyNode(platforms[0], false);
-            Click(signal.GetBoardNode().transform.position);
+            Click(signal.GetBoardNode().transform.position, 3);
             Assert.Equal(signal, routing.SelectedSemaphore);
             Assert.False(routing.IsPossibleDestination(beta));
             deps.GameControllers.BuyController.BuyNode(beta, false);
             EngineLoop.Run(3);
             Assert.True(routing.IsPossibleDestination(beta));
 
-            ((TimeController)deps.GameControllers.TimeController).Time25();
-            var spawn = (TrainSpawnController)deps.GameControllers.TrainSpawnController;
-            EngineLoop.RunUntil(() => spawn.WaitingTrains.Count > 0, 600);
-            spawn.SpawnManuallyAcceptedTrainInStation(spawn.WaitingTrains.Single(), 1);
-            EngineLoop.Run(20);
+            AcceptTrain(20);
             Assert.Equal(Node.State.Occupied, beta.AllocationState);
             Assert.False(routing.IsPossibleDestination(beta));
 
@@ -105,34 +79,9 @@ namespace Tests
             Assert.True(routing.IsPossibleDestination(beta));
             // The platform's far end from the standing train, so that the click reaches the track.
             Vector3 west = beta.EndPoints.First().GetBoardNode().transform.position, east = beta.EndPoints.Last().GetBoardNode().transform.position;
-            Click(east + (west - east) * 0.1f);
+            Click(east + (west - east) * 0.1f, 3);
             Assert.Equal(beta, signal.AutoRouteQueue.Single());
             Assert.Equal(Node.State.Free, signal.AllocationState);
-        }
-
-        private static void Play(Storage storage, string uuid)
-        {
-            SceneController.Instance.StartNewGame(Ctx.Deps.StorageController.GetLevelDefinition(storage, uuid), new DefaultSettings());
-            EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameController>()?.Loaded == true && SceneManager.sceneCount == 1, 600);
-        }
-
-        private static void Escape()
-        {
-            InputAction close = Ctx.Deps.InputActions.UiControls.ClosePanel;
-            close.StandInSetValue(1f);
-            EngineLoop.Frame();
-            close.StandInSetValue(0f);
-            EngineLoop.Run(3);
-        }
-
-        private static void Click(Vector3 world)
-        {
-            InputActions actions = Ctx.Deps.InputActions;
-            actions.GameControls.CurrentInteractionPosition.StandInSetValue((Vector2)Camera.main.WorldToScreenPoint(world));
-            actions.GameControls.PrimaryAction.StandInSetValue(1f);
-            EngineLoop.Frame();
-            actions.GameControls.PrimaryAction.StandInSetValue(0f);
-            EngineLoop.Run(3);
         }
     }
 }

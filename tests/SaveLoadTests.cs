@@ -1,45 +1,17 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using Game;
 using Game.Context;
 using Game.Level;
-using Game.Railroad;
-using Game.Time;
-using Host;
-using Steamworks;
 using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
 using Xunit;
-using Path = System.IO.Path;
 
 namespace Tests
 {
-    [Collection("Engine")]
-    public class SaveLoadTests : IDisposable
+    public class SaveLoadTests : GameTest
     {
-        private readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-        public SaveLoadTests()
-        {
-            EngineLoop.Reset();
-            InputSystem.StandInReset();
-            SteamClient.StandInReset();
-            Application.persistentDataPath = dataPath;
-            PlayerPrefs.FilePath = Path.Combine(dataPath, "playerprefs.json");
-            GameScenes.Register();
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            SteamClient.StandInReset();
-            Directory.Delete(dataPath, true);
-        }
-
         [Fact]
         public void AGameSavedFromThePauseMenuLoadsBackWithTheTrainUnderWay()
         {
@@ -74,7 +46,7 @@ namespace Tests
 
             SceneController.Instance.LoadSavedGame(last);
             EngineLoop.Run(2);
-            EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameController>()?.Loaded == true && SceneManager.sceneCount == 1, 600);
+            WaitForGame();
             deps = Ctx.Deps;
             Game.Train.Train loaded = deps.TrainRepository.Trains.Single();
             Assert.Equal(train.Uuid, loaded.Uuid);
@@ -85,30 +57,13 @@ namespace Tests
 
         private static LevelDefinition PlayUntilTrainUnderWay()
         {
-            SteamClient.StandInOwned = true;
-            GameScenes.Start();
-            EngineLoop.RunUntil(() => SceneController.Instance != null && SceneController.Instance.Bootstrapped, 300);
-            LevelDefinition level = Ctx.Deps.StorageController.GetLevelDefinition(Storage.Main, "two-stations");
-            SceneController.Instance.StartNewGame(level, new DefaultSettings());
-            EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameController>()?.Loaded == true && SceneManager.sceneCount == 1, 600);
-            IControllers deps = Ctx.Deps;
-            foreach (Track track in deps.StationRepository.GetStations().SelectMany(s => s.Tracks.Values))
-            {
-                deps.GameControllers.BuyController.BuyNode(track, false);
-            }
-            ((TimeController)deps.GameControllers.TimeController).Time25();
-            var spawn = (TrainSpawnController)deps.GameControllers.TrainSpawnController;
-            EngineLoop.RunUntil(() => spawn.WaitingTrains.Count > 0, 600);
-            Game.Train.Train train = spawn.WaitingTrains.Single();
-            spawn.SpawnManuallyAcceptedTrainInStation(train, 1);
-            EngineLoop.Run(200);
+            Boot();
+            LevelDefinition level = Play(Storage.Main, "two-stations");
+            BuyStationTracks();
+            Game.Train.Train train = AcceptTrain(200);
             float waiting = train.BoardTrain.transform.position.x;
-            var exit = deps.NodeRepository.GetSemaphores().Where(s => s.GetBoardNode().transform.position.x > waiting).OrderBy(s => s.GridPoint.x).First();
-            InputActions actions = deps.InputActions;
-            actions.GameControls.CurrentInteractionPosition.StandInSetValue((Vector2)Camera.main.WorldToScreenPoint(exit.GetBoardNode().transform.position));
-            actions.GameControls.PrimaryAction.StandInSetValue(1f);
-            EngineLoop.Frame();
-            actions.GameControls.PrimaryAction.StandInSetValue(0f);
+            var exit = Ctx.Deps.NodeRepository.GetSemaphores().Where(s => s.GetBoardNode().transform.position.x > waiting).OrderBy(s => s.GridPoint.x).First();
+            Click(exit.GetBoardNode().transform.position);
             EngineLoop.RunUntil(() => train.BoardTrain.transform.position.x > waiting + 100f, 600);
             Assert.True(train.BoardTrain.transform.position.x > waiting + 100f);
             return level;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using FMODUnity;
-using Game;
 using Game.Board.Build;
 using Game.Context;
 using Game.Hud.Modals;
@@ -12,14 +10,9 @@ using Game.Narrations;
 using Game.Railroad;
 using Game.Story;
 using Game.Story.Tutorial.EventBasedChapters;
-using Host;
 using MessagePack;
-using Steamworks;
 using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
 using Xunit;
-using Path = System.IO.Path;
 
 namespace Tests
 {
@@ -112,33 +105,12 @@ namespace Tests
 
         private void OnStopped(Narration narration) => narrations.Add("-" + narration.Voiceover);
 
-        public sealed class TwoStations : IDisposable
+        public sealed class TwoStations : GameTest
         {
-            private readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
             public TwoStations()
             {
-                EngineLoop.Reset();
-                InputSystem.StandInReset();
-                SteamClient.StandInReset();
-                RuntimeManager.StandInReset();
-                Application.persistentDataPath = dataPath;
-                PlayerPrefs.FilePath = Path.Combine(dataPath, "playerprefs.json");
-                GameScenes.Register();
-                SteamClient.StandInOwned = true;
-                GameScenes.Start();
-                EngineLoop.RunUntil(() => SceneController.Instance != null && SceneController.Instance.Bootstrapped, 300);
-                SceneController.Instance.StartNewGame(Ctx.Deps.StorageController.GetLevelDefinition(Storage.Main, "two-stations"), new DefaultSettings());
-                EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameController>()?.Loaded == true && SceneManager.sceneCount == 1, 600);
-            }
-
-            public void Dispose()
-            {
-                EngineLoop.Reset();
-                SteamClient.StandInReset();
-                RuntimeManager.StandInReset();
-                RuntimeManager.StandInEventLength = TimeSpan.Zero;
-                Directory.Delete(dataPath, true);
+                Boot();
+                Play(Storage.Main, "two-stations");
             }
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using FMODUnity;
 using Game;
@@ -7,53 +6,24 @@ using Game.Context;
 using Game.Level;
 using Game.Level.Waves;
 using Game.Time;
-using Host;
-using Steamworks;
 using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
 using Xunit;
-using Path = System.IO.Path;
 
 namespace Tests
 {
-    [Collection("Engine")]
-    public class WavesTests : IDisposable
+    public class WavesTests : GameTest
     {
-        private readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-        public WavesTests()
-        {
-            EngineLoop.Reset();
-            InputSystem.StandInReset();
-            SteamClient.StandInReset();
-            RuntimeManager.StandInReset();
-            Application.persistentDataPath = dataPath;
-            PlayerPrefs.FilePath = Path.Combine(dataPath, "playerprefs.json");
-            GameScenes.Register();
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            SteamClient.StandInReset();
-            RuntimeManager.StandInReset();
-            Directory.Delete(dataPath, true);
-        }
-
         [Fact]
         public void ARushHourWaveSpawnsItsTrainsAndFailsWhenATrainWaitsPastTheTimeout()
         {
-            SteamClient.StandInOwned = true;
             RuntimeManager.StandInEventLength = TimeSpan.FromSeconds(0.5);
-            GameScenes.Start();
-            EngineLoop.RunUntil(() => SceneController.Instance != null && SceneController.Instance.Bootstrapped, 300);
+            Boot();
             PlayerSettings.SetPlayedWavesOfChaos(true);
 
             LevelDefinition level = Ctx.Deps.StorageController.GetLevelDefinition(Storage.Main, "prague-waves");
             // A fixed seed makes wave 1 bring a second train to an occupied one-platform station.
             SceneController.Instance.StartNewGame(level, new MapStartSettings.MapSettingsBuilder().RandomGeneratorSeed("2").Build());
-            EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameController>()?.Loaded == true && SceneManager.sceneCount == 1, 600);
+            WaitForGame();
             IControllers deps = Ctx.Deps;
             WavesLevel.WavesLevelScript script = WavesLevel.CurrentScript;
             Assert.Equal(1, script.WaveOrdinal);
