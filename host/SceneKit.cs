@@ -340,7 +340,7 @@ namespace Host
                 {
                     return null;
                 }
-                if (existing != null)
+                if (existing != null || typeof(MainController).IsAssignableFrom(type))
                 {
                     return existing;
                 }
