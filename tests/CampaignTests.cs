@@ -1,4 +1,3 @@
-using System.Linq;
 using Game.Context;
 using Game.Hud.MainMenu;
 using Game.Level;
