@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Linq;
 using System.Reflection;
 using FMODUnity;
@@ -62,12 +61,7 @@ namespace Host
             return go;
         }
 
-        public static T Add<T>(GameObject go) where T : Component
-        {
-            var component = go.AddComponent<T>();
-            FillTexts(component);
-            return component;
-        }
+        public static T Add<T>(GameObject go) where T : Component => (T)Add(typeof(T), go);
 
         public static T Add<T>(string name, Transform parent = null, bool active = true) where T : Component =>
             Add<T>(Object(name, parent, active));
@@ -129,10 +123,23 @@ namespace Host
 
         private static void Builder(string address, Type boardType, params Type[] builders)
         {
-            GameObject prefab = Prefab(boardType.Name, new[] { boardType }.Concat(builders).ToArray());
-            prefab.layer = LayerMask.NameToLayer(BoardLayers.First(l => l.type.IsAssignableFrom(boardType)).layer);
-            ClickCollider(prefab, typeof(Game.Board.BoardTunnelPortal).IsAssignableFrom(boardType));
+            GameObject prefab = BoardPrefab(boardType.Name, boardType, new[] { boardType }.Concat(builders).ToArray());
             UnityEngine.AddressableAssets.Addressables.StandInRegister(address, WirePrefab(prefab));
+        }
+
+        /// <summary>
+        /// A prefab on the layer the game's raycasts select its type by; a board element other
+        /// than a track (which makes its own colliders) gets its pointer target.
+        /// </summary>
+        private static GameObject BoardPrefab(string name, Type type, Type[] components)
+        {
+            GameObject prefab = Prefab(name, components);
+            prefab.layer = LayerMask.NameToLayer(BoardLayers.FirstOrDefault(l => l.type.IsAssignableFrom(type)).layer ?? "Default");
+            if (typeof(BoardNode).IsAssignableFrom(type) && !typeof(Game.Board.BoardTrack).IsAssignableFrom(type))
+            {
+                ClickCollider(prefab, typeof(Game.Board.BoardTunnelPortal).IsAssignableFrom(type));
+            }
+            return prefab;
         }
 
         /// <summary>
@@ -155,20 +162,6 @@ namespace Host
                 WireFields(component, new System.Collections.Generic.List<Component>(), true, 0);
             }
             return prefab;
-        }
-
-        public static void Set(object target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
         }
 
         /// <summary>
@@ -373,12 +366,7 @@ namespace Host
             GameObject go;
             if (prefab)
             {
-                go = EngineLoop.CreatePrefab(name, ui ? new[] { typeof(RectTransform), type } : new[] { type });
-                go.layer = LayerMask.NameToLayer(BoardLayers.FirstOrDefault(l => l.type.IsAssignableFrom(type)).layer ?? "Default");
-                if (typeof(BoardNode).IsAssignableFrom(type) && !typeof(Game.Board.BoardTrack).IsAssignableFrom(type))
-                {
-                    ClickCollider(go, typeof(Game.Board.BoardTunnelPortal).IsAssignableFrom(type));
-                }
+                go = BoardPrefab(name, type, ui ? new[] { typeof(RectTransform), type } : new[] { type });
             }
             else
             {

@@ -425,53 +425,32 @@ namespace UnityEngine.InputSystem.Interactions
             float magnitude = context.ComputeMagnitude();
             bool pressed = magnitude >= pressPointOrDefault;
             bool released = magnitude <= releasePointOrDefault;
-            switch (behavior)
+            if (m_WaitingForRelease)
             {
-                case PressBehavior.PressOnly:
-                    if (m_WaitingForRelease)
+                if (released)
+                {
+                    m_WaitingForRelease = false;
+                    if (behavior == PressBehavior.PressOnly)
                     {
-                        if (released)
-                        {
-                            m_WaitingForRelease = false;
-                            context.Canceled();
-                        }
+                        context.Canceled();
                     }
-                    else if (pressed)
+                    else
                     {
-                        m_WaitingForRelease = true;
-                        context.PerformedAndStayPerformed();
+                        context.Performed();
                     }
-                    break;
-                case PressBehavior.ReleaseOnly:
-                    if (m_WaitingForRelease)
-                    {
-                        if (released)
-                        {
-                            m_WaitingForRelease = false;
-                            context.Performed();
-                        }
-                    }
-                    else if (pressed)
-                    {
-                        m_WaitingForRelease = true;
-                        context.Started();
-                    }
-                    break;
-                case PressBehavior.PressAndRelease:
-                    if (m_WaitingForRelease)
-                    {
-                        if (released)
-                        {
-                            m_WaitingForRelease = false;
-                            context.Performed();
-                        }
-                    }
-                    else if (pressed)
-                    {
-                        m_WaitingForRelease = true;
-                        context.PerformedAndStayPerformed();
-                    }
-                    break;
+                }
+            }
+            else if (pressed)
+            {
+                m_WaitingForRelease = true;
+                if (behavior == PressBehavior.ReleaseOnly)
+                {
+                    context.Started();
+                }
+                else
+                {
+                    context.PerformedAndStayPerformed();
+                }
             }
         }
 
