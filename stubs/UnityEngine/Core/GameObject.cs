@@ -78,8 +78,6 @@ namespace UnityEngine
 
         internal static void ForgetAll() => AllObjects.Clear();
 
-        internal static void Forget(GameObject go) => AllObjects.Remove(go);
-
         public bool CompareTag(string tag) => this.tag == tag;
 
         public void SetActive(bool value)
