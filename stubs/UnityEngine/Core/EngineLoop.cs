@@ -57,6 +57,7 @@ namespace UnityEngine
             Exceptions.Clear();
             SceneManager.StandInReset();
             DG.Tweening.DOTween.KillAll();
+            Playables.PlayableDirector.StandInReset();
             FMODUnity.RuntimeManager.StandInReset();
             Time.Reset();
             QuitRequested = false;
@@ -126,6 +127,7 @@ namespace UnityEngine
             ResumeCoroutines(IsReady);
             mainThreadContext.Run();
             DG.Tweening.DOTween.StandInUpdate(Time.deltaTime, Time.unscaledDeltaTime);
+            Playables.PlayableDirector.StandInUpdate(Time.deltaTime);
             foreach (Entry e in Active(e => e.LateUpdate))
             {
                 Guard(e.LateUpdate);

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: VideoPlayer and VideoClip, PlayableDirector, SpriteAtlas (keep their state; play nothing).
+// Stand-in for the Unity engine: VideoPlayer and VideoClip, SpriteAtlas (keep their state; play nothing), PlayableDirector (advances with the frame loop).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -180,10 +180,16 @@ namespace UnityEngine.Playables
     public partial class PlayableAsset : ScriptableObject
     {
         public virtual double duration => 0d;
+
+        internal virtual void StandInPass(PlayableDirector director, double from, double to, bool end)
+        {
+        }
     }
 
     public partial class PlayableDirector : Behaviour
     {
+        private static readonly List<PlayableDirector> Playing = new List<PlayableDirector>();
+
         [SerializeField] private PlayableAsset m_PlayableAsset;
         [SerializeField] private bool m_PlayOnAwake = true;
         [SerializeField] private DirectorWrapMode m_WrapMode = DirectorWrapMode.None;
@@ -225,6 +231,10 @@ namespace UnityEngine.Playables
         {
             playing = true;
             state = PlayState.Playing;
+            if (!Playing.Contains(this))
+            {
+                Playing.Add(this);
+            }
             played?.Invoke(this);
         }
 
@@ -260,9 +270,36 @@ namespace UnityEngine.Playables
                 return;
             }
             playing = false;
+            Playing.Remove(this);
             state = PlayState.Paused;
             time = initialTime;
             stopped?.Invoke(this);
+        }
+
+        internal static void StandInUpdate(float deltaTime)
+        {
+            Playing.RemoveAll(d => !d);
+            foreach (PlayableDirector director in Playing.ToList())
+            {
+                if (director.state == PlayState.Playing && director.isActiveAndEnabled)
+                {
+                    director.Advance(deltaTime);
+                }
+            }
+        }
+
+        internal static void StandInReset() => Playing.Clear();
+
+        private void Advance(double deltaTime)
+        {
+            double from = time;
+            bool end = from + deltaTime >= duration;
+            time = end ? duration : from + deltaTime;
+            m_PlayableAsset?.StandInPass(this, from, time, end);
+            if (end && playing && extrapolationMode != DirectorWrapMode.Hold)
+            {
+                Stop();
+            }
         }
 
         public void Evaluate()
