@@ -105,6 +105,7 @@ namespace Host
             BoardTrain train = TrainPrefab();
             controllers.GetComponentInChildren<TrainSpawnController>().TrainPrefab = train;
             controllers.GetComponentInChildren<TrainRepository>().TrainPrefab = train;
+            Illustrations(controllers.GetComponentInChildren<IllustrationController>());
             Wire(controllers);
             foreach (TrainDetail detail in controllers.GetComponentsInChildren<TrainDetail>(true))
             {
