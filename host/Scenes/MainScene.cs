@@ -10,10 +10,13 @@ using Game.Context;
 using Game.Decoration;
 using Game.Hud;
 using Game.Hud.Detail;
+using Game.Hud.Detail.StationPanel;
 using Game.Hud.Detail.TrainPanel;
 using Game.Hud.LeftPanel;
+using Game.Hud.MainMenu.Saves;
 using Game.Hud.Menu;
 using Game.Hud.Notification;
+using Game.Hud.Score;
 using Game.Level;
 using Game.LevelStorage;
 using Game.Narrations;
@@ -26,7 +29,9 @@ using Game.Story;
 using Game.Tasks;
 using Game.Time;
 using InputControl;
+using UIElements;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static Host.SceneKit;
@@ -61,6 +66,12 @@ namespace Host
         {
             GameObject train = Prefab("Train", typeof(BoardTrain));
             PrefabChild(train, "Sounds", typeof(BoardTrainSounds));
+            GameObject car = Prefab("BoardVehiclePrefab", typeof(BoardVehicle), typeof(Rigidbody2D), typeof(BoxCollider2D));
+            car.layer = LayerMask.NameToLayer("ActiveBoardElement");
+            car.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            car.GetComponent<Rigidbody2D>().useFullKinematicContacts = true;
+            car.GetComponent<BoxCollider2D>().size = new Vector2(38f, 16f);
+            train.GetComponent<BoardTrain>().BoardVehiclePrefab = WirePrefab(car).GetComponent<BoardVehicle>();
             return WirePrefab(train).GetComponent<BoardTrain>();
         }
 
@@ -84,8 +95,12 @@ namespace Host
             boardCamera.GameCamera = Add<CinemachineVirtualCamera>("Game Camera", controllers.transform);
             boardCamera.RenderTextureCamera = Add<Camera>("Render Texture Camera", controllers.transform);
             boardCamera.RenderTextureCamera.enabled = false;
+            boardCamera.MoveSpeedMinZoom = 6000f;
+            boardCamera.MoveSpeedMaxZoom = 60000f;
             Add<Physics2DRaycaster>(camera.gameObject);
-            Add<GameGrid>("GameGrid", controllers.transform).gameObject.layer = LayerMask.NameToLayer("BuildGrid");
+            var grid = Add<GameGrid>("GameGrid", controllers.transform);
+            grid.gameObject.layer = LayerMask.NameToLayer("BuildGrid");
+            grid.transform.localPosition = new Vector3(0f, 0f, 1f);
             Add<GameBoard>("GameBoard", controllers.transform);
 
             Canvas canvas = UiCanvas("Canvas", controllers.transform);
@@ -98,6 +113,17 @@ namespace Host
             gameButtons.BuildButtons = BuildBar(gameButtons.transform);
             gameButtons.ResearchPanel = ResearchTree(gameButtons.transform);
             Add<UiHider>(canvas.gameObject);
+            var detailPanel = canvas.GetComponentInChildren<DetailPanel>();
+            detailPanel.PanelTime = TimeHud(detailPanel.transform);
+            var configuration = AddUi<UIConfigurationPanel>("UIConfigurationPanel", detailPanel.transform);
+            detailPanel.UIConfigurationPanelGo = configuration.gameObject;
+            var subtitles = AddUi<Subtitles>("Subtitles", canvas.transform);
+            subtitles.Canvas = Add<Canvas>(subtitles.gameObject);
+            var hints = controllers.GetComponentInChildren<HintsController>();
+            hints.HintsMainButton = AddUi<Button>("HintsMainButton", canvas.transform).gameObject;
+            hints.HintsMainButton.GetComponent<Button>().onClick.AddListener(hints.ToggleHints);
+            var pause = controllers.GetComponentInChildren<PauseController>();
+            pause.SaveList = AddUi<SaveList>("SaveList", pause.transform, false);
             Add<EventSystem>("EventSystem", controllers.transform);
             var colors = controllers.GetComponentInChildren<Colors>();
             colors.StationColorPool = StationColors;
@@ -111,7 +137,50 @@ namespace Host
                 detail.ControlVisibilityByCanvas = true;
             }
             controllers.GetComponentInChildren<ModalDialogUiController>(true).ModalPrefabs = Modals();
+            foreach ((MultiTargetToggle toggle, UnityAction call) in new (MultiTargetToggle, UnityAction)[]
+            {
+                (configuration.StationSignColorsToggle, configuration.ToggleStationColors), (configuration.BrakingTrainAlertsToggle, configuration.ToggleBrakingTrainAlerts),
+                (configuration.StoppedTrainAlertsToggle, configuration.ToggleStoppedTrainAlerts), (configuration.ArrivedTrainAlertsToggle, configuration.ToggleArrivedTrainAlerts),
+                (configuration.ManualSignalRoutePreviewToggle, configuration.ToggleManualSignalRoutePreview), (configuration.ManualSignalSecurityToggle, configuration.ToggleManualSignalSecurity)
+            })
+            {
+                toggle.onValueChanged.AddListener(_ => call());
+            }
+            Timeline timeline = controllers.GetComponentInChildren<Timeline>(true);
+            for (int i = 0; i < 6; i++)
+            {
+                timeline.TimeLabels.Add(AddUi<TMPro.TextMeshProUGUI>("TimeLabel", timeline.transform));
+                timeline.TimeLabels[i].raycastTarget = false;
+                timeline.TimeLabelLines.Add((RectTransform)UiObject("TimeLabelLine", timeline.transform).transform);
+            }
             RegisterBuilders();
+        }
+
+        /// <summary>
+        /// The clock and its speed buttons, each with the call its click makes, and the benchmark
+        /// panel, awake so that it hears the level start.
+        /// </summary>
+        private static TimeInfo TimeHud(Transform parent)
+        {
+            var info = AddUi<TimeInfo>("PanelTime", parent);
+            info.BenchmarkTimePanel = AddUi<BenchmarkTimePanel>("BenchmarkTimePanel", info.transform);
+            Children(info.BenchmarkTimePanel, "SwitchBenchmarkGlobal", "SwitchBenchmarkFriends", "SwitchBenchmarkPersonal");
+            info.PauseButton = SpeedButton("PauseButton", info.transform, 0, info.TimePauseSet);
+            info.NormalButton = SpeedButton("NormalButton", info.transform, 1, info.TimeNormalSet);
+            info.Fast5Button = SpeedButton("Fast5Button", info.transform, 5, info.Time5Set);
+            info.Fast15Button = SpeedButton("Fast15Button", info.transform, 15, info.Time15Set);
+            info.Fast25Button = SpeedButton("Fast25Button", info.transform, 25, info.Time25Set);
+            return info;
+        }
+
+        private static TimeButton SpeedButton(string name, Transform parent, int multiplier, UnityAction onClick)
+        {
+            var button = AddUi<TimeButton>(name, parent);
+            button.TimeMultiplier = multiplier;
+            button.Button = Add<MultiTargetButton>(button.gameObject);
+            button.Button.onClick.AddListener(onClick);
+            Children(button, "PrimaryTooltip", "DisabledBySpeedConstraintTooltip");
+            return button;
         }
     }
 }
