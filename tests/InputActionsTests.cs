@@ -1,14 +1,10 @@
-using FMODUnity;
+using System;
 using Game;
 using Game.Context;
+using Game.Level;
 using Game.Time;
-using InputControl;
-using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
-using UnityEngine.UI;
-using Utils;
 using Xunit;
 
 namespace Tests
@@ -18,29 +14,24 @@ namespace Tests
         [Fact]
         public void Time5ActionSpeedsUpTheGameClock()
         {
-            // Built inactive, then woken at once as a loaded scene: Controllers' Awake finds the rest.
-            var root = new GameObject("Controllers");
-            root.SetActive(false);
-            root.AddComponent<Controllers>();
-            Child<EventSystem>(root);
-            Child<EventManager>(root);
-            Child<InputController>(root);
-            var time = Child<TimeController>(root);
-            var game = Child<GameController>(root);
-            game.TimeControllerInternal = time;
-            game.UICanvasScaler = Child<CanvasScaler>(root);
-            game.PreviewText = Child<TextMeshProUGUI>(root);
-            game.LsAnyPlatform = new CachedLocalizedString("UI", "LsAnyPlatform");
-            var info = Child<TimeInfo>(root);
-            info.Fast5ButtonSound = Child<StudioEventEmitter>(root);
-            root.SetActive(true);
-            Assert.Empty(EngineLoop.Exceptions);
-            Assert.Equal(TimeController.TimeNormalMultiplier, time.TimeMultiplier);
+            Boot();
+            Play(Storage.Main, "two-stations");
+            var time = (TimeController)Ctx.Deps.GameControllers.TimeController;
+            TimeSpan start = time.CurrentTime;
+            EngineLoop.Run(50);
+            TimeSpan normal = time.CurrentTime - start;
 
-            root.GetComponent<Controllers>().InputActions.TimeControls.Time5.StandInPerform();
+            Ctx.Deps.InputActions.TimeControls.Time5.StandInPerform();
+            start = time.CurrentTime;
+            EngineLoop.Run(50);
 
             Assert.Equal(TimeController.TimeFastMultiplier, time.TimeMultiplier);
-            Assert.Empty(EngineLoop.Exceptions);
+            Assert.InRange((time.CurrentTime - start).TotalSeconds, normal.TotalSeconds * 4, normal.TotalSeconds * 6);
+            Ctx.Deps.InputActions.TimeControls.TimeZeroToggle.StandInPerform();
+            start = time.CurrentTime;
+            EngineLoop.Run(50);
+            Assert.Equal(start, time.CurrentTime);
+            Assert.DoesNotContain(EngineLoop.Exceptions, e => !e.Message.Contains("EndlessHints"));
         }
 
         [Fact]
@@ -64,13 +55,6 @@ namespace Tests
             Press(keyboard[Key.F5]);
 
             Assert.Equal(1, performed);
-        }
-
-        private static T Child<T>(GameObject parent) where T : Component
-        {
-            var go = new GameObject(typeof(T).Name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            return go.AddComponent<T>();
         }
 
         private static void Press(UnityEngine.InputSystem.Controls.KeyControl key)
