@@ -29,7 +29,9 @@ namespace Tests
             Assert.Equal(1, script.WaveOrdinal);
             Assert.Equal(new[] { "Bubny", "Dejvice" }, script.UnlockedBeforeWave(2).Select(s => s.Name).OrderBy(n => n));
             Assert.False(deps.StationRepository.GetStationByName("Holesovice").Active);
-            var wave = deps.TrainRepository.Trains.Where(t => !t.IsPrototype && t.OrdinalInContract == 1).ToList();
+            // The board is built over frames by real time, so the wave's trains may come a few frames after the level.
+            System.Collections.Generic.List<Game.Train.Train> wave = null;
+            EngineLoop.RunUntil(() => (wave = deps.TrainRepository.Trains.Where(t => !t.IsPrototype && t.OrdinalInContract == 1).ToList()).Count > 1, 300);
             Assert.True(wave.Count > 1);
             Assert.All(wave.SelectMany(t => t.ScheduledVisits), v => Assert.Contains(v.Station, script.UnlockedBeforeWave(2)));
 
