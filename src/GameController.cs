@@ -793,6 +793,7 @@ namespace Game
         }
 
         public IEnumerator ExitToMenu() {
+            this.Loaded = false;
             ClearBoard();
             yield return null;  // wait for all objects to update
             yield return Resources.UnloadUnusedAssets();
