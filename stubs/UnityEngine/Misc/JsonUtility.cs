@@ -86,11 +86,11 @@ namespace UnityEngine
             }
             foreach (JsonProperty p in contract.Properties)
             {
-                object value = p.ValueProvider.GetValue(target);
+                object value = p.DeclaringType.GetField(p.UnderlyingName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
                 Type t = p.PropertyType;
-                if (value == null && !typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface)
+                if (value == null && EngineContractResolver.IsSerializableClass(t))
                 {
-                    value = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : EngineContractResolver.CreateInstance(t);
+                    value = EngineContractResolver.CreateInstance(t);
                     p.ValueProvider.SetValue(target, value);
                 }
                 if (value != null && !t.IsValueType && t != typeof(string) && !(value is System.Collections.IEnumerable))
