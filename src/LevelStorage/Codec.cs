@@ -630,10 +630,14 @@ namespace Game.LevelStorage
             }
 
             sb.AppendLine(LevelContentSeparator);
-            // Writing has a side effect: the level's semaphore content is replaced with the
-            // repository's current semaphores before saving.
-            level.SemaphoreContent = new LevelContent.SemaphoreContent(Ctx.Deps.NodeRepository.GetSemaphores());
-            LevelContent.Stations stations = new(Ctx.Deps.StationRepository.GetStations().ToList());
+            LevelContent.Stations stations = new(null) { stations = railNetwork.Stations };
+            // The level on the board is written with the board's current signals (which replace
+            // its semaphore content) and stations; any other level with its own.
+            if (level == Ctx.Deps.LevelController?.CurrentLevel)
+            {
+                level.SemaphoreContent = new LevelContent.SemaphoreContent(Ctx.Deps.NodeRepository.GetSemaphores());
+                stations = new(Ctx.Deps.StationRepository.GetStations().ToList());
+            }
             LevelContent.WriteLevelContent(
                 sb, level.Inventory, level.ResearchState, level.RushHourConfiguration, level.SemaphoreContent, stations);
 
