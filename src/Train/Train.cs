@@ -165,7 +165,6 @@ namespace Game.Train
 
             StopReasons = new HashSet<StopReason>();
             ActualVisits = new List<StationVisit>();
-            if (Ctx.Deps.GameControllers != null) timeController = Ctx.Deps.GameControllers.TimeController;
 
             gameVersion = Application.version;
         }
@@ -184,7 +183,7 @@ namespace Game.Train
 
         private Semaphore previousStoppingAt;
 
-        private Time.ITimeController timeController;
+        private Time.ITimeController timeController => Ctx.Deps.GameControllers?.TimeController;
         public TimeSpan EnteredTime { get; set; }
 
         private UnityEngine.Localization.Tables.TableReference UiTableReference =>
