@@ -20,7 +20,7 @@ namespace Tests
             Assert.IsType<Campaign.CampaignScript>(Ctx.Deps.LevelController.CurrentLevel.LevelScript);
             Assert.NotNull(Ctx.Deps.StoryController.GetChapter<RegisterEventBasedChaptersChapter>());
             Assert.IsType<IntroductionChapter>(Ctx.Deps.StoryController.ActiveChapter);
-            Assert.DoesNotContain(EngineLoop.Exceptions, e => !e.Message.Contains("EndlessHints"));
+            Assert.Empty(EngineLoop.Exceptions);
         }
     }
 }

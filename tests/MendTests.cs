@@ -25,8 +25,6 @@ namespace Tests
         public MendTests()
         {
             Boot();
-            // The mod assembly that the host does not build fails to load at boot.
-            EngineLoop.Exceptions.Clear();
         }
 
         [Fact]
