@@ -49,7 +49,7 @@ namespace Host
             typeof(BuildingItemRepository), typeof(Timetable), typeof(GameBoardBuilder),
             typeof(CryptoCurrencyWallet), typeof(WavesScore), typeof(PlaceableController), typeof(HighlightController),
             typeof(OverlayController), typeof(InterfaceController), typeof(InputController), typeof(EmptyInputController),
-            typeof(CameraController), typeof(Colors)
+            typeof(CameraController), typeof(Colors), typeof(SocialLinks)
         };
 
         /// <summary>The editor's own services.</summary>

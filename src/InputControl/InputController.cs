@@ -603,6 +603,7 @@ namespace InputControl
 
         public void OnOpenSteamPagePressed(InputAction.CallbackContext callbackContext)
         {
+            Ctx.Deps.SocialLinks.OpenSteamPage();
         }
     }
 }

@@ -112,7 +112,7 @@ namespace Game.Level.Waves
 
                 // At the start of a wave, remaining equals total, so the intensity is 5. It falls
                 // to 0 as visits complete. If total is 0, the result is NaN.
-                Ctx.Deps.MusicController.SetIntensity(Math.Min(remaining / (float)total * 5, total));
+                Ctx.Deps.MusicController.SetIntensity(Math.Min(remaining / (float)total * 5, 5));
             }
 
             /// <summary>
