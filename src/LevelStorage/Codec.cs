@@ -591,7 +591,7 @@ namespace Game.LevelStorage
 
                     string stationVisits = string.Join(" ",
                         train.StationVisits.Where(visit => visit.StationRef != null).Select(visit =>
-                            $"{visit.StationRef}#{visit.PlatformNum ?? '0'}#" +
+                            $"{visit.StationRef}#{visit.PlatformNum ?? 0}#" +
                             $"{visit.IncompleteStationVisit.From}#" +
                             $"{visit.IncompleteStationVisit.To.Subtract(visit.IncompleteStationVisit.From).TotalMinutes}#" +
                             $"{SaveUtils.BoolToNumeric(visit.IncompleteStationVisit.Terminus)}"));
@@ -617,7 +617,7 @@ namespace Game.LevelStorage
 
                 string stationVisits = string.Join(" ",
                     train.ScheduledVisits.Where(visit => visit.Station != null).Select(visit =>
-                        $"{visit.Station.LevelChar}#{visit.PlatformNumber ?? '0'}#{visit.From}#" +
+                        $"{visit.Station.LevelChar}#{visit.PlatformNumber ?? 0}#{visit.From}#" +
                         $"{visit.To.Subtract(visit.From).TotalMinutes}#{SaveUtils.BoolToNumeric(visit.Terminus)}"));
 
                 if (stationVisits == string.Empty)
