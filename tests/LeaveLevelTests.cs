@@ -15,7 +15,7 @@ namespace Tests
     public class LeaveLevelTests : GameTest
     {
         [Fact]
-        public void LeavingALevelForTheMenuNeitherWinsItAndContinueResumesIt()
+        public void LeavingALevelForTheMenuDoesNotWinItAndContinueResumesIt()
         {
             Boot();
             UnityEngine.Object.FindObjectOfType<MainMenu>().SkipToMenu();
