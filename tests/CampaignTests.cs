@@ -73,7 +73,7 @@ namespace Tests
                 heard.Where(n => n.StartsWith("coffee") || n.StartsWith("end:Train")));
             Assert.Single(Ctx.Deps.GameControllers.ContractController.Contracts);
             Assert.Single(spawn.WaitingTrains);
-            Assert.DoesNotContain(EngineLoop.Exceptions, e => !e.Message.Contains("EndlessHints"));
+            Assert.Empty(EngineLoop.Exceptions);
         }
 
         private static Node Node(string name) => Ctx.Deps.NodeRepository.GetNodeByName(name);

@@ -591,7 +591,7 @@ namespace Game.LevelStorage
 
                     string stationVisits = string.Join(" ",
                         train.StationVisits.Where(visit => visit.StationRef != null).Select(visit =>
-                            $"{visit.StationRef}#{visit.PlatformNum ?? '0'}#" +
+                            $"{visit.StationRef}#{visit.PlatformNum ?? 0}#" +
                             $"{visit.IncompleteStationVisit.From}#" +
                             $"{visit.IncompleteStationVisit.To.Subtract(visit.IncompleteStationVisit.From).TotalMinutes}#" +
                             $"{SaveUtils.BoolToNumeric(visit.IncompleteStationVisit.Terminus)}"));
@@ -617,7 +617,7 @@ namespace Game.LevelStorage
 
                 string stationVisits = string.Join(" ",
                     train.ScheduledVisits.Where(visit => visit.Station != null).Select(visit =>
-                        $"{visit.Station.LevelChar}#{visit.PlatformNumber ?? '0'}#{visit.From}#" +
+                        $"{visit.Station.LevelChar}#{visit.PlatformNumber ?? 0}#{visit.From}#" +
                         $"{visit.To.Subtract(visit.From).TotalMinutes}#{SaveUtils.BoolToNumeric(visit.Terminus)}"));
 
                 if (stationVisits == string.Empty)
@@ -630,10 +630,14 @@ namespace Game.LevelStorage
             }
 
             sb.AppendLine(LevelContentSeparator);
-            // Writing has a side effect: the level's semaphore content is replaced with the
-            // repository's current semaphores before saving.
-            level.SemaphoreContent = new LevelContent.SemaphoreContent(Ctx.Deps.NodeRepository.GetSemaphores());
-            LevelContent.Stations stations = new(Ctx.Deps.StationRepository.GetStations().ToList());
+            LevelContent.Stations stations = new(null) { stations = railNetwork.Stations };
+            // The level on the board is written with the board's current signals (which replace
+            // its semaphore content) and stations; any other level with its own.
+            if (level == Ctx.Deps.LevelController?.CurrentLevel)
+            {
+                level.SemaphoreContent = new LevelContent.SemaphoreContent(Ctx.Deps.NodeRepository.GetSemaphores());
+                stations = new(Ctx.Deps.StationRepository.GetStations().ToList());
+            }
             LevelContent.WriteLevelContent(
                 sb, level.Inventory, level.ResearchState, level.RushHourConfiguration, level.SemaphoreContent, stations);
 
