@@ -128,12 +128,17 @@ namespace Host
         }
 
         /// <summary>
-        /// A prefab on the layer the game's raycasts select its type by; a board element other
-        /// than a track (which makes its own colliders) gets its pointer target.
+        /// A prefab on the layer the game's raycasts select its type by, with its bulldozer; a board
+        /// element other than a track (which makes its own colliders) gets its pointer target, and
+        /// a wall the one-cell collider of a lone wall.
         /// </summary>
         private static GameObject BoardPrefab(string name, Type type, Type[] components)
         {
-            GameObject prefab = Prefab(name, components);
+            GameObject prefab = Prefab(name, components.Concat(Bulldozers.Where(b => b.board == type).Select(b => b.bulldozer)).ToArray());
+            if (type == typeof(Game.Board.BoardWall))
+            {
+                prefab.AddComponent<BoxCollider2D>().size = Game.Board.GameBoard.ScalePoint2D(Vector2.one);
+            }
             prefab.layer = LayerMask.NameToLayer(BoardLayers.FirstOrDefault(l => l.type.IsAssignableFrom(type)).layer ?? "Default");
             if (typeof(BoardNode).IsAssignableFrom(type) && !typeof(Game.Board.BoardTrack).IsAssignableFrom(type))
             {
@@ -141,6 +146,18 @@ namespace Host
             }
             return prefab;
         }
+
+        /// <summary>
+        /// The bulldozer that each board element's prefab carries.
+        /// </summary>
+        private static readonly (Type board, Type bulldozer)[] Bulldozers =
+        {
+            (typeof(Game.Board.BoardSemaphore), typeof(Game.Building.Signal.SignalBulldozer)),
+            (typeof(Game.Board.BoardTunnelPortal), typeof(Game.Building.Tunnel.TunnelBulldozer)),
+            (typeof(Game.Board.Sensor.BoardDepartureSensor), typeof(Game.Building.Sensor.DepartureSensorBulldozer)),
+            (typeof(Game.Board.Sensor.BoardArrivalSensor), typeof(Game.Building.Sensor.ArrivalSensorBulldozer)),
+            (typeof(Game.Board.Sensor.BoardRoutingSensor), typeof(Game.Building.Sensor.RoutingSensorBulldozer))
+        };
 
         /// <summary>
         /// A prefab of every modal dialog the game opens, for the dialog controller's list.
