@@ -110,10 +110,18 @@ namespace Host
 
         /// <summary>
         /// The builders' prefabs that the building items load by their addressable keys: each is
-        /// the board element it builds, with its builder.
+        /// the board element it builds, with its builder. And the build menu's rectangle
+        /// decoration: one cell of sprite, with the mover that drags it (on the layer that the
+        /// camera's raycast selects while placing).
         /// </summary>
         public static void RegisterBuilders()
         {
+            GameObject rectangle = Prefab("Rectangle", typeof(SpriteRenderer), typeof(Game.Placeables.Items.BoardRectanglePlaceable));
+            rectangle.GetComponent<SpriteRenderer>().size = Game.Board.GameBoard.ScalePoint2D(Vector2.one);
+            GameObject mover = PrefabChild(rectangle, "Mover", typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Game.Placeables.Construction.PlaceableMover));
+            mover.layer = LayerMask.NameToLayer("Placeable");
+            mover.GetComponent<Game.Placeables.Construction.PlaceableMover>().Target = rectangle.GetComponent<SpriteRenderer>();
+            UnityEngine.AddressableAssets.Addressables.StandInRegister("Placeables/Rectangle.prefab", WirePrefab(rectangle));
             Builder("Assets/Prefabs/Semaphore Prefab.prefab", typeof(Game.Board.BoardSemaphore), typeof(Game.Building.Signal.ManualSignalBuilder), typeof(Game.Building.Signal.AutoSignalBuilder));
             Builder("Assets/Prefabs/Tunnel Portal Prefab.prefab", typeof(Game.Board.BoardTunnelPortal), typeof(Game.Building.Tunnel.TunnelBuilder));
             Builder("Assets/Prefabs/Automation/Station Sensor Prefab Variant.prefab", typeof(Game.Board.Sensor.BoardDepartureSensor), typeof(Game.Building.Sensor.DepartureSensorBuilder));
