@@ -156,7 +156,7 @@ namespace Host
         /// The build bar. BuildButtons looks its building buttons up under the category objects,
         /// so each section sits in its category; its Awake makes one button per building item
         /// from the prefab. It stays active (hidden by its own canvas): the editor calls it
-        /// before it is first shown.
+        /// before it is first shown. Its category, bulldoze and wall buttons call their handlers.
         /// </summary>
         private static BuildButtons BuildBar(Transform parent)
         {
@@ -168,9 +168,14 @@ namespace Host
             build.SignalsSection = UiObject("SignalsSection", build.ControlsCategory.transform);
             build.SensorsSection = UiObject("SensorsSection", build.ControlsCategory.transform);
             build.WallsCategory = UiObject("WallsCategory", build.transform);
-            build.BuildWallButton = EditorGameButton("BuildWallButton", build.WallsCategory.transform);
-            build.RemoveWallButton = EditorGameButton("RemoveWallButton", build.WallsCategory.transform);
+            build.BuildWallButton = EditorGameButton("BuildWallButton", build.WallsCategory.transform, build.BuildWall);
+            build.RemoveWallButton = EditorGameButton("RemoveWallButton", build.WallsCategory.transform, build.RemoveWall);
             Children(build, "Tracks", "Controls", "Walls", "Bulldoze");
+            Add<Accordion>(build.gameObject).Holder = build.transform;
+            build.TracksCategoryAccordion = Accordion(build.Tracks, build.ConnectionsCategory, true, build.TracksCategoryClicked);
+            build.ControlsCategoryAccordion = Accordion(build.Controls, build.ControlsCategory, false, build.ControlsCategoryClicked);
+            build.WallsCategoryAccordion = Accordion(build.Walls, build.WallsCategory, false, build.WallsCategoryClicked);
+            build.Bulldoze.onClick.AddListener(build.BulldozeClicked);
             build.BuildingButtonPrefab = BuildingButtonPrefab();
             return build;
         }
@@ -193,7 +198,8 @@ namespace Host
         /// The research tree. It is awake from the start (hidden by its own canvas), because it
         /// fills itself when the level's research state is set. Its Awake opens the contracts tab
         /// through the content panel, whose own Awake must have run: that panel comes first and
-        /// holds the four tabs' panels (awake, so that it finds them).
+        /// holds the four tabs' panels (awake, so that it finds them). The research detail is
+        /// awake too (its Start clears it); its locked text is localized by its own component.
         /// </summary>
         private static Game.Hud.Menu.ResearchPanel ResearchTree(Transform parent)
         {
@@ -206,6 +212,11 @@ namespace Host
             research.ControlsResearch = AddUi<Game.Hud.Panels.VisibilityPanel>("ControlsResearch", content.transform);
             research.InterfaceResearch = AddUi<Game.Hud.Panels.VisibilityPanel>("InterfaceResearch", content.transform);
             Children(research, "ContractResearchButton", "AutomationResearchButton", "ControlsResearchButton", "InterfaceResearchButton");
+            ResearchDetail detail = research.ResearchDetail = AddUi<ResearchDetail>("ResearchDetail", research.transform);
+            detail.LockedDescription = AddUi<TMPro.TextMeshProUGUI>("LockedDescription", detail.transform);
+            Add<UnityEngine.Localization.Components.LocalizeStringEvent>(detail.LockedDescription.gameObject);
+            detail.DetailResearchButton = AddUi<UIElements.MultiTargetButton>("DetailResearchButton", detail.transform);
+            detail.DetailResearchButton.onClick.AddListener(detail.ResearchClicked);
             return research;
         }
 
@@ -223,11 +234,33 @@ namespace Host
             return share;
         }
 
-        private static GameButton EditorGameButton(string name, Transform parent)
+        private static GameButton EditorGameButton(string name, Transform parent, UnityEngine.Events.UnityAction click = null)
         {
             var button = AddUi<GameButton>(name, parent);
             button.Button = Add<UIElements.MultiTargetButton>(button.gameObject);
+            if (click != null)
+            {
+                button.Button.onClick.AddListener(click);
+            }
             return button;
+        }
+
+        /// <summary>
+        /// A build-bar category: its header button carries the bar's accordion item that opens its
+        /// content (the tracks stay open), and calls the bar's handler after it.
+        /// </summary>
+        private static AccordionItem Accordion(UIElements.MultiTargetButton header, GameObject content, bool foreverOpen, UnityEngine.Events.UnityAction clicked)
+        {
+            var item = Add<AccordionItem>(header.gameObject);
+            item.Parent = header.GetComponentInParent<Accordion>();
+            item.Content = content;
+            item.ForeverOpen = foreverOpen;
+            if (!foreverOpen)
+            {
+                header.onClick.AddListener(item.Toggle);
+            }
+            header.onClick.AddListener(clicked);
+            return item;
         }
 
         /// <summary>
@@ -237,7 +270,7 @@ namespace Host
         private static BuildingButton BuildingButtonPrefab()
         {
             GameObject prefab = Prefab("BuildingButton", typeof(RectTransform), typeof(UIElements.MultiTargetButton),
-                typeof(GameButton), typeof(TextChangeButton), typeof(BuildingButton));
+                typeof(GameButton), typeof(TextChangeButton), typeof(BuildingButton), typeof(Game.Hud.Elements.UnlockedByResearch));
             WirePrefab(prefab);
             var button = prefab.GetComponent<BuildingButton>();
             button.InventoryAmountPlayMode.text = "0";
