@@ -246,7 +246,7 @@ namespace Host
         /// <summary>
         /// Fields that the game's code instantiates though their names don't say they are prefabs.
         /// </summary>
-        private static readonly string[] InstantiatedFields = { "PathDecoration", "HintMenuItem", "AutoBlockTrack", "ItemHolder", "ChildrenHolder", "ContractsPanelItem" };
+        private static readonly string[] InstantiatedFields = { "PathDecoration", "HintMenuItem", "AutoBlockTrack", "ItemHolder", "ChildrenHolder", "ContractsPanelItem", "ActiveContractItem" };
 
         private static Component Art(Component component)
         {

@@ -10,6 +10,7 @@ using Game.Context;
 using Game.Decoration;
 using Game.Hud;
 using Game.Hud.Detail;
+using Game.Hud.Detail.NodePanel;
 using Game.Hud.Detail.TrainPanel;
 using Game.Hud.LeftPanel;
 using Game.Hud.Menu;
@@ -64,6 +65,48 @@ namespace Host
             return WirePrefab(train).GetComponent<BoardTrain>();
         }
 
+        /// <summary>
+        /// A coach yard's panel: a row of stabled trains and a row of dispatch settings per train
+        /// kind, each in its view's holder. A row shows up to three waiting trains, each a button
+        /// with its label and tooltip; the balance icons carry their tooltips.
+        /// </summary>
+        private static CoachYardDetail CoachYardPanel(Transform parent)
+        {
+            var panel = AddUi<CoachYardDetail>("CoachYardDetailPanel", parent, false);
+            panel.StabledTrainsHolder = UiObject("StabledTrainsHolder", panel.transform);
+            panel.AutomationHolder = UiObject("AutomationHolder", panel.transform);
+            panel.CommuterTrains = AddUi<CoachYardItem>("CommuterTrains", panel.StabledTrainsHolder.transform);
+            panel.UrbanTrains = AddUi<CoachYardItem>("UrbanTrains", panel.StabledTrainsHolder.transform);
+            panel.ICTrains = AddUi<CoachYardItem>("ICTrains", panel.StabledTrainsHolder.transform);
+            panel.CommuterAutomation = AddUi<CoachYardAutomationItem>("CommuterAutomation", panel.AutomationHolder.transform);
+            panel.UrbanAutomation = AddUi<CoachYardAutomationItem>("UrbanAutomation", panel.AutomationHolder.transform);
+            panel.ICTrainsAutomation = AddUi<CoachYardAutomationItem>("ICTrainsAutomation", panel.AutomationHolder.transform);
+            foreach (var row in new[] { panel.CommuterTrains, panel.UrbanTrains, panel.ICTrains })
+            {
+                row.ShowTrainDetailButtons = new UIElements.MultiTargetButton[3];
+                row.ShowTrainDetailButtonLabels = new TMPro.TextMeshProUGUI[3];
+                row.ShowTrainDetailButtonTooltips = new Tooltip[3];
+                for (int i = 0; i < 3; i++)
+                {
+                    int index = i;
+                    row.ShowTrainDetailButtons[i] = AddUi<UIElements.MultiTargetButton>("ShowTrainDetailButton", row.transform);
+                    row.ShowTrainDetailButtons[i].onClick.AddListener(() => row.ShowTrainDetail(index));
+                    row.ShowTrainDetailButtonLabels[i] = AddUi<TMPro.TextMeshProUGUI>("Label", row.ShowTrainDetailButtons[i].transform);
+                    row.ShowTrainDetailButtonTooltips[i] = Add<Tooltip>(row.ShowTrainDetailButtons[i].gameObject);
+                }
+                row.InGtOutIcon = AddUi<TMPro.TextMeshProUGUI>("InGtOutIcon", row.transform);
+                row.InLtOutIcon = AddUi<TMPro.TextMeshProUGUI>("InLtOutIcon", row.transform);
+                Add<Tooltip>(row.InGtOutIcon.gameObject);
+                Add<Tooltip>(row.InLtOutIcon.gameObject);
+            }
+            foreach (var row in new[] { panel.CommuterAutomation, panel.UrbanAutomation, panel.ICTrainsAutomation })
+            {
+                row.ToggleButton = AddUi<UIElements.MultiTargetToggle>("ToggleButton", row.transform);
+                row.ToggleButton.onValueChanged.AddListener(_ => row.OnToggleToggled());
+            }
+            return panel;
+        }
+
         private static void BuildMain()
         {
             GameObject controllers = Object("Controllers");
@@ -89,12 +132,21 @@ namespace Host
             Add<GameBoard>("GameBoard", controllers.transform);
 
             Canvas canvas = UiCanvas("Canvas", controllers.transform);
-            foreach (Type type in new[] { typeof(DetailPanel), typeof(NewContractsPanel) })
-            {
-                AddUi(type, canvas.transform);
-            }
+            var detailPanel = AddUi<DetailPanel>("DetailPanel", canvas.transform);
+            detailPanel.NodeDetailPanel = AddUi<NodeDetailPanel>("NodeDetailPanel", detailPanel.transform, false);
+            detailPanel.NodeDetailPanel.CoachYardDetailPanel = CoachYardPanel(detailPanel.NodeDetailPanel.transform);
+            Add<LeftPanel>(AddUi<NewContractsPanel>("NewContractsPanel", canvas.transform, false).gameObject);
             var gameButtons = AddUi<GameButtons>("GameButtons", canvas.transform);
             gameButtons.Enabled = true;
+            gameButtons.BuildButton = (gameButtons.BuildButtonHolder = EditorGameButton("BuildButtonHolder", gameButtons.transform, gameButtons.BuildClicked)).Button;
+            gameButtons.BuyButton = (gameButtons.BuyButtonHolder = EditorGameButton("BuyButtonHolder", gameButtons.transform, gameButtons.BuyClicked)).Button;
+            gameButtons.ContractsButton = (gameButtons.ContractsButtonHolder = EditorGameButton("ContractsButtonHolder", gameButtons.transform, gameButtons.ContractsClicked)).Button;
+            gameButtons.ResearchButton = (gameButtons.ResearchButtonHolder = EditorGameButton("ResearchButtonHolder", gameButtons.transform, gameButtons.ResearchClicked)).Button;
+            Children(gameButtons, "BuyButtonsPanel", "SecondaryButtonsPanel");
+            gameButtons.ActiveContractsPanel = AddUi<LeftPanel>("ActiveContractsPanel", canvas.transform, false);
+            var activeContracts = Add<ActiveContractsPanel>(gameButtons.ActiveContractsPanel.gameObject);
+            activeContracts.ReportingNumberFilterField = AddUi<TMPro.TMP_InputField>("ReportingNumberFilterField", activeContracts.transform);
+            activeContracts.ReportingNumberFilterField.onValueChanged.AddListener(_ => activeContracts.FilterByNumber(activeContracts.ReportingNumberFilterField));
             gameButtons.BuildButtons = BuildBar(gameButtons.transform);
             gameButtons.ResearchPanel = ResearchTree(gameButtons.transform);
             Add<UiHider>(canvas.gameObject);
