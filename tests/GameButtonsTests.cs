@@ -1,0 +1,227 @@
+using System.Linq;
+using Game;
+using Game.Board;
+using Game.Board.Build;
+using Game.Context;
+using Game.Contract;
+using Game.Hud.LeftPanel;
+using Game.Hud.Menu;
+using Game.Placeables.Items;
+using Game.Railroad;
+using Game.Railroad.Sensor;
+using Game.Score;
+using Game.Time;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Research = Game.ResearchController.Research;
+
+namespace Tests
+{
+    public class GameButtonsTests : GameTest
+    {
+        // Two-stations as an endless Economy level with contracts and money to build with.
+        private static readonly string EconomyLevel = MainLevelText("two-stations")
+            .Replace("\"ContractsEnabled\":false", "\"ContractsEnabled\":true")
+            .Replace("\"Endless\":false", "\"Endless\":true")
+            .Replace("\"ScoringModel\":0", "\"ScoringModel\":1")
+            .Replace("\"InitialScore\":10000", "\"InitialScore\":100000");
+
+        [Fact]
+        public void ABranchASignalASensorATunnelAndAWallAreBulldozedFromTheBuildBarWithRefunds()
+        {
+            IControllers deps = Start(EconomyLevel);
+            var buttons = (GameButtons)deps.GameButtons;
+            var wallet = (CryptoCurrencyWallet)deps.GameControllers.Wallet;
+            deps.ResearchController.CompleteResearch(Research.Tunnels);
+            deps.ResearchController.CompleteResearch(Research.RoutingSensor);
+            int nodes = deps.NodeRepository.GetNodes().Count;
+            int money = wallet.MoneyAmount;
+
+            buttons.BuildButton.onClick.Invoke();
+            EngineLoop.Run(3);
+            Assert.Equal(GameGrid.TypeToBuild.Track, deps.GameGrid.CurrentTypeToBuild);
+            Click(Cell(7, 0), 1);
+            Click(Cell(8, 1), 1);
+            Click(Cell(10, 1), 1);
+            Assert.Single(deps.NodeRepository.GetNodes().OfType<Switch>());
+            buttons.BuildButtons.Bulldoze.onClick.Invoke();
+            Click(Cell(10, 1), 1);
+            Click(Cell(7, 0), 5);
+            Assert.Empty(deps.NodeRepository.GetNodes().OfType<Switch>());
+            Assert.Equal(nodes, deps.NodeRepository.GetNodes().Count);
+            Assert.Equal(money, wallet.MoneyAmount);
+
+            // Two tracks that end facing each other, for a tunnel between them and a sensor on one.
+            buttons.BuildButtons.Tracks.onClick.Invoke();
+            Choose("track0");
+            Click(Cell(4, 1), 1);
+            Click(Cell(6, 1), 1);
+            Choose("track0");
+            Click(Cell(8, 1), 1);
+            Click(Cell(10, 1), 1);
+            int semaphores = deps.NodeRepository.GetSemaphores().Count();
+            money = wallet.MoneyAmount;
+            buttons.BuildButtons.Controls.onClick.Invoke();
+            Choose("manualSignal");
+            Click(Cell(7, 0), 1);
+            Choose("routingSensor");
+            Click(Cell(9, 1), 1);
+            buttons.BuildButtons.Tracks.onClick.Invoke();
+            Choose("tunnel");
+            Click(Cell(6, 1), 1);
+            Click(Cell(8, 1), 1);
+            Assert.Equal(semaphores + 1, deps.NodeRepository.GetSemaphores().Count());
+            Assert.Single(deps.NodeRepository.GetNodes().OfType<RoutingSensor>());
+            Assert.Single(deps.NodeRepository.GetNodes().OfType<Tunnel>());
+
+            buttons.BuildButtons.Bulldoze.onClick.Invoke();
+            Click(Cell(7, 0), 5);
+            Click(Cell(9, 1), 5);
+            Click(Cell(8, 1), 5);
+            Assert.Equal(semaphores, deps.NodeRepository.GetSemaphores().Count());
+            Assert.Empty(deps.NodeRepository.GetNodes().OfType<RoutingSensor>());
+            Assert.Empty(deps.NodeRepository.GetNodes().OfType<Tunnel>());
+            Assert.Equal(money, wallet.MoneyAmount);
+
+            // The walls category opens on its first button, Build wall.
+            buttons.BuildButtons.Walls.onClick.Invoke();
+            Click(Cell(13, 1), 1);
+            Assert.True(deps.GameGrid.GetGridCell(13, 1).IsVisibleWall());
+            buttons.BuildButtons.RemoveWallButton.Button.onClick.Invoke();
+            Click(Cell(13, 1), 1);
+            Assert.False(deps.GameGrid.GetGridCell(13, 1).IsVisibleWall());
+            Assert.Empty(Object.FindObjectsOfType<BoardWall>());
+        }
+
+        [Fact]
+        public void AResearchChosenOnTheResearchScreenIsBoughtWithPointsAndUnlocksItsBuildingButton()
+        {
+            IControllers deps = Start(EconomyLevel);
+            var buttons = (GameButtons)deps.GameButtons;
+            var wallet = (CryptoCurrencyWallet)deps.GameControllers.Wallet;
+            buttons.BuildButton.onClick.Invoke();
+            EngineLoop.Run(3);
+            GameButton coachYard = Object.FindObjectsOfType<BuildingButton>().Single(b => b.BuildingItem.Id == "coachYard").GetComponent<GameButton>();
+            Assert.False(coachYard.Button.interactable);
+
+            buttons.ResearchButton.onClick.Invoke();
+            EngineLoop.Run(3);
+            Assert.True(buttons.ResearchPanel.ContractResearch.IsShown());
+            ResearchPanelItem item = Object.FindObjectsOfType<ResearchPanelItem>().Single(i => i.Item.Research == Research.CoachYard);
+            item.ResearchButtonClicked();
+            EngineLoop.Run(2);
+            ResearchDetail detail = buttons.ResearchPanel.ResearchDetail;
+            Assert.Equal(item.Item.Title, detail.DetailHeader.text);
+            Assert.False(detail.DetailResearchButton.interactable);
+            Assert.Equal(detail.LsNotEnoughPoints.GetLocalizedString(), detail.DetailResearchButtonText.text);
+            detail.DetailResearchButton.onClick.Invoke();
+            Assert.False(deps.ResearchController.HasResearched(Research.CoachYard));
+
+            // A contract train run on time pays its points this way.
+            wallet.AddResearchPointsPrimary(item.Item.PrimaryPointsNeeded);
+            wallet.AddResearchPointsSecondary(item.Item.SecondaryPointsNeeded);
+            EngineLoop.Run(2);
+            Assert.True(detail.DetailResearchButton.interactable);
+            detail.DetailResearchButton.onClick.Invoke();
+            Assert.True(deps.ResearchController.HasResearched(Research.CoachYard));
+            Assert.Equal(0, wallet.ResearchPointsPrimary);
+            Assert.True(detail.DetailResearchUpgradedButton.gameObject.activeSelf);
+            Assert.True(coachYard.Button.interactable);
+        }
+
+        [Fact]
+        public void AnAcceptedOfferClosesTheOffersAndIsListedAmongTheActiveContracts()
+        {
+            // Platforms that end at the borders, so that the stations draw contracts.
+            IControllers deps = Start(EconomyLevel
+                .Replace("~⡄⃖_A1_⡄⃗⡄⡄⃖_B1_⡄⃗~", "~⡄_A1_⡄⃗⡄⡄⃖_B1_⡄~")
+                .Replace("A = Alpha", "A = Alpha | 0 0 | 0 1 0 0")
+                .Replace("B = Beta", "B = Beta | 0 0 | 0 1 0 0"));
+            BuyStationTracks();
+            var buttons = (GameButtons)deps.GameButtons;
+            var contracts = (ContractController)deps.GameControllers.ContractController;
+            ((TimeController)deps.GameControllers.TimeController).Time25();
+            EngineLoop.RunUntil(() => contracts.OfferedContracts.Any(), 60000);
+            Contract offered = contracts.OfferedContracts.First();
+
+            buttons.ContractsButton.onClick.Invoke();
+            NewContractItem offer = null;
+            EngineLoop.RunUntil(() => (offer = Object.FindObjectsOfType<NewContractItem>().FirstOrDefault(r => r.Item == offered)) != null, 40);
+            offer.AcceptClicked();
+            EngineLoop.Run(2);
+            Assert.False(buttons.ContractsPanel.IsShown());
+
+            buttons.ContractsButton.onClick.Invoke();
+            EngineLoop.Run(2);
+            buttons.ContractsPanel.ActiveContractsClicked();
+            ActiveContractItem row = null;
+            EngineLoop.RunUntil(() => (row = Object.FindObjectsOfType<ActiveContractItem>().FirstOrDefault(r => r.Item == offered)) != null, 40);
+            EngineLoop.Run(2);
+            Assert.False(buttons.ContractsPanel.IsShown());
+            Assert.Equal(offered.ContractNumber.ToString(), row.Title.text);
+            Assert.Equal(offered.Origin.Station.Name, row.From.text);
+            Assert.Equal(offered.Destination.Station.Name, row.To.text);
+            Assert.Equal($"{offered.PaymentPerTrainActual:n0}", row.Reward.text);
+            Assert.Equal($"0 / {offered.MandatoryCount}", row.TrainCount.text);
+
+            // Shown from elsewhere (a notification), the panel is filtered to that contract.
+            buttons.ShowContract(offered);
+            EngineLoop.Run(3);
+            Assert.All(Object.FindObjectsOfType<ActiveContractItem>(), r => Assert.Equal(offered, r.Item));
+        }
+
+        [Fact]
+        public void ARectangleDecorationFollowsThePointerIsPlacedWithAClickAndIsDraggedByItsMover()
+        {
+            IControllers deps = Start(EconomyLevel);
+            var buttons = (GameButtons)deps.GameButtons;
+            buttons.BuildButton.onClick.Invoke();
+            EngineLoop.Run(3);
+            GameButton rectangle = buttons.BuildButtons.DecorationsContent.GetComponentInChildren<GameButton>();
+            rectangle.Button.onClick.Invoke();
+            EngineLoop.Run(1);
+            Point(Cell(12, 1));
+            EngineLoop.Run(1);
+            var placeable = Object.FindObjectOfType<BoardRectanglePlaceable>();
+            bool At(int column) => Vector2.Distance(Cell(column, 1), placeable.transform.position) < 1f;
+            Assert.True(At(12));
+
+            Click(Cell(12, 1), 1);
+            Point(Cell(5, 1));
+            EngineLoop.Run(1);
+            Assert.True(At(12));
+            Assert.NotNull(placeable.Placeable);
+
+            // The drag starts once the pointer has moved a cell and carries the rectangle a cell further.
+            EventSystem.PointerDown(Point(Cell(12, 1)));
+            EventSystem.PointerMove(Point(Cell(11, 1)));
+            EngineLoop.Frame();
+            EventSystem.PointerMove(Point(Cell(10, 1)));
+            EngineLoop.Frame();
+            EventSystem.PointerUp(Point(Cell(10, 1)));
+            Assert.True(At(11));
+        }
+
+        private static IControllers Start(string level)
+        {
+            Boot();
+            PlayText(level);
+            return Ctx.Deps;
+        }
+
+        // What a building button's click does.
+        private static void Choose(string item)
+        {
+            Object.FindObjectsOfType<BuildingButton>().Single(b => b.BuildingItem.Id == item).OnClick();
+            EngineLoop.Run(3);
+        }
+
+        private static Vector2 Point(Vector3 world)
+        {
+            Vector2 screen = Camera.main.WorldToScreenPoint(world);
+            Ctx.Deps.InputActions.GameControls.CurrentInteractionPosition.StandInSetValue(screen);
+            return screen;
+        }
+    }
+}
