@@ -110,10 +110,18 @@ namespace Host
 
         /// <summary>
         /// The builders' prefabs that the building items load by their addressable keys: each is
-        /// the board element it builds, with its builder.
+        /// the board element it builds, with its builder. And the build menu's rectangle
+        /// decoration: one cell of sprite, with the mover that drags it (on the layer that the
+        /// camera's raycast selects while placing).
         /// </summary>
         public static void RegisterBuilders()
         {
+            GameObject rectangle = Prefab("Rectangle", typeof(SpriteRenderer), typeof(Game.Placeables.Items.BoardRectanglePlaceable));
+            rectangle.GetComponent<SpriteRenderer>().size = Game.Board.GameBoard.ScalePoint2D(Vector2.one);
+            GameObject mover = PrefabChild(rectangle, "Mover", typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Game.Placeables.Construction.PlaceableMover));
+            mover.layer = LayerMask.NameToLayer("Placeable");
+            mover.GetComponent<Game.Placeables.Construction.PlaceableMover>().Target = rectangle.GetComponent<SpriteRenderer>();
+            UnityEngine.AddressableAssets.Addressables.StandInRegister("Placeables/Rectangle.prefab", WirePrefab(rectangle));
             Builder("Assets/Prefabs/Semaphore Prefab.prefab", typeof(Game.Board.BoardSemaphore), typeof(Game.Building.Signal.ManualSignalBuilder), typeof(Game.Building.Signal.AutoSignalBuilder));
             Builder("Assets/Prefabs/Tunnel Portal Prefab.prefab", typeof(Game.Board.BoardTunnelPortal), typeof(Game.Building.Tunnel.TunnelBuilder));
             Builder("Assets/Prefabs/Automation/Station Sensor Prefab Variant.prefab", typeof(Game.Board.Sensor.BoardDepartureSensor), typeof(Game.Building.Sensor.DepartureSensorBuilder));
@@ -128,12 +136,17 @@ namespace Host
         }
 
         /// <summary>
-        /// A prefab on the layer the game's raycasts select its type by; a board element other
-        /// than a track (which makes its own colliders) gets its pointer target.
+        /// A prefab on the layer the game's raycasts select its type by, with its bulldozer; a board
+        /// element other than a track (which makes its own colliders) gets its pointer target, and
+        /// a wall the one-cell collider of a lone wall.
         /// </summary>
         private static GameObject BoardPrefab(string name, Type type, Type[] components)
         {
-            GameObject prefab = Prefab(name, components);
+            GameObject prefab = Prefab(name, components.Concat(Bulldozers.Where(b => b.board == type).Select(b => b.bulldozer)).ToArray());
+            if (type == typeof(Game.Board.BoardWall))
+            {
+                prefab.AddComponent<BoxCollider2D>().size = Game.Board.GameBoard.ScalePoint2D(Vector2.one);
+            }
             prefab.layer = LayerMask.NameToLayer(BoardLayers.FirstOrDefault(l => l.type.IsAssignableFrom(type)).layer ?? "Default");
             if (typeof(BoardNode).IsAssignableFrom(type) && !typeof(Game.Board.BoardTrack).IsAssignableFrom(type))
             {
@@ -141,6 +154,18 @@ namespace Host
             }
             return prefab;
         }
+
+        /// <summary>
+        /// The bulldozer that each board element's prefab carries.
+        /// </summary>
+        private static readonly (Type board, Type bulldozer)[] Bulldozers =
+        {
+            (typeof(Game.Board.BoardSemaphore), typeof(Game.Building.Signal.SignalBulldozer)),
+            (typeof(Game.Board.BoardTunnelPortal), typeof(Game.Building.Tunnel.TunnelBulldozer)),
+            (typeof(Game.Board.Sensor.BoardDepartureSensor), typeof(Game.Building.Sensor.DepartureSensorBulldozer)),
+            (typeof(Game.Board.Sensor.BoardArrivalSensor), typeof(Game.Building.Sensor.ArrivalSensorBulldozer)),
+            (typeof(Game.Board.Sensor.BoardRoutingSensor), typeof(Game.Building.Sensor.RoutingSensorBulldozer))
+        };
 
         /// <summary>
         /// A prefab of every modal dialog the game opens, for the dialog controller's list.
@@ -221,7 +246,7 @@ namespace Host
         /// <summary>
         /// Fields that the game's code instantiates though their names don't say they are prefabs.
         /// </summary>
-        private static readonly string[] InstantiatedFields = { "PathDecoration", "HintMenuItem", "AutoBlockTrack", "ItemHolder", "ChildrenHolder", "ContractsPanelItem" };
+        private static readonly string[] InstantiatedFields = { "PathDecoration", "HintMenuItem", "AutoBlockTrack", "ItemHolder", "ChildrenHolder", "ContractsPanelItem", "ActiveContractItem" };
 
         private static Component Art(Component component)
         {
