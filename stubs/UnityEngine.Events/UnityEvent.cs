@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent with real runtime listeners.
+// Stand-in for UnityEngine.Events: UnityAction delegates, UnityEvent with runtime listeners and serialized persistent calls (Instantiate copies them), and the editor's UnityEventTools that adds them.
 using System;
 using System.Collections.Generic;
 
@@ -18,10 +18,39 @@ namespace UnityEngine.Events
     }
 
     [Serializable]
+    internal sealed class PersistentCall
+    {
+        public Object m_Target;
+        public string m_MethodName;
+        public UnityEventCallState m_CallState = UnityEventCallState.RuntimeOnly;
+    }
+
+    [Serializable]
     public abstract partial class UnityEventBase
     {
         private readonly List<Delegate> m_Calls = new List<Delegate>();
         private Delegate[] m_Executing;
+        [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        internal void AddPersistentCall(UnityAction call)
+        {
+            if (!(call?.Target is Object target))
+            {
+                throw new ArgumentException("A persistent call's target must be a UnityEngine.Object.", nameof(call));
+            }
+            m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = call.Method.Name });
+        }
+
+        protected void InvokePersistentCalls()
+        {
+            foreach (PersistentCall call in m_PersistentCalls.ToArray())
+            {
+                if (call.m_CallState != UnityEventCallState.Off && call.m_Target != null)
+                {
+                    ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.m_Target, call.m_MethodName))();
+                }
+            }
+        }
 
         protected void AddCall(Delegate call)
         {
@@ -58,22 +87,22 @@ namespace UnityEngine.Events
 
         public int GetPersistentEventCount()
         {
-            return 0;
+            return m_PersistentCalls.Count;
         }
 
         public string GetPersistentMethodName(int index)
         {
-            throw new ArgumentOutOfRangeException(nameof(index));
+            return m_PersistentCalls[index].m_MethodName;
         }
 
         public Object GetPersistentTarget(int index)
         {
-            throw new ArgumentOutOfRangeException(nameof(index));
+            return m_PersistentCalls[index].m_Target;
         }
 
         public void SetPersistentListenerState(int index, UnityEventCallState state)
         {
-            throw new ArgumentOutOfRangeException(nameof(index));
+            m_PersistentCalls[index].m_CallState = state;
         }
 
         public override string ToString()
@@ -90,6 +119,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistentCalls();
             foreach (var call in PrepareInvoke())
             {
                 ((UnityAction)call)();
@@ -105,6 +135,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistentCalls();
             foreach (var call in PrepareInvoke())
             {
                 ((UnityAction<T0>)call)(arg0);
@@ -120,6 +151,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
+            InvokePersistentCalls();
             foreach (var call in PrepareInvoke())
             {
                 ((UnityAction<T0, T1>)call)(arg0, arg1);
@@ -135,6 +167,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)
         {
+            InvokePersistentCalls();
             foreach (var call in PrepareInvoke())
             {
                 ((UnityAction<T0, T1, T2>)call)(arg0, arg1, arg2);
@@ -150,10 +183,21 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
         {
+            InvokePersistentCalls();
             foreach (var call in PrepareInvoke())
             {
                 ((UnityAction<T0, T1, T2, T3>)call)(arg0, arg1, arg2, arg3);
             }
         }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) => unityEvent.AddPersistentCall(call);
+
+        public static void AddVoidPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction call) => unityEvent.AddPersistentCall(call);
     }
 }
