@@ -148,7 +148,7 @@ namespace Host
         public static Game.Hud.Modals.AbstractModal[] Modals() =>
             typeof(BoardNode).Assembly.GetTypes()
                 .Where(t => typeof(Game.Hud.Modals.AbstractModal).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
-                .Select(t => (Game.Hud.Modals.AbstractModal)WirePrefab(Prefab(t.Name, typeof(RectTransform), t)).GetComponent(t))
+                .Select(GameScenes.ModalPrefab)
                 .ToArray();
 
         /// <summary>

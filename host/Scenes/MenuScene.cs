@@ -62,6 +62,7 @@ namespace Host
                 Add<EmptyInputController>(input);
                 Add<InputController>(input);
                 Add<CameraController>("CameraController", root);
+                Add<Game.Score.WavesScore>("WavesScore", root);
                 var overlay = Add<OverlayController>("OverlayController", root);
 
                 GameObject canvas = MenuCanvas(root, out CanvasScaler scaler);
@@ -120,6 +121,14 @@ namespace Host
                 mainMenu.FirstPlayerObjectsDisable = new[] { buttons };
                 mainMenu.FirstPlayerObjectsEnable = new[] { firstPlay };
 
+                // Below and above the menu buttons: the news (with its item) and the discount banner.
+                var news = Comp<NewsList>("NewsList", view);
+                Area(news.gameObject, 0, 0, 0.3f, 0.15f);
+                Wire(news.gameObject);
+                var discount = Comp<DiscountInfo>("DiscountInfo", view);
+                Area(discount.gameObject, 0, 0.85f, 0.3f, 1);
+                Wire(discount.gameObject);
+
                 mainMenu.StoryBanner = Node("StoryBanner", view);
                 mainMenu.RailRouteBanner = Node("RailRouteBanner", view);
                 mainMenu.StoryWakefieldLevelItem = Node("StoryWakefieldLevelItem", view);
@@ -152,8 +161,8 @@ namespace Host
             }
 
             /// <summary>
-            /// The row the level lists instantiate (an asset). Its buttons are not wired: listeners
-            /// added in code are not copied by Instantiate (the game's prefab has persistent calls).
+            /// The row the level lists instantiate (an asset); its buttons carry persistent calls,
+            /// which Instantiate copies onto the row's copy.
             /// </summary>
             private static LevelListItem LevelListItemPrefab()
             {
@@ -161,7 +170,7 @@ namespace Host
                 Size(row, 0, 160);
                 var item = Add<LevelListItem>(row);
                 Transform t = row.transform;
-                item.MainButton = Btn("MainButton", t);
+                item.MainButton = Btn("MainButton", t, -1, item.Clicked);
                 item.ItemTooltip = Tip(item.MainButton.gameObject);
                 item.ImageView = View("Screenshot", item.MainButton.transform);
 
@@ -187,15 +196,19 @@ namespace Host
                 item.PercentileTooltip = Tip(item.Percentile.gameObject);
 
                 item.AdditionalActionsRect = (RectTransform)Node("AdditionalActions", t).transform;
+                Size(item.AdditionalActionsRect.gameObject, 500, 160);
+                item.AdditionalActionsRect.anchoredPosition = new Vector2(400, 0);
                 Transform actions = item.AdditionalActionsRect;
-                item.PlayButton = Btn("PlayButton", actions);
-                item.ShowSavesButton = Btn("ShowSavesButton", actions);
-                item.LeaderboardButton = Btn("LeaderboardButton", actions);
-                item.EditButton = Btn("EditButton", actions);
-                item.DeleteButton = Btn("DeleteButton", actions);
+                item.PlayButton = Btn("PlayButton", actions, -1, item.StartNewClicked);
+                item.ShowSavesButton = Btn("ShowSavesButton", actions, -1, item.ShowSavesClicked);
+                item.LeaderboardButton = Btn("LeaderboardButton", actions, -1, item.LeaderboardClicked);
+                item.EditButton = Btn("EditButton", actions, -1, item.EditClicked);
+                item.DeleteButton = Btn("DeleteButton", actions, -1, item.DeleteClicked);
+                Slots(item.PlayButton, item.ShowSavesButton, item.LeaderboardButton, item.EditButton, item.DeleteButton);
                 item.DeleteConfirmationContent = Node("DeleteConfirmation", actions, false);
-                Btn("DeleteYesButton", item.DeleteConfirmationContent.transform);
-                Btn("DeleteNoButton", item.DeleteConfirmationContent.transform);
+                Stretch(item.DeleteConfirmationContent);
+                Slots(Btn("DeleteYesButton", item.DeleteConfirmationContent.transform, -1, item.DeleteYesClicked),
+                    Btn("DeleteNoButton", item.DeleteConfirmationContent.transform, -1, item.DeleteNoClicked));
 
                 item.MapStartSettings = Comp<MapStartSettingsPanel>("MapStartSettings", t);
                 item.MapStartSettings.RandomGeneratorSeed = TextInput("RandomGeneratorSeed", item.MapStartSettings.transform);
@@ -242,10 +255,15 @@ namespace Host
                 GameObject row = Prefab("SaveListItem", typeof(RectTransform));
                 Size(row, 0, 120);
                 var item = Add<SaveListItem>(row);
-                Btn("MainButton", row.transform);
+                Btn("MainButton", row.transform, -1, item.Clicked);
                 item.ImageView = View("Screenshot", row.transform);
                 item.Name = Label("Name", row.transform);
                 item.NameEdit = TextInput("NameEdit", row.transform);
+                UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(item.NameEdit.onEndEdit, item.NameChanged);
+                GameObject rowActions = Node("Actions", row.transform);
+                Size(rowActions, 240, 120);
+                ((RectTransform)rowActions.transform).anchoredPosition = new Vector2(400, 0);
+                Slots(Btn("RenameButton", rowActions.transform, -1, item.RenameClicked), Btn("DeleteButton", rowActions.transform, -1, item.DeleteClicked));
                 item.InGameTime = Label("InGameTime", row.transform);
                 item.LastWriteTime = Label("LastWriteTime", row.transform);
                 saves.SaveListItemPrefab = item;
@@ -353,9 +371,20 @@ namespace Host
                 }
                 if (onClick != null)
                 {
-                    button.onClick.AddListener(onClick);
+                    UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, onClick);
                 }
                 return button;
+            }
+
+            /// <summary>
+            /// Places buttons side by side in equal slots across their parent.
+            /// </summary>
+            private static void Slots(params MultiTargetButton[] buttons)
+            {
+                for (int i = 0; i < buttons.Length; i++)
+                {
+                    Area(buttons[i].gameObject, (float)i / buttons.Length, 0, (i + 1f) / buttons.Length, 1);
+                }
             }
 
             private static TMP_InputField TextInput(string name, Transform parent)

@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Game.Hud;
+using Game.Hud.Modals;
+using Game.Hud.Score;
+using TMPro;
+using UnityEditor.Events;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using static Host.SceneKit;
+
+namespace Host
+{
+    public static partial class GameScenes
+    {
+        /// <summary>
+        /// A modal dialog's prefab. The views in it that its code reads but never shows start
+        /// awake: the leaderboard's panel, and the options view, with a colour preview and a label
+        /// for each station colour; the options' widgets call UpdateSettings when they change, the
+        /// volume sliders run in decibels down to silence (-80), the interface scale in percent,
+        /// and the window-mode dropdown holds its two modes.
+        /// </summary>
+        internal static AbstractModal ModalPrefab(Type type)
+        {
+            GameObject prefab = Prefab(type.Name, typeof(RectTransform), type);
+            var modal = (AbstractModal)prefab.GetComponent(type);
+            if (modal is LeaderboardModal leaderboard)
+            {
+                leaderboard.LeaderboardPanel = PrefabChild(prefab, "LeaderboardPanel", typeof(RectTransform), typeof(LeaderboardPanel)).GetComponent<LeaderboardPanel>();
+            }
+            Options options = null;
+            if (modal is ModalOptions modalOptions)
+            {
+                options = modalOptions.OptionsPanel = PrefabChild(prefab, "Options", typeof(RectTransform), typeof(Options)).GetComponent<Options>();
+                options.ColorsStationSigns = StationColors.Select(_ => PrefabChild(options.gameObject, "ColorStationSign", typeof(RectTransform), typeof(ColorPickerPreview)).GetComponent<ColorPickerPreview>()).ToArray();
+                options.ColorsStationSignsLabels = StationColors.Select(_ => PrefabChild(options.gameObject, "ColorStationSignLabel", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>()).ToArray();
+            }
+            WirePrefab(prefab);
+            if (options != null)
+            {
+                options.Fullscreen.AddOptions(new List<string> { nameof(FullScreenMode.FullScreenWindow), nameof(FullScreenMode.Windowed) });
+                foreach (Selectable widget in options.GetComponentsInChildren<Selectable>(true))
+                {
+                    if (widget is Slider range)
+                    {
+                        range.minValue = range == options.UIScaleSlider ? 0 : -80;
+                        range.maxValue = range == options.UIScaleSlider ? 100 : 0;
+                    }
+                    UnityEventBase changed = widget is Slider slider ? slider.onValueChanged : widget is Toggle toggle ? toggle.onValueChanged : (widget as TMP_Dropdown)?.onValueChanged;
+                    if (changed != null)
+                    {
+                        UnityEventTools.AddVoidPersistentListener(changed, options.UpdateSettings);
+                    }
+                }
+            }
+            return modal;
+        }
+    }
+}
