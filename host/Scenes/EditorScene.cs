@@ -62,12 +62,14 @@ namespace Host
         /// Play-mode controllers that the editor scene does not hold: fields of these types stay
         /// empty (LevelController checks TimeController and IncreasingScore for null,
         /// GameBoardBuilder builds the interlocking only when it has an Interlocking, and
-        /// Controllers.CurrentMode is Editor only while no GameController is found).
+        /// Controllers.CurrentMode is Editor only while no GameController is found). The options
+        /// dialog is not in the scene either: the pause menu opens it from the modals' prefab.
         /// </summary>
         private static readonly Type[] EditorAbsent =
         {
             typeof(GameController), typeof(TimeController), typeof(IncreasingScore), typeof(ContractController),
-            typeof(BuyController), typeof(TrainController), typeof(ManualRoutingController), typeof(Interlocking)
+            typeof(BuyController), typeof(TrainController), typeof(ManualRoutingController), typeof(Interlocking),
+            typeof(Game.Hud.Modals.ModalOptions)
         };
 
         private static void BuildEditor()
@@ -146,7 +148,7 @@ namespace Host
             buttons.SettingsPanel = EditorSettingsPanel(buttons.transform);
             buttons.ResearchPanel = ResearchTree(buttons.transform);
             buttons.ShareLevelPanel = EditorShareLevelPanel(buttons.transform);
-            AddUi<DetailPanel>("DetailPanel", ui);
+            EditorDetail(AddUi<DetailPanel>("DetailPanel", ui));
             // The game's button bar is in the scene (EditorController.ClearBoard deactivates it)
             // but switched off: the editor's bar is EditorGameButtons.
             AddUi<GameButtons>("GameButtons", ui).enabled = false;
@@ -176,14 +178,60 @@ namespace Host
         }
 
         /// <summary>
+        /// The editor's detail panel holds the timetable: the train list and one train's detail,
+        /// pointing at each other; the detail's composition and speed fields carry tooltips.
+        /// </summary>
+        private static void EditorDetail(DetailPanel detail)
+        {
+            var editorDetail = AddUi<EditorDetailPanel>("EditorDetailPanel", detail.transform);
+            var timetable = detail.TimetablePanel = editorDetail.TimetablePanel = AddUi<Game.Hud.Detail.EditorTimetable.TimetablePanel>("TimetablePanel", editorDetail.transform);
+            var train = editorDetail.TimetableDetailPanel = AddUi<Game.Hud.Detail.EditorTimetable.TimetableDetailPanel>("TimetableDetailPanel", editorDetail.transform, false);
+            timetable.EditorDetailPanel = train.EditorDetailPanel = editorDetail;
+            train.TimetablePanel = timetable;
+            Children(train, "Composition", "MaxSpeed");
+            Add<Tooltip>(train.Composition.gameObject);
+            Add<Tooltip>(train.MaxSpeed.gameObject);
+            train.StopPrefab = StopPrefab();
+        }
+
+        /// <summary>
+        /// A train's stop in the timetable detail: its station is picked by a click on a track
+        /// (the station selector's own selection starts and ends that), and the duration and
+        /// any-platform fields report their changes.
+        /// </summary>
+        private static Game.Hud.Detail.EditorTimetable.TimetablePanelItemStop StopPrefab()
+        {
+            GameObject prefab = Prefab("TimetablePanelItemStop", typeof(RectTransform), typeof(Game.Hud.Detail.EditorTimetable.TimetablePanelItemStop));
+            var stop = prefab.GetComponent<Game.Hud.Detail.EditorTimetable.TimetablePanelItemStop>();
+            stop.StationSelect = PrefabChild(prefab, "StationSelect", typeof(RectTransform), typeof(Game.Automation.SelectObject)).GetComponent<Game.Automation.SelectObject>();
+            stop.StationSelect.Type = Game.Automation.SelectObject.SelectType.Custom;
+            stop.Duration = PrefabChild(prefab, "Duration", typeof(RectTransform), typeof(TMPro.TMP_InputField)).GetComponent<TMPro.TMP_InputField>();
+            stop.Duration.textComponent = PrefabChild(stop.Duration.gameObject, "Text", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();
+            WirePrefab(prefab);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(stop.StationSelect.OnCustomSelect, stop.OnPlatformSelect);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(stop.StationSelect.OnCustomDeselect, stop.OnPlatformDeselect);
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(stop.Duration.onEndEdit, stop.OnDurationUpdated);
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(stop.AnyPlatform.onValueChanged, stop.OnAnyUpdated);
+            return stop;
+        }
+
+        /// <summary>
         /// The level settings, shown when the editor starts (hidden until then). Its Awake reads
-        /// the colour of the money field's background image and of the error message's text.
+        /// the colour of the money field's background image and of the error message's text; its
+        /// input fields have background images, and the level's fields report each change.
         /// </summary>
         private static SettingsPanel EditorSettingsPanel(Transform parent)
         {
             var settings = AddUi<SettingsPanel>("SettingsPanel", parent, false);
-            settings.StartingMoneyField = AddUi<TMPro.TMP_InputField>("StartingMoneyField", settings.transform);
-            settings.StartingMoneyField.image = Add<UnityEngine.UI.Image>(settings.StartingMoneyField.gameObject);
+            Children(settings, "NameField", "WidthField", "HeightField", "StartingMoneyField", "PerfectTimeField");
+            foreach (TMPro.TMP_InputField field in settings.GetComponentsInChildren<TMPro.TMP_InputField>(true))
+            {
+                field.image = Add<UnityEngine.UI.Image>(field.gameObject);
+            }
+            foreach (TMPro.TMP_InputField field in new[] { settings.NameField, settings.StartingMoneyField, settings.PerfectTimeField })
+            {
+                UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(field.onValueChanged, settings.OnAnyFieldUpdate);
+            }
             settings.ErrorMessage = UiObject("ErrorMessage", settings.transform);
             AddUi<TMPro.TextMeshProUGUI>("Text", settings.ErrorMessage.transform);
             return settings;
