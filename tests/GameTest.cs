@@ -31,6 +31,7 @@ namespace Tests
             EngineLoop.Reset();
             InputSystem.StandInReset();
             SteamClient.StandInReset();
+            MainControllerHolder.Reset();
             Application.persistentDataPath = DataPath;
             PlayerPrefs.FilePath = PrefsPath;
             GameScenes.Register();

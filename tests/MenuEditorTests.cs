@@ -1,0 +1,216 @@
+using System;
+using System.Linq;
+using FMODUnity;
+using Game;
+using Game.Context;
+using Game.Hud.Detail.EditorTimetable;
+using Game.Hud.LeftPanel;
+using Game.Hud.MainMenu;
+using Game.Hud.Modals;
+using Game.Hud.Score;
+using Game.Level;
+using Game.LevelEditor;
+using Game.Score;
+using Host;
+using Steamworks;
+using Utils;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    public class MenuEditorTests : GameTest
+    {
+        [Fact]
+        public void ALevelRowOpensTheRushHourLeaderboardWithThePlayersEntryAndAnothers()
+        {
+            RuntimeManager.StandInEventLength = TimeSpan.FromSeconds(0.5);
+            Boot();
+            PointerClick(Object.FindObjectOfType<MainMenu>().SkipIntroButton);
+            PlayerSettings.SetPlayedWavesOfChaos(true);
+            LevelDefinition level = Ctx.Deps.StorageController.GetLevelDefinition(Storage.Main, "prague-waves");
+            // Another player's entry on the level's board, and the player's best from an earlier game here.
+            Steamworks.Data.Leaderboard board = Ctx.Deps.SteamController.GetLeaderboard(level, null).Result.Value;
+            SteamId player = SteamClient.StandInSteamId;
+            SteamClient.StandInSteamId = 2;
+            board.SubmitScoreAsync(1500, new[] { 1, 7, 65000 }).Wait();
+            SteamClient.StandInSteamId = player;
+            StorageController.SubmitScore(level, null, 900);
+
+            // With this seed wave 1 fails (see WavesTests), and the game's score goes to the board.
+            SceneController.Instance.StartNewGame(level, new MapStartSettings.MapSettingsBuilder().RandomGeneratorSeed("2").Build());
+            WaitForGame();
+            ((Game.Time.TimeController)Ctx.Deps.GameControllers.TimeController).Time25();
+            EngineLoop.RunUntil(() => Object.FindObjectOfType<WavesScreen>() != null && Ctx.Deps.StorageController.GetLastFinished(level, null) != null, 3000);
+            Object.FindObjectOfType<WavesScreen>().MainMenuClicked();
+            WaitForMenu();
+            EngineLoop.Run(60);
+
+            LevelListItem row = Object.FindObjectsOfType<LevelListItem>().Single(r => r.Item?.Uuid == "prague-waves");
+            // The row shows the board's entry of the player, in place of the local best.
+            Assert.Equal(0.Score(), row.Score.text);
+            Assert.Equal("#2 / 2", row.Rank.text);
+            Hover(row);
+            PointerClick(row.LeaderboardButton);
+            EngineLoop.Run(30);
+            LeaderboardPanelItem[] entries = Object.FindObjectOfType<LeaderboardModal>().LeaderboardPanel.GetComponentsInChildren<LeaderboardPanelItem>();
+            Assert.Equal(new[] { ("1", "[unknown]", 1500.Score()), ("2", "Player", 0.Score()) },
+                entries.Select(e => (e.Position.text, e.PlayerName.text, e.Score.text)));
+        }
+
+        [Fact]
+        public void OptionsChangedInTheMenuAreInForceAfterTheGameIsStartedAgain()
+        {
+            Boot();
+            MainMenu menu = Object.FindObjectOfType<MainMenu>();
+            PointerClick(menu.SkipIntroButton);
+            PointerClick(menu.OptionsButton);
+            Options options = Object.FindObjectOfType<Options>();
+            options.FpsLimit.value = 3;
+            options.MusicVolumeSlider.value = -20;
+            options.MasterVolumeSlider.value = -6;
+            Color blinking = new Color(0.2f, 0.4f, 0.6f, 1f);
+            options.ColorTimelineBlinking.PickColor();
+            EngineLoop.Run(3);
+            ColorPickerModal picker = Object.FindObjectOfType<ColorPickerModal>();
+            picker.colorPicker.Color = blinking;
+            picker.AcceptClicked();
+            Keyboard keyboard = InputSystem.AddDevice<Keyboard>();
+            options.ControlsInputActionsContent.GetComponentsInChildren<RebindActionUI>().Single(r => r.actionReference.action.name == "Time5").StartInteractiveRebind();
+            keyboard[Key.F5].StandInSetValue(1f);
+            EngineLoop.Run(2);
+            keyboard[Key.F5].StandInSetValue(0f);
+            Assert.Equal(60, Application.targetFrameRate);
+
+            // The game quits from its menu and starts again, with the same data folder.
+            menu.ExitClicked();
+            EngineLoop.Reset();
+            InputSystem.StandInReset();
+            MainControllerHolder.Reset();
+            Application.targetFrameRate = -1;
+            PlayerPrefs.FilePath = PrefsPath;
+            GameScenes.Register();
+            Boot();
+            EngineLoop.Run(5);
+
+            Assert.Equal(60, Application.targetFrameRate);
+            RuntimeManager.GetBus("bus:/Master/Music").getVolume(out float music);
+            RuntimeManager.GetBus("bus:/Master").getVolume(out float master);
+            Assert.Equal(0.1f, music, 3);
+            Assert.Equal(0.501f, master, 3);
+            Assert.Equal(blinking, Ctx.Deps.Colors.TimelineBlinkingColor);
+            int performed = 0;
+            Ctx.Deps.InputActions.TimeControls.Time5.performed += _ => performed++;
+            keyboard = InputSystem.AddDevice<Keyboard>();
+            keyboard[Key.F5].StandInSetValue(1f);
+            keyboard[Key.F5].StandInSetValue(0f);
+            Assert.Equal(1, performed);
+        }
+
+        [Fact]
+        public void AnEditorTimetableWithTwoTrainsIsSavedAndComesBackWithTheLevel()
+        {
+            Boot();
+            Object.FindObjectOfType<MainMenu>().SkipToMenu();
+            EditorController editor = OpenEditor();
+            CreateLevel(editor, "Timetabled");
+            // Two stations, each with a sign and a platform placed with clicks.
+            EditorGameButtons buttons = editor.EditorGameButtons;
+            buttons.StationsClicked();
+            for (int s = 0; s < 2; s++)
+            {
+                buttons.StationsPanel.NewEntryClicked();
+                EngineLoop.Run(3);
+                Click(Cell(2 + 8 * s, 6), 2);
+                buttons.StationsPanel.ItemList.GetComponentsInChildren<StationsPanelItem>().Last().NewPlatformClicked();
+                EngineLoop.Run(3);
+                Click(Cell(2 + 8 * s, 3), 2);
+            }
+            buttons.StationsClicked();
+
+            TimetablePanel timetable = Ctx.Deps.DetailPanel.TimetablePanel;
+            TimetableDetailPanel detail = timetable.EditorDetailPanel.TimetableDetailPanel;
+            for (int t = 0; t < 2; t++)
+            {
+                timetable.NewEntryClicked();
+                EngineLoop.Run(3);
+                // Each stop's station is picked with a click on its platform: there and back.
+                for (int v = 0; v < 2; v++)
+                {
+                    detail.AddStopClicked();
+                    EngineLoop.Run(3);
+                    Click(Cell(4 + 8 * ((t + v) % 2), 3), 3);
+                }
+                TimetablePanelItemStop[] stops = detail.Stops.GetComponentsInChildren<TimetablePanelItemStop>();
+                Type(stops[0].Duration, "5");
+                stops[1].TimePlusClicked();
+                Type(stops[1].Duration, "abc");
+                EngineLoop.Run(3);
+                Assert.Equal("0", stops[1].Duration.text);
+                detail.BackClicked();
+                EngineLoop.Run(3);
+            }
+            timetable.ItemClicked(Ctx.Deps.Timetable.GetScheduledTrains()[1]);
+            EngineLoop.Run(3);
+            detail.RemoveClicked();
+            EngineLoop.Run(3);
+            Game.Train.Train train = Ctx.Deps.Timetable.GetScheduledTrains().Single();
+            string[] visits = Visits(train);
+            Assert.Equal(new[] { "LsNewStation 1 1 08:00:00-08:05:00", "LsNewStation 2 1 08:02:00-08:02:00" }, visits);
+
+            buttons.SettingsClicked();
+            buttons.SettingsPanel.SaveClicked();
+            EngineLoop.Frame();
+            EngineLoop.RunUntil(() => !editor.savingInProgress && buttons.SettingsPanel.SaveButton.interactable, 600);
+            for (int i = 0; i < 3 && !editor.EditorPauseController.IsShown(); i++)
+            {
+                Escape();
+            }
+            editor.EditorPauseController.MainMenu();
+            WaitForMenu();
+            EngineLoop.Run(10);
+            LevelListItem row = Object.FindObjectOfType<MainMenu>().PlayNowLevelsPanel.ItemList.GetComponentsInChildren<LevelListItem>().Single();
+            Hover(row);
+            PointerClick(row.EditButton);
+            EngineLoop.RunUntil(() => (editor = Object.FindObjectOfType<EditorController>()) != null && editor.Loaded && SceneManager.sceneCount == 1, 600);
+            EngineLoop.Run(10);
+
+            Game.Train.Train loaded = Ctx.Deps.Timetable.GetScheduledTrains().Single();
+            Assert.Equal(train.ReportingNumber, loaded.ReportingNumber);
+            Assert.Equal(visits, Visits(loaded));
+            Transform rows = Ctx.Deps.DetailPanel.TimetablePanel.ItemList;
+            EngineLoop.RunUntil(() => rows.GetComponentsInChildren<TimetablePanelItem>().Length > 0, 300);
+            Assert.Single(rows.GetComponentsInChildren<TimetablePanelItem>());
+        }
+
+        private static string[] Visits(Game.Train.Train train) =>
+            train.ScheduledVisits.Select(v => $"{v.Station.Name} {v.Platform?.StationNumber} {v.From}-{v.To}").ToArray();
+
+        // A click delivered as the pointer's press and release over the component, on top there.
+        private static void PointerClick(Component target)
+        {
+            Assert.Equal(target.gameObject, EventSystem.PointerClick(target.transform.position));
+            EngineLoop.Run(5);
+        }
+
+        // The pointer over a level row brings out its actions.
+        private static void Hover(LevelListItem row)
+        {
+            EventSystem.PointerMove(row.MainButton.transform.position);
+            EngineLoop.Run(30);
+        }
+
+        // Typed into a field: it takes the input, and reports the end of editing when left.
+        private static void Type(TMP_InputField field, string text)
+        {
+            field.ActivateInputField();
+            field.text = text;
+            field.DeactivateInputField();
+        }
+    }
+}
