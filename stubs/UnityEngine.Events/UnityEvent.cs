@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent with real runtime listeners.
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent with real runtime listeners and persistent calls (kept by Instantiate, as a prefab's are).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -22,6 +23,20 @@ namespace UnityEngine.Events
     {
         private readonly List<Delegate> m_Calls = new List<Delegate>();
         private Delegate[] m_Executing;
+        [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        [Serializable]
+        private class PersistentCall
+        {
+            public Object m_Target;
+            public string m_MethodName;
+        }
+
+        internal void AddPersistentCall(Delegate call)
+        {
+            m_PersistentCalls.Add(new PersistentCall { m_Target = (Object)call.Target, m_MethodName = call.Method.Name });
+            m_Executing = null;
+        }
 
         protected void AddCall(Delegate call)
         {
@@ -47,7 +62,7 @@ namespace UnityEngine.Events
 
         protected Delegate[] PrepareInvoke()
         {
-            return m_Executing ??= m_Calls.ToArray();
+            return m_Executing ??= m_PersistentCalls.Select(p => Delegate.CreateDelegate(typeof(UnityAction), p.m_Target, p.m_MethodName)).Concat(m_Calls).ToArray();
         }
 
         public void RemoveAllListeners()
@@ -58,17 +73,17 @@ namespace UnityEngine.Events
 
         public int GetPersistentEventCount()
         {
-            return 0;
+            return m_PersistentCalls.Count;
         }
 
         public string GetPersistentMethodName(int index)
         {
-            throw new ArgumentOutOfRangeException(nameof(index));
+            return m_PersistentCalls[index].m_MethodName;
         }
 
         public Object GetPersistentTarget(int index)
         {
-            throw new ArgumentOutOfRangeException(nameof(index));
+            return m_PersistentCalls[index].m_Target;
         }
 
         public void SetPersistentListenerState(int index, UnityEventCallState state)
@@ -155,5 +170,15 @@ namespace UnityEngine.Events
                 ((UnityAction<T0, T1, T2, T3>)call)(arg0, arg1, arg2, arg3);
             }
         }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    using UnityEngine.Events;
+
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) => unityEvent.AddPersistentCall(call);
     }
 }

@@ -169,7 +169,7 @@ namespace UnityEngine
         public static float SignedAngle(Vector2 from, Vector2 to)
         {
             float unsigned = Angle(from, to);
-            float sign = Math.Sign(from.x * to.y - from.y * to.x);
+            float sign = Mathf.Sign(from.x * to.y - from.y * to.x);
             return unsigned * sign;
         }
 

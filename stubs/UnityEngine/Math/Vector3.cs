@@ -236,7 +236,7 @@ namespace UnityEngine
         public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
         {
             float unsigned = Angle(from, to);
-            float sign = Math.Sign(Dot(axis, Cross(from, to)));
+            float sign = Mathf.Sign(Dot(axis, Cross(from, to)));
             return unsigned * sign;
         }
 
