@@ -168,7 +168,8 @@ namespace Host
         /// Sets what a scene file would have set for the inspector fields left empty under root:
         /// a field of one of the game's types, or a camera, canvas or scaler, gets the one object
         /// of that type in the scene; any other component, object or prefab field gets a blank one
-        /// of its own (art is blank), so that the code that reads it runs.
+        /// of its own (art is blank), so that the code that reads it runs. A picker is a widget of
+        /// its panel: it gets its own.
         /// </summary>
         public static void Wire(GameObject root)
         {
@@ -233,7 +234,7 @@ namespace Host
         }
 
         private static bool IsSceneSingletonType(Type type) =>
-            (type.Assembly.GetName().Name == "Game" && !typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(type)) ||
+            (type.Assembly.GetName().Name == "Game" && !typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(type) && type != typeof(Game.Automation.SelectObject)) ||
             type == typeof(Camera) || type == typeof(Canvas) || type == typeof(CanvasScaler);
 
         private static void WireFields(Component component, System.Collections.Generic.List<Component> scene, bool inPrefab, int depth)

@@ -98,6 +98,8 @@ namespace Host
             gameButtons.BuildButtons = BuildBar(gameButtons.transform);
             gameButtons.ResearchPanel = ResearchTree(gameButtons.transform);
             Add<UiHider>(canvas.gameObject);
+            NotificationPanels(canvas.transform);
+            SensorPanel(canvas.transform);
             Add<EventSystem>("EventSystem", controllers.transform);
             var colors = controllers.GetComponentInChildren<Colors>();
             colors.StationColorPool = StationColors;
@@ -106,12 +108,14 @@ namespace Host
             controllers.GetComponentInChildren<TrainSpawnController>().TrainPrefab = train;
             controllers.GetComponentInChildren<TrainRepository>().TrainPrefab = train;
             Wire(controllers);
+            BoardPrefabParts(controllers);
             foreach (TrainDetail detail in controllers.GetComponentsInChildren<TrainDetail>(true))
             {
                 detail.ControlVisibilityByCanvas = true;
             }
             controllers.GetComponentInChildren<ModalDialogUiController>(true).ModalPrefabs = Modals();
             RegisterBuilders();
+            RegisterCustomElements();
         }
     }
 }

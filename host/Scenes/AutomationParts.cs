@@ -1,0 +1,152 @@
+using System.Reflection;
+using Game.Automation;
+using Game.Hud.Detail;
+using Game.Hud.Elements;
+using Game.Hud.NodePanel;
+using Game.Hud.Notification;
+using TMPro;
+using UIElements;
+using UnityEditor.Events;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using static Host.SceneKit;
+
+namespace Host
+{
+    public static partial class GameScenes
+    {
+        /// <summary>
+        /// The research detail's custom elements, loaded by their addresses: the tutorial button
+        /// (its click opens the tutorial dialog) and a video, blank.
+        /// </summary>
+        private static void RegisterCustomElements()
+        {
+            GameObject play = Prefab("PlayTutorialButton", typeof(RectTransform), typeof(Button), typeof(PlayTutorialButton));
+            UnityEventTools.AddPersistentListener(play.GetComponent<Button>().onClick, play.GetComponent<PlayTutorialButton>().OnButtonClick);
+            Addressables.StandInRegister("CustomElements/PlayTutorialButton", WirePrefab(play));
+            Addressables.StandInRegister("CustomElements/Video", WirePrefab(Prefab("Video", typeof(RectTransform), typeof(Video))));
+        }
+
+        /// <summary>
+        /// The two notification panels, each with its item prefab: a click on the item calls its
+        /// click handler, its dismiss button dismisses it. A notification's focus is drawn by the
+        /// highlight controller's prefab.
+        /// </summary>
+        private static void NotificationPanels(Transform canvas)
+        {
+            canvas.parent.GetComponentInChildren<Game.HighlightController>().HighlighterPrefab =
+                WirePrefab(Prefab("Highlighter", typeof(Game.Hud.Highlighter))).GetComponent<Game.Hud.Highlighter>();
+            GameObject prefab = Prefab("NotificationItem", typeof(RectTransform), typeof(NotificationItem));
+            var item = prefab.GetComponent<NotificationItem>();
+            item.ClickButton = Add<Button>(PrefabChild(prefab, "ClickButton", typeof(RectTransform)));
+            UnityEventTools.AddPersistentListener(item.ClickButton.onClick, item.ItemClicked);
+            item.DismissButton = PrefabChild(prefab, "DismissButton", typeof(RectTransform));
+            UnityEventTools.AddPersistentListener(Add<Button>(item.DismissButton).onClick, item.Dismiss);
+            WirePrefab(prefab);
+            AddUi<NotificationSidePanel>("NotificationSidePanel", canvas).NotificationItemPrefab = item;
+            AddUi<NotificationCentralPanel>("NotificationCentralPanel", canvas).NotificationItemPrefab = item;
+        }
+
+        /// <summary>
+        /// The sensor settings: a signal picker and a station picker, and the routing table
+        /// (its rows, each with a station and a route picker; the rows for a new route, for
+        /// the others route and for trains that finished their schedule). The route pickers of
+        /// the last two are the panel's own.
+        /// </summary>
+        private static void SensorPanel(Transform canvas)
+        {
+            var panel = AddUi<AutoSignalSensorDetailPanel>("AutoSignalSensorDetailPanel", canvas.GetComponentInChildren<DetailPanel>(true).transform, false);
+            Transform t = panel.transform;
+            panel.SelectSemaphore = Picker("SelectSemaphore", t, SelectObject.SelectType.Semaphore, false, panel.SemaphoreSelected);
+            panel.SelectStation = Picker("SelectStation", t, SelectObject.SelectType.Station, false, panel.StationSelected);
+            panel.RoutingSensorDetail = UiObject("RoutingSensorDetail", t, false);
+            Transform routing = panel.RoutingSensorDetail.transform;
+            panel.AddRoutingItemButton = AddUi<MultiTargetButton>("AddRoutingItemButton", routing);
+            UnityEventTools.AddPersistentListener(panel.AddRoutingItemButton.onClick, panel.AddRoutingItem);
+            var list = AddUi<SensorRouteItemList>("RoutingSensorConfigList", routing);
+            panel.RoutingSensorConfigList = list;
+            list.ItemList = UiObject("ItemList", list.transform).transform;
+            list.SensorRouteItemPrefab = RouteRow(Prefab("SensorRouteItem", typeof(RectTransform)), true);
+            WirePrefab(list.SensorRouteItemPrefab.gameObject);
+            list.NewSensorRouteItem = RouteRow(UiObject("NewSensorRouteItem", list.transform, false), false);
+            list.NewSensorRouteItem.RouteItemManagingType = SensorRouteItem.RouteItemType.NewRoute;
+            GameObject others = UiObject("OthersRouteItem", list.transform, false);
+            panel.OtherRoute = Picker("OtherRoute", others.transform, SelectObject.SelectType.Custom, false, null,
+                panel.OnOtherRouteSelect, panel.OnOtherRouteDeselect, panel.OnOtherRouteReset);
+            list.OthersRouteItem = RouteRow(others, false, panel.OtherRoute);
+            list.OthersRouteItem.RouteItemManagingType = SensorRouteItem.RouteItemType.OthersToRoute;
+            GameObject finished = UiObject("FinishedScheduleRouteItem", list.transform, false);
+            panel.FinishedScheduleRoute = Picker("FinishedScheduleRoute", finished.transform, SelectObject.SelectType.Custom, false, null,
+                panel.OnFinishedScheduleRouteSelect, panel.OnFinishedScheduleRouteDeselect, panel.OnFinishedScheduleRouteReset);
+            list.FinishedScheduleRouteItem = RouteRow(finished, false, panel.FinishedScheduleRoute);
+            list.FinishedScheduleRouteItem.RouteItemManagingType = SensorRouteItem.RouteItemType.FinishedScheduleToRoute;
+        }
+
+        private static SensorRouteItem RouteRow(GameObject row, bool prefab, SelectObject route = null)
+        {
+            var item = Add<SensorRouteItem>(row);
+            item.Managed = prefab;
+            item.SelectStation = Picker("SelectStation", row.transform, SelectObject.SelectType.Station, prefab, item.StationSelected);
+            item.SelectConnection = route ?? Picker("SelectConnection", row.transform, SelectObject.SelectType.Custom, prefab, null,
+                item.OnSelectTargetConnection, item.OnDeselectTargetConnection, item.OnConnectionReset);
+            item.DeleteRouteButton = Add<MultiTargetButton>(Part("DeleteRouteButton", row.transform, prefab));
+            UnityEventTools.AddPersistentListener(item.DeleteRouteButton.onClick, item.RemoveRouteItem);
+            item.UndoRouteOverrideButton = Add<MultiTargetButton>(Part("UndoRouteOverrideButton", row.transform, prefab));
+            UnityEventTools.AddPersistentListener(item.UndoRouteOverrideButton.onClick, item.UndoOverride);
+            item.UndoRouteDeletionOverrideButton = Add<MultiTargetButton>(Part("UndoRouteDeletionOverrideButton", row.transform, prefab));
+            UnityEventTools.AddPersistentListener(item.UndoRouteDeletionOverrideButton.onClick, item.UndoOverride);
+            return item;
+        }
+
+        /// <summary>
+        /// A signal on the board carries its bulldozer, which a builder of the other signal type
+        /// asks for the refund when it changes the signal's type. An arrival sensor, drawn below
+        /// its track, is found on its track's cell.
+        /// </summary>
+        private static void BoardPrefabParts(GameObject controllers)
+        {
+            var board = controllers.GetComponentInChildren<Game.Board.GameBoard>();
+            Add<Game.Building.Signal.SignalBulldozer>(board.SemaphorePrefab.gameObject);
+            WirePrefab(board.SemaphorePrefab.gameObject);
+            var arrival = (Component)typeof(Game.Board.GameBoard).GetField("ArrivalSensorPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(board);
+            var click = arrival.transform.Find("Click").GetComponent<BoxCollider2D>();
+            click.offset = new Vector2(0f, 26f);
+            click.size = new Vector2(48f, 100f);
+        }
+
+        /// <summary>
+        /// A picker: it blinks while picking, its toggle shows the state, its label the pick.
+        /// </summary>
+        private static SelectObject Picker(string name, Transform parent, SelectObject.SelectType type, bool prefab, UnityAction selection,
+            UnityAction select = null, UnityAction deselect = null, UnityAction reset = null)
+        {
+            GameObject go = Part(name, parent, prefab);
+            var picker = Add<SelectObject>(go);
+            picker.Type = type;
+            picker.Blinker = Add<Blinker>(go);
+            picker.ComponentButton = Add<Button>(go);
+            picker.Button = Add<MultiTargetToggle>(Part("Toggle", go.transform, prefab));
+            picker.Name = Add<TextMeshProUGUI>(Part("Name", go.transform, prefab));
+            picker.OnSelection = Event(selection);
+            picker.OnCustomSelect = Event(select);
+            picker.OnCustomDeselect = Event(deselect);
+            picker.OnCustomReset = Event(reset);
+            return picker;
+        }
+
+        private static UnityEvent Event(UnityAction call)
+        {
+            var unityEvent = new UnityEvent();
+            if (call != null)
+            {
+                UnityEventTools.AddPersistentListener(unityEvent, call);
+            }
+            return unityEvent;
+        }
+
+        private static GameObject Part(string name, Transform parent, bool prefab) =>
+            prefab ? PrefabChild(parent.gameObject, name, typeof(RectTransform)) : UiObject(name, parent);
+    }
+}
