@@ -1,0 +1,155 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Game;
+using Game.Building;
+using Game.Context;
+using Game.Hud.Elements;
+using Game.Hud.Menu;
+using Game.Hud.NodePanel;
+using Game.Hud.Notification;
+using Game.Level;
+using Game.Railroad;
+using Game.Railroad.Sensor;
+using Game.Time;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests
+{
+    public class LevelTutorialTests : GameTest
+    {
+        private const string ArrivalSensorLevel =
+            "{\"GameVersion\":\"1.9.0\",\"Name\":\"Arrival Sensor\",\"Uuid\":\"arrival-sensor\",\"InitialScore\":10000,\"ContractsEnabled\":false," +
+            "\"ConfirmEachContract\":false,\"SaveLoadPossible\":true,\"BuildingEnabled\":true,\"Endless\":false,\"HasInventory\":false," +
+            "\"ScoringModel\":3,\"PerfectScore\":0,\"TrainEnterTimeout\":0,\"Difficulty\":0,\"Trains\":0,\"Stations\":2,\"TotalMinutes\":30}\n" +
+            "   A      B\n" +
+            "~\u2844\u20D6_A1_\u2844\u20D7\u2844\u0363\u2844\u20D1_B1_\u2844\u20D7~\n" +
+            "+++stations\nA = Alpha\nB = Beta\n+++timetable\n";
+
+        [Fact]
+        public void TheStationSensorTutorialStartsFromTheResearchScreenAndIsPlayedToItsEnd()
+        {
+            Boot();
+            EngineLoop.Exceptions.Clear();
+            PlayText(MainLevelText("two-stations").Replace("\"ContractsEnabled\":false", "\"ContractsEnabled\":true").Replace("\"ScoringModel\":0", "\"ScoringModel\":1"));
+            var buttons = (GameButtons)Ctx.Deps.GameButtons;
+            buttons.ResearchClicked();
+            buttons.ResearchPanel.ShowAutomationCategory();
+            EngineLoop.Run(10);
+            ResearchPanelItem item = buttons.ResearchPanel.AutomationResearch.GetComponentsInChildren<ResearchPanelItem>(true)
+                .Single(i => i.Item.Research == ResearchController.Research.DepartureSensor);
+            // What the research detail does last when it shows the item: its own panel is not composed here.
+            buttons.ResearchPanel.ResearchDetail.CustomElementHolder.CreateElements(item.Item.AdditionalContent);
+            buttons.ResearchPanel.ResearchDetail.GetComponentInChildren<PlayTutorialButton>(true).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Object.FindObjectOfType<PlayTutorialModal>().YesClicked();
+            EngineLoop.RunUntil(() => Ctx.Deps.LevelController.CurrentLevel?.LevelDefinition.Uuid == "stationSensorTutorial" && Shown() != null, 2000);
+            IControllers deps = Ctx.Deps;
+            Assert.Equal("stationSensorTutorial_building_step0_text", Shown().MainText);
+
+            // Off the platform first: refused.
+            Build("departureSensor", 8, 5);
+            Assert.Empty(deps.NodeRepository.GetNodes().OfType<DepartureSensor>());
+            Build("departureSensor", 2, 5);
+            DepartureSensor sensor = deps.NodeRepository.GetNodes().OfType<DepartureSensor>().Single();
+            Step("building_step1");
+            Build("autoSignal", 5, 5);
+            Assert.Equal(Semaphore.SemaphoreType.Auto, Signal("5:5").Type);
+            Step("config_step0");
+            Click(sensor.GetBoardNode().transform.position, 3);
+            AutoSignalSensorDetailPanel panel = deps.GameControllers.DetailPanel.NodeDetailPanel.AutoSignalSensorDetailPanel;
+            Step("rule1_step0");
+            Tap(panel.AddRoutingItemButton);
+            Sign("West End", 3);
+            Step("rule1_step1");
+            SensorRouteItem row = panel.RoutingSensorConfigList.ItemList.GetComponentInChildren<SensorRouteItem>();
+            Tap(row.SelectStation);
+            Sign("West End", 3);
+            Step("rule1_step2");
+            Tap(row.SelectConnection);
+            Click(Cell(9, 11), 3);
+            Step("rule2_step0");
+            Tap(panel.AddRoutingItemButton);
+            Sign("Central", 3);
+            Click(Cell(13, 10), 3);
+            Step("others_step0");
+            Tap(panel.OtherRoute);
+            Step("others_step1");
+            Click(Cell(15, 5), 3);
+            Step("run");
+            Assert.Equal("Node:Track:8,11-12,9:0", sensor.GetRoute(deps.StationRepository.GetStationByName("West End")).Name);
+            Assert.Equal("Node:Track:12,9-14,12:1", sensor.GetRoute(deps.StationRepository.GetStationByName("Central")).Name);
+            Assert.Equal("Node:Track:11,5-19,5:0", sensor.BaseConfiguration.OthersRoute.Name);
+
+            // The trains for West End wait at its signal for the player to route them in.
+            ((TimeController)deps.GameControllers.TimeController).Time25();
+            EngineLoop.RunUntil(() => deps.TrainRepository.Trains.Any(t => t.StoppingAt == Signal("8:11")), 20000);
+            Click(Signal("8:11").GetBoardNode().transform.position, 3);
+            Click(Cell(5, 11), 3);
+            Step("end", 20000);
+            Tap(Object.FindObjectsOfType<NotificationItem>().Single().ClickButton);
+            WaitForGame();
+            EngineLoop.RunUntil(() => Ctx.Deps.LevelController.CurrentLevel?.LevelDefinition.Uuid == "two-stations", 2000);
+            Assert.Equal("two-stations", Ctx.Deps.LevelController.CurrentLevel.LevelDefinition.Uuid);
+            Assert.DoesNotContain(EngineLoop.Exceptions, e => !e.Message.Contains("EndlessHints"));
+        }
+
+        [Fact]
+        public void AnArrivalSensorHoldsTheSignalAndTheStationPickedOnTheBoard()
+        {
+            Boot();
+            EngineLoop.Exceptions.Clear();
+            PlayText(ArrivalSensorLevel);
+            IControllers deps = Ctx.Deps;
+            ArrivalSensor sensor = deps.NodeRepository.GetNodes().OfType<ArrivalSensor>().Single();
+            Click(sensor.GetBoardNode().transform.position, 3);
+            AutoSignalSensorDetailPanel panel = deps.GameControllers.DetailPanel.NodeDetailPanel.AutoSignalSensorDetailPanel;
+            Assert.True(panel.SelectSemaphore.IsSelecting());
+
+            // The platform's own signal first, then the picker again for the one the sensor stands before.
+            Click(Signal("6:0").GetBoardNode().transform.position, 3);
+            Assert.Equal(Signal("6:0"), sensor.Semaphore);
+            Tap(panel.SelectSemaphore);
+            Click(Signal("8:0").GetBoardNode().transform.position, 3);
+            Assert.True(panel.SelectStation.IsSelecting());
+            Sign("Beta", 3);
+
+            Assert.Equal(Signal("8:0"), sensor.Semaphore);
+            Assert.Equal("Beta", sensor.Station.Name);
+            Assert.NotSame(panel.SelectSemaphore, panel.SelectStation);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        private static void Step(string key, int frames = 600)
+        {
+            EngineLoop.RunUntil(() => Shown()?.MainText == "stationSensorTutorial_" + key + "_text", frames);
+            Assert.Equal("stationSensorTutorial_" + key + "_text", Shown().MainText);
+        }
+
+        private static Notification Shown() => Object.FindObjectsOfType<NotificationItem>().FirstOrDefault()?.Notification;
+
+        private static Semaphore Signal(string point) => (Semaphore)Ctx.Deps.NodeRepository.GetNodeByName("Node:Semaphore:" + point);
+
+        private static void Tap(Component target) =>
+            ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+
+        private static void Sign(string station, int frames)
+        {
+            EventSystem.PointerClick(Camera.main.WorldToScreenPoint(Ctx.Deps.StationRepository.GetStationByName(station).StationSign.transform.position));
+            EngineLoop.Run(frames);
+        }
+
+        private static void Build(string id, int column, int row)
+        {
+            IControllers deps = Ctx.Deps;
+            Object.FindObjectOfType<GameController>().BuildModeOn();
+            IBuildingItem item = deps.BuildingItemRepository.GetItem(id);
+            Task<IBuilder> builder = item.CreateBuilder(deps.GameGrid.transform);
+            EngineLoop.RunUntil(() => builder.IsCompleted, 60);
+            deps.GameGrid.SetBuilder(builder.Result, item);
+            Click(Cell(column, row), 3);
+            Object.FindObjectOfType<GameController>().BuildModeOff();
+            EngineLoop.Run(3);
+        }
+    }
+}
