@@ -175,6 +175,8 @@ namespace Host
             hints.HintsMainButton.GetComponent<Button>().onClick.AddListener(hints.ToggleHints);
             var pause = controllers.GetComponentInChildren<PauseController>();
             pause.SaveList = AddUi<SaveList>("SaveList", pause.transform, false);
+            NotificationPanels(canvas.transform);
+            SensorPanel(canvas.transform);
             Add<EventSystem>("EventSystem", controllers.transform);
             var colors = controllers.GetComponentInChildren<Colors>();
             colors.StationColorPool = StationColors;
@@ -184,6 +186,7 @@ namespace Host
             controllers.GetComponentInChildren<TrainRepository>().TrainPrefab = train;
             Illustrations(controllers.GetComponentInChildren<IllustrationController>());
             Wire(controllers);
+            BoardPrefabParts(controllers);
             foreach (TrainDetail detail in controllers.GetComponentsInChildren<TrainDetail>(true))
             {
                 detail.ControlVisibilityByCanvas = true;
@@ -206,6 +209,7 @@ namespace Host
                 timeline.TimeLabelLines.Add((RectTransform)UiObject("TimeLabelLine", timeline.transform).transform);
             }
             RegisterBuilders();
+            RegisterCustomElements();
         }
 
         /// <summary>
