@@ -10,7 +10,6 @@ using Game.Hud.Notification;
 using Game.Level;
 using Game.Railroad;
 using Game.Railroad.Sensor;
-using Game.Time;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -34,14 +33,12 @@ namespace Tests
             EngineLoop.Exceptions.Clear();
             PlayText(MainLevelText("two-stations").Replace("\"ContractsEnabled\":false", "\"ContractsEnabled\":true").Replace("\"ScoringModel\":0", "\"ScoringModel\":1"));
             var buttons = (GameButtons)Ctx.Deps.GameButtons;
-            buttons.ResearchClicked();
-            buttons.ResearchPanel.ShowAutomationCategory();
+            buttons.ResearchButton.onClick.Invoke();
+            buttons.ResearchPanel.AutomationResearchButton.onClick.Invoke();
             EngineLoop.Run(10);
-            ResearchPanelItem item = buttons.ResearchPanel.AutomationResearch.GetComponentsInChildren<ResearchPanelItem>(true)
-                .Single(i => i.Item.Research == ResearchController.Research.DepartureSensor);
-            // What the research detail does last when it shows the item: its own panel is not composed here.
-            buttons.ResearchPanel.ResearchDetail.CustomElementHolder.CreateElements(item.Item.AdditionalContent);
-            buttons.ResearchPanel.ResearchDetail.GetComponentInChildren<PlayTutorialButton>(true).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Object.FindObjectsOfType<ResearchPanelItem>().Single(i => i.Item.Research == ResearchController.Research.DepartureSensor).ResearchButton.onClick.Invoke();
+            EngineLoop.Run(2);
+            buttons.ResearchPanel.ResearchDetail.GetComponentInChildren<PlayTutorialButton>().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Object.FindObjectOfType<PlayTutorialModal>().YesClicked();
             EngineLoop.RunUntil(() => Ctx.Deps.LevelController.CurrentLevel?.LevelDefinition.Uuid == "stationSensorTutorial" && Shown() != null, 2000);
             IControllers deps = Ctx.Deps;
@@ -82,7 +79,7 @@ namespace Tests
             Assert.Equal("Node:Track:11,5-19,5:0", sensor.BaseConfiguration.OthersRoute.Name);
 
             // The trains for West End wait at its signal for the player to route them in.
-            ((TimeController)deps.GameControllers.TimeController).Time25();
+            deps.InputActions.TimeControls.Time25.StandInPerform();
             EngineLoop.RunUntil(() => deps.TrainRepository.Trains.Any(t => t.StoppingAt == Signal("8:11")), 20000);
             Click(Signal("8:11").GetBoardNode().transform.position, 3);
             Click(Cell(5, 11), 3);

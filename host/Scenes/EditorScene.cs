@@ -248,6 +248,7 @@ namespace Host
         /// through the content panel, whose own Awake must have run: that panel comes first and
         /// holds the four tabs' panels (awake, so that it finds them). The research detail is
         /// awake too (its Start clears it); its locked text is localized by its own component.
+        /// Each tab's button opens its tab.
         /// </summary>
         private static Game.Hud.Menu.ResearchPanel ResearchTree(Transform parent)
         {
@@ -260,6 +261,10 @@ namespace Host
             research.ControlsResearch = AddUi<Game.Hud.Panels.VisibilityPanel>("ControlsResearch", content.transform);
             research.InterfaceResearch = AddUi<Game.Hud.Panels.VisibilityPanel>("InterfaceResearch", content.transform);
             Children(research, "ContractResearchButton", "AutomationResearchButton", "ControlsResearchButton", "InterfaceResearchButton");
+            research.ContractResearchButton.onClick.AddListener(research.ShowContractsCategory);
+            research.AutomationResearchButton.onClick.AddListener(research.ShowAutomationCategory);
+            research.ControlsResearchButton.onClick.AddListener(research.ShowControlCategory);
+            research.InterfaceResearchButton.onClick.AddListener(research.ShowInterfaceCategory);
             ResearchDetail detail = research.ResearchDetail = AddUi<ResearchDetail>("ResearchDetail", research.transform);
             detail.LockedDescription = AddUi<TMPro.TextMeshProUGUI>("LockedDescription", detail.transform);
             Add<UnityEngine.Localization.Components.LocalizeStringEvent>(detail.LockedDescription.gameObject);
