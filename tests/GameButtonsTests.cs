@@ -28,13 +28,14 @@ namespace Tests
             .Replace("\"InitialScore\":10000", "\"InitialScore\":100000");
 
         [Fact]
-        public void ABranchASignalASensorATunnelAndAWallAreBulldozedFromTheBuildBarWithRefunds()
+        public void ABranchASignalTwoSensorsATunnelAndAWallAreBulldozedFromTheBuildBarWithRefunds()
         {
             IControllers deps = Start(EconomyLevel);
             var buttons = (GameButtons)deps.GameButtons;
             var wallet = (CryptoCurrencyWallet)deps.GameControllers.Wallet;
             deps.ResearchController.CompleteResearch(Research.Tunnels);
             deps.ResearchController.CompleteResearch(Research.RoutingSensor);
+            deps.ResearchController.CompleteResearch(Research.ArrivalSensor);
             int nodes = deps.NodeRepository.GetNodes().Count;
             int money = wallet.MoneyAmount;
 
@@ -52,7 +53,7 @@ namespace Tests
             Assert.Equal(nodes, deps.NodeRepository.GetNodes().Count);
             Assert.Equal(money, wallet.MoneyAmount);
 
-            // Two tracks that end facing each other, for a tunnel between them and a sensor on one.
+            // Two tracks that end facing each other, for a tunnel between them and a sensor on each.
             buttons.BuildButtons.Tracks.onClick.Invoke();
             Choose("track0");
             Click(Cell(4, 1), 1);
@@ -67,20 +68,25 @@ namespace Tests
             Click(Cell(7, 0), 1);
             Choose("routingSensor");
             Click(Cell(9, 1), 1);
+            Choose("arrivalSensor");
+            Click(Cell(5, 1), 1);
             buttons.BuildButtons.Tracks.onClick.Invoke();
             Choose("tunnel");
             Click(Cell(6, 1), 1);
             Click(Cell(8, 1), 1);
             Assert.Equal(semaphores + 1, deps.NodeRepository.GetSemaphores().Count());
             Assert.Single(deps.NodeRepository.GetNodes().OfType<RoutingSensor>());
+            Assert.Single(deps.NodeRepository.GetNodes().OfType<ArrivalSensor>());
             Assert.Single(deps.NodeRepository.GetNodes().OfType<Tunnel>());
 
             buttons.BuildButtons.Bulldoze.onClick.Invoke();
             Click(Cell(7, 0), 5);
             Click(Cell(9, 1), 5);
+            Click(Cell(5, 1), 5);
             Click(Cell(8, 1), 5);
             Assert.Equal(semaphores, deps.NodeRepository.GetSemaphores().Count());
             Assert.Empty(deps.NodeRepository.GetNodes().OfType<RoutingSensor>());
+            Assert.Empty(deps.NodeRepository.GetNodes().OfType<ArrivalSensor>());
             Assert.Empty(deps.NodeRepository.GetNodes().OfType<Tunnel>());
             Assert.Equal(money, wallet.MoneyAmount);
 
