@@ -242,13 +242,17 @@ namespace Host
             return settings;
         }
 
+        private static ResearchPanelItem ResearchItemPrefab(string name) =>
+            WirePrefab(Prefab(name, typeof(RectTransform), typeof(ResearchPanelItem))).GetComponent<ResearchPanelItem>();
+
         /// <summary>
         /// The research tree. It is awake from the start (hidden by its own canvas), because it
         /// fills itself when the level's research state is set. Its Awake opens the contracts tab
         /// through the content panel, whose own Awake must have run: that panel comes first and
         /// holds the four tabs' panels (awake, so that it finds them). The research detail is
         /// awake too (its Start clears it); its locked text is localized by its own component.
-        /// Each tab's button opens its tab.
+        /// Each tab's button opens its tab; an item's button shows its detail, and in the editor its
+        /// toggles set the level's initial research state.
         /// </summary>
         private static Game.Hud.Menu.ResearchPanel ResearchTree(Transform parent)
         {
@@ -270,6 +274,11 @@ namespace Host
             Add<UnityEngine.Localization.Components.LocalizeStringEvent>(detail.LockedDescription.gameObject);
             detail.DetailResearchButton = AddUi<UIElements.MultiTargetButton>("DetailResearchButton", detail.transform);
             detail.DetailResearchButton.onClick.AddListener(detail.ResearchClicked);
+            ResearchPanelItem item = research.ResearchPanelItemPrefab = ResearchItemPrefab("ResearchPanelItemPrefab");
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(item.ResearchButton.onClick, item.ResearchButtonClicked);
+            ResearchPanelItem editorItem = research.EditorResearchPanelItemPrefab = ResearchItemPrefab("EditorResearchPanelItemPrefab");
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(editorItem.DefaultResearchedStateToggle.onValueChanged, editorItem.ToggleResearchedOnStartClicked);
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(editorItem.ResearchableStateToggle.onValueChanged, editorItem.ToggleLockedClicked);
             return research;
         }
 

@@ -187,8 +187,6 @@ namespace Host
             Illustrations(controllers.GetComponentInChildren<IllustrationController>());
             Wire(controllers);
             BoardPrefabParts(controllers);
-            ResearchPanelItem researchItem = gameButtons.ResearchPanel.ResearchPanelItemPrefab;
-            UnityEditor.Events.UnityEventTools.AddPersistentListener(researchItem.ResearchButton.onClick, researchItem.ResearchButtonClicked);
             foreach (TrainDetail detail in controllers.GetComponentsInChildren<TrainDetail>(true))
             {
                 detail.ControlVisibilityByCanvas = true;
