@@ -293,6 +293,10 @@ namespace Host
                     if (value != null)
                     {
                         f.SetValue(component, value);
+                        if (f.Name == "ItemList" && value is Transform items)
+                        {
+                            ListLayout(component, items);
+                        }
                     }
                 }
             }
@@ -406,6 +410,18 @@ namespace Host
             }
             WireFields(created, scene, inPrefab || prefab, depth + 1);
             return created;
+        }
+
+        /// <summary>
+        /// The item list of a list panel that does not place its rows itself stacks them with its
+        /// vertical layout group, as the game's prefabs hold it.
+        /// </summary>
+        public static void ListLayout(Component panel, Transform items)
+        {
+            if (panel.GetType().GetProperty("ManualLayout", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(panel) is false)
+            {
+                Add<VerticalLayoutGroup>(items.gameObject);
+            }
         }
 
         /// <summary>

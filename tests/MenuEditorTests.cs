@@ -174,7 +174,10 @@ namespace Tests
             editor.EditorPauseController.MainMenu();
             WaitForMenu();
             EngineLoop.Run(10);
-            LevelListItem row = Object.FindObjectOfType<MainMenu>().PlayNowLevelsPanel.ItemList.GetComponentsInChildren<LevelListItem>().Single();
+            // Listed with the main levels, each row in its own place.
+            LevelListItem[] listed = Object.FindObjectOfType<MainMenu>().EndlessLevelsPanel.ItemList.GetComponentsInChildren<LevelListItem>();
+            LevelListItem row = listed.Single(r => r.Item.Name == "Timetabled");
+            Assert.NotSame(listed.Last(), row);
             Hover(row);
             PointerClick(row.EditButton);
             EngineLoop.RunUntil(() => (editor = Object.FindObjectOfType<EditorController>()) != null && editor.Loaded && SceneManager.sceneCount == 1, 600);

@@ -91,6 +91,7 @@ namespace Host
                 SaveList saves = SaveListView(view, storage);
                 LevelListItem rowPrefab = LevelListItemPrefab();
                 mainMenu.PlayNowPanel = RightPanel("PlayNowPanel", view);
+                Add<VerticalLayoutGroup>(mainMenu.PlayNowPanel);
                 Transform playNow = mainMenu.PlayNowPanel.transform;
                 mainMenu.PlayNowLevelsPanel = LevelListView("PlayNowLevels", playNow, 0, storage, saves, rowPrefab);
                 mainMenu.WavesLevelsPanel = LevelListView("WavesLevels", playNow, 1, storage, saves, rowPrefab);
@@ -143,7 +144,8 @@ namespace Host
             }
 
             /// <summary>
-            /// One of the play panel's lists, in band index of five (the fifth is the contest tile).
+            /// One of the play panel's lists, which the panel's layout group stacks as tall as its rows
+            /// (in band index of five until then; the fifth is the contest tile).
             /// </summary>
             private static LevelList LevelListView(string name, Transform parent, int band,
                 StorageController storage, SaveList saves, LevelListItem rowPrefab)
@@ -155,6 +157,8 @@ namespace Host
                 list.LevelListItemPrefab = rowPrefab;
                 list.ItemList = Node("ItemList", list.transform).transform;
                 Stretch(list.ItemList.gameObject);
+                ListLayout(list, list.ItemList);
+                Add<VerticalLayoutGroup>(list.gameObject);
                 list.ZeroContent = Node("ZeroContent", list.transform).transform;
                 list.LoadingContent = Node("LoadingContent", list.transform).transform;
                 return list;
@@ -210,8 +214,9 @@ namespace Host
                 Slots(Btn("DeleteYesButton", item.DeleteConfirmationContent.transform, -1, item.DeleteYesClicked),
                     Btn("DeleteNoButton", item.DeleteConfirmationContent.transform, -1, item.DeleteNoClicked));
 
-                item.MapStartSettings = Comp<MapStartSettingsPanel>("MapStartSettings", t);
+                item.MapStartSettings = Comp<MapStartSettingsPanel>("MapStartSettings", t, false);
                 item.MapStartSettings.RandomGeneratorSeed = TextInput("RandomGeneratorSeed", item.MapStartSettings.transform);
+                PlainLabels(row);
                 return item;
             }
 
@@ -244,7 +249,9 @@ namespace Host
                 saves.StorageController = storage;
                 saves.Title = Label("Title", t);
                 saves.ItemList = Node("ItemList", t).transform;
-                Stretch(saves.ItemList.gameObject);
+                // The rows lie below the list's buttons.
+                Area(saves.ItemList.gameObject, 0, 0, 1, 0.55f);
+                ListLayout(saves, saves.ItemList);
                 saves.ZeroContent = Node("ZeroContent", t).transform;
                 saves.LoadingContent = Node("LoadingContent", t).transform;
                 saves.NewSaveGameObject = Node("NewSave", t);
@@ -266,6 +273,7 @@ namespace Host
                 Slots(Btn("RenameButton", rowActions.transform, -1, item.RenameClicked), Btn("DeleteButton", rowActions.transform, -1, item.DeleteClicked));
                 item.InGameTime = Label("InGameTime", row.transform);
                 item.LastWriteTime = Label("LastWriteTime", row.transform);
+                PlainLabels(row);
                 saves.SaveListItemPrefab = item;
                 return saves;
             }
@@ -349,6 +357,17 @@ namespace Host
             private static TextMeshProUGUI Label(string name, Transform parent) => Comp<TextMeshProUGUI>(name, parent);
 
             /// <summary>
+            /// A row's texts without a tooltip let a click through to the row's buttons under them.
+            /// </summary>
+            private static void PlainLabels(GameObject row)
+            {
+                foreach (TextMeshProUGUI label in row.GetComponentsInChildren<TextMeshProUGUI>(true))
+                {
+                    label.raycastTarget = label.GetComponent<Tooltip>() != null;
+                }
+            }
+
+            /// <summary>
             /// A button with its image as target graphic; index places it in a column (480 x 80
             /// slots from the parent's centre downwards), -1 stretches it over the parent.
             /// </summary>
@@ -421,8 +440,8 @@ namespace Host
             private static void Stretch(GameObject go) => Area(go, 0, 0, 1, 1);
 
             /// <summary>
-            /// Fills the given fraction of the parent (there is no layout pass, so panels that sit
-            /// side by side in the game are placed by their anchors).
+            /// Fills the given fraction of the parent (panels that sit side by side in the game are
+            /// placed by their anchors).
             /// </summary>
             private static void Area(GameObject go, float xMin, float yMin, float xMax, float yMax)
             {

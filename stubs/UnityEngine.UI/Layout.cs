@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.UI: layout interfaces, LayoutGroup family, LayoutElement and AspectRatioFitter (values kept, no layout pass).
+// Stand-in for UnityEngine.UI: layout interfaces, LayoutGroup family, LayoutElement and AspectRatioFitter; vertical and horizontal groups stack their children once a frame (no flexible sizes).
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -126,20 +127,75 @@ namespace UnityEngine.UI
         public bool childScaleWidth { get { return m_ChildScaleWidth; } set { m_ChildScaleWidth = value; SetDirty(); } }
         public bool childScaleHeight { get { return m_ChildScaleHeight; } set { m_ChildScaleHeight = value; SetDirty(); } }
         public bool reverseArrangement { get { return m_ReverseArrangement; } set { m_ReverseArrangement = value; SetDirty(); } }
+
+        protected void CalcAlongAxis(int axis, bool isVertical)
+        {
+            var sizes = rectChildren.Select(child => ChildSize(child, axis)).ToList();
+            float size = (axis == 0 ? m_Padding.horizontal : m_Padding.vertical) +
+                (isVertical == (axis == 1) ? sizes.Sum() + m_Spacing * System.Math.Max(0, sizes.Count - 1) : sizes.DefaultIfEmpty(0).Max());
+            if (axis == 0)
+            {
+                preferredWidth = size;
+            }
+            else
+            {
+                preferredHeight = size;
+            }
+        }
+
+        protected void SetChildrenAlongAxis(int axis, bool isVertical)
+        {
+            float inner = rectTransform.rect.size[axis] - (axis == 0 ? m_Padding.horizontal : m_Padding.vertical);
+            float pos = axis == 0 ? m_Padding.left : m_Padding.top;
+            bool expand = axis == 0 ? m_ChildControlWidth && m_ChildForceExpandWidth : m_ChildControlHeight && m_ChildForceExpandHeight;
+            foreach (RectTransform child in rectChildren)
+            {
+                float size = ChildSize(child, axis);
+                if (isVertical == (axis == 1))
+                {
+                    SetChildAlongAxis(child, axis, pos, size);
+                    pos += size + m_Spacing;
+                }
+                else
+                {
+                    SetChildAlongAxis(child, axis, pos, expand ? inner : size);
+                }
+            }
+        }
+
+        private float ChildSize(RectTransform child, int axis) =>
+            !(axis == 0 ? m_ChildControlWidth : m_ChildControlHeight) ? child.rect.size[axis] :
+            child.GetComponents<UIBehaviour>().Where(c => (c is LayoutElement || c is LayoutGroup) && c.isActiveAndEnabled).Cast<ILayoutElement>()
+                .OrderByDescending(e => e.layoutPriority).Select(e => axis == 0 ? e.preferredWidth : e.preferredHeight).FirstOrDefault(p => p >= 0, child.rect.size[axis]);
+
+        private static void SetChildAlongAxis(RectTransform child, int axis, float pos, float size)
+        {
+            Vector2 min = child.anchorMin, max = child.anchorMax, sizeDelta = child.sizeDelta;
+            min[axis] = max[axis] = axis;
+            child.anchorMin = min;
+            child.anchorMax = max;
+            sizeDelta[axis] = size;
+            child.sizeDelta = sizeDelta;
+            Vector2 anchored = child.anchoredPosition;
+            anchored[axis] = axis == 0 ? pos + size * child.pivot.x : -pos - size * (1 - child.pivot.y);
+            child.anchoredPosition = anchored;
+        }
     }
 
     public partial class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
-        public override void CalculateLayoutInputVertical() { }
-        public override void SetLayoutHorizontal() { }
-        public override void SetLayoutVertical() { }
+        public override void CalculateLayoutInputHorizontal() { CalcAlongAxis(0, false); }
+        public override void CalculateLayoutInputVertical() { CalcAlongAxis(1, false); }
+        public override void SetLayoutHorizontal() { SetChildrenAlongAxis(0, false); }
+        public override void SetLayoutVertical() { SetChildrenAlongAxis(1, false); }
     }
 
     public partial class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
-        public override void CalculateLayoutInputVertical() { }
-        public override void SetLayoutHorizontal() { }
-        public override void SetLayoutVertical() { }
+        public override void CalculateLayoutInputHorizontal() { CalcAlongAxis(0, true); }
+        public override void CalculateLayoutInputVertical() { CalcAlongAxis(1, true); }
+        public override void SetLayoutHorizontal() { SetChildrenAlongAxis(0, true); }
+        public override void SetLayoutVertical() { SetChildrenAlongAxis(1, true); }
     }
 
     public partial class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
@@ -217,5 +273,17 @@ namespace UnityEngine.UI
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
 
         public static void MarkLayoutForRebuild(RectTransform rect) { }
+
+        internal static void StandInLayoutPass(IEnumerable<LayoutGroup> groups)
+        {
+            var active = groups.Where(g => g.IsActive()).OrderByDescending(g => Depth(g.transform)).ToList();
+            var topDown = Enumerable.Reverse(active).ToList();
+            active.ForEach(g => g.CalculateLayoutInputHorizontal());
+            topDown.ForEach(g => g.SetLayoutHorizontal());
+            active.ForEach(g => g.CalculateLayoutInputVertical());
+            topDown.ForEach(g => g.SetLayoutVertical());
+        }
+
+        private static int Depth(Transform t) => t == null ? 0 : 1 + Depth(t.parent);
     }
 }

@@ -132,6 +132,7 @@ namespace UnityEngine
             {
                 Guard(e.LateUpdate);
             }
+            Guard(() => UI.LayoutRebuilder.StandInLayoutPass(Behaviours.Select(e => e.Behaviour).OfType<UI.LayoutGroup>()));
             FMODUnity.RuntimeManager.StandInUpdate();
             ResumeCoroutines(c => c.Waiting is WaitForEndOfFrame);
             ProcessDestroys();

@@ -337,13 +337,13 @@ namespace UnityEngine
         public Vector2 pivot
         {
             get => pivotValue;
-            set
+            set => KeepChildrenAnchored(() =>
             {
                 Vector2 size = rect.size;
                 Vector2 shift = Vector2.Scale(value - pivotValue, size);
                 pivotValue = value;
                 anchoredPosition += shift;
-            }
+            });
         }
 
         public Vector2 sizeDelta
