@@ -42,16 +42,24 @@ namespace Tests
             SteamClient.StandInSteamId = player;
             StorageController.SubmitScore(level, null, 900);
 
-            // With this seed wave 1 fails (see WavesTests), and the game's score goes to the board.
-            SceneController.Instance.StartNewGame(level, new MapStartSettings.MapSettingsBuilder().RandomGeneratorSeed("2").Build());
+            // With this seed wave 1 fails (see WavesTests), and the game's score goes to the board. The seed
+            // is typed in the settings that the row's Play button brings out; a character a seed can't hold is refused.
+            LevelListItem row = Object.FindObjectsOfType<LevelListItem>().Single(r => r.Item?.Uuid == "prague-waves");
+            Hover(row);
+            EventSystem.PointerMove(row.PlayButton.transform.position);
+            EngineLoop.Run(30);
+            row.MapStartSettings.RandomGeneratorSeed.TypeText("2!");
+            Assert.Equal("2", row.MapStartSettings.RandomGeneratorSeed.text);
+            PointerClick(row.PlayButton);
             WaitForGame();
+            Assert.Equal("2", Ctx.Deps.LevelController.StartSettings.RandomGeneratorSeed);
             ((Game.Time.TimeController)Ctx.Deps.GameControllers.TimeController).Time25();
             EngineLoop.RunUntil(() => Object.FindObjectOfType<WavesScreen>() != null && Ctx.Deps.StorageController.GetLastFinished(level, null) != null, 3000);
             Object.FindObjectOfType<WavesScreen>().MainMenuClicked();
             WaitForMenu();
             EngineLoop.Run(60);
 
-            LevelListItem row = Object.FindObjectsOfType<LevelListItem>().Single(r => r.Item?.Uuid == "prague-waves");
+            row = Object.FindObjectsOfType<LevelListItem>().Single(r => r.Item?.Uuid == "prague-waves");
             // The row shows the board's entry of the player, in place of the local best.
             Assert.Equal(0.Score(), row.Score.text);
             Assert.Equal("#2 / 2", row.Rank.text);

@@ -216,6 +216,17 @@ namespace Host
 
                 item.MapStartSettings = Comp<MapStartSettingsPanel>("MapStartSettings", t, false);
                 item.MapStartSettings.RandomGeneratorSeed = TextInput("RandomGeneratorSeed", item.MapStartSettings.transform);
+                UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(item.MapStartSettings.RandomGeneratorSeed.onValueChanged, item.MapStartSettings.OnRandomGeneratorSeedChanged);
+                var playHover = Add<EventTrigger>(item.PlayButton.gameObject);
+                foreach ((EventTriggerType type, UnityEngine.Events.UnityAction call) in new (EventTriggerType, UnityEngine.Events.UnityAction)[]
+                {
+                    (EventTriggerType.PointerEnter, item.OnPointerEnterPlay), (EventTriggerType.PointerExit, item.OnPointerExitPlay)
+                })
+                {
+                    var entry = new EventTrigger.Entry { eventID = type };
+                    UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(entry.callback, call);
+                    playHover.triggers.Add(entry);
+                }
                 PlainLabels(row);
                 return item;
             }
