@@ -1,7 +1,6 @@
 // Stand-in for Unity ResourceManagement: async operations and their handles (completed synchronously).
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
@@ -16,13 +15,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     internal interface IAsyncOperation
     {
         object ResultObject { get; }
-        AsyncOperationStatus Status { get; }
-        Exception OperationException { get; }
         bool IsDone { get; }
-        float PercentComplete { get; }
         int Version { get; }
-        string DebugName { get; }
-        void AddCompleted(Action<object> callback);
         void Release();
     }
 
@@ -38,25 +32,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal Action<object> m_Completed;
         internal Action<object> m_Destroyed;
         internal TaskCompletionSource<TObject> m_Tcs;
-
-        public TObject Result => m_Result;
-        public AsyncOperationStatus Status => m_Status;
-        public Exception OperationException => m_Exception;
         public bool IsDone => m_IsDone;
         object IAsyncOperation.ResultObject => m_Result;
-        float IAsyncOperation.PercentComplete => m_Percent;
         int IAsyncOperation.Version => m_Version;
-        string IAsyncOperation.DebugName => m_DebugName;
-
-        void IAsyncOperation.AddCompleted(Action<object> callback)
-        {
-            if (m_IsDone)
-            {
-                callback(this);
-                return;
-            }
-            m_Completed += callback;
-        }
 
         void IAsyncOperation.Release() => Release();
 
@@ -126,7 +104,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result => Operation.m_Result;
         public AsyncOperationStatus Status => Operation.m_Status;
         public bool IsDone => !IsValid() || m_Operation.m_IsDone;
-        public float PercentComplete => Operation.m_Percent;
         public Exception OperationException => Operation.m_Exception;
         public string DebugName => IsValid() ? m_Operation.m_DebugName : "InvalidHandle";
         public Task<TObject> Task => Operation.GetTask();
@@ -146,31 +123,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             }
             remove { }
         }
-
-        public event Action<AsyncOperationHandle> CompletedTypeless
-        {
-            add
-            {
-                Action<AsyncOperationHandle<TObject>> typed = h => value((AsyncOperationHandle)h);
-                Completed += typed;
-            }
-            remove { }
-        }
-
-        public event Action<AsyncOperationHandle> Destroyed
-        {
-            add
-            {
-                AsyncOperationHandle typeless = (AsyncOperationHandle)this;
-                Operation.m_Destroyed += _ => value(typeless);
-            }
-            remove { }
-        }
-
-        public TObject WaitForCompletion() => IsValid() ? m_Operation.m_Result : default;
-        public void ReleaseHandleOnCompletion() => Completed += h => AddressableAssets.Addressables.Release(h);
-        public AsyncOperationHandle<TObject> Acquire() => this;
-        public List<AsyncOperationHandle> GetDependencies() => new List<AsyncOperationHandle>();
 
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle)
         {
@@ -213,33 +165,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public bool IsValid() => m_Operation != null && m_Operation.Version == m_Version;
         public object Result => Op.ResultObject;
-        public AsyncOperationStatus Status => Op.Status;
         public bool IsDone => !IsValid() || m_Operation.IsDone;
-        public float PercentComplete => Op.PercentComplete;
-        public Exception OperationException => Op.OperationException;
-        public string DebugName => IsValid() ? m_Operation.DebugName : "InvalidHandle";
-        public Task<object> Task => System.Threading.Tasks.Task.FromResult(IsValid() ? Result : null);
-
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add
-            {
-                AsyncOperationHandle self = this;
-                Op.AddCompleted(_ => value(self));
-            }
-            remove { }
-        }
-
-        public object WaitForCompletion() => IsValid() ? Result : null;
-
-        public AsyncOperationHandle<T> Convert<T>()
-        {
-            if (m_Operation is AsyncOperationBase<T> typed)
-            {
-                return new AsyncOperationHandle<T>(typed);
-            }
-            throw new Exception("Unable to convert handle of result type " + m_ResultType + " to " + typeof(T));
-        }
 
         internal void ReleaseOperation()
         {
@@ -261,25 +187,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
 namespace UnityEngine.ResourceManagement
 {
-    using UnityEngine.ResourceManagement.AsyncOperations;
-
     public partial class ResourceManager
     {
-        public Action<AsyncOperationHandle, Exception> ExceptionHandler { get; set; }
-
-        public AsyncOperationHandle<TObject> CreateCompletedOperation<TObject>(TObject result, string errorMsg)
-        {
-            bool success = string.IsNullOrEmpty(errorMsg);
-            return CreateCompletedOperationWithException(result, success ? null : new Exception(errorMsg));
-        }
-
-        public AsyncOperationHandle<TObject> CreateCompletedOperationWithException<TObject>(TObject result, Exception exception)
-        {
-            AsyncOperationBase<TObject> op = new AsyncOperationBase<TObject>();
-            op.Complete(result, exception == null, exception);
-            return new AsyncOperationHandle<TObject>(op);
-        }
-
-        public void Release(AsyncOperationHandle handle) => handle.ReleaseOperation();
     }
 }

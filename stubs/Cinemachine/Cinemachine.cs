@@ -81,17 +81,6 @@ namespace Cinemachine
 
     public interface ICinemachineCamera
     {
-        string Name { get; }
-
-        int Priority { get; set; }
-
-        Transform LookAt { get; set; }
-
-        Transform Follow { get; set; }
-
-        GameObject VirtualCameraGameObject { get; }
-
-        bool IsValid { get; }
     }
 
     public abstract partial class CinemachineVirtualCameraBase : MonoBehaviour, ICinemachineCamera
@@ -102,21 +91,11 @@ namespace Cinemachine
         public int m_Priority = 10;
         internal long activationOrder;
 
-        public string Name => name;
-
         public int Priority
         {
             get => m_Priority;
             set => m_Priority = value;
         }
-
-        public abstract Transform LookAt { get; set; }
-
-        public abstract Transform Follow { get; set; }
-
-        public GameObject VirtualCameraGameObject => this == null ? null : gameObject;
-
-        public bool IsValid => this != null;
 
         public abstract LensSettings State { get; }
 
@@ -137,11 +116,6 @@ namespace Cinemachine
         protected virtual void OnDestroy()
         {
             active.Remove(this);
-        }
-
-        public void MoveToTopOfPrioritySubqueue()
-        {
-            activationOrder = ++activationCounter;
         }
 
         internal static CinemachineVirtualCameraBase Highest()
@@ -166,21 +140,7 @@ namespace Cinemachine
 
     public partial class CinemachineVirtualCamera : CinemachineVirtualCameraBase
     {
-        public Transform m_LookAt;
-        public Transform m_Follow;
         public LensSettings m_Lens = LensSettings.Default;
-
-        public override Transform LookAt
-        {
-            get => m_LookAt;
-            set => m_LookAt = value;
-        }
-
-        public override Transform Follow
-        {
-            get => m_Follow;
-            set => m_Follow = value;
-        }
 
         public override LensSettings State => m_Lens;
     }
@@ -197,13 +157,7 @@ namespace Cinemachine
         private Quaternion fromRotation;
         private LensSettings fromLens;
 
-        public ICinemachineCamera ActiveVirtualCamera => live != null ? live : null;
-
-        public bool IsBlending => live != null && blend.BlendTime > 0 && blendElapsed < blend.BlendTime;
-
         public Camera OutputCamera => GetComponent<Camera>();
-
-        public bool IsLive(ICinemachineCamera vcam) => vcam != null && ReferenceEquals(vcam, live);
 
         private void LateUpdate()
         {

@@ -8,16 +8,13 @@ namespace DG.Tweening
 {
     public interface IDOTweenInit
     {
-        IDOTweenInit SetCapacity(int tweenersCapacity, int sequencesCapacity);
     }
 
     public partial class DOTween : IDOTweenInit
     {
         public static readonly string Version = "1.2.765";
         public static bool useSafeMode = true;
-        public static bool showUnityEditorReport;
         public static float timeScale = 1f;
-        public static bool useSmoothDeltaTime;
         public static float maxSmoothUnscaledTime = 0.15f;
         public static LogBehaviour logBehaviour = LogBehaviour.ErrorsOnly;
         public static bool drawGizmos = true;
@@ -56,12 +53,6 @@ namespace DG.Tweening
             return instance ??= new DOTween();
         }
 
-        IDOTweenInit IDOTweenInit.SetCapacity(int tweenersCapacity, int sequencesCapacity)
-        {
-            SetTweensCapacity(tweenersCapacity, sequencesCapacity);
-            return this;
-        }
-
         public static void SetTweensCapacity(int tweenersCapacity, int sequencesCapacity)
         {
             if (tweens.Capacity < tweenersCapacity + sequencesCapacity)
@@ -72,12 +63,6 @@ namespace DG.Tweening
 
         public static void ClearCachedTweens()
         {
-        }
-
-        public static void Clear(bool destroy = false)
-        {
-            KillAll();
-            initialized = false;
         }
 
         internal static void Register(Tween tween, bool isSequence)
@@ -114,17 +99,6 @@ namespace DG.Tweening
             }
         }
 
-        public static void ManualUpdate(float deltaTime, float unscaledDeltaTime)
-        {
-            foreach (var tween in tweens.ToArray())
-            {
-                if (tween.active && tween.isPlaying && tween.updateType == UpdateType.Manual)
-                {
-                    tween.Update((tween.isIndependentUpdate ? unscaledDeltaTime : deltaTime) * timeScale);
-                }
-            }
-        }
-
         private static List<Tween> Matching(object targetOrId)
         {
             var result = new List<Tween>();
@@ -155,22 +129,6 @@ namespace DG.Tweening
             return all.Length;
         }
 
-        public static int Kill(object targetOrId, bool complete = false)
-        {
-            var list = Matching(targetOrId);
-            foreach (var tween in list)
-            {
-                if (complete)
-                {
-                    tween.DoComplete(true);
-                }
-
-                tween.Kill();
-            }
-
-            return list.Count;
-        }
-
         public static int Complete(object targetOrId, bool withCallbacks = false)
         {
             int count = 0;
@@ -186,105 +144,9 @@ namespace DG.Tweening
             return count;
         }
 
-        public static int CompleteAll(bool withCallbacks = false)
-        {
-            return Complete(null, withCallbacks);
-        }
-
-        public static int Play(object targetOrId)
-        {
-            int count = 0;
-            foreach (var tween in Matching(targetOrId))
-            {
-                if (!tween.isPlaying)
-                {
-                    tween.DoPlay(null);
-                    count++;
-                }
-            }
-
-            return count;
-        }
-
-        public static int Pause(object targetOrId)
-        {
-            int count = 0;
-            foreach (var tween in Matching(targetOrId))
-            {
-                if (tween.isPlaying)
-                {
-                    tween.DoPause();
-                    count++;
-                }
-            }
-
-            return count;
-        }
-
-        public static int Restart(object targetOrId, bool includeDelay = true, float changeDelayTo = -1)
-        {
-            var list = Matching(targetOrId);
-            foreach (var tween in list)
-            {
-                tween.DoRestart(includeDelay, changeDelayTo);
-            }
-
-            return list.Count;
-        }
-
-        public static int Rewind(object targetOrId, bool includeDelay = true)
-        {
-            var list = Matching(targetOrId);
-            foreach (var tween in list)
-            {
-                tween.DoRewind(includeDelay, true);
-            }
-
-            return list.Count;
-        }
-
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false)
-        {
-            foreach (var tween in Matching(targetOrId))
-            {
-                if (tween.active && (!alsoCheckIfIsPlaying || tween.isPlaying))
-                {
-                    return true;
-                }
-            }
-
-            return false;
-        }
-
-        public static int TotalActiveTweens()
-        {
-            return tweens.Count;
-        }
-
-        public static int TotalPlayingTweens()
-        {
-            int count = 0;
-            foreach (var tween in tweens)
-            {
-                if (tween.isPlaying)
-                {
-                    count++;
-                }
-            }
-
-            return count;
-        }
-
         public static Sequence Sequence()
         {
             return new Sequence();
-        }
-
-        public static Sequence Sequence(object target)
-        {
-            var sequence = new Sequence();
-            sequence.target = target;
-            return sequence;
         }
 
         public static TweenerCore<float, float, FloatOptions> To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
@@ -292,19 +154,9 @@ namespace DG.Tweening
             return new TweenerCore<float, float, FloatOptions>(getter, setter, endValue, duration, v => v, TweenValues.Lerp, (a, b) => a + b);
         }
 
-        public static TweenerCore<double, double, NoOptions> To(DOGetter<double> getter, DOSetter<double> setter, double endValue, float duration)
-        {
-            return new TweenerCore<double, double, NoOptions>(getter, setter, endValue, duration, v => v, (a, b, t) => a + (b - a) * t, (a, b) => a + b);
-        }
-
         public static TweenerCore<int, int, NoOptions> To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration)
         {
             return new TweenerCore<int, int, NoOptions>(getter, setter, endValue, duration, v => v, (a, b, t) => (int)System.Math.Round(a + (b - a) * (double)t), (a, b) => a + b);
-        }
-
-        public static TweenerCore<long, long, NoOptions> To(DOGetter<long> getter, DOSetter<long> setter, long endValue, float duration)
-        {
-            return new TweenerCore<long, long, NoOptions>(getter, setter, endValue, duration, v => v, (a, b, t) => (long)System.Math.Round(a + (b - a) * (double)t), (a, b) => a + b);
         }
 
         public static TweenerCore<Vector2, Vector2, VectorOptions> To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration)
@@ -353,17 +205,5 @@ namespace DG.Tweening
         {
             return DOTween.Sequence().AppendInterval(delay).AppendCallback(callback).SetUpdate(UpdateType.Normal, ignoreTimeScale).SetAutoKill(true);
         }
-
-        public static Tweener Float(float from, float to, float duration, TweenCallback<float> onVirtualUpdate)
-        {
-            return DOTween.To(x => onVirtualUpdate(x), from, to, duration);
-        }
-
-        public static float EasedValue(float from, float to, float lifetimePercentage, Ease easeType)
-        {
-            return from + (to - from) * EaseCurves.Evaluate(easeType, lifetimePercentage, defaultOvershoot, 0f);
-        }
-
-        private static float defaultOvershoot => DOTween.defaultEaseOvershootOrAmplitude;
     }
 }

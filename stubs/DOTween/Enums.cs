@@ -40,8 +40,6 @@ namespace DG.Tweening
     }
 
     public delegate void TweenCallback();
-
-    public delegate void TweenCallback<in T>(T value);
 }
 
 namespace DG.Tweening.Core
@@ -49,12 +47,4 @@ namespace DG.Tweening.Core
     public delegate T DOGetter<out T>();
 
     public delegate void DOSetter<in T>(T pNewValue);
-}
-
-namespace DG.Tweening.Core.Enums
-{
-    public enum UpdateNotice
-    {
-        None, RewindStep
-    }
 }

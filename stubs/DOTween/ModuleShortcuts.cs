@@ -79,13 +79,6 @@ namespace DG.Tweening
 
     public static partial class ShortcutExtensionsTMPText
     {
-        public static TweenerCore<Color, Color, ColorOptions> DOColor(this TMPro.TMP_Text target, Color endValue, float duration)
-        {
-            var tween = DOTween.To(() => target.color, x => target.color = x, endValue, duration);
-            tween.target = target;
-            return tween;
-        }
-
         public static TweenerCore<Color, Color, ColorOptions> DOFade(this TMPro.TMP_Text target, float endValue, float duration)
         {
             var tween = DOTween.ToAlpha(() => target.color, x => target.color = x, endValue, duration);

@@ -27,16 +27,6 @@ namespace DG.Tweening
             return Vector3Tween(target, () => target.position, x => target.position = x, endValue, duration);
         }
 
-        public static TweenerCore<Vector3, Vector3, VectorOptions> DOMoveX(this Transform target, float endValue, float duration, bool snapping = false)
-        {
-            return Vector3Tween(target, () => target.position, x => target.position = WithX(target.position, x.x), new Vector3(endValue, 0, 0), duration, AxisConstraint.X);
-        }
-
-        public static TweenerCore<Vector3, Vector3, VectorOptions> DOMoveY(this Transform target, float endValue, float duration, bool snapping = false)
-        {
-            return Vector3Tween(target, () => target.position, x => target.position = WithY(target.position, x.y), new Vector3(0, endValue, 0), duration, AxisConstraint.Y);
-        }
-
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
         {
             return Vector3Tween(target, () => target.localPosition, x => target.localPosition = x, endValue, duration);
@@ -50,11 +40,6 @@ namespace DG.Tweening
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false)
         {
             return AxisTween(target, () => target.localPosition, x => target.localPosition = WithY(target.localPosition, x.y), 1, endValue, duration);
-        }
-
-        public static TweenerCore<Vector3, Vector3, VectorOptions> DOLocalMoveZ(this Transform target, float endValue, float duration, bool snapping = false)
-        {
-            return AxisTween(target, () => target.localPosition, x => target.localPosition = WithZ(target.localPosition, x.z), 2, endValue, duration);
         }
 
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOScale(this Transform target, Vector3 endValue, float duration)
@@ -102,14 +87,6 @@ namespace DG.Tweening
         public static TweenerCore<Quaternion, Vector3, QuaternionOptions> DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
         {
             var tween = new TweenerCore<Quaternion, Vector3, QuaternionOptions>(() => target.rotation, x => target.rotation = x, endValue, duration, q => q.eulerAngles, (s, e, t) => Quaternion.Euler(RotationStep(s, e, t, mode)), TweenValues.Add);
-            tween.plugOptions.rotateMode = mode;
-            tween.target = target;
-            return tween;
-        }
-
-        public static TweenerCore<Quaternion, Vector3, QuaternionOptions> DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
-        {
-            var tween = new TweenerCore<Quaternion, Vector3, QuaternionOptions>(() => target.localRotation, x => target.localRotation = x, endValue, duration, q => q.eulerAngles, (s, e, t) => Quaternion.Euler(RotationStep(s, e, t, mode)), TweenValues.Add);
             tween.plugOptions.rotateMode = mode;
             tween.target = target;
             return tween;
@@ -167,11 +144,6 @@ namespace DG.Tweening
         public static int DOComplete(this Component target, bool withCallbacks = false)
         {
             return DOTween.Complete(target, withCallbacks);
-        }
-
-        public static int DOKill(this Component target, bool complete = false)
-        {
-            return DOTween.Kill(target, complete);
         }
     }
 }

@@ -17,7 +17,6 @@ namespace DG.Tweening.Core
     {
         public T2 startValue;
         public T2 endValue;
-        public T2 changeValue;
         public TPlugOptions plugOptions;
         public DOGetter<T1> getter;
         public DOSetter<T1> setter;
@@ -84,17 +83,6 @@ namespace DG.Tweening.Core
             }
 
             setter(evaluate(from, to, t));
-        }
-
-        public TweenerCore<T1, T2, TPlugOptions> ChangeEndValue(T2 newEndValue, bool snapStartValue = false)
-        {
-            endValue = newEndValue;
-            if (snapStartValue && startupDone)
-            {
-                startValue = capture(getter());
-            }
-
-            return this;
         }
     }
 }
@@ -594,19 +582,6 @@ namespace DG.Tweening
             return this;
         }
 
-        internal Sequence DoPrepend(Tween tween)
-        {
-            if (tween == null || !tween.active || tween.IsSequenced)
-            {
-                return this;
-            }
-
-            float shift = tween.delay + tween.SequencedDuration;
-            Shift(shift);
-            DoInsert(0, tween);
-            return this;
-        }
-
         internal Sequence DoPrependInterval(float interval)
         {
             Shift(interval);
@@ -742,19 +717,6 @@ namespace DG.Tweening
                     item.Tween.Kill();
                 }
             }
-        }
-
-        internal bool ContainsTarget(object targetOrId)
-        {
-            foreach (var item in items)
-            {
-                if (item.Tween != null && (Equals(item.Tween.target, targetOrId) || Equals(item.Tween.id, targetOrId) || (item.Tween is Sequence nested && nested.ContainsTarget(targetOrId))))
-                {
-                    return true;
-                }
-            }
-
-            return false;
         }
     }
 }

@@ -1,59 +1,15 @@
 // Stand-in for DOTween: settings, sequence-building and control extension methods of tweens.
 using System.Threading.Tasks;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 
 namespace DG.Tweening
 {
     public static partial class TweenSettingsExtensions
     {
-        public static T SetAutoKill<T>(this T t) where T : Tween => t.SetAutoKill(true);
-
         public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion) where T : Tween
         {
             if (t != null && t.active)
             {
                 t.autoKill = autoKillOnCompletion;
-            }
-
-            return t;
-        }
-
-        public static T SetId<T>(this T t, object objectId) where T : Tween
-        {
-            if (t != null && t.active)
-            {
-                t.id = objectId;
-            }
-
-            return t;
-        }
-
-        public static T SetId<T>(this T t, string stringId) where T : Tween
-        {
-            if (t != null && t.active)
-            {
-                t.stringId = stringId;
-            }
-
-            return t;
-        }
-
-        public static T SetId<T>(this T t, int intId) where T : Tween
-        {
-            if (t != null && t.active)
-            {
-                t.intId = intId;
-            }
-
-            return t;
-        }
-
-        public static T SetTarget<T>(this T t, object target) where T : Tween
-        {
-            if (t != null && t.active)
-            {
-                t.target = target;
             }
 
             return t;
@@ -85,17 +41,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetEase<T>(this T t, Ease ease, float overshoot) where T : Tween
-        {
-            if (t != null && t.active)
-            {
-                t.easeType = ease;
-                t.easeOvershootOrAmplitude = overshoot;
-            }
-
-            return t;
-        }
-
         public static T SetEase<T>(this T t, Ease ease, float amplitude, float period) where T : Tween
         {
             if (t != null && t.active)
@@ -107,14 +52,6 @@ namespace DG.Tweening
 
             return t;
         }
-
-        public static T SetRecyclable<T>(this T t) where T : Tween => t;
-
-        public static T SetRecyclable<T>(this T t, bool recyclable) where T : Tween => t;
-
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween => t.SetUpdate(DOTween.defaultUpdateType, isIndependentUpdate);
-
-        public static T SetUpdate<T>(this T t, UpdateType updateType) where T : Tween => t.SetUpdate(updateType, DOTween.defaultTimeScaleIndependent);
 
         public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate) where T : Tween
         {
@@ -138,22 +75,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetRelative<T>(this T t) where T : Tween => t.SetRelative(true);
-
-        public static T SetRelative<T>(this T t, bool isRelative) where T : Tween
-        {
-            if (t != null && t.active && !t.startupDone)
-            {
-                t.isRelative = isRelative;
-            }
-
-            return t;
-        }
-
-        public static T SetSpeedBased<T>(this T t) where T : Tween => t;
-
-        public static T SetSpeedBased<T>(this T t, bool isSpeedBased) where T : Tween => t;
-
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.active)
@@ -174,41 +95,11 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T OnPause<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active)
-            {
-                t.onPause = action;
-            }
-
-            return t;
-        }
-
         public static T OnRewind<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.active)
             {
                 t.onRewind = action;
-            }
-
-            return t;
-        }
-
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active)
-            {
-                t.onUpdate = action;
-            }
-
-            return t;
-        }
-
-        public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active)
-            {
-                t.onStepComplete = action;
             }
 
             return t;
@@ -248,11 +139,7 @@ namespace DG.Tweening
 
         public static Sequence Append(this Sequence s, Tween t) => s == null || !s.active ? s : s.DoInsert(s.duration, t);
 
-        public static Sequence Prepend(this Sequence s, Tween t) => s == null || !s.active ? s : s.DoPrepend(t);
-
         public static Sequence Join(this Sequence s, Tween t) => s == null || !s.active ? s : s.DoInsert(s.LastTweenInsertTime, t);
-
-        public static Sequence Insert(this Sequence s, float atPosition, Tween t) => s == null || !s.active ? s : s.DoInsert(atPosition, t);
 
         public static Sequence AppendInterval(this Sequence s, float interval) => s == null || !s.active ? s : s.DoAppendInterval(interval);
 
@@ -263,26 +150,6 @@ namespace DG.Tweening
         public static Sequence PrependCallback(this Sequence s, TweenCallback callback) => s == null || !s.active || callback == null ? s : s.DoPrependCallback(callback);
 
         public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback) => s == null || !s.active || callback == null ? s : s.DoInsertCallback(atPosition, callback);
-
-        public static TweenerCore<UnityEngine.Color, UnityEngine.Color, ColorOptions> SetOptions(this TweenerCore<UnityEngine.Color, UnityEngine.Color, ColorOptions> t, bool alphaOnly)
-        {
-            if (t != null)
-            {
-                t.plugOptions.alphaOnly = alphaOnly;
-            }
-
-            return t;
-        }
-
-        public static TweenerCore<float, float, FloatOptions> SetOptions(this TweenerCore<float, float, FloatOptions> t, bool snapping)
-        {
-            if (t != null)
-            {
-                t.plugOptions.snapping = snapping;
-            }
-
-            return t;
-        }
     }
 
     public static partial class TweenExtensions
@@ -301,23 +168,6 @@ namespace DG.Tweening
         {
             t?.DoPause();
             return t;
-        }
-
-        public static void TogglePause(this Tween t)
-        {
-            if (t == null)
-            {
-                return;
-            }
-
-            if (t.isPlaying)
-            {
-                t.DoPause();
-            }
-            else
-            {
-                t.DoPlay(null);
-            }
         }
 
         public static void Kill(this Tween t, bool complete = false)
@@ -349,93 +199,10 @@ namespace DG.Tweening
 
         public static void Rewind(this Tween t, bool includeDelay = true) => t?.DoRewind(includeDelay, true);
 
-        public static void Goto(this Tween t, float to, bool andPlay = false)
-        {
-            if (t == null || !t.active || t.IsSequenced)
-            {
-                return;
-            }
-
-            t.delayComplete = true;
-            t.Goto(to, true, true, to < t.position);
-            if (t.active)
-            {
-                if (andPlay)
-                {
-                    t.DoPlay(null);
-                }
-                else
-                {
-                    t.isPlaying = false;
-                }
-            }
-        }
-
         public static bool IsActive(this Tween t) => t != null && t.active;
 
         public static bool IsPlaying(this Tween t) => t != null && t.active && t.isPlaying;
 
-        public static bool IsComplete(this Tween t) => t != null && t.active && t.isComplete;
-
-        public static bool IsBackwards(this Tween t) => t != null && t.active && t.isBackwards;
-
-        public static bool IsInitialized(this Tween t) => t != null && t.active && t.startupDone;
-
-        public static float Duration(this Tween t, bool includeLoops = true)
-        {
-            if (t == null || !t.active)
-            {
-                return 0f;
-            }
-
-            return includeLoops ? (t.loops < 0 ? float.PositiveInfinity : t.duration * t.loops) : t.duration;
-        }
-
-        public static float Elapsed(this Tween t, bool includeLoops = true)
-        {
-            if (t == null || !t.active)
-            {
-                return 0f;
-            }
-
-            if (includeLoops || t.duration <= 0)
-            {
-                return t.position;
-            }
-
-            int loop = (int)(t.position / t.duration);
-            return t.position - loop * t.duration;
-        }
-
-        public static float ElapsedPercentage(this Tween t, bool includeLoops = true)
-        {
-            float full = t.Duration(includeLoops);
-            return full > 0 && !float.IsInfinity(full) ? t.Elapsed(includeLoops) / full : 1f;
-        }
-
-        public static int CompletedLoops(this Tween t) => t == null || !t.active || t.duration <= 0 ? 0 : (int)(t.position / t.duration);
-
-        public static int Loops(this Tween t) => t == null ? 0 : t.loops;
-
-        public static float Delay(this Tween t) => t == null ? 0f : t.delay;
-
         public static Task AsyncWaitForCompletion(this Tween t) => t == null ? Task.CompletedTask : t.WaitAsync();
-
-        public static Task AsyncWaitForKill(this Tween t)
-        {
-            if (t == null || !t.active)
-            {
-                return Task.CompletedTask;
-            }
-
-            var source = new TaskCompletionSource<bool>();
-            var previous = t.onKill;
-            t.onKill = () =>
-            {
-                previous?.Invoke();
-                source.TrySetResult(true);
-            };
-            return source.Task;
-        }
     }
 }

@@ -165,10 +165,6 @@ namespace FMOD
 
         public override int GetHashCode() => HashCode.Combine(Data1, Data2, Data3, Data4);
 
-        public static bool operator ==(GUID a, GUID b) => a.Equals(b);
-
-        public static bool operator !=(GUID a, GUID b) => !a.Equals(b);
-
         public override string ToString() => "{" + ToGuid().ToString() + "}";
     }
 
@@ -257,10 +253,6 @@ namespace FMOD
             handle = ptr;
         }
 
-        public bool hasHandle() => handle != IntPtr.Zero;
-
-        public void clearHandle() => handle = IntPtr.Zero;
-
         public RESULT release()
         {
             if (handle == IntPtr.Zero)
@@ -270,12 +262,6 @@ namespace FMOD
 
             handle = IntPtr.Zero;
             return RESULT.OK;
-        }
-
-        public RESULT getLength(out uint length, uint lengthtype)
-        {
-            length = 0;
-            return hasHandle() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
         }
     }
 
@@ -288,37 +274,11 @@ namespace FMOD
             handle = ptr;
         }
 
-        public bool hasHandle() => handle != IntPtr.Zero;
-
-        public void clearHandle() => handle = IntPtr.Zero;
-
-        public RESULT createSound(string name, MODE mode, ref CREATESOUNDEXINFO exinfo, out Sound sound)
-        {
-            sound = new Sound();
-            return string.IsNullOrEmpty(name) ? RESULT.ERR_INVALID_PARAM : RESULT.ERR_FILE_NOTFOUND;
-        }
-
-        public RESULT createSound(string name, MODE mode, out Sound sound)
-        {
-            var exinfo = new CREATESOUNDEXINFO();
-            return createSound(name, mode, ref exinfo, out sound);
-        }
-
         public RESULT createSound(IntPtr name_or_data, MODE mode, ref CREATESOUNDEXINFO exinfo, out Sound sound)
         {
             sound = new Sound();
             return name_or_data == IntPtr.Zero ? RESULT.ERR_INVALID_PARAM : RESULT.ERR_FILE_NOTFOUND;
         }
-
-        public RESULT createSound(byte[] data, MODE mode, ref CREATESOUNDEXINFO exinfo, out Sound sound)
-        {
-            sound = new Sound();
-            return data == null ? RESULT.ERR_INVALID_PARAM : RESULT.ERR_FORMAT;
-        }
-
-        public RESULT mixerSuspend() => RESULT.OK;
-
-        public RESULT mixerResume() => RESULT.OK;
     }
 
     internal static partial class Utf8

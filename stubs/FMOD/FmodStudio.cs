@@ -1,4 +1,4 @@
-// Stand-in for FMOD Studio API: silent Studio System, EventDescription, EventInstance, Bus, VCA, enums and callback types.
+// Stand-in for FMOD Studio API: silent Studio System, EventDescription, EventInstance, Bus, enums and callback types.
 using System;
 using System.Runtime.InteropServices;
 
@@ -17,15 +17,6 @@ namespace FMOD.Studio
     {
         ALLOWFADEOUT,
         IMMEDIATE
-    }
-
-    public enum LOADING_STATE
-    {
-        UNLOADING,
-        UNLOADED,
-        LOADING,
-        LOADED,
-        ERROR
     }
 
     public enum EVENT_PROPERTY
@@ -132,8 +123,6 @@ namespace FMOD.Studio
         public MODE mode;
         public CREATESOUNDEXINFO exinfo;
         public int subsoundindex;
-
-        public string name => name_or_data == IntPtr.Zero ? null : Marshal.PtrToStringUTF8(name_or_data);
     }
 
     public partial struct System
@@ -145,80 +134,16 @@ namespace FMOD.Studio
             handle = ptr;
         }
 
-        public bool hasHandle() => handle != IntPtr.Zero;
-
-        public void clearHandle() => handle = IntPtr.Zero;
-
-        public bool isValid() => handle != IntPtr.Zero && StudioRuntime.Initialized;
-
-        public RESULT update()
-        {
-            StudioRuntime.Update();
-            return RESULT.OK;
-        }
-
-        public RESULT getCoreSystem(out FMOD.System coreSystem)
-        {
-            coreSystem = StudioRuntime.CoreSystem;
-            return RESULT.OK;
-        }
-
-        public RESULT getEvent(string path, out EventDescription description)
-        {
-            description = StudioRuntime.GetDescription(path, default);
-            return RESULT.OK;
-        }
-
-        public RESULT getEventByID(GUID id, out EventDescription description)
-        {
-            description = StudioRuntime.GetDescription(null, id);
-            return RESULT.OK;
-        }
-
-        public RESULT getBus(string path, out Bus bus)
-        {
-            bus = StudioRuntime.GetBus(path);
-            return RESULT.OK;
-        }
-
-        public RESULT getVCA(string path, out VCA vca)
-        {
-            vca = StudioRuntime.GetVca(path);
-            return RESULT.OK;
-        }
-
         public RESULT getParameterDescriptionByName(string name, out PARAMETER_DESCRIPTION parameter)
         {
             parameter = StudioRuntime.Describe(name);
             return RESULT.OK;
         }
 
-        public RESULT getParameterByID(PARAMETER_ID id, out float value)
-        {
-            return getParameterByID(id, out value, out _);
-        }
-
-        public RESULT getParameterByID(PARAMETER_ID id, out float value, out float finalvalue)
-        {
-            var found = StudioRuntime.GlobalParameters.TryGetValue(id, out value);
-            finalvalue = value;
-            return found ? RESULT.OK : RESULT.ERR_EVENT_NOTFOUND;
-        }
-
         public RESULT setParameterByID(PARAMETER_ID id, float value, bool ignoreseekspeed = false)
         {
             StudioRuntime.GlobalParameters[id] = value;
             return RESULT.OK;
-        }
-
-        public RESULT getParameterByName(string name, out float value)
-        {
-            return getParameterByName(name, out value, out _);
-        }
-
-        public RESULT getParameterByName(string name, out float value, out float finalvalue)
-        {
-            return getParameterByID(StudioRuntime.Describe(name).id, out value, out finalvalue);
         }
 
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
@@ -231,14 +156,6 @@ namespace FMOD.Studio
             info = new SOUND_INFO();
             return RESULT.ERR_EVENT_NOTFOUND;
         }
-
-        public RESULT flushCommands() => RESULT.OK;
-
-        public RESULT unloadAll()
-        {
-            StudioRuntime.LoadedBanks.Clear();
-            return RESULT.OK;
-        }
     }
 
     public partial struct EventDescription
@@ -250,41 +167,7 @@ namespace FMOD.Studio
             handle = ptr;
         }
 
-        public bool hasHandle() => handle != IntPtr.Zero;
-
-        public void clearHandle() => handle = IntPtr.Zero;
-
         public bool isValid() => StudioRuntime.Descriptions.ContainsKey(handle);
-
-        public RESULT getPath(out string path)
-        {
-            path = isValid() ? StudioRuntime.Descriptions[handle].Path : null;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
-        public RESULT getID(out GUID id)
-        {
-            id = isValid() ? StudioRuntime.Descriptions[handle].Guid : default;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
-        public RESULT getLength(out int length)
-        {
-            length = (int)(StudioRuntime.EventLengthSeconds * 1000);
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
-        public RESULT is3D(out bool is3D)
-        {
-            is3D = false;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
-        public RESULT isOneshot(out bool oneshot)
-        {
-            oneshot = true;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
 
         public RESULT getParameterDescriptionByName(string name, out PARAMETER_DESCRIPTION parameter)
         {
@@ -303,20 +186,6 @@ namespace FMOD.Studio
             instance = StudioRuntime.CreateInstance(StudioRuntime.Descriptions[handle]);
             return RESULT.OK;
         }
-
-        public RESULT getInstanceCount(out int count)
-        {
-            count = 0;
-            foreach (var state in StudioRuntime.Instances.Values)
-            {
-                if (state.Description.Handle == handle)
-                {
-                    count++;
-                }
-            }
-
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
     }
 
     public partial struct EventInstance
@@ -329,8 +198,6 @@ namespace FMOD.Studio
         }
 
         private InstanceState State => StudioRuntime.Instances.TryGetValue(handle, out var state) ? state : null;
-
-        public bool hasHandle() => handle != IntPtr.Zero;
 
         public void clearHandle() => handle = IntPtr.Zero;
 
@@ -393,56 +260,6 @@ namespace FMOD.Studio
             return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
 
-        public RESULT getVolume(out float volume)
-        {
-            return getVolume(out volume, out _);
-        }
-
-        public RESULT getVolume(out float volume, out float finalvolume)
-        {
-            var state = State;
-            volume = finalvolume = state?.Volume ?? 0f;
-            return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
-        public RESULT setVolume(float volume)
-        {
-            var state = State;
-            if (state == null)
-            {
-                return RESULT.ERR_INVALID_HANDLE;
-            }
-
-            state.Volume = volume;
-            return RESULT.OK;
-        }
-
-        public RESULT getPitch(out float pitch)
-        {
-            var state = State;
-            pitch = state?.Pitch ?? 0f;
-            return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
-        public RESULT setPitch(float pitch)
-        {
-            var state = State;
-            if (state == null)
-            {
-                return RESULT.ERR_INVALID_HANDLE;
-            }
-
-            state.Pitch = pitch;
-            return RESULT.OK;
-        }
-
-        public RESULT getPaused(out bool paused)
-        {
-            var state = State;
-            paused = state != null && state.Paused;
-            return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
         public RESULT setPaused(bool paused)
         {
             var state = State;
@@ -452,19 +269,6 @@ namespace FMOD.Studio
             }
 
             state.SetPaused(paused);
-            return RESULT.OK;
-        }
-
-        public RESULT getProperty(EVENT_PROPERTY index, out float value)
-        {
-            var state = State;
-            value = -1f;
-            if (state == null)
-            {
-                return RESULT.ERR_INVALID_HANDLE;
-            }
-
-            state.Properties.TryGetValue(index, out value);
             return RESULT.OK;
         }
 
@@ -480,32 +284,6 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        public RESULT getTimelinePosition(out int position)
-        {
-            var state = State;
-            position = state == null ? 0 : state.TimelinePositionMs();
-            return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
-        public RESULT setTimelinePosition(int position)
-        {
-            var state = State;
-            if (state == null)
-            {
-                return RESULT.ERR_INVALID_HANDLE;
-            }
-
-            state.SetTimelinePositionMs(position);
-            return RESULT.OK;
-        }
-
-        public RESULT get3DAttributes(out ATTRIBUTES_3D attributes)
-        {
-            var state = State;
-            attributes = state?.Attributes ?? default;
-            return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
         public RESULT set3DAttributes(ATTRIBUTES_3D attributes)
         {
             var state = State;
@@ -518,39 +296,9 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        public RESULT getParameterByName(string name, out float value)
-        {
-            return getParameterByName(name, out value, out _);
-        }
-
-        public RESULT getParameterByName(string name, out float value, out float finalvalue)
-        {
-            return getParameterByID(StudioRuntime.Describe(name).id, out value, out finalvalue);
-        }
-
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
         {
             return setParameterByID(StudioRuntime.Describe(name).id, value, ignoreseekspeed);
-        }
-
-        public RESULT getParameterByID(PARAMETER_ID id, out float value)
-        {
-            return getParameterByID(id, out value, out _);
-        }
-
-        public RESULT getParameterByID(PARAMETER_ID id, out float value, out float finalvalue)
-        {
-            var state = State;
-            value = 0f;
-            if (state == null)
-            {
-                finalvalue = 0f;
-                return RESULT.ERR_INVALID_HANDLE;
-            }
-
-            var found = state.Parameters.TryGetValue(id, out value);
-            finalvalue = value;
-            return found ? RESULT.OK : RESULT.ERR_EVENT_NOTFOUND;
         }
 
         public RESULT setParameterByID(PARAMETER_ID id, float value, bool ignoreseekspeed = false)
@@ -563,11 +311,6 @@ namespace FMOD.Studio
 
             state.Parameters[id] = value;
             return RESULT.OK;
-        }
-
-        public RESULT keyOff()
-        {
-            return State == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
 
         public RESULT setCallback(EVENT_CALLBACK callback, EVENT_CALLBACK_TYPE callbackmask = EVENT_CALLBACK_TYPE.ALL)
@@ -601,12 +344,6 @@ namespace FMOD.Studio
             state.UserData = userdata;
             return RESULT.OK;
         }
-
-        public RESULT isVirtual(out bool virtualState)
-        {
-            virtualState = false;
-            return State == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
     }
 
     public partial struct Bus
@@ -620,18 +357,6 @@ namespace FMOD.Studio
 
         private MixerState State => StudioRuntime.Mixers.TryGetValue(handle, out var state) ? state : null;
 
-        public bool hasHandle() => handle != IntPtr.Zero;
-
-        public void clearHandle() => handle = IntPtr.Zero;
-
-        public bool isValid() => State != null;
-
-        public RESULT getPath(out string path)
-        {
-            path = State?.Path;
-            return State == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
         public RESULT getVolume(out float volume)
         {
             return getVolume(out volume, out _);
@@ -653,42 +378,6 @@ namespace FMOD.Studio
             }
 
             state.Volume = volume;
-            return RESULT.OK;
-        }
-
-        public RESULT getPaused(out bool paused)
-        {
-            paused = State?.Paused ?? false;
-            return State == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
-        public RESULT setPaused(bool paused)
-        {
-            var state = State;
-            if (state == null)
-            {
-                return RESULT.ERR_INVALID_HANDLE;
-            }
-
-            state.Paused = paused;
-            return RESULT.OK;
-        }
-
-        public RESULT getMute(out bool mute)
-        {
-            mute = State?.Mute ?? false;
-            return State == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
-        public RESULT setMute(bool mute)
-        {
-            var state = State;
-            if (state == null)
-            {
-                return RESULT.ERR_INVALID_HANDLE;
-            }
-
-            state.Mute = mute;
             return RESULT.OK;
         }
 
@@ -701,54 +390,6 @@ namespace FMOD.Studio
             }
 
             StudioRuntime.StopAllOnBus(state.Path);
-            return RESULT.OK;
-        }
-    }
-
-    public partial struct VCA
-    {
-        public IntPtr handle;
-
-        public VCA(IntPtr ptr)
-        {
-            handle = ptr;
-        }
-
-        private MixerState State => StudioRuntime.Mixers.TryGetValue(handle, out var state) ? state : null;
-
-        public bool hasHandle() => handle != IntPtr.Zero;
-
-        public void clearHandle() => handle = IntPtr.Zero;
-
-        public bool isValid() => State != null;
-
-        public RESULT getPath(out string path)
-        {
-            path = State?.Path;
-            return State == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
-        public RESULT getVolume(out float volume)
-        {
-            return getVolume(out volume, out _);
-        }
-
-        public RESULT getVolume(out float volume, out float finalvolume)
-        {
-            var state = State;
-            volume = finalvolume = state?.Volume ?? 0f;
-            return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
-        public RESULT setVolume(float volume)
-        {
-            var state = State;
-            if (state == null)
-            {
-                return RESULT.ERR_INVALID_HANDLE;
-            }
-
-            state.Volume = volume;
             return RESULT.OK;
         }
     }

@@ -50,7 +50,6 @@ namespace FMODUnity
     {
         public string Name;
         public float Value;
-        public PARAMETER_ID ID;
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -61,12 +60,6 @@ namespace FMODUnity
     public partial class EventNotFoundException : Exception
     {
         public FMOD.GUID Guid;
-        public string Path;
-
-        public EventNotFoundException(string path) : base("[FMOD] Event not found: " + path)
-        {
-            Path = path;
-        }
 
         public EventNotFoundException(FMOD.GUID guid) : base("[FMOD] Event not found: " + guid)
         {
@@ -89,9 +82,7 @@ namespace FMODUnity
         private static Settings instance;
 
         public bool StopEventsOutsideMaxDistance;
-        public bool EnableErrorCallback;
         public bool AutomaticEventLoading = true;
-        public bool AutomaticSampleLoading;
 
         public static Settings Instance => instance ??= CreateInstance<Settings>();
     }
@@ -108,10 +99,6 @@ namespace FMODUnity
         };
 
         public static ATTRIBUTES_3D To3DAttributes(this Transform transform) => transform.position.To3DAttributes();
-
-        public static ATTRIBUTES_3D To3DAttributes(this GameObject go) => go.transform.position.To3DAttributes();
-
-        public static FMOD.GUID ToFMODGUID(this Guid guid) => new FMOD.GUID(guid);
     }
 
     public partial class RuntimeManager : MonoBehaviour
@@ -120,15 +107,6 @@ namespace FMODUnity
         {
             get => TimeSpan.FromSeconds(StudioRuntime.EventLengthSeconds);
             set => StudioRuntime.EventLengthSeconds = value.TotalSeconds;
-        }
-
-        public static bool IsInitialized
-        {
-            get
-            {
-                EnsureInitialized();
-                return true;
-            }
         }
 
         public static FMOD.Studio.System StudioSystem
@@ -150,10 +128,6 @@ namespace FMODUnity
         }
 
         public static bool HaveAllBanksLoaded => true;
-
-        public static bool HaveMasterBanksLoaded => true;
-
-        public static bool IsMuted => StudioRuntime.Muted;
 
         private static void EnsureInitialized()
         {
@@ -204,28 +178,6 @@ namespace FMODUnity
             return StudioRuntime.GetDescription(eventReference.Path, eventReference.Guid);
         }
 
-        public static EventDescription GetEventDescription(string path)
-        {
-            EnsureInitialized();
-            if (string.IsNullOrEmpty(path))
-            {
-                throw new EventNotFoundException(path);
-            }
-
-            return StudioRuntime.GetDescription(path, PathToGUID(path));
-        }
-
-        public static EventDescription GetEventDescription(FMOD.GUID guid)
-        {
-            EnsureInitialized();
-            if (guid.IsNull)
-            {
-                throw new EventNotFoundException(guid);
-            }
-
-            return StudioRuntime.GetDescription(null, guid);
-        }
-
         private static EventInstance Create(EventDescription description)
         {
             description.createInstance(out EventInstance instance);
@@ -233,10 +185,6 @@ namespace FMODUnity
         }
 
         public static EventInstance CreateInstance(EventReference eventReference) => Create(GetEventDescription(eventReference));
-
-        public static EventInstance CreateInstance(string path) => Create(GetEventDescription(path));
-
-        public static EventInstance CreateInstance(FMOD.GUID guid) => Create(GetEventDescription(guid));
 
         private static void PlayOneShot(EventInstance instance, Vector3 position)
         {
@@ -250,32 +198,6 @@ namespace FMODUnity
             PlayOneShot(CreateInstance(eventReference), position);
         }
 
-        public static void PlayOneShot(string path, Vector3 position = new Vector3())
-        {
-            PlayOneShot(CreateInstance(path), position);
-        }
-
-        public static void PlayOneShot(FMOD.GUID guid, Vector3 position = new Vector3())
-        {
-            PlayOneShot(CreateInstance(guid), position);
-        }
-
-        public static void PlayOneShotAttached(EventReference eventReference, GameObject gameObject)
-        {
-            var instance = CreateInstance(eventReference);
-            AttachInstanceToGameObject(instance, gameObject.transform);
-            instance.start();
-            instance.release();
-        }
-
-        public static void PlayOneShotAttached(string path, GameObject gameObject)
-        {
-            var instance = CreateInstance(path);
-            AttachInstanceToGameObject(instance, gameObject.transform);
-            instance.start();
-            instance.release();
-        }
-
         public static void AttachInstanceToGameObject(EventInstance instance, Transform transform)
         {
             if (StudioRuntime.Instances.TryGetValue(instance.handle, out var state))
@@ -286,11 +208,6 @@ namespace FMODUnity
                     state.Attributes = transform.To3DAttributes();
                 }
             }
-        }
-
-        public static void AttachInstanceToGameObject(EventInstance instance, GameObject gameObject)
-        {
-            AttachInstanceToGameObject(instance, gameObject != null ? gameObject.transform : null);
         }
 
         public static void DetachInstanceFromGameObject(EventInstance instance)
@@ -312,45 +229,10 @@ namespace FMODUnity
             return StudioRuntime.GetBus(path);
         }
 
-        public static VCA GetVCA(string path)
-        {
-            EnsureInitialized();
-            if (string.IsNullOrEmpty(path))
-            {
-                throw new BusNotFoundException(path);
-            }
-
-            return StudioRuntime.GetVca(path);
-        }
-
         public static void LoadBank(string bankName, bool loadSamples = false)
         {
             EnsureInitialized();
             StudioRuntime.LoadedBanks.Add(bankName);
-        }
-
-        public static void UnloadBank(string bankName)
-        {
-            StudioRuntime.LoadedBanks.Remove(bankName);
-        }
-
-        public static bool HasBankLoaded(string loadedBank)
-        {
-            return StudioRuntime.LoadedBanks.Contains(loadedBank);
-        }
-
-        public static void MuteAllEvents(bool muted)
-        {
-            StudioRuntime.Muted = muted;
-        }
-
-        public static void PauseAllEvents(bool paused)
-        {
-            StudioRuntime.AllPaused = paused;
-            foreach (var state in new List<InstanceState>(StudioRuntime.Instances.Values))
-            {
-                state.SetPaused(paused);
-            }
         }
     }
 
@@ -361,20 +243,13 @@ namespace FMODUnity
         public EmitterGameEvent EventStopTrigger = EmitterGameEvent.None;
         public bool AllowFadeout = true;
         public bool TriggerOnce;
-        public bool Preload;
-        public bool AllowNonRigidbodyDoppler;
         public ParamRef[] Params = new ParamRef[0];
-        public bool OverrideAttenuation;
         public float OverrideMinDistance = -1f;
         public float OverrideMaxDistance = -1f;
 
         protected EventInstance instance;
         private bool hasTriggered;
         private readonly List<ParamRef> cachedParams = new List<ParamRef>();
-
-        public EventInstance EventInstance => instance;
-
-        public EventDescription EventDescription => EventReference.IsNull ? default : RuntimeManager.GetEventDescription(EventReference);
 
         public bool IsActive { get; private set; }
 
@@ -482,29 +357,6 @@ namespace FMODUnity
             {
                 instance.setParameterByName(name, value, ignoreseekspeed);
             }
-        }
-
-        public void SetParameter(PARAMETER_ID id, float value, bool ignoreseekspeed = false)
-        {
-            if (instance.isValid())
-            {
-                instance.setParameterByID(id, value, ignoreseekspeed);
-            }
-        }
-
-        public bool IsPlaying()
-        {
-            if (!instance.isValid())
-            {
-                return false;
-            }
-
-            instance.getPlaybackState(out PLAYBACK_STATE state);
-            return state != PLAYBACK_STATE.STOPPED;
-        }
-
-        public void Lookup()
-        {
         }
     }
 }

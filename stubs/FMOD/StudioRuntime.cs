@@ -16,8 +16,6 @@ namespace FMOD.Studio
     {
         public string Path;
         public float Volume = 1f;
-        public bool Paused;
-        public bool Mute;
     }
 
     internal sealed partial class InstanceState
@@ -89,17 +87,6 @@ namespace FMOD.Studio
             }
 
             Paused = paused;
-        }
-
-        public int TimelinePositionMs()
-        {
-            return Playback == PLAYBACK_STATE.STOPPED ? 0 : (int)(Math.Min(Elapsed, length) * 1000);
-        }
-
-        public void SetTimelinePositionMs(int position)
-        {
-            double now = Paused ? pausedAt : StudioRuntime.Now;
-            startedAt = now - position / 1000.0;
         }
 
         public void Advance()
@@ -259,8 +246,6 @@ namespace FMOD.Studio
         }
 
         public static Bus GetBus(string path) => new Bus(Mixer(path));
-
-        public static VCA GetVca(string path) => new VCA(Mixer(path));
 
         public static PARAMETER_DESCRIPTION Describe(string name)
         {

@@ -68,9 +68,7 @@ namespace UnityEngine.InputSystem
         public string name { get => m_Name; set => m_Name = value; }
         public string path { get => m_Path; set => m_Path = value; }
         public string overridePath { get => m_OverridePath; set => m_OverridePath = value; }
-        public string interactions { get => m_Interactions; set => m_Interactions = value; }
         public string overrideInteractions { get => m_OverrideInteractions; set => m_OverrideInteractions = value; }
-        public string processors { get => m_Processors; set => m_Processors = value; }
         public string overrideProcessors { get => m_OverrideProcessors; set => m_OverrideProcessors = value; }
         public string groups { get => m_Groups; set => m_Groups = value; }
         public string action { get => m_Action; set => m_Action = value; }
@@ -86,10 +84,6 @@ namespace UnityEngine.InputSystem
             get => string.IsNullOrEmpty(m_Id) || !Guid.TryParse(m_Id, out Guid guid) ? Guid.Empty : guid;
             set => m_Id = value.ToString();
         }
-
-        public static InputBinding MaskByGroup(string group) => new InputBinding { groups = group };
-
-        public static InputBinding MaskByGroups(params string[] groups) => new InputBinding { groups = string.Join(Separator.ToString(), groups) };
 
         public string GetNameOfComposite() => isComposite && !string.IsNullOrEmpty(path) ? NameAndParameters.Parse(path).name : null;
 
@@ -187,8 +181,6 @@ namespace UnityEngine.InputSystem
 
         public override bool Equals(object obj) => obj is InputBinding other && Equals(other);
         public override int GetHashCode() => (effectivePath ?? string.Empty).ToLowerInvariant().GetHashCode() ^ (action ?? string.Empty).GetHashCode();
-        public static bool operator ==(InputBinding a, InputBinding b) => a.Equals(b);
-        public static bool operator !=(InputBinding a, InputBinding b) => !a.Equals(b);
 
         public override string ToString()
         {
@@ -207,7 +199,6 @@ namespace UnityEngine.InputSystem
             public double startTime;
             public double timeoutStart;
             public double timeoutDeadline = -1;
-            public float totalTimeoutCompletionTime;
         }
 
         public partial struct CallbackContext
@@ -219,23 +210,10 @@ namespace UnityEngine.InputSystem
             internal double m_Time;
             internal double m_StartTime;
             internal object m_Value;
-
-            public InputAction action => m_Action;
-            public InputActionPhase phase => m_Phase;
-            public bool started => m_Phase == InputActionPhase.Started;
-            public bool performed => m_Phase == InputActionPhase.Performed;
             public bool canceled => m_Phase == InputActionPhase.Canceled;
             public InputControl control => m_Control;
-            public IInputInteraction interaction => m_Interaction;
-            public double time => m_Time;
-            public double startTime => m_StartTime;
-            public double duration => m_Time - m_StartTime;
-            public Type valueType => m_Value?.GetType();
-            public int valueSizeInBytes => m_Value is Vector2 ? 8 : m_Value is Vector3 ? 12 : m_Value == null ? 0 : 4;
 
             public TValue ReadValue<TValue>() where TValue : struct => StandInValues.Convert<TValue>(m_Value);
-            public object ReadValueAsObject() => m_Value;
-            public bool ReadValueAsButton() => StandInValues.Magnitude(m_Value) >= InputSystem.settings.defaultButtonPressPoint;
 
             public override string ToString() => "{ action=" + m_Action + " phase=" + m_Phase + " time=" + m_Time + " control=" + m_Control + " value=" + m_Value + " interaction=" + m_Interaction + " }";
         }
@@ -289,17 +267,11 @@ namespace UnityEngine.InputSystem
         public InputActionType type => m_Type;
         public Guid id => Guid.TryParse(m_Id, out Guid guid) ? guid : Guid.Empty;
         public string expectedControlType { get => m_ExpectedControlType; set => m_ExpectedControlType = value; }
-        public string processors => m_Processors;
-        public string interactions => m_Interactions;
         public InputActionMap actionMap => m_ActionMap;
         public InputBinding? bindingMask { get; set; }
         public ReadOnlyArray<InputBinding> bindings => m_Bindings.ToArray();
         public bool enabled => m_Enabled;
-        public InputActionPhase phase => m_Phase;
         public bool inProgress => m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed;
-        public bool triggered => WasPerformedThisFrame();
-        public InputControl activeControl => m_ActiveControl;
-        public Type activeValueType => m_Value?.GetType();
         public bool wantsInitialStateCheck { get => m_InitialStateCheck || m_Type == InputActionType.Value; set => m_InitialStateCheck = value; }
 
         public ReadOnlyArray<InputControl> controls
@@ -339,8 +311,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        internal void SetType(InputActionType newType) => m_Type = newType;
-
         public void Enable()
         {
             if (m_Enabled)
@@ -376,70 +346,13 @@ namespace UnityEngine.InputSystem
             InputSystem.NotifyActionChange(this, InputActionChange.ActionDisabled);
         }
 
-        public void Reset()
-        {
-            if (m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed)
-            {
-                Fire(InputActionPhase.Canceled, null, Time.unscaledTime);
-            }
-            ResetInteractions();
-            m_Value = null;
-            m_IsPressed = false;
-            if (m_Enabled)
-            {
-                m_Phase = InputActionPhase.Waiting;
-            }
-        }
-
         public TValue ReadValue<TValue>() where TValue : struct => m_Enabled ? StandInValues.Convert<TValue>(m_Value) : default;
 
-        public object ReadValueAsObject() => m_Enabled ? m_Value : null;
-
         public bool IsPressed() => m_Enabled && m_IsPressed;
-        public bool IsInProgress() => inProgress;
-        public bool WasPressedThisFrame() => m_Enabled && m_LastPressFrame == Time.frameCount;
-        public bool WasReleasedThisFrame() => m_Enabled && m_LastReleaseFrame == Time.frameCount;
-        public bool WasPerformedThisFrame() => m_Enabled && m_LastPerformedFrame == Time.frameCount;
-
-        public float GetTimeoutCompletionPercentage()
-        {
-            if (m_InteractionStates == null)
-            {
-                return m_Phase == InputActionPhase.Performed ? 1f : 0f;
-            }
-            foreach (InteractionState state in m_InteractionStates)
-            {
-                if (state.timeoutDeadline >= 0)
-                {
-                    double total = state.timeoutDeadline - state.timeoutStart;
-                    return total <= 0 ? 1f : (float)Math.Min(1.0, (Time.unscaledTime - state.timeoutStart) / total);
-                }
-            }
-            return m_Phase == InputActionPhase.Performed ? 1f : 0f;
-        }
 
         public void StandInPerform(object value = null)
         {
             ProcessValue(value ?? 1f, null, -1);
-        }
-
-        public void StandInCancel()
-        {
-            object zero = StandInValues.ZeroLike(m_RawValue);
-            if (m_Type == InputActionType.PassThrough)
-            {
-                m_RawValue = zero;
-                if (!m_Enabled)
-                {
-                    return;
-                }
-                m_Value = zero;
-                UpdatePressed(zero);
-                Fire(InputActionPhase.Canceled, null, Time.unscaledTime);
-                m_Phase = InputActionPhase.Waiting;
-                return;
-            }
-            ProcessValue(zero, null, -1);
         }
 
         public void StandInSetValue(object value)
@@ -755,13 +668,6 @@ namespace UnityEngine.InputSystem
             state.interaction.Reset();
         }
 
-        internal void InteractionWaiting(InteractionState state)
-        {
-            state.phase = InputActionPhase.Waiting;
-            state.timeoutDeadline = -1;
-            m_Phase = InputActionPhase.Waiting;
-        }
-
         private void Fire(InputActionPhase newPhase, InteractionState state, double time)
         {
             m_Phase = newPhase;
@@ -868,19 +774,10 @@ namespace UnityEngine.InputSystem
 
     public interface IInputActionCollection : IEnumerable<InputAction>
     {
-        InputBinding? bindingMask { get; set; }
-        ReadOnlyArray<InputDevice>? devices { get; set; }
-        ReadOnlyArray<InputControlScheme> controlSchemes { get; }
-        bool Contains(InputAction action);
-        void Enable();
-        void Disable();
     }
 
     public interface IInputActionCollection2 : IInputActionCollection
     {
-        IEnumerable<InputBinding> bindings { get; }
-        InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false);
-        int FindBinding(InputBinding mask, out InputAction action);
     }
 
     [Serializable]
@@ -892,7 +789,6 @@ namespace UnityEngine.InputSystem
             public string controlPath { get; set; }
             public bool isOptional { get; set; }
             public bool isOR { get; set; }
-            public bool isAND { get => !isOR; set => isOR = !value; }
         }
 
         private string m_Name;
@@ -907,7 +803,6 @@ namespace UnityEngine.InputSystem
         }
 
         public string name => m_Name;
-        public string bindingGroup { get => m_BindingGroup; set => m_BindingGroup = value; }
         public ReadOnlyArray<DeviceRequirement> deviceRequirements => m_DeviceRequirements ?? new DeviceRequirement[0];
 
         public bool SupportsDevice(InputDevice device)
@@ -949,10 +844,7 @@ namespace UnityEngine.InputSystem
         public string name => m_Name;
         public InputActionAsset asset => m_Asset;
         public Guid id => Guid.TryParse(m_Id, out Guid guid) ? guid : Guid.Empty;
-        public ReadOnlyArray<InputAction> actions => m_Actions.ToArray();
         public InputBinding? bindingMask { get; set; }
-        public ReadOnlyArray<InputDevice>? devices { get; set; }
-        public ReadOnlyArray<InputControlScheme> controlSchemes => m_Asset != null ? m_Asset.controlSchemes : new ReadOnlyArray<InputControlScheme>(new InputControlScheme[0]);
 
         public bool enabled
         {
@@ -968,23 +860,6 @@ namespace UnityEngine.InputSystem
                 return false;
             }
         }
-
-        public ReadOnlyArray<InputBinding> bindings
-        {
-            get
-            {
-                List<InputBinding> all = new List<InputBinding>();
-                foreach (InputAction action in m_Actions)
-                {
-                    all.AddRange(action.m_Bindings);
-                }
-                return all.ToArray();
-            }
-        }
-
-        IEnumerable<InputBinding> IInputActionCollection2.bindings => bindings;
-
-        public InputAction this[string actionNameOrId] => FindAction(actionNameOrId) ?? throw new KeyNotFoundException("Cannot find action '" + actionNameOrId + "' in '" + this + "'");
 
         internal void SetIdentity(string newName, string newId)
         {
@@ -1032,27 +907,6 @@ namespace UnityEngine.InputSystem
         }
 
         public InputAction FindAction(Guid id) => m_Actions.Find(a => a.id == id);
-
-        public int FindBinding(InputBinding mask, out InputAction action)
-        {
-            int index = 0;
-            foreach (InputAction candidate in m_Actions)
-            {
-                foreach (InputBinding binding in candidate.m_Bindings)
-                {
-                    if (mask.Matches(binding))
-                    {
-                        action = candidate;
-                        return index;
-                    }
-                    index++;
-                }
-            }
-            action = null;
-            return -1;
-        }
-
-        public bool Contains(InputAction action) => action != null && m_Actions.Contains(action);
 
         public void Enable()
         {
@@ -1109,10 +963,6 @@ namespace UnityEngine.InputSystem
 
         public void Dispose() => Disable();
 
-        public string ToJson() => StandInInputJson.MapsToJson(new[] { this });
-
-        public static InputActionMap[] FromJson(string json) => StandInInputJson.MapsFromJson(json).ToArray();
-
         public override string ToString() => m_Asset != null ? m_Asset.name + ":" + m_Name : m_Name ?? "<Unnamed Action Map>";
     }
 
@@ -1127,38 +977,6 @@ namespace UnityEngine.InputSystem
         public ReadOnlyArray<InputActionMap> actionMaps => m_ActionMaps.ToArray();
         public ReadOnlyArray<InputControlScheme> controlSchemes => m_ControlSchemes.ToArray();
         public InputBinding? bindingMask { get => m_BindingMask; set => m_BindingMask = value; }
-        public ReadOnlyArray<InputDevice>? devices { get; set; }
-
-        public bool enabled
-        {
-            get
-            {
-                foreach (InputActionMap map in m_ActionMaps)
-                {
-                    if (map.enabled)
-                    {
-                        return true;
-                    }
-                }
-                return false;
-            }
-        }
-
-        public IEnumerable<InputBinding> bindings
-        {
-            get
-            {
-                foreach (InputActionMap map in m_ActionMaps)
-                {
-                    foreach (InputBinding binding in map.bindings)
-                    {
-                        yield return binding;
-                    }
-                }
-            }
-        }
-
-        public InputAction this[string actionNameOrId] => FindAction(actionNameOrId) ?? throw new KeyNotFoundException("Cannot find action '" + actionNameOrId + "' in '" + this + "'");
 
         public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false)
         {
@@ -1181,8 +999,6 @@ namespace UnityEngine.InputSystem
             }
             return null;
         }
-
-        public InputActionMap FindActionMap(Guid id) => m_ActionMaps.Find(m => m.id == id);
 
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
         {
@@ -1217,45 +1033,6 @@ namespace UnityEngine.InputSystem
             }
             return null;
         }
-
-        public InputAction FindAction(Guid guid)
-        {
-            foreach (InputActionMap map in m_ActionMaps)
-            {
-                InputAction action = map.FindAction(guid);
-                if (action != null)
-                {
-                    return action;
-                }
-            }
-            return null;
-        }
-
-        public int FindBinding(InputBinding mask, out InputAction action)
-        {
-            int offset = 0;
-            foreach (InputActionMap map in m_ActionMaps)
-            {
-                int index = map.FindBinding(mask, out action);
-                if (index >= 0)
-                {
-                    return offset + index;
-                }
-                offset += map.bindings.Count;
-            }
-            action = null;
-            return -1;
-        }
-
-        public int FindControlSchemeIndex(string name) => m_ControlSchemes.FindIndex(s => string.Equals(s.name, name, StringComparison.OrdinalIgnoreCase));
-
-        public InputControlScheme? FindControlScheme(string name)
-        {
-            int index = FindControlSchemeIndex(name);
-            return index < 0 ? (InputControlScheme?)null : m_ControlSchemes[index];
-        }
-
-        public bool Contains(InputAction action) => action != null && action.actionMap != null && action.actionMap.asset == this;
 
         public void Enable()
         {
@@ -1303,16 +1080,6 @@ namespace UnityEngine.InputSystem
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-        public string ToJson() => StandInInputJson.AssetToJson(this);
-
-        public void LoadFromJson(string json)
-        {
-            Disable();
-            m_ActionMaps.Clear();
-            m_ControlSchemes.Clear();
-            StandInInputJson.LoadAsset(this, json);
-        }
-
         public static InputActionAsset FromJson(string json)
         {
             InputActionAsset asset = new InputActionAsset();
@@ -1328,8 +1095,6 @@ namespace UnityEngine.InputSystem
         [SerializeField] private InputActionAsset m_Asset;
         [SerializeField] private string m_ActionId;
         private InputAction m_Action;
-
-        public InputActionAsset asset => m_Asset;
 
         public InputAction action
         {
@@ -1354,22 +1119,12 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public void Set(InputActionAsset asset, string mapName, string actionName)
-        {
-            InputAction found = asset.FindActionMap(mapName, true).FindAction(actionName, true);
-            Set(found);
-        }
-
         public static InputActionReference Create(InputAction action)
         {
             InputActionReference reference = new InputActionReference();
             reference.Set(action);
             return reference;
         }
-
-        public InputAction ToInputAction() => action;
-
-        public static implicit operator InputAction(InputActionReference reference) => reference?.action;
 
         public override string ToString() => m_Action != null ? m_Action.ToString() : base.ToString();
     }
@@ -1381,22 +1136,7 @@ namespace UnityEngine.InputSystem
         [SerializeField] private InputAction m_Action;
         [SerializeField] private InputActionReference m_Reference;
 
-        public InputActionProperty(InputAction action)
-        {
-            m_UseReference = false;
-            m_Action = action;
-            m_Reference = null;
-        }
-
-        public InputActionProperty(InputActionReference reference)
-        {
-            m_UseReference = true;
-            m_Action = null;
-            m_Reference = reference;
-        }
-
         public InputAction action => m_UseReference ? m_Reference?.action : m_Action;
-        public InputActionReference reference => m_UseReference ? m_Reference : null;
 
         public bool Equals(InputActionProperty other) => ReferenceEquals(action, other.action);
         public override bool Equals(object obj) => obj is InputActionProperty other && Equals(other);

@@ -20,11 +20,7 @@ namespace UnityEngine.InputSystem
         public string shortDisplayName { get => m_ShortDisplayName; protected set => m_ShortDisplayName = value; }
         public InputControl parent => m_Parent;
         public InputDevice device => m_Device;
-        public ReadOnlyArray<InputControl> children => m_Children.ToArray();
         public virtual string layout => GetType().Name.EndsWith("Control", StringComparison.Ordinal) ? GetType().Name.Substring(0, GetType().Name.Length - "Control".Length) : GetType().Name;
-        public virtual Type valueType => typeof(object);
-        public bool noisy { get; set; }
-        public bool synthetic { get; set; }
 
         public string path
         {
@@ -37,10 +33,6 @@ namespace UnityEngine.InputSystem
                 return m_Parent.path + "/" + m_Name;
             }
         }
-
-        public float magnitude => EvaluateMagnitude();
-
-        public InputControl this[string path] => TryGetChildControl(path) ?? throw new KeyNotFoundException("Cannot find control '" + path + "' as child of '" + this.path + "'");
 
         protected InputControl() { }
 
@@ -98,21 +90,9 @@ namespace UnityEngine.InputSystem
             return current;
         }
 
-        public TControl TryGetChildControl<TControl>(string childPath) where TControl : InputControl => TryGetChildControl(childPath) as TControl;
-
         public virtual object ReadValueAsObject() => null;
 
         public virtual float EvaluateMagnitude() => -1f;
-
-        public bool IsActuated(float threshold = 0f)
-        {
-            float value = EvaluateMagnitude();
-            if (value < 0f)
-            {
-                return false;
-            }
-            return threshold <= 0f ? value > 0f : value >= threshold;
-        }
 
         public void StandInSetValue(object value)
         {
@@ -142,12 +122,7 @@ namespace UnityEngine.InputSystem
         internal TValue m_Value;
         internal TValue m_PreviousValue;
 
-        public override Type valueType => typeof(TValue);
-        public TValue value => ReadValue();
-
         public virtual TValue ReadValue() => m_Value;
-        public TValue ReadValueFromPreviousFrame() => m_PreviousValue;
-        public TValue ReadDefaultValue() => default;
         public override object ReadValueAsObject() => ReadValue();
 
         internal override void WriteValue(object value) => SetValue(StandInValues.Convert<TValue>(value));
@@ -177,25 +152,8 @@ namespace UnityEngine.InputSystem
             Setup(GetType().Name, null);
             m_Device = this;
         }
-
-        public int deviceId => m_DeviceId;
         public bool added => m_Added;
-        public bool enabled => m_Added;
-        public bool native => false;
-        public bool remote => false;
-        public bool wasUpdatedThisFrame => m_LastUpdateFrame == Time.frameCount;
-        public double lastUpdateTime => m_LastUpdateTime;
         public override string layout => GetType().Name;
-
-        public ReadOnlyArray<InputControl> allControls
-        {
-            get
-            {
-                List<InputControl> all = new List<InputControl>(SelfAndDescendants());
-                all.RemoveAt(0);
-                return all.ToArray();
-            }
-        }
 
         internal void SetName(string deviceName) => Setup(deviceName, null);
 
@@ -354,29 +312,12 @@ namespace UnityEngine.InputSystem
         }
 
         public KeyControl this[Key key] => m_Keys.TryGetValue(key, out KeyControl control) ? control : throw new ArgumentOutOfRangeException(nameof(key));
-
-        public ReadOnlyArray<KeyControl> allKeys => new List<KeyControl>(m_Keys.Values).ToArray();
-        public KeyControl spaceKey => this[Key.Space];
-        public KeyControl enterKey => this[Key.Enter];
-        public KeyControl tabKey => this[Key.Tab];
-        public KeyControl escapeKey => this[Key.Escape];
-        public KeyControl backspaceKey => this[Key.Backspace];
-        public KeyControl deleteKey => this[Key.Delete];
         public KeyControl leftShiftKey => this[Key.LeftShift];
         public KeyControl rightShiftKey => this[Key.RightShift];
         public KeyControl leftCtrlKey => this[Key.LeftCtrl];
         public KeyControl rightCtrlKey => this[Key.RightCtrl];
         public KeyControl leftAltKey => this[Key.LeftAlt];
         public KeyControl rightAltKey => this[Key.RightAlt];
-        public KeyControl upArrowKey => this[Key.UpArrow];
-        public KeyControl downArrowKey => this[Key.DownArrow];
-        public KeyControl leftArrowKey => this[Key.LeftArrow];
-        public KeyControl rightArrowKey => this[Key.RightArrow];
-        public KeyControl f1Key => this[Key.F1];
-        public KeyControl aKey => this[Key.A];
-        public KeyControl dKey => this[Key.D];
-        public KeyControl sKey => this[Key.S];
-        public KeyControl wKey => this[Key.W];
 
         internal void UpdateSyntheticKeys()
         {
@@ -421,11 +362,6 @@ namespace UnityEngine.InputSystem
         public StickControl leftStick { get; private set; }
         public StickControl rightStick { get; private set; }
         public Vector2Control dpad { get; private set; }
-
-        public ButtonControl aButton => buttonSouth;
-        public ButtonControl bButton => buttonEast;
-        public ButtonControl xButton => buttonWest;
-        public ButtonControl yButton => buttonNorth;
 
         public Gamepad()
         {
@@ -496,10 +432,6 @@ namespace UnityEngine.InputSystem.Controls
 {
     public partial class AxisControl : InputControl<float>
     {
-        public float clampMin;
-        public float clampMax;
-        public bool normalize;
-
         internal Func<float> m_Reader;
         internal Action<float> m_Writer;
 
@@ -522,12 +454,8 @@ namespace UnityEngine.InputSystem.Controls
         internal int m_ReleaseFrame = -1;
 
         public float pressPoint = -1f;
-
-        public static float s_GlobalDefaultButtonPressPoint => InputSystem.settings.defaultButtonPressPoint;
         public float pressPointOrDefault => pressPoint > 0f ? pressPoint : InputSystem.settings.defaultButtonPressPoint;
         public bool isPressed => IsValueConsideredPressed(ReadValue());
-        public bool wasPressedThisFrame => m_PressFrame == Time.frameCount;
-        public bool wasReleasedThisFrame => m_ReleaseFrame == Time.frameCount;
 
         public bool IsValueConsideredPressed(float value) => value >= pressPointOrDefault;
 
@@ -550,7 +478,6 @@ namespace UnityEngine.InputSystem.Controls
     public partial class KeyControl : ButtonControl
     {
         public Key keyCode { get; set; }
-        public int scanCode => (int)keyCode;
 
         internal override void SetValue(float newValue)
         {
@@ -619,8 +546,6 @@ namespace UnityEngine.InputSystem.Controls
             press = AddChild<ButtonControl>("press", "Press");
             touchId = AddChild<IntegerControl>("touchId", "Touch ID");
         }
-
-        public bool isInProgress => press.isPressed;
         public override object ReadValueAsObject() => position.ReadValue();
         public override float EvaluateMagnitude() => press.ReadValue();
     }

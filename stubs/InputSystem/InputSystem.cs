@@ -3,10 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
-using UnityEngine.InputSystem.Controls;
 using UnityEngine.InputSystem.Interactions;
 using UnityEngine.InputSystem.Processors;
-using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
@@ -19,15 +17,7 @@ namespace UnityEngine.InputSystem
             ProcessEventsManually
         }
 
-        public enum BackgroundBehavior
-        {
-            ResetAndDisableNonBackgroundDevices,
-            ResetAndDisableAllDevices,
-            IgnoreFocus
-        }
-
         public UpdateMode updateMode { get; set; } = UpdateMode.ProcessEventsInDynamicUpdate;
-        public BackgroundBehavior backgroundBehavior { get; set; }
         public float defaultButtonPressPoint { get; set; } = 0.5f;
         public float buttonReleaseThreshold { get; set; } = 0.75f;
         public float defaultDeadzoneMin { get; set; } = 0.125f;
@@ -38,7 +28,6 @@ namespace UnityEngine.InputSystem
         public float tapRadius { get; set; } = 5f;
         public float multiTapDelayTime { get; set; } = 0.75f;
         public bool compensateForScreenOrientation { get; set; } = true;
-        public ReadOnlyArray<string> supportedDevices { get; set; }
     }
 
     public enum InputActionChange
@@ -88,10 +77,6 @@ namespace UnityEngine.InputSystem
             set => s_Settings = value ?? throw new ArgumentNullException(nameof(value));
         }
 
-        public static ReadOnlyArray<InputDevice> devices => s_Devices.ToArray();
-        public static double currentTime => Time.unscaledTime;
-        public static string version => "1.7.0";
-
         public static event Action<InputDevice, InputDeviceChange> onDeviceChange;
         public static event Action<object, InputActionChange> onActionChange;
 
@@ -127,8 +112,6 @@ namespace UnityEngine.InputSystem
 
         public static Type TryGetInteraction(string name) => name != null && s_Interactions.TryGetValue(name, out Type type) ? type : null;
         public static Type TryGetProcessor(string name) => name != null && s_Processors.TryGetValue(name, out Type type) ? type : null;
-        public static IEnumerable<string> ListInteractions() => new List<string>(s_Interactions.Keys);
-        public static IEnumerable<string> ListProcessors() => new List<string>(s_Processors.Keys);
 
         private static string TrimSuffix(string text, string suffix)
         {
@@ -185,39 +168,6 @@ namespace UnityEngine.InputSystem
             onDeviceChange?.Invoke(device, InputDeviceChange.Removed);
         }
 
-        public static TDevice GetDevice<TDevice>() where TDevice : InputDevice
-        {
-            TDevice found = null;
-            foreach (InputDevice device in s_Devices)
-            {
-                if (device is TDevice typed && (found == null || typed.m_LastUpdateTime > found.m_LastUpdateTime))
-                {
-                    found = typed;
-                }
-            }
-            return found;
-        }
-
-        public static InputDevice GetDevice(string nameOrLayout)
-        {
-            foreach (InputDevice device in s_Devices)
-            {
-                if (string.Equals(device.name, nameOrLayout, StringComparison.OrdinalIgnoreCase) || InputControlPath.DeviceHasLayout(device, nameOrLayout))
-                {
-                    return device;
-                }
-            }
-            return null;
-        }
-
-        public static InputDevice GetDeviceById(int deviceId) => s_Devices.Find(d => d.m_DeviceId == deviceId);
-
-        public static InputControl FindControl(string path)
-        {
-            List<InputControl> found = FindControlsInternal(path);
-            return found.Count > 0 ? found[0] : null;
-        }
-
         internal static List<InputControl> FindControlsInternal(string path)
         {
             List<InputControl> result = new List<InputControl>();
@@ -266,19 +216,6 @@ namespace UnityEngine.InputSystem
                 RemoveDevice(device);
             }
             s_Settings = null;
-        }
-
-        public static void EnableDevice(InputDevice device) { }
-        public static void DisableDevice(InputDevice device, bool keepSendingEvents = false) { }
-        public static void ResetDevice(InputDevice device, bool alsoResetDontResetControls = false)
-        {
-            foreach (InputControl control in device.SelfAndDescendants())
-            {
-                if (control.m_Children.Count == 0)
-                {
-                    control.WriteValue(null);
-                }
-            }
         }
 
         internal static void NotifyActionChange(object actionOrMap, InputActionChange change) => onActionChange?.Invoke(actionOrMap, change);
@@ -405,25 +342,6 @@ namespace UnityEngine.InputSystem
                     return IsScalar(value) ? (float)Math.Abs(System.Convert.ToDouble(value, CultureInfo.InvariantCulture)) : 1f;
             }
         }
-
-        public static object ZeroLike(object value)
-        {
-            switch (value)
-            {
-                case Vector2 _:
-                    return Vector2.zero;
-                case Vector3 _:
-                    return Vector3.zero;
-                case int _:
-                    return 0;
-                case double _:
-                    return 0.0;
-                case bool _:
-                    return false;
-                default:
-                    return 0f;
-            }
-        }
     }
 
     internal static partial class StandInNames
@@ -507,30 +425,6 @@ namespace UnityEngine.InputSystem
         }
 
         private static readonly Dictionary<string, InputDevice> s_Prototypes = new Dictionary<string, InputDevice>(StringComparer.OrdinalIgnoreCase);
-
-        public static string Combine(InputControl parent, string path)
-        {
-            if (parent == null)
-            {
-                return string.IsNullOrEmpty(path) || path[0] == Separator ? path : Separator + path;
-            }
-            return string.IsNullOrEmpty(path) ? parent.path : parent.path + Separator + path.TrimStart(Separator);
-        }
-
-        public static string TryGetDeviceLayout(string path)
-        {
-            if (string.IsNullOrEmpty(path))
-            {
-                return null;
-            }
-            string first = SplitPath(path)[0];
-            if (first.StartsWith("<", StringComparison.Ordinal))
-            {
-                int close = first.IndexOf('>');
-                return close > 1 ? first.Substring(1, close - 1) : null;
-            }
-            return first == Wildcard ? Wildcard : null;
-        }
 
         public static string ToHumanReadableString(string path, HumanReadableStringOptions options = HumanReadableStringOptions.None, InputControl control = null)
         {

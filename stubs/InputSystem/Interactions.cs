@@ -1,6 +1,5 @@
 // Stand-in for Unity Input System: interactions (context, Hold/Tap/SlowTap/MultiTap/Press) and processors.
 using System;
-using UnityEngine.InputSystem.Processors;
 
 namespace UnityEngine.InputSystem
 {
@@ -8,10 +7,6 @@ namespace UnityEngine.InputSystem
     {
         void Process(ref InputInteractionContext context);
         void Reset();
-    }
-
-    public interface IInputInteraction<TValue> : IInputInteraction where TValue : struct
-    {
     }
 
     public partial struct InputInteractionContext
@@ -28,16 +23,12 @@ namespace UnityEngine.InputSystem
             m_Time = time;
             m_TimerHasExpired = timerHasExpired;
         }
-
-        public InputAction action => m_Action;
-        public InputControl control => m_Action.activeControl;
         public InputActionPhase phase => m_State.phase;
         public double time => m_Time;
         public double startTime => m_State.startTime;
         public bool timerHasExpired => m_TimerHasExpired;
         public bool isWaiting => m_State.phase == InputActionPhase.Waiting;
         public bool isStarted => m_State.phase == InputActionPhase.Started;
-        public float timerDuration => m_State.timeoutDeadline < 0 ? 0f : (float)(m_State.timeoutDeadline - m_State.timeoutStart);
 
         public float ComputeMagnitude() => StandInValues.Magnitude(m_Action.CurrentRawValue);
 
@@ -47,25 +38,16 @@ namespace UnityEngine.InputSystem
             return threshold <= 0f ? magnitude > 0f : magnitude >= threshold;
         }
 
-        public TValue ReadValue<TValue>() where TValue : struct => StandInValues.Convert<TValue>(m_Action.CurrentRawValue);
-
         public void Started() => m_Action.InteractionStarted(m_State, m_Time);
         public void Performed() => m_Action.InteractionPerformed(m_State, m_Time, InputActionPhase.Waiting);
-        public void PerformedAndStayStarted() => m_Action.InteractionPerformed(m_State, m_Time, InputActionPhase.Started);
         public void PerformedAndStayPerformed() => m_Action.InteractionPerformed(m_State, m_Time, InputActionPhase.Performed);
         public void Canceled() => m_Action.InteractionCanceled(m_State, m_Time);
-        public void Waiting() => m_Action.InteractionWaiting(m_State);
 
         public void SetTimeout(float seconds)
         {
             m_State.timeoutStart = m_Time;
             m_State.timeoutDeadline = m_Time + seconds;
             m_Action.TrackTimers();
-        }
-
-        public void SetTotalTimeoutCompletionTime(float seconds)
-        {
-            m_State.totalTimeoutCompletionTime = seconds;
         }
     }
 

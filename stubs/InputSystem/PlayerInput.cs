@@ -10,14 +10,6 @@ using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
-    public enum PlayerNotifications
-    {
-        SendMessages,
-        BroadcastMessages,
-        InvokeUnityEvents,
-        InvokeCSharpEvents
-    }
-
     public partial class PlayerInput : MonoBehaviour
     {
         private static readonly List<PlayerInput> s_AllActivePlayers = new List<PlayerInput>();
@@ -26,7 +18,6 @@ namespace UnityEngine.InputSystem
         [SerializeField] private string m_DefaultControlScheme;
         [SerializeField] private string m_DefaultActionMap;
         [SerializeField] private bool m_NeverAutoSwitchControlSchemes;
-        [SerializeField] private PlayerNotifications m_NotificationBehavior;
         private string m_CurrentControlScheme;
         private InputActionMap m_CurrentActionMap;
         private InputUser m_User;
@@ -34,20 +25,9 @@ namespace UnityEngine.InputSystem
         private bool m_Subscribed;
         private Action<InputAction.CallbackContext> m_ActionTriggered;
 
-        public static ReadOnlyArray<PlayerInput> all => s_AllActivePlayers.ToArray();
-        public static bool isSinglePlayer => s_AllActivePlayers.Count <= 1;
-
         public Camera camera { get; set; }
-        public int playerIndex => s_AllActivePlayers.IndexOf(this);
         public InputUser user => m_User;
-        public ReadOnlyArray<InputDevice> devices => m_User.valid ? m_User.pairedDevices : new ReadOnlyArray<InputDevice>(new InputDevice[0]);
         public string currentControlScheme => m_CurrentControlScheme ?? m_DefaultControlScheme;
-        public string defaultControlScheme { get => m_DefaultControlScheme; set => m_DefaultControlScheme = value; }
-        public string defaultActionMap { get => m_DefaultActionMap; set => m_DefaultActionMap = value; }
-        public bool neverAutoSwitchControlSchemes { get => m_NeverAutoSwitchControlSchemes; set => m_NeverAutoSwitchControlSchemes = value; }
-        public PlayerNotifications notificationBehavior { get => m_NotificationBehavior; set => m_NotificationBehavior = value; }
-        public bool inputIsActive => m_InputActive;
-        public bool hasMissingRequiredDevices => false;
 
         public event Action<InputAction.CallbackContext> onActionTriggered
         {
@@ -56,47 +36,6 @@ namespace UnityEngine.InputSystem
         }
 
         public event Action<PlayerInput> onControlsChanged;
-        public event Action<PlayerInput> onDeviceLost;
-        public event Action<PlayerInput> onDeviceRegained;
-
-        public InputActionAsset actions
-        {
-            get => m_Actions;
-            set
-            {
-                if (m_Actions == value)
-                {
-                    return;
-                }
-                bool wasActive = m_InputActive;
-                Unsubscribe();
-                if (wasActive)
-                {
-                    DeactivateInput();
-                }
-                m_Actions = value;
-                m_CurrentActionMap = null;
-                if (isActiveAndEnabled)
-                {
-                    Subscribe();
-                    ActivateInput();
-                }
-            }
-        }
-
-        public InputActionMap currentActionMap
-        {
-            get => m_CurrentActionMap;
-            set
-            {
-                m_CurrentActionMap?.Disable();
-                m_CurrentActionMap = value;
-                if (m_InputActive)
-                {
-                    m_CurrentActionMap?.Enable();
-                }
-            }
-        }
 
         private void OnEnable()
         {
@@ -207,44 +146,6 @@ namespace UnityEngine.InputSystem
                 m_Actions?.Disable();
             }
         }
-
-        public void SwitchCurrentActionMap(string mapNameOrId)
-        {
-            currentActionMap = m_Actions?.FindActionMap(mapNameOrId, true);
-        }
-
-        public bool SwitchCurrentControlScheme(params InputDevice[] devices)
-        {
-            if (m_Actions == null || devices == null || devices.Length == 0)
-            {
-                return false;
-            }
-            foreach (InputControlScheme scheme in m_Actions.controlSchemes)
-            {
-                if (scheme.SupportsDevice(devices[0]))
-                {
-                    SwitchCurrentControlScheme(scheme.name, devices);
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public void SwitchCurrentControlScheme(string controlScheme, params InputDevice[] devices)
-        {
-            m_CurrentControlScheme = controlScheme;
-            if (m_User.valid && devices != null)
-            {
-                m_User.UnpairDevices();
-                foreach (InputDevice device in devices)
-                {
-                    InputUser.PerformPairingWithDevice(device, m_User);
-                }
-            }
-            onControlsChanged?.Invoke(this);
-        }
-
-        public static PlayerInput GetPlayerByIndex(int playerIndex) => playerIndex >= 0 && playerIndex < s_AllActivePlayers.Count ? s_AllActivePlayers[playerIndex] : null;
     }
 }
 
@@ -285,7 +186,6 @@ namespace UnityEngine.InputSystem.Users
             public uint id;
             public readonly List<InputDevice> devices = new List<InputDevice>();
             public IInputActionCollection actions;
-            public InputControlScheme? controlScheme;
         }
 
         private static readonly List<UserData> s_Users = new List<UserData>();
@@ -299,21 +199,6 @@ namespace UnityEngine.InputSystem.Users
 
         public static event Action<InputUser, InputUserChange, InputDevice> onChange;
 
-        public static bool listenForUnpairedDeviceActivity { get; set; }
-
-        public static ReadOnlyArray<InputUser> all
-        {
-            get
-            {
-                InputUser[] users = new InputUser[s_Users.Count];
-                for (int i = 0; i < users.Length; i++)
-                {
-                    users[i] = new InputUser(s_Users[i].id);
-                }
-                return users;
-            }
-        }
-
         private UserData Data
         {
             get
@@ -324,7 +209,6 @@ namespace UnityEngine.InputSystem.Users
         }
 
         public bool valid => m_Id != InvalidId && Data != null;
-        public uint id => m_Id;
         public int index
         {
             get
@@ -334,8 +218,6 @@ namespace UnityEngine.InputSystem.Users
             }
         }
         public ReadOnlyArray<InputDevice> pairedDevices => Data != null ? Data.devices.ToArray() : new InputDevice[0];
-        public IInputActionCollection actions => Data?.actions;
-        public InputControlScheme? controlScheme => Data?.controlScheme;
 
         public static InputUser CreateUserWithoutPairedDevices()
         {
@@ -369,37 +251,10 @@ namespace UnityEngine.InputSystem.Users
             return user;
         }
 
-        public static InputUser? FindUserPairedToDevice(InputDevice device)
-        {
-            foreach (UserData data in s_Users)
-            {
-                if (data.devices.Contains(device))
-                {
-                    return new InputUser(data.id);
-                }
-            }
-            return null;
-        }
-
         public void AssociateActionsWithUser(IInputActionCollection actions)
         {
             UserData data = Data ?? throw new InvalidOperationException("User is not valid");
             data.actions = actions;
-        }
-
-        public void ActivateControlScheme(string schemeName)
-        {
-            UserData data = Data ?? throw new InvalidOperationException("User is not valid");
-            foreach (InputControlScheme scheme in data.actions != null ? data.actions.controlSchemes : new ReadOnlyArray<InputControlScheme>(new InputControlScheme[0]))
-            {
-                if (string.Equals(scheme.name, schemeName, StringComparison.OrdinalIgnoreCase))
-                {
-                    data.controlScheme = scheme;
-                    onChange?.Invoke(this, InputUserChange.ControlSchemeChanged, null);
-                    return;
-                }
-            }
-            throw new ArgumentException("Cannot find control scheme '" + schemeName + "'", nameof(schemeName));
         }
 
         public void UnpairDevice(InputDevice device)
@@ -424,22 +279,9 @@ namespace UnityEngine.InputSystem.Users
             }
         }
 
-        public void UnpairDevicesAndRemoveUser()
-        {
-            UnpairDevices();
-            UserData data = Data;
-            if (data != null)
-            {
-                s_Users.Remove(data);
-                onChange?.Invoke(this, InputUserChange.Removed, null);
-            }
-        }
-
         public bool Equals(InputUser other) => m_Id == other.m_Id;
         public override bool Equals(object obj) => obj is InputUser other && Equals(other);
         public override int GetHashCode() => (int)m_Id;
-        public static bool operator ==(InputUser a, InputUser b) => a.m_Id == b.m_Id;
-        public static bool operator !=(InputUser a, InputUser b) => a.m_Id != b.m_Id;
         public override string ToString() => valid ? "User #" + index : "<Invalid>";
     }
 }
@@ -448,14 +290,6 @@ namespace UnityEngine.InputSystem.UI
 {
     public partial class VirtualMouseInput : MonoBehaviour
     {
-        public enum CursorMode
-        {
-            SoftwareCursor,
-            HardwareCursorIfAvailable
-        }
-
-        [SerializeField] private CursorMode m_CursorMode;
-        [SerializeField] private UnityEngine.UI.Graphic m_CursorGraphic;
         [SerializeField] private RectTransform m_CursorTransform;
         [SerializeField] private float m_CursorSpeed = 400f;
         [SerializeField] private float m_ScrollSpeed = 45f;
@@ -465,18 +299,7 @@ namespace UnityEngine.InputSystem.UI
         [SerializeField] private InputActionProperty m_RightButtonAction;
         [SerializeField] private InputActionProperty m_ScrollWheelAction;
         private Mouse m_VirtualMouse;
-
-        public CursorMode cursorMode { get => m_CursorMode; set => m_CursorMode = value; }
-        public UnityEngine.UI.Graphic cursorGraphic { get => m_CursorGraphic; set => m_CursorGraphic = value; }
-        public RectTransform cursorTransform { get => m_CursorTransform; set => m_CursorTransform = value; }
-        public float cursorSpeed { get => m_CursorSpeed; set => m_CursorSpeed = value; }
-        public float scrollSpeed { get => m_ScrollSpeed; set => m_ScrollSpeed = value; }
         public Mouse virtualMouse => m_VirtualMouse;
-        public InputActionProperty stickAction { get => m_StickAction; set => m_StickAction = value; }
-        public InputActionProperty leftButtonAction { get => m_LeftButtonAction; set => m_LeftButtonAction = value; }
-        public InputActionProperty middleButtonAction { get => m_MiddleButtonAction; set => m_MiddleButtonAction = value; }
-        public InputActionProperty rightButtonAction { get => m_RightButtonAction; set => m_RightButtonAction = value; }
-        public InputActionProperty scrollWheelAction { get => m_ScrollWheelAction; set => m_ScrollWheelAction = value; }
 
         protected void OnEnable()
         {
@@ -600,53 +423,7 @@ public partial class RebindActionUI : MonoBehaviour
             UpdateBindingDisplay();
         }
     }
-
-    public string bindingId
-    {
-        get => m_BindingId;
-        set
-        {
-            m_BindingId = value;
-            UpdateBindingDisplay();
-        }
-    }
-
-    public InputBinding.DisplayStringOptions displayStringOptions
-    {
-        get => m_DisplayStringOptions;
-        set
-        {
-            m_DisplayStringOptions = value;
-            UpdateBindingDisplay();
-        }
-    }
-
-    public TMP_Text actionLabel
-    {
-        get => m_ActionLabel;
-        set
-        {
-            m_ActionLabel = value;
-            UpdateActionLabel();
-        }
-    }
-
-    public TMP_Text bindingText
-    {
-        get => m_BindingText;
-        set
-        {
-            m_BindingText = value;
-            UpdateBindingDisplay();
-        }
-    }
-
-    public TMP_Text rebindPrompt { get => m_RebindText; set => m_RebindText = value; }
-    public GameObject rebindOverlay { get => m_RebindOverlay; set => m_RebindOverlay = value; }
-    public UpdateBindingUIEvent updateBindingUIEvent => m_UpdateBindingUIEvent ??= new UpdateBindingUIEvent();
-    public InteractiveRebindEvent startRebindEvent => m_RebindStartEvent ??= new InteractiveRebindEvent();
     public InteractiveRebindEvent stopRebindEvent => m_RebindStopEvent ??= new InteractiveRebindEvent();
-    public InputActionRebindingExtensions.RebindingOperation ongoingRebind => m_RebindOperation;
 
     public bool ResolveActionAndBinding(out InputAction action, out int bindingIndex)
     {
@@ -696,26 +473,6 @@ public partial class RebindActionUI : MonoBehaviour
             m_BindingText.text = displayString;
         }
         m_UpdateBindingUIEvent?.Invoke(this, displayString, deviceLayoutName, controlPath);
-    }
-
-    public void ResetToDefault()
-    {
-        if (!ResolveActionAndBinding(out InputAction action, out int bindingIndex))
-        {
-            return;
-        }
-        if (action.bindings[bindingIndex].isComposite)
-        {
-            for (int i = bindingIndex + 1; i < action.bindings.Count && action.bindings[i].isPartOfComposite; i++)
-            {
-                action.RemoveBindingOverride(i);
-            }
-        }
-        else
-        {
-            action.RemoveBindingOverride(bindingIndex);
-        }
-        UpdateBindingDisplay();
     }
 
     public void StartInteractiveRebind()

@@ -2,35 +2,11 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
     public static partial class InputActionRebindingExtensions
     {
-        public static TValue? GetParameterValue<TValue>(this InputAction action, string name, InputBinding bindingMask = default) where TValue : struct => null;
-
-        public static int GetBindingIndex(this InputAction action, InputBinding bindingMask)
-        {
-            if (action == null)
-            {
-                throw new ArgumentNullException(nameof(action));
-            }
-            for (int i = 0; i < action.m_Bindings.Count; i++)
-            {
-                if (bindingMask.Matches(action.m_Bindings[i]))
-                {
-                    return i;
-                }
-            }
-            return -1;
-        }
-
-        public static int GetBindingIndex(this InputAction action, string group = null, string path = null)
-        {
-            return action.GetBindingIndex(new InputBinding { groups = group, path = path });
-        }
-
         public static int GetBindingIndexForControl(this InputAction action, InputControl control)
         {
             if (action == null)
@@ -50,12 +26,6 @@ namespace UnityEngine.InputSystem
                 }
             }
             return -1;
-        }
-
-        public static InputBinding? GetBindingForControl(this InputAction action, InputControl control)
-        {
-            int index = action.GetBindingIndexForControl(control);
-            return index < 0 ? (InputBinding?)null : action.m_Bindings[index];
         }
 
         public static string GetBindingDisplayString(this InputAction action, InputBinding.DisplayStringOptions options = default, string group = null)
@@ -78,25 +48,6 @@ namespace UnityEngine.InputSystem
                 }
                 string text = action.GetBindingDisplayString(i, options);
                 if (!string.IsNullOrEmpty(text) && !parts.Contains(text))
-                {
-                    parts.Add(text);
-                }
-            }
-            return string.Join(" | ", parts);
-        }
-
-        public static string GetBindingDisplayString(this InputAction action, InputBinding bindingMask, InputBinding.DisplayStringOptions options = default)
-        {
-            List<string> parts = new List<string>();
-            for (int i = 0; i < action.m_Bindings.Count; i++)
-            {
-                InputBinding binding = action.m_Bindings[i];
-                if (binding.isPartOfComposite || !bindingMask.Matches(binding))
-                {
-                    continue;
-                }
-                string text = action.GetBindingDisplayString(i, options);
-                if (!string.IsNullOrEmpty(text))
                 {
                     parts.Add(text);
                 }
@@ -153,11 +104,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public static void ApplyBindingOverride(this InputAction action, string newPath, string group = null, string path = null)
-        {
-            action.ApplyBindingOverride(new InputBinding { overridePath = newPath, groups = group, path = path });
-        }
-
         public static void ApplyBindingOverride(this InputAction action, InputBinding bindingOverride)
         {
             if (action == null)
@@ -208,71 +154,9 @@ namespace UnityEngine.InputSystem
             action.ApplyBindingOverride(bindingIndex, new InputBinding { overridePath = path });
         }
 
-        public static int ApplyBindingOverride(this InputActionMap actionMap, InputBinding bindingOverride)
-        {
-            int count = 0;
-            foreach (InputAction action in actionMap.m_Actions)
-            {
-                for (int i = 0; i < action.m_Bindings.Count; i++)
-                {
-                    if (!action.m_Bindings[i].isComposite && MatchesOverrideTarget(bindingOverride, action, action.m_Bindings[i]))
-                    {
-                        action.ApplyBindingOverride(i, bindingOverride);
-                        count++;
-                    }
-                }
-            }
-            return count;
-        }
-
-        public static void ApplyBindingOverride(this InputActionMap actionMap, int bindingIndex, InputBinding bindingOverride)
-        {
-            int offset = 0;
-            foreach (InputAction action in actionMap.m_Actions)
-            {
-                if (bindingIndex < offset + action.m_Bindings.Count)
-                {
-                    action.ApplyBindingOverride(bindingIndex - offset, bindingOverride);
-                    return;
-                }
-                offset += action.m_Bindings.Count;
-            }
-            throw new ArgumentOutOfRangeException(nameof(bindingIndex));
-        }
-
-        private static bool MatchesOverrideTarget(InputBinding bindingOverride, InputAction action, InputBinding binding)
-        {
-            if (bindingOverride.action != null)
-            {
-                string target = bindingOverride.action;
-                string own = target.Contains("/") ? action.actionMap?.name + "/" + action.name : action.name;
-                if (!string.Equals(own, target, StringComparison.OrdinalIgnoreCase))
-                {
-                    return false;
-                }
-            }
-            InputBinding mask = new InputBinding { groups = bindingOverride.groups, path = bindingOverride.path, name = bindingOverride.name };
-            if (bindingOverride.id != Guid.Empty)
-            {
-                mask.id = bindingOverride.id;
-            }
-            return mask.Matches(binding);
-        }
-
         public static void RemoveBindingOverride(this InputAction action, int bindingIndex)
         {
             action.ApplyBindingOverride(bindingIndex, default(InputBinding));
-        }
-
-        public static void RemoveBindingOverride(this InputAction action, InputBinding bindingMask)
-        {
-            for (int i = 0; i < action.m_Bindings.Count; i++)
-            {
-                if (bindingMask.Matches(action.m_Bindings[i]))
-                {
-                    action.RemoveBindingOverride(i);
-                }
-            }
         }
 
         public static void RemoveAllBindingOverrides(this InputAction action)
@@ -294,14 +178,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public static void RemoveBindingOverride(this InputActionMap actionMap, InputBinding bindingMask)
-        {
-            foreach (InputAction action in actionMap.m_Actions)
-            {
-                action.RemoveBindingOverride(bindingMask);
-            }
-        }
-
         public static string SaveBindingOverridesAsJson(this IInputActionCollection2 actions)
         {
             List<StandInInputJson.BindingOverrideJson> list = new List<StandInInputJson.BindingOverrideJson>();
@@ -309,13 +185,6 @@ namespace UnityEngine.InputSystem
             {
                 StandInInputJson.CollectOverrides(action, list);
             }
-            return StandInInputJson.OverridesToJson(list);
-        }
-
-        public static string SaveBindingOverridesAsJson(this InputAction action)
-        {
-            List<StandInInputJson.BindingOverrideJson> list = new List<StandInInputJson.BindingOverrideJson>();
-            StandInInputJson.CollectOverrides(action, list);
             return StandInInputJson.OverridesToJson(list);
         }
 
@@ -331,15 +200,6 @@ namespace UnityEngine.InputSystem
                 all.Add(action);
             }
             StandInInputJson.ApplyOverrides(all, json);
-        }
-
-        public static void LoadBindingOverridesFromJson(this InputAction action, string json, bool removeExisting = true)
-        {
-            if (removeExisting)
-            {
-                action.RemoveAllBindingOverrides();
-            }
-            StandInInputJson.ApplyOverrides(new List<InputAction> { action }, json);
         }
 
         public static RebindingOperation PerformInteractiveRebinding(this InputAction action, int bindingIndex = -1)
@@ -366,7 +226,6 @@ namespace UnityEngine.InputSystem
             private InputBinding? m_BindingMask;
             private int m_TargetBindingIndex = -1;
             private string m_ExpectedLayout;
-            private string m_BindingGroup;
             private float m_MagnitudeThreshold = kDefaultMagnitudeThreshold;
             private float m_Timeout;
             private float m_WaitSecondsAfterMatch;
@@ -381,18 +240,11 @@ namespace UnityEngine.InputSystem
             private InputControl m_SelectedControl;
             private string m_SelectedPath;
             private readonly List<InputControl> m_Candidates = new List<InputControl>();
-
-            public InputAction action => m_Action;
-            public InputBinding? bindingMask => m_BindingMask;
             public string expectedControlType => m_ExpectedLayout;
-            public InputControl selectedControl => m_SelectedControl;
-            public string selectedPath => m_SelectedPath;
-            public ReadOnlyArray<InputControl> candidates => m_Candidates.ToArray();
             public bool started { get; private set; }
             public bool completed { get; private set; }
             public bool canceled { get; private set; }
             public double startTime { get; private set; }
-            public float timeout => m_Timeout;
 
             public RebindingOperation WithAction(InputAction action)
             {
@@ -409,14 +261,6 @@ namespace UnityEngine.InputSystem
                 return this;
             }
 
-            public RebindingOperation WithExpectedControlType(string layoutName)
-            {
-                m_ExpectedLayout = layoutName;
-                return this;
-            }
-
-            public RebindingOperation WithExpectedControlType<TControl>() where TControl : InputControl => WithExpectedControlType(typeof(TControl).Name.Replace("Control", string.Empty));
-
             public RebindingOperation WithTargetBinding(int bindingIndex)
             {
                 if (bindingIndex < 0)
@@ -427,51 +271,9 @@ namespace UnityEngine.InputSystem
                 return this;
             }
 
-            public RebindingOperation WithBindingMask(InputBinding? bindingMask)
-            {
-                m_BindingMask = bindingMask;
-                return this;
-            }
-
-            public RebindingOperation WithBindingGroup(string group)
-            {
-                m_BindingGroup = group;
-                return WithBindingMask(new InputBinding { groups = group });
-            }
-
-            public RebindingOperation WithoutGeneralizingPathOfSelectedControl() => this;
-            public RebindingOperation WithRebindAddingNewBinding(string group = null) => this;
-            public RebindingOperation WithoutIgnoringNoisyControls() => this;
-
-            public RebindingOperation WithMagnitudeHavingToBeGreaterThan(float magnitude)
-            {
-                m_MagnitudeThreshold = magnitude;
-                return this;
-            }
-
-            public RebindingOperation WithControlsHavingToMatchPath(string path)
-            {
-                m_IncludePaths.Add(path);
-                return this;
-            }
-
-            public RebindingOperation WithControlsExcluding(string path)
-            {
-                m_ExcludePaths.Add(path);
-                return this;
-            }
-
             public RebindingOperation WithCancelingThrough(string binding)
             {
                 m_CancelPaths.Add(binding);
-                return this;
-            }
-
-            public RebindingOperation WithCancelingThrough(InputControl control) => WithCancelingThrough(control.path);
-
-            public RebindingOperation WithTimeout(float timeInSeconds)
-            {
-                m_Timeout = timeInSeconds;
                 return this;
             }
 
@@ -484,24 +286,6 @@ namespace UnityEngine.InputSystem
             public RebindingOperation OnCancel(Action<RebindingOperation> callback)
             {
                 m_OnCancel = callback;
-                return this;
-            }
-
-            public RebindingOperation OnPotentialMatch(Action<RebindingOperation> callback)
-            {
-                m_OnPotentialMatch = callback;
-                return this;
-            }
-
-            public RebindingOperation OnGeneratePath(Func<InputControl, string> callback)
-            {
-                m_OnGeneratePath = callback;
-                return this;
-            }
-
-            public RebindingOperation OnApplyBinding(Action<RebindingOperation, string> callback)
-            {
-                m_OnApplyBinding = callback;
                 return this;
             }
 
@@ -560,19 +344,6 @@ namespace UnityEngine.InputSystem
                 completed = true;
                 s_Ongoing.Remove(this);
                 m_OnComplete?.Invoke(this);
-            }
-
-            public void StandInReceiveControl(string controlPath)
-            {
-                Receive(controlPath, null);
-            }
-
-            public void StandInReceiveControl(InputControl control)
-            {
-                if (control != null)
-                {
-                    Receive(null, control);
-                }
             }
 
             internal void OnControlActuated(InputControl control)
@@ -724,33 +495,6 @@ namespace UnityEngine.InputSystem
                 }
             }
 
-            public RebindingOperation Reset()
-            {
-                s_Ongoing.Remove(this);
-                m_Action = null;
-                m_BindingMask = null;
-                m_TargetBindingIndex = -1;
-                m_ExpectedLayout = null;
-                m_BindingGroup = null;
-                m_Timeout = 0f;
-                m_WaitSecondsAfterMatch = 0f;
-                m_IncludePaths.Clear();
-                m_ExcludePaths.Clear();
-                m_CancelPaths.Clear();
-                m_OnComplete = null;
-                m_OnCancel = null;
-                m_OnPotentialMatch = null;
-                m_OnApplyBinding = null;
-                m_OnGeneratePath = null;
-                m_SelectedControl = null;
-                m_SelectedPath = null;
-                m_Candidates.Clear();
-                started = false;
-                completed = false;
-                canceled = false;
-                return this;
-            }
-
             public void Dispose()
             {
                 s_Ongoing.Remove(this);
@@ -764,270 +508,6 @@ namespace UnityEngine.InputSystem
                     throw new InvalidOperationException("Operation has already been started");
                 }
             }
-        }
-    }
-
-    public static partial class InputActionSetupExtensions
-    {
-        public static InputActionMap AddActionMap(this InputActionAsset asset, string name)
-        {
-            if (asset == null)
-            {
-                throw new ArgumentNullException(nameof(asset));
-            }
-            InputActionMap map = new InputActionMap(name);
-            asset.AddActionMapInternal(map);
-            return map;
-        }
-
-        public static void AddActionMap(this InputActionAsset asset, InputActionMap map)
-        {
-            if (asset == null)
-            {
-                throw new ArgumentNullException(nameof(asset));
-            }
-            if (map == null)
-            {
-                throw new ArgumentNullException(nameof(map));
-            }
-            asset.AddActionMapInternal(map);
-        }
-
-        public static void RemoveActionMap(this InputActionAsset asset, InputActionMap map)
-        {
-            if (asset.m_ActionMaps.Remove(map))
-            {
-                map.Disable();
-                map.m_Asset = null;
-            }
-        }
-
-        public static InputAction AddAction(this InputActionMap map, string name, InputActionType type = default, string binding = null, string interactions = null, string processors = null, string groups = null, string expectedControlType = null)
-        {
-            if (map == null)
-            {
-                throw new ArgumentNullException(nameof(map));
-            }
-            if (string.IsNullOrEmpty(name))
-            {
-                throw new ArgumentException("Action must have name", nameof(name));
-            }
-            InputAction action = new InputAction(name, type, null, interactions, processors, expectedControlType);
-            map.AddActionInternal(action);
-            if (!string.IsNullOrEmpty(binding))
-            {
-                action.AddBinding(binding, null, null, groups);
-            }
-            return action;
-        }
-
-        public static void RemoveAction(this InputAction action)
-        {
-            InputActionMap map = action.actionMap;
-            if (map == null)
-            {
-                return;
-            }
-            action.Disable();
-            map.m_Actions.Remove(action);
-            action.m_ActionMap = null;
-        }
-
-        public static BindingSyntax AddBinding(this InputAction action, string path, string interactions = null, string processors = null, string groups = null)
-        {
-            return action.AddBinding(new InputBinding(path, action.name, groups, processors, interactions));
-        }
-
-        public static BindingSyntax AddBinding(this InputAction action, InputBinding binding)
-        {
-            if (action == null)
-            {
-                throw new ArgumentNullException(nameof(action));
-            }
-            binding.action = action.name;
-            if (binding.id == Guid.Empty)
-            {
-                binding.id = Guid.NewGuid();
-            }
-            action.m_Bindings.Add(binding);
-            action.InvalidateResolvedState();
-            return new BindingSyntax(action, action.m_Bindings.Count - 1);
-        }
-
-        public static BindingSyntax AddBinding(this InputActionMap map, string path, InputAction action, string interactions = null, string processors = null, string groups = null)
-        {
-            if (action == null || action.actionMap != map)
-            {
-                throw new ArgumentException("Action must be part of the map", nameof(action));
-            }
-            return action.AddBinding(path, interactions, processors, groups);
-        }
-
-        public static CompositeSyntax AddCompositeBinding(this InputAction action, string composite, string interactions = null, string processors = null)
-        {
-            InputBinding binding = new InputBinding(composite, action.name, null, processors, interactions) { isComposite = true, name = NameAndParameters.Parse(composite).name };
-            BindingSyntax syntax = action.AddBinding(binding);
-            return new CompositeSyntax(action, syntax.bindingIndex);
-        }
-
-        public static BindingSyntax ChangeBinding(this InputAction action, int index)
-        {
-            if (index < 0 || index >= action.m_Bindings.Count)
-            {
-                throw new ArgumentOutOfRangeException(nameof(index));
-            }
-            return new BindingSyntax(action, index);
-        }
-
-        public static BindingSyntax ChangeBinding(this InputAction action, InputBinding match) => new BindingSyntax(action, action.GetBindingIndex(match));
-
-        public static BindingSyntax ChangeBindingWithId(this InputAction action, Guid id) => action.ChangeBinding(new InputBinding { id = id });
-
-        public static void Rename(this InputAction action, string newName)
-        {
-            if (action.actionMap != null && action.actionMap.FindAction(newName) != null && !string.Equals(action.name, newName, StringComparison.OrdinalIgnoreCase))
-            {
-                throw new InvalidOperationException("Cannot rename '" + action + "' to '" + newName + "': the map already has an action with that name");
-            }
-            action.SetIdentity(newName, null);
-            for (int i = 0; i < action.m_Bindings.Count; i++)
-            {
-                InputBinding binding = action.m_Bindings[i];
-                binding.action = newName;
-                action.m_Bindings[i] = binding;
-            }
-        }
-
-        public static void AddControlScheme(this InputActionAsset asset, InputControlScheme controlScheme)
-        {
-            if (asset.FindControlSchemeIndex(controlScheme.name) >= 0)
-            {
-                throw new InvalidOperationException("Asset already contains a control scheme called '" + controlScheme.name + "'");
-            }
-            asset.m_ControlSchemes.Add(controlScheme);
-        }
-
-        public static ControlSchemeSyntax AddControlScheme(this InputActionAsset asset, string name)
-        {
-            asset.AddControlScheme(new InputControlScheme(name));
-            return new ControlSchemeSyntax(asset, asset.m_ControlSchemes.Count - 1);
-        }
-
-        public partial struct BindingSyntax
-        {
-            private readonly InputAction m_Action;
-            private readonly int m_BindingIndex;
-
-            internal BindingSyntax(InputAction action, int bindingIndex)
-            {
-                m_Action = action;
-                m_BindingIndex = bindingIndex;
-            }
-
-            public bool valid => m_Action != null && m_BindingIndex >= 0 && m_BindingIndex < m_Action.m_Bindings.Count;
-            public int bindingIndex => m_BindingIndex;
-            public InputBinding binding => m_Action.m_Bindings[m_BindingIndex];
-
-            private BindingSyntax Change(Func<InputBinding, InputBinding> change)
-            {
-                if (!valid)
-                {
-                    throw new InvalidOperationException("Accessor is not valid");
-                }
-                m_Action.m_Bindings[m_BindingIndex] = change(m_Action.m_Bindings[m_BindingIndex]);
-                m_Action.InvalidateResolvedState();
-                return this;
-            }
-
-            private static string Append(string list, string item) => string.IsNullOrEmpty(list) ? item : list + ";" + item;
-
-            public BindingSyntax WithName(string name) => Change(b => { b.name = name; return b; });
-            public BindingSyntax WithPath(string path) => Change(b => { b.path = path; return b; });
-            public BindingSyntax WithGroup(string group) => Change(b => { b.groups = Append(b.groups, group); return b; });
-            public BindingSyntax WithGroups(string groups) => Change(b => { b.groups = Append(b.groups, groups); return b; });
-            public BindingSyntax WithInteraction(string interaction) => Change(b => { b.interactions = string.IsNullOrEmpty(b.interactions) ? interaction : b.interactions + "," + interaction; return b; });
-            public BindingSyntax WithInteractions(string interactions) => WithInteraction(interactions);
-            public BindingSyntax WithInteraction<TInteraction>() where TInteraction : IInputInteraction => WithInteraction(typeof(TInteraction).Name.Replace("Interaction", string.Empty));
-            public BindingSyntax WithProcessor(string processor) => Change(b => { b.processors = string.IsNullOrEmpty(b.processors) ? processor : b.processors + "," + processor; return b; });
-            public BindingSyntax WithProcessors(string processors) => WithProcessor(processors);
-            public BindingSyntax WithProcessor<TProcessor>() => WithProcessor(typeof(TProcessor).Name.Replace("Processor", string.Empty));
-            public BindingSyntax To(InputBinding binding) => Change(b => { binding.id = b.id; binding.action = b.action; return binding; });
-
-            public void Erase()
-            {
-                if (!valid)
-                {
-                    return;
-                }
-                bool composite = m_Action.m_Bindings[m_BindingIndex].isComposite;
-                m_Action.m_Bindings.RemoveAt(m_BindingIndex);
-                while (composite && m_BindingIndex < m_Action.m_Bindings.Count && m_Action.m_Bindings[m_BindingIndex].isPartOfComposite)
-                {
-                    m_Action.m_Bindings.RemoveAt(m_BindingIndex);
-                }
-                m_Action.InvalidateResolvedState();
-            }
-        }
-
-        public partial struct CompositeSyntax
-        {
-            private readonly InputAction m_Action;
-            private readonly int m_BindingIndex;
-
-            internal CompositeSyntax(InputAction action, int bindingIndex)
-            {
-                m_Action = action;
-                m_BindingIndex = bindingIndex;
-            }
-
-            public int bindingIndex => m_BindingIndex;
-
-            public CompositeSyntax With(string name, string binding, string groups = null, string processors = null)
-            {
-                int insertAt = m_BindingIndex + 1;
-                while (insertAt < m_Action.m_Bindings.Count && m_Action.m_Bindings[insertAt].isPartOfComposite)
-                {
-                    insertAt++;
-                }
-                InputBinding part = new InputBinding(binding, m_Action.name, groups, processors, null, name) { isPartOfComposite = true, id = Guid.NewGuid() };
-                m_Action.m_Bindings.Insert(insertAt, part);
-                m_Action.InvalidateResolvedState();
-                return this;
-            }
-        }
-
-        public partial struct ControlSchemeSyntax
-        {
-            private readonly InputActionAsset m_Asset;
-            private readonly int m_Index;
-
-            internal ControlSchemeSyntax(InputActionAsset asset, int index)
-            {
-                m_Asset = asset;
-                m_Index = index;
-            }
-
-            private ControlSchemeSyntax AddRequirement(string path, bool optional, bool or)
-            {
-                InputControlScheme scheme = m_Asset.m_ControlSchemes[m_Index];
-                List<InputControlScheme.DeviceRequirement> requirements = new List<InputControlScheme.DeviceRequirement>(scheme.deviceRequirements);
-                requirements.Add(new InputControlScheme.DeviceRequirement { controlPath = path, isOptional = optional, isOR = or });
-                m_Asset.m_ControlSchemes[m_Index] = new InputControlScheme(scheme.name, requirements, scheme.bindingGroup);
-                return this;
-            }
-
-            public ControlSchemeSyntax WithBindingGroup(string bindingGroup)
-            {
-                InputControlScheme scheme = m_Asset.m_ControlSchemes[m_Index];
-                scheme.bindingGroup = bindingGroup;
-                m_Asset.m_ControlSchemes[m_Index] = scheme;
-                return this;
-            }
-
-            public ControlSchemeSyntax WithRequiredDevice(string controlPath) => AddRequirement(controlPath, false, false);
-            public ControlSchemeSyntax WithOptionalDevice(string controlPath) => AddRequirement(controlPath, true, false);
-            public ControlSchemeSyntax OrWithRequiredDevice(string controlPath) => AddRequirement(controlPath, false, true);
-            public InputControlScheme Done() => m_Asset.m_ControlSchemes[m_Index];
         }
     }
 
@@ -1172,40 +652,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        private static MapJson MapToDto(InputActionMap map)
-        {
-            MapJson dto = new MapJson { name = map.name, id = map.id.ToString() };
-            foreach (InputAction action in map.m_Actions)
-            {
-                dto.actions.Add(new ActionJson
-                {
-                    name = action.name,
-                    type = action.type.ToString(),
-                    id = action.id.ToString(),
-                    expectedControlType = action.expectedControlType ?? string.Empty,
-                    processors = action.processors ?? string.Empty,
-                    interactions = action.interactions ?? string.Empty,
-                    initialStateCheck = action.wantsInitialStateCheck && action.type != InputActionType.Value
-                });
-                foreach (InputBinding binding in action.m_Bindings)
-                {
-                    dto.bindings.Add(new BindingJson
-                    {
-                        name = binding.name ?? string.Empty,
-                        id = binding.id.ToString(),
-                        path = binding.path,
-                        interactions = binding.interactions ?? string.Empty,
-                        processors = binding.processors ?? string.Empty,
-                        groups = binding.groups ?? string.Empty,
-                        action = action.name,
-                        isComposite = binding.isComposite,
-                        isPartOfComposite = binding.isPartOfComposite
-                    });
-                }
-            }
-            return dto;
-        }
-
         private static InputActionMap MapFromDto(MapJson dto)
         {
             InputActionMap map = new InputActionMap(dto.name);
@@ -1240,46 +686,6 @@ namespace UnityEngine.InputSystem
                 action.m_Bindings.Add(binding);
             }
             return map;
-        }
-
-        public static string MapsToJson(IEnumerable<InputActionMap> maps)
-        {
-            AssetJson dto = new AssetJson();
-            foreach (InputActionMap map in maps)
-            {
-                dto.maps.Add(MapToDto(map));
-            }
-            return JsonConvert.SerializeObject(new { maps = dto.maps }, Formatting.Indented);
-        }
-
-        public static List<InputActionMap> MapsFromJson(string json)
-        {
-            AssetJson dto = JsonConvert.DeserializeObject<AssetJson>(json) ?? new AssetJson();
-            List<InputActionMap> maps = new List<InputActionMap>();
-            foreach (MapJson mapDto in dto.maps ?? new List<MapJson>())
-            {
-                maps.Add(MapFromDto(mapDto));
-            }
-            return maps;
-        }
-
-        public static string AssetToJson(InputActionAsset asset)
-        {
-            AssetJson dto = new AssetJson { name = asset.name };
-            foreach (InputActionMap map in asset.m_ActionMaps)
-            {
-                dto.maps.Add(MapToDto(map));
-            }
-            foreach (InputControlScheme scheme in asset.m_ControlSchemes)
-            {
-                SchemeJson schemeDto = new SchemeJson { name = scheme.name, bindingGroup = scheme.bindingGroup };
-                foreach (InputControlScheme.DeviceRequirement requirement in scheme.deviceRequirements)
-                {
-                    schemeDto.devices.Add(new DeviceJson { devicePath = requirement.controlPath, isOptional = requirement.isOptional, isOR = requirement.isOR });
-                }
-                dto.controlSchemes.Add(schemeDto);
-            }
-            return JsonConvert.SerializeObject(dto, Formatting.Indented);
         }
 
         public static void LoadAsset(InputActionAsset asset, string json)

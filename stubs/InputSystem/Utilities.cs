@@ -20,13 +20,6 @@ namespace UnityEngine.InputSystem.Utilities
             m_Length = array != null ? array.Length : 0;
         }
 
-        public ReadOnlyArray(TValue[] array, int index, int length)
-        {
-            m_Array = array;
-            m_StartIndex = index;
-            m_Length = length;
-        }
-
         public int Count => m_Length;
 
         public TValue this[int index]
@@ -91,33 +84,6 @@ namespace UnityEngine.InputSystem.Utilities
             public TValue Current => m_Array[m_Index];
             object IEnumerator.Current => Current;
             public void Dispose() { }
-        }
-    }
-
-    public static partial class ReadOnlyArrayExtensions
-    {
-        public static bool Contains<TValue>(this ReadOnlyArray<TValue> array, TValue value) where TValue : IEquatable<TValue>
-        {
-            for (int i = 0; i < array.Count; i++)
-            {
-                if (array[i].Equals(value))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public static int IndexOfReference<TValue>(this ReadOnlyArray<TValue> array, TValue value) where TValue : class
-        {
-            for (int i = 0; i < array.Count; i++)
-            {
-                if (ReferenceEquals(array[i], value))
-                {
-                    return i;
-                }
-            }
-            return -1;
         }
     }
 

@@ -19,12 +19,6 @@ namespace UnityEngine.Localization
             m_CultureInfo = null;
         }
 
-        public LocaleIdentifier(CultureInfo culture)
-        {
-            m_Code = culture != null ? culture.Name : string.Empty;
-            m_CultureInfo = culture;
-        }
-
         public string Code => m_Code ?? string.Empty;
 
         public CultureInfo CultureInfo
@@ -45,15 +39,10 @@ namespace UnityEngine.Localization
             }
         }
 
-        public static implicit operator LocaleIdentifier(string code) => new LocaleIdentifier(code);
-        public static implicit operator LocaleIdentifier(CultureInfo culture) => new LocaleIdentifier(culture);
-
         public bool Equals(LocaleIdentifier other) => string.Equals(Code, other.Code, StringComparison.Ordinal);
         public override bool Equals(object obj) => obj is LocaleIdentifier other && Equals(other);
         public override int GetHashCode() => Code.GetHashCode();
         public int CompareTo(LocaleIdentifier other) => string.CompareOrdinal(ToString(), other.ToString());
-        public static bool operator ==(LocaleIdentifier a, LocaleIdentifier b) => a.Equals(b);
-        public static bool operator !=(LocaleIdentifier a, LocaleIdentifier b) => !a.Equals(b);
 
         public override string ToString()
         {
@@ -73,8 +62,6 @@ namespace UnityEngine.Localization
 
         public LocaleIdentifier Identifier { get => m_Identifier; set => m_Identifier = value; }
         public MetadataCollection Metadata { get => m_Metadata; set => m_Metadata = value; }
-        public ushort SortOrder { get; set; }
-        public string CustomFormatterCode { get; set; }
         public virtual IFormatProvider Formatter => Identifier.CultureInfo ?? CultureInfo.InvariantCulture;
 
         public string LocaleName
@@ -85,25 +72,12 @@ namespace UnityEngine.Localization
 
         public static Locale CreateLocale(string code) => CreateLocale(new LocaleIdentifier(code));
 
-        public static Locale CreateLocale(CultureInfo cultureInfo) => CreateLocale(new LocaleIdentifier(cultureInfo));
-
         public static Locale CreateLocale(LocaleIdentifier identifier)
         {
             Locale locale = new Locale();
             locale.m_Identifier = identifier;
             locale.name = identifier.ToString();
             return locale;
-        }
-
-        public IEnumerable<Locale> GetFallbacks()
-        {
-            foreach (FallbackLocale fallback in Metadata.GetMetadatas<FallbackLocale>())
-            {
-                if (fallback.Locale != null)
-                {
-                    yield return fallback.Locale;
-                }
-            }
         }
 
         public bool Equals(Locale other) => !ReferenceEquals(other, null) && Identifier.Equals(other.Identifier) && LocaleName == other.LocaleName;
@@ -115,10 +89,6 @@ namespace UnityEngine.Localization
 namespace UnityEngine.Localization.Metadata
 {
     public interface IMetadata
-    {
-    }
-
-    public interface ISharedMetadata : IMetadata
     {
     }
 
@@ -140,7 +110,6 @@ namespace UnityEngine.Localization.Metadata
     [AttributeUsage(AttributeTargets.Class)]
     public partial class MetadataAttribute : Attribute
     {
-        public string MenuItem { get; set; }
         public bool AllowMultiple { get; set; } = true;
         public MetadataType AllowedTypes { get; set; } = MetadataType.All;
     }
@@ -149,9 +118,6 @@ namespace UnityEngine.Localization.Metadata
     public partial class MetadataCollection
     {
         private List<IMetadata> m_Items = new List<IMetadata>();
-
-        public IList<IMetadata> MetadataEntries => m_Items;
-        public bool HasData => m_Items.Count > 0;
 
         public TObject GetMetadata<TObject>() where TObject : IMetadata
         {
@@ -164,29 +130,6 @@ namespace UnityEngine.Localization.Metadata
             }
             return default;
         }
-
-        public void GetMetadatas<TObject>(IList<TObject> foundItems) where TObject : IMetadata
-        {
-            foreach (IMetadata item in m_Items)
-            {
-                if (item is TObject typed)
-                {
-                    foundItems.Add(typed);
-                }
-            }
-        }
-
-        public IList<TObject> GetMetadatas<TObject>() where TObject : IMetadata
-        {
-            List<TObject> found = new List<TObject>();
-            GetMetadatas(found);
-            return found;
-        }
-
-        public bool HasMetadata<TObject>() where TObject : IMetadata => GetMetadata<TObject>() != null;
-        public bool Contains(IMetadata metadata) => m_Items.Contains(metadata);
-        public void AddMetadata(IMetadata metadata) => m_Items.Add(metadata);
-        public bool RemoveMetadata(IMetadata metadata) => m_Items.Remove(metadata);
     }
 
     [Serializable]
@@ -198,21 +141,6 @@ namespace UnityEngine.Localization.Metadata
 
         public FallbackLocale() { }
 
-        public FallbackLocale(Locale fallback)
-        {
-            m_Locale = fallback;
-        }
-
         public Locale Locale { get => m_Locale; set => m_Locale = value; }
-    }
-
-    [Serializable]
-    [Metadata(AllowedTypes = MetadataType.All)]
-    public partial class Comment : IMetadata
-    {
-        [SerializeField]
-        private string m_CommentText = "Comment Text";
-
-        public string CommentText { get => m_CommentText; set => m_CommentText = value; }
     }
 }

@@ -23,10 +23,6 @@ namespace UnityEngine.Localization.Settings
     public interface ILocalesProvider
     {
         List<Locale> Locales { get; }
-        Locale GetLocale(LocaleIdentifier id);
-        void AddLocale(Locale locale);
-        bool RemoveLocale(Locale locale);
-        AsyncOperationHandle PreloadOperation { get; }
     }
 
     [Serializable]
@@ -35,8 +31,6 @@ namespace UnityEngine.Localization.Settings
         private readonly List<Locale> m_Locales = new List<Locale>();
 
         public List<Locale> Locales => m_Locales;
-
-        public AsyncOperationHandle PreloadOperation => LocalizationSettings.CompletedHandle<LocalesProvider>(this);
 
         public Locale GetLocale(LocaleIdentifier id)
         {
@@ -59,8 +53,6 @@ namespace UnityEngine.Localization.Settings
                 m_Locales.Add(locale);
             }
         }
-
-        public bool RemoveLocale(Locale locale) => m_Locales.Remove(locale);
     }
 
     public partial class LocalizationSettings : ScriptableObject
@@ -90,20 +82,10 @@ namespace UnityEngine.Localization.Settings
             }
             set => s_Instance = value;
         }
-
-        public static bool HasSettings => true;
-        public static bool InitializeSynchronously { get; set; }
         public static AsyncOperationHandle<LocalizationSettings> InitializationOperation => CompletedHandle(Instance);
         public static ILocalesProvider AvailableLocales => Instance.m_AvailableLocales;
         public static LocalizedStringDatabase StringDatabase => Instance.m_StringDatabase;
         public static LocalizedAssetDatabase AssetDatabase => Instance.m_AssetDatabase;
-        public static AsyncOperationHandle<Locale> SelectedLocaleAsync => CompletedHandle(SelectedLocale);
-
-        public static Locale ProjectLocale
-        {
-            get => Instance.m_ProjectLocale;
-            set => Instance.m_ProjectLocale = value;
-        }
 
         public static Locale SelectedLocale
         {
@@ -135,10 +117,6 @@ namespace UnityEngine.Localization.Settings
             m_SelectedLocale = locale;
             m_SelectedLocaleChanged?.Invoke(locale);
         }
-
-        public ILocalesProvider GetAvailableLocales() => m_AvailableLocales;
-        public LocalizedStringDatabase GetStringDatabase() => m_StringDatabase;
-        public AsyncOperationHandle<LocalizationSettings> GetInitializationOperation() => CompletedHandle(this);
 
         public static Locale StandInAddLocale(string code)
         {
@@ -206,11 +184,6 @@ namespace UnityEngine.Localization.Settings
             return table;
         }
 
-        public AsyncOperationHandle<StringTable> GetTableAsync(TableReference tableReference, Locale locale = null)
-        {
-            return LocalizationSettings.CompletedHandle(GetTable(tableReference, locale));
-        }
-
         public StringTableEntry GetTableEntry(TableReference tableReference, TableEntryReference tableEntryReference, Locale locale = null, FallbackBehavior fallbackBehavior = FallbackBehavior.UseProjectSettings)
         {
             locale ??= LocalizationSettings.SelectedLocale;
@@ -236,26 +209,6 @@ namespace UnityEngine.Localization.Settings
                 }
                 current = fallback.Locale;
             }
-        }
-
-        public string GetLocalizedString(TableEntryReference tableEntryReference, params object[] arguments)
-        {
-            return GetLocalizedString(default, tableEntryReference, arguments, null, FallbackBehavior.UseProjectSettings);
-        }
-
-        public string GetLocalizedString(TableEntryReference tableEntryReference, IList<object> arguments, Locale locale = null, FallbackBehavior fallbackBehavior = FallbackBehavior.UseProjectSettings)
-        {
-            return GetLocalizedString(default, tableEntryReference, arguments, locale, fallbackBehavior);
-        }
-
-        public string GetLocalizedString(TableReference tableReference, TableEntryReference tableEntryReference, params object[] arguments)
-        {
-            return GetLocalizedString(tableReference, tableEntryReference, arguments, null, FallbackBehavior.UseProjectSettings);
-        }
-
-        public string GetLocalizedString(TableReference tableReference, TableEntryReference tableEntryReference, Locale locale, FallbackBehavior fallbackBehavior = FallbackBehavior.UseProjectSettings, params object[] arguments)
-        {
-            return GetLocalizedString(tableReference, tableEntryReference, arguments, locale, fallbackBehavior);
         }
 
         public string GetLocalizedString(TableReference tableReference, TableEntryReference tableEntryReference, IList<object> arguments, Locale locale = null, FallbackBehavior fallbackBehavior = FallbackBehavior.UseProjectSettings)
@@ -285,47 +238,17 @@ namespace UnityEngine.Localization.Settings
             return string.Empty;
         }
 
-        public AsyncOperationHandle<string> GetLocalizedStringAsync(TableEntryReference tableEntryReference, params object[] arguments)
-        {
-            return LocalizationSettings.CompletedHandle(GetLocalizedString(tableEntryReference, arguments));
-        }
-
-        public AsyncOperationHandle<string> GetLocalizedStringAsync(TableReference tableReference, TableEntryReference tableEntryReference, params object[] arguments)
-        {
-            return LocalizationSettings.CompletedHandle(GetLocalizedString(tableReference, tableEntryReference, arguments));
-        }
-
         public AsyncOperationHandle<string> GetLocalizedStringAsync(TableReference tableReference, TableEntryReference tableEntryReference, IList<object> arguments, Locale locale = null, FallbackBehavior fallbackBehavior = FallbackBehavior.UseProjectSettings)
         {
             return LocalizationSettings.CompletedHandle(GetLocalizedString(tableReference, tableEntryReference, arguments, locale, fallbackBehavior));
         }
-
-        public AsyncOperationHandle<string> GetLocalizedStringAsync(TableReference tableReference, TableEntryReference tableEntryReference, Locale locale, FallbackBehavior fallbackBehavior = FallbackBehavior.UseProjectSettings, params object[] arguments)
-        {
-            return LocalizationSettings.CompletedHandle(GetLocalizedString(tableReference, tableEntryReference, arguments, locale, fallbackBehavior));
-        }
-
-        public AsyncOperationHandle PreloadTables(TableReference tableReference, Locale locale = null)
-        {
-            return LocalizationSettings.CompletedHandle(GetTable(tableReference, locale));
-        }
-
-        public void ReleaseTable(TableReference tableReference, Locale locale = null) { }
-        public void ReleaseAllTables(Locale locale = null) { }
     }
 
     public partial class LocalizedAssetDatabase
     {
-        public TableReference DefaultTable { get; set; }
-
         public TObject GetLocalizedAsset<TObject>(TableReference tableReference, TableEntryReference tableEntryReference, Locale locale = null) where TObject : Object
         {
             return null;
-        }
-
-        public AsyncOperationHandle<TObject> GetLocalizedAssetAsync<TObject>(TableReference tableReference, TableEntryReference tableEntryReference, Locale locale = null) where TObject : Object
-        {
-            return LocalizationSettings.CompletedHandle<TObject>(null);
         }
     }
 }

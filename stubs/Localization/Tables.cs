@@ -52,15 +52,11 @@ namespace UnityEngine.Localization.Tables
         internal string Key => m_TableCollectionName ?? string.Empty;
 
         public static implicit operator TableReference(string tableCollectionName) => new TableReference { m_TableCollectionName = tableCollectionName };
-        public static implicit operator TableReference(Guid tableCollectionNameGuid) => new TableReference { m_TableCollectionName = tableCollectionNameGuid == Guid.Empty ? null : k_GuidTag + tableCollectionNameGuid.ToString("N") };
         public static implicit operator string(TableReference tableReference) => tableReference.TableCollectionName;
-        public static implicit operator Guid(TableReference tableReference) => tableReference.TableCollectionNameGuid;
 
         public bool Equals(TableReference other) => string.Equals(Key, other.Key, StringComparison.Ordinal);
         public override bool Equals(object obj) => obj is TableReference other && Equals(other);
         public override int GetHashCode() => Key.GetHashCode();
-        public static bool operator ==(TableReference a, TableReference b) => a.Equals(b);
-        public static bool operator !=(TableReference a, TableReference b) => !a.Equals(b);
 
         public override string ToString()
         {
@@ -96,28 +92,11 @@ namespace UnityEngine.Localization.Tables
         public string Key => m_Key;
 
         public static implicit operator TableEntryReference(string key) => new TableEntryReference { m_Key = key };
-        public static implicit operator TableEntryReference(long keyId) => new TableEntryReference { m_KeyId = keyId };
         public static implicit operator string(TableEntryReference entryReference) => entryReference.m_Key;
-        public static implicit operator long(TableEntryReference entryReference) => entryReference.m_KeyId;
-
-        public string ResolveKeyName(SharedTableData sharedData)
-        {
-            if (ReferenceType == Type.Name)
-            {
-                return m_Key;
-            }
-            if (ReferenceType == Type.Id)
-            {
-                return sharedData != null ? sharedData.GetKey(m_KeyId) : "Key Id " + m_KeyId;
-            }
-            return null;
-        }
 
         public bool Equals(TableEntryReference other) => ReferenceType == other.ReferenceType && m_KeyId == other.m_KeyId && string.Equals(m_Key, other.m_Key, StringComparison.Ordinal);
         public override bool Equals(object obj) => obj is TableEntryReference other && Equals(other);
         public override int GetHashCode() => ReferenceType == Type.Name ? m_Key.GetHashCode() : m_KeyId.GetHashCode();
-        public static bool operator ==(TableEntryReference a, TableEntryReference b) => a.Equals(b);
-        public static bool operator !=(TableEntryReference a, TableEntryReference b) => !a.Equals(b);
 
         public override string ToString()
         {
@@ -149,14 +128,9 @@ namespace UnityEngine.Localization.Tables
 
         public string TableCollectionName { get; set; }
         public Guid TableCollectionNameGuid { get; set; }
-        public List<SharedTableEntry> Entries => m_Entries;
 
         public string GetKey(long id) => m_ById.TryGetValue(id, out SharedTableEntry entry) ? entry.Key : null;
         public long GetId(string key) => key != null && m_ByKey.TryGetValue(key, out SharedTableEntry entry) ? entry.Id : 0;
-        public bool Contains(string key) => key != null && m_ByKey.ContainsKey(key);
-        public bool Contains(long id) => m_ById.ContainsKey(id);
-        public SharedTableEntry GetEntry(string key) => key != null && m_ByKey.TryGetValue(key, out SharedTableEntry entry) ? entry : null;
-        public SharedTableEntry GetEntry(long id) => m_ById.TryGetValue(id, out SharedTableEntry entry) ? entry : null;
 
         public SharedTableEntry AddKey(string key)
         {
@@ -187,31 +161,6 @@ namespace UnityEngine.Localization.Tables
             m_ById[id] = entry;
             return entry;
         }
-
-        public void RemoveKey(string key)
-        {
-            SharedTableEntry entry = GetEntry(key);
-            if (entry == null)
-            {
-                return;
-            }
-            m_Entries.Remove(entry);
-            m_ByKey.Remove(entry.Key);
-            m_ById.Remove(entry.Id);
-        }
-
-        public bool RenameKey(string oldName, string newName)
-        {
-            SharedTableEntry entry = GetEntry(oldName);
-            if (entry == null || newName == null || m_ByKey.ContainsKey(newName))
-            {
-                return false;
-            }
-            m_ByKey.Remove(oldName);
-            entry.Key = newName;
-            m_ByKey[newName] = entry;
-            return true;
-        }
     }
 
     public abstract partial class LocalizationTable : ScriptableObject
@@ -219,7 +168,6 @@ namespace UnityEngine.Localization.Tables
         public LocaleIdentifier LocaleIdentifier { get; set; }
         public SharedTableData SharedData { get; set; }
         public string TableCollectionName => SharedData != null ? SharedData.TableCollectionName : null;
-        public Guid TableCollectionNameGuid => SharedData != null ? SharedData.TableCollectionNameGuid : Guid.Empty;
         public Metadata.MetadataCollection MetadataEntries { get; } = new Metadata.MetadataCollection();
 
         public long FindKeyId(string key, bool addKey) => SharedData == null ? 0 : addKey ? SharedData.AddKey(key).Id : SharedData.GetId(key);
@@ -240,9 +188,6 @@ namespace UnityEngine.Localization.Tables
     {
         private readonly Dictionary<long, TEntry> m_Entries = new Dictionary<long, TEntry>();
 
-        public ICollection<TEntry> Values => m_Entries.Values;
-        public int Count => m_Entries.Count;
-
         public TEntry this[long keyId]
         {
             get => m_Entries.TryGetValue(keyId, out TEntry entry) ? entry : null;
@@ -257,12 +202,6 @@ namespace UnityEngine.Localization.Tables
                 value.KeyId = keyId;
                 m_Entries[keyId] = value;
             }
-        }
-
-        public TEntry this[string key]
-        {
-            get => GetEntry(key);
-            set => this[FindKeyId(key, true)] = value;
         }
 
         public abstract TEntry CreateTableEntry();
@@ -294,10 +233,6 @@ namespace UnityEngine.Localization.Tables
             }
             return entry;
         }
-
-        public bool RemoveEntry(string key) => RemoveEntry(FindKeyId(key, false));
-        public bool RemoveEntry(long keyId) => m_Entries.Remove(keyId);
-        public bool ContainsKey(long keyId) => m_Entries.ContainsKey(keyId);
     }
 
     public partial class StringTableEntry : TableEntry
@@ -313,8 +248,6 @@ namespace UnityEngine.Localization.Tables
         public string GetLocalizedString() => GetLocalizedString(null, null);
 
         public string GetLocalizedString(params object[] args) => GetLocalizedString(null, args);
-
-        public string GetLocalizedString(IList<object> args) => GetLocalizedString(null, args);
 
         public string GetLocalizedString(IFormatProvider formatProvider, IList<object> args, IDictionary<string, IVariable> variables = null)
         {
@@ -356,29 +289,6 @@ namespace UnityEngine.Localization.Tables
             StringTableEntry entry = AddEntryInternal(FindKeyId(key, true));
             entry.Value = localized;
             return entry;
-        }
-
-        public StringTableEntry AddEntry(long keyId, string localized)
-        {
-            StringTableEntry entry = AddEntryInternal(keyId);
-            entry.Value = localized;
-            return entry;
-        }
-
-        public string GenerateCharacterSet()
-        {
-            HashSet<char> set = new HashSet<char>();
-            foreach (StringTableEntry entry in Values)
-            {
-                if (entry.Value != null)
-                {
-                    set.UnionWith(entry.Value);
-                }
-            }
-            char[] chars = new char[set.Count];
-            set.CopyTo(chars);
-            Array.Sort(chars);
-            return new string(chars);
         }
     }
 

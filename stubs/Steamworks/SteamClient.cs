@@ -1,7 +1,6 @@
 // Stand-in for Facepunch.Steamworks: SteamClient (not owned unless a test says so), ids, Result, Friend, SteamFriends, SteamUtils, SteamRemoteStorage.
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 
 namespace Steamworks
 {
@@ -70,10 +69,6 @@ namespace Steamworks
 
         public static implicit operator ulong(SteamId value) => value.Value;
 
-        public bool IsValid => Value != 0;
-
-        public uint AccountId => (uint)(Value & 0xFFFFFFFFul);
-
         public bool Equals(SteamId other) => Value == other.Value;
 
         public override bool Equals(object obj) => obj is SteamId other && Equals(other);
@@ -88,10 +83,6 @@ namespace Steamworks
         public uint Value;
 
         public static implicit operator AppId(uint value) => new AppId { Value = value };
-
-        public static implicit operator AppId(int value) => new AppId { Value = (uint)value };
-
-        public static implicit operator uint(AppId value) => value.Value;
 
         public bool Equals(AppId other) => Value == other.Value;
 
@@ -112,8 +103,6 @@ namespace Steamworks
         }
 
         public bool IsMe => SteamClient.IsValid && Id.Value == SteamClient.SteamId.Value;
-
-        public bool IsFriend => false;
 
         public string Name => IsMe ? SteamClient.Name : "[unknown]";
 
@@ -141,8 +130,6 @@ namespace Steamworks
         public static SteamId SteamId => initialized ? StandInSteamId : default;
 
         public static AppId AppId => initialized ? appId : 0u;
-
-        public static int SteamLevel => 0;
 
         public static void Init(uint appid, bool asyncCallbacks = true)
         {
@@ -207,11 +194,6 @@ namespace Steamworks
     {
         public static event Action<bool> OnGameOverlayActivated;
 
-        public static IEnumerable<Friend> GetFriends()
-        {
-            yield break;
-        }
-
         public static void OpenUserOverlay(SteamId id, string type)
         {
         }
@@ -231,7 +213,5 @@ namespace Steamworks
         public static int QuotaBytes => 0;
 
         public static int QuotaUsedBytes => 0;
-
-        public static int QuotaRemainingBytes => 0;
     }
 }

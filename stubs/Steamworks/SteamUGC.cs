@@ -220,12 +220,6 @@ namespace Steamworks.Ugc
 
         public string Title => title;
 
-        public string Description => description;
-
-        public string[] Tags => tags ?? new string[0];
-
-        public Friend Owner => new Friend(owner);
-
         public bool IsSubscribed
         {
             get
@@ -248,21 +242,11 @@ namespace Steamworks.Ugc
             }
         }
 
-        public bool IsDownloading => false;
-
-        public bool IsDownloadPending => false;
-
-        public bool NeedsUpdate => false;
-
-        public float DownloadAmount => IsInstalled ? 1f : 0f;
-
         public string Directory => IsInstalled ? SteamUGC.ContentDirectory(_id.Value) : null;
 
         public Task<bool> Subscribe() => Task.FromResult(SteamUGC.Subscribe(_id.Value));
 
         public Task<bool> Unsubscribe() => Task.FromResult(SteamUGC.Unsubscribe(_id.Value));
-
-        public bool Download(bool highPriority = false) => SteamUGC.Install(_id.Value);
 
         public Task<bool> DownloadAsync(Action<float> progress = null, int milisecondsUpdateDelay = 60, CancellationToken ct = default)
         {
@@ -305,8 +289,6 @@ namespace Steamworks.Ugc
 
         public int ResultCount => items?.Length ?? 0;
 
-        public int TotalCount => totalCount;
-
         public IEnumerable<Item> Entries => items ?? new Item[0];
 
         public void Dispose()
@@ -331,11 +313,7 @@ namespace Steamworks.Ugc
             requiredTags = null;
         }
 
-        public static Query All => new Query(UgcType.All);
-
         public static Query Items => new Query(UgcType.Items);
-
-        public static Query ItemsReadyToUse => new Query(UgcType.Items_ReadyToUse);
 
         public Query WithFileId(params PublishedFileId[] files)
         {
@@ -346,12 +324,6 @@ namespace Steamworks.Ugc
         public Query WhereUserSubscribed(SteamId user = default)
         {
             subscribedBy = user;
-            return this;
-        }
-
-        public Query WithTag(string tag)
-        {
-            requiredTags = new List<string>(requiredTags ?? new List<string>()) { tag };
             return this;
         }
 
@@ -422,12 +394,6 @@ namespace Steamworks.Ugc
             return this;
         }
 
-        public Editor WithDescription(string t)
-        {
-            description = t;
-            return this;
-        }
-
         public Editor WithMetaData(string t)
         {
             metaData = t;
@@ -437,12 +403,6 @@ namespace Steamworks.Ugc
         public Editor WithContent(string folderName)
         {
             contentFolder = folderName;
-            return this;
-        }
-
-        public Editor WithContent(DirectoryInfo folder)
-        {
-            contentFolder = folder?.FullName;
             return this;
         }
 
@@ -461,12 +421,6 @@ namespace Steamworks.Ugc
         public Editor WithPublicVisibility()
         {
             isPublic = true;
-            return this;
-        }
-
-        public Editor WithPrivateVisibility()
-        {
-            isPublic = false;
             return this;
         }
 

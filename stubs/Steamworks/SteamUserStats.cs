@@ -35,7 +35,6 @@ namespace Steamworks
         internal sealed partial class AchievementData
         {
             public string Name;
-            public string Description;
             public bool Achieved;
             public DateTime? UnlockTime;
             public bool Stored;
@@ -51,25 +50,6 @@ namespace Steamworks
         public static event Action<SteamId, Result> OnUserStatsReceived;
         public static event Action<Result> OnUserStatsStored;
         public static event Action<Achievement, int, int> OnAchievementProgress;
-
-        public static IEnumerable<Achievement> Achievements
-        {
-            get
-            {
-                lock (Sync)
-                {
-                    return AchievementsById.Keys.Select(id => new Achievement(id)).ToList();
-                }
-            }
-        }
-
-        public static void StandInDefineAchievement(string identifier, string name, string description = "")
-        {
-            lock (Sync)
-            {
-                AchievementsById[identifier] = new AchievementData { Name = name, Description = description };
-            }
-        }
 
         internal static void StandInReset()
         {
@@ -155,10 +135,6 @@ namespace Steamworks
             return true;
         }
 
-        public static bool AddStat(string name, int amount = 1) => SetStat(name, GetStatInt(name) + amount);
-
-        public static bool AddStat(string name, float amount = 1f) => SetStat(name, GetStatFloat(name) + amount);
-
         public static int GetStatInt(string name)
         {
             lock (Sync)
@@ -173,31 +149,6 @@ namespace Steamworks
             {
                 return SteamClient.IsValid && floatStats.TryGetValue(name, out var value) ? value : 0f;
             }
-        }
-
-        public static bool ResetAll(bool includeAchievements)
-        {
-            if (!SteamClient.IsValid)
-            {
-                return false;
-            }
-
-            lock (Sync)
-            {
-                intStats.Clear();
-                floatStats.Clear();
-                if (includeAchievements)
-                {
-                    foreach (var data in AchievementsById.Values)
-                    {
-                        data.Achieved = false;
-                        data.UnlockTime = null;
-                        data.Stored = false;
-                    }
-                }
-            }
-
-            return true;
         }
 
         public static Task<Leaderboard?> FindOrCreateLeaderboardAsync(string name, LeaderboardSort sort, LeaderboardDisplay display)
@@ -216,14 +167,6 @@ namespace Steamworks
             }
 
             return Task.FromResult<Leaderboard?>(new Leaderboard(name));
-        }
-
-        public static Task<Leaderboard?> FindLeaderboardAsync(string name)
-        {
-            lock (Sync)
-            {
-                return Task.FromResult<Leaderboard?>(SteamClient.IsValid && name != null && Boards.ContainsKey(name) ? new Leaderboard(name) : null);
-            }
         }
 
         internal static LeaderboardUpdate? Submit(string board, int score, int[] details, bool force)
@@ -330,8 +273,6 @@ namespace Steamworks.Data
         public bool Changed;
         public int NewGlobalRank;
         public int OldGlobalRank;
-
-        public int RankChange => NewGlobalRank - OldGlobalRank;
     }
 
     public partial struct Leaderboard
@@ -356,36 +297,9 @@ namespace Steamworks.Data
             }
         }
 
-        public LeaderboardSort Sort
-        {
-            get
-            {
-                lock (SteamUserStats.Sync)
-                {
-                    return name != null && SteamUserStats.Boards.TryGetValue(name, out var board) ? board.Sort : LeaderboardSort.None;
-                }
-            }
-        }
-
-        public LeaderboardDisplay Display
-        {
-            get
-            {
-                lock (SteamUserStats.Sync)
-                {
-                    return name != null && SteamUserStats.Boards.TryGetValue(name, out var board) ? board.Display : LeaderboardDisplay.None;
-                }
-            }
-        }
-
         public Task<LeaderboardUpdate?> SubmitScoreAsync(int score, int[] details = null)
         {
             return Task.FromResult(SteamUserStats.Submit(name, score, details, false));
-        }
-
-        public Task<LeaderboardUpdate?> ReplaceScore(int score, int[] details = null)
-        {
-            return Task.FromResult(SteamUserStats.Submit(name, score, details, true));
         }
 
         public Task<LeaderboardEntry[]> GetScoresAsync(int count, int offset = 1)
@@ -432,11 +346,7 @@ namespace Steamworks.Data
 
         public string Name => Data?.Name;
 
-        public string Description => Data?.Description;
-
         public bool State => Data?.Achieved ?? false;
-
-        public DateTime? UnlockTime => Data?.UnlockTime;
 
         public bool Trigger(bool apply = true)
         {
@@ -462,24 +372,6 @@ namespace Steamworks.Data
             }
 
             return true;
-        }
-
-        public bool Clear()
-        {
-            var data = Data;
-            if (data == null)
-            {
-                return false;
-            }
-
-            lock (SteamUserStats.Sync)
-            {
-                data.Achieved = false;
-                data.UnlockTime = null;
-                data.Stored = false;
-            }
-
-            return SteamUserStats.StoreStats();
         }
 
         public override string ToString() => Value;

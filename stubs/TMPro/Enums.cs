@@ -103,20 +103,4 @@ namespace TMPro
         Page = 5,
         Linked = 6
     }
-
-    public enum TextWrappingModes
-    {
-        NoWrap = 0,
-        Normal = 1,
-        PreserveWhitespace = 2,
-        PreserveWhitespaceNoWrap = 3
-    }
-
-    public enum TextureMappingOptions
-    {
-        Character = 0,
-        Line = 1,
-        Paragraph = 2,
-        MatchAspect = 3
-    }
 }

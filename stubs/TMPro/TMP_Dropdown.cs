@@ -21,24 +21,8 @@ namespace TMPro
 
             public OptionData(string text) { this.text = text; }
 
-            public OptionData(Sprite image) { this.image = image; }
-
-            public OptionData(string text, Sprite image)
-            {
-                this.text = text;
-                this.image = image;
-            }
-
-            public OptionData(string text, Sprite image, Color color)
-            {
-                this.text = text;
-                this.image = image;
-                this.color = color;
-            }
-
             public string text { get { return m_Text; } set { m_Text = value; } }
             public Sprite image { get { return m_Image; } set { m_Image = value; } }
-            public Color color { get { return m_Color; } set { m_Color = value; } }
         }
 
         [Serializable]
@@ -53,13 +37,9 @@ namespace TMPro
         public partial class DropdownEvent : UnityEvent<int>
         {
         }
-
-        [SerializeField] private RectTransform m_Template;
         [SerializeField] private TMP_Text m_CaptionText;
         [SerializeField] private Image m_CaptionImage;
         [SerializeField] private Graphic m_Placeholder;
-        [SerializeField] private TMP_Text m_ItemText;
-        [SerializeField] private Image m_ItemImage;
         [SerializeField] private int m_Value;
         [SerializeField] private OptionDataList m_Options = new OptionDataList();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
@@ -67,18 +47,8 @@ namespace TMPro
         [SerializeField] private bool m_MultiSelect;
 
         private bool m_Expanded;
-
-        public RectTransform template { get { return m_Template; } set { m_Template = value; RefreshShownValue(); } }
-        public TMP_Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get { return m_CaptionImage; } set { m_CaptionImage = value; RefreshShownValue(); } }
-        public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; RefreshShownValue(); } }
-        public TMP_Text itemText { get { return m_ItemText; } set { m_ItemText = value; RefreshShownValue(); } }
-        public Image itemImage { get { return m_ItemImage; } set { m_ItemImage = value; RefreshShownValue(); } }
         public List<OptionData> options { get { return m_Options.options; } set { m_Options.options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public float alphaFadeSpeed { get { return m_AlphaFadeSpeed; } set { m_AlphaFadeSpeed = value; } }
-        public bool MultiSelect { get { return m_MultiSelect; } set { m_MultiSelect = value; } }
-        public bool IsExpanded { get { return m_Expanded; } }
 
         public int value
         {
@@ -143,15 +113,6 @@ namespace TMPro
             RefreshShownValue();
         }
 
-        public void AddOptions(List<Sprite> options)
-        {
-            foreach (var option in options)
-            {
-                this.options.Add(new OptionData(option));
-            }
-            RefreshShownValue();
-        }
-
         public void ClearOptions()
         {
             options.Clear();
@@ -175,12 +136,6 @@ namespace TMPro
             {
                 Select();
             }
-        }
-
-        public void SelectOption(int index)
-        {
-            value = index;
-            Hide();
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)

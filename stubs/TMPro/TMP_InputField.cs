@@ -57,8 +57,6 @@ namespace TMPro
         [Serializable] public partial class SelectionEvent : UnityEvent<string> { }
         [Serializable] public partial class TextSelectionEvent : UnityEvent<string, int, int> { }
         [Serializable] public partial class TouchScreenKeyboardEvent : UnityEvent<int> { }
-
-        [SerializeField] protected RectTransform m_TextViewport;
         [SerializeField] protected TMP_Text m_TextComponent;
         [SerializeField] protected Graphic m_Placeholder;
         [SerializeField] private ContentType m_ContentType = ContentType.Standard;
@@ -84,9 +82,7 @@ namespace TMPro
         [SerializeField] private float m_CaretBlinkRate = 0.85f;
         [SerializeField] private int m_CaretWidth = 1;
         [SerializeField] private Color m_CaretColor = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
-        [SerializeField] private bool m_CustomCaretColor;
         [SerializeField] private Color m_SelectionColor = new Color(168f / 255f, 206f / 255f, 255f / 255f, 192f / 255f);
-        [SerializeField] protected TMP_FontAsset m_GlobalFontAsset;
         [SerializeField] protected float m_GlobalPointSize = 14;
 
         private OnValidateInput m_OnValidateInput;
@@ -95,107 +91,18 @@ namespace TMPro
         private string m_OriginalText = string.Empty;
         private int m_StringPosition;
         private int m_StringSelectPosition;
-
-        public RectTransform textViewport { get { return m_TextViewport; } set { m_TextViewport = value; } }
         public TMP_Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
-        public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
         public bool isFocused { get { return m_AllowInput; } }
-        public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
-        public bool richText { get { return m_RichText; } set { m_RichText = value; } }
         public bool onFocusSelectAll { get { return m_OnFocusSelectAll; } set { m_OnFocusSelectAll = value; } }
-        public bool resetOnDeActivation { get { return m_ResetOnDeActivation; } set { m_ResetOnDeActivation = value; } }
-        public bool restoreOriginalTextOnEscape { get { return m_RestoreOriginalTextOnEscape; } set { m_RestoreOriginalTextOnEscape = value; } }
-        public float caretBlinkRate { get { return m_CaretBlinkRate; } set { m_CaretBlinkRate = value; } }
-        public int caretWidth { get { return m_CaretWidth; } set { m_CaretWidth = value; } }
-        public Color caretColor { get { return m_CaretColor; } set { m_CaretColor = value; } }
-        public bool customCaretColor { get { return m_CustomCaretColor; } set { m_CustomCaretColor = value; } }
-        public Color selectionColor { get { return m_SelectionColor; } set { m_SelectionColor = value; } }
-        public TMP_FontAsset fontAsset { get { return m_GlobalFontAsset; } set { m_GlobalFontAsset = value; if (m_TextComponent != null) m_TextComponent.font = value; } }
-        public float pointSize { get { return m_GlobalPointSize; } set { m_GlobalPointSize = Math.Max(0, value); if (m_TextComponent != null) m_TextComponent.fontSize = m_GlobalPointSize; } }
-        public char asteriskChar { get { return m_AsteriskChar; } set { m_AsteriskChar = value; UpdateLabel(); } }
-        public bool multiLine { get { return m_LineType == LineType.MultiLineNewline || m_LineType == LineType.MultiLineSubmit; } }
-        public bool wasCanceled { get { return m_WasCanceled; } }
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-        public SubmitEvent onSubmit { get { return m_OnSubmit; } set { m_OnSubmit = value; } }
-        public SelectionEvent onSelect { get { return m_OnSelect; } set { m_OnSelect = value; } }
-        public SelectionEvent onDeselect { get { return m_OnDeselect; } set { m_OnDeselect = value; } }
-        public TextSelectionEvent onTextSelection { get { return m_OnTextSelection; } set { m_OnTextSelection = value; } }
-        public TextSelectionEvent onEndTextSelection { get { return m_OnEndTextSelection; } set { m_OnEndTextSelection = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public TouchScreenKeyboardEvent onTouchScreenKeyboardStatusChanged { get { return m_OnTouchScreenKeyboardStatusChanged; } set { m_OnTouchScreenKeyboardStatusChanged = value; } }
         public OnValidateInput onValidateInput { get { return m_OnValidateInput; } set { m_OnValidateInput = value; } }
-
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set
-            {
-                m_CharacterLimit = Math.Max(0, value);
-                if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit)
-                {
-                    text = m_Text.Substring(0, m_CharacterLimit);
-                }
-            }
-        }
-
-        public ContentType contentType
-        {
-            get { return m_ContentType; }
-            set
-            {
-                m_ContentType = value;
-                EnforceContentType();
-            }
-        }
-
-        public LineType lineType
-        {
-            get { return m_LineType; }
-            set
-            {
-                m_LineType = value;
-                if (m_ContentType != ContentType.Standard && m_ContentType != ContentType.Autocorrected && value != LineType.SingleLine)
-                {
-                    m_ContentType = ContentType.Custom;
-                }
-            }
-        }
-
-        public InputType inputType { get { return m_InputType; } set { m_InputType = value; SetToCustom(); } }
-        public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; SetToCustom(); } }
 
         public string text
         {
             get { return m_Text; }
             set { SetText(value, true); }
         }
-
-        public int caretPosition
-        {
-            get { return m_StringSelectPosition; }
-            set { selectionAnchorPosition = value; selectionFocusPosition = value; }
-        }
-
-        public int stringPosition
-        {
-            get { return caretPosition; }
-            set { caretPosition = value; }
-        }
-
-        public int selectionAnchorPosition
-        {
-            get { return m_StringPosition; }
-            set { m_StringPosition = Mathf.Clamp(value, 0, m_Text.Length); }
-        }
-
-        public int selectionFocusPosition
-        {
-            get { return m_StringSelectPosition; }
-            set { m_StringSelectPosition = Mathf.Clamp(value, 0, m_Text.Length); }
-        }
-
-        public int selectionStringAnchorPosition { get { return selectionAnchorPosition; } set { selectionAnchorPosition = value; } }
-        public int selectionStringFocusPosition { get { return selectionFocusPosition; } set { selectionFocusPosition = value; } }
 
         public void SetTextWithoutNotify(string input)
         {
@@ -227,62 +134,6 @@ namespace TMPro
                 SendOnValueChanged();
             }
             UpdateLabel();
-        }
-
-        private void SetToCustom()
-        {
-            if (m_ContentType == ContentType.Custom)
-            {
-                return;
-            }
-            m_ContentType = ContentType.Custom;
-        }
-
-        private void EnforceContentType()
-        {
-            switch (m_ContentType)
-            {
-                case ContentType.Standard:
-                case ContentType.Autocorrected:
-                    m_InputType = m_ContentType == ContentType.Standard ? InputType.Standard : InputType.AutoCorrect;
-                    m_CharacterValidation = CharacterValidation.None;
-                    break;
-                case ContentType.IntegerNumber:
-                    m_LineType = LineType.SingleLine;
-                    m_InputType = InputType.Standard;
-                    m_CharacterValidation = CharacterValidation.Integer;
-                    break;
-                case ContentType.DecimalNumber:
-                    m_LineType = LineType.SingleLine;
-                    m_InputType = InputType.Standard;
-                    m_CharacterValidation = CharacterValidation.Decimal;
-                    break;
-                case ContentType.Alphanumeric:
-                    m_LineType = LineType.SingleLine;
-                    m_InputType = InputType.Standard;
-                    m_CharacterValidation = CharacterValidation.Alphanumeric;
-                    break;
-                case ContentType.Name:
-                    m_LineType = LineType.SingleLine;
-                    m_InputType = InputType.Standard;
-                    m_CharacterValidation = CharacterValidation.Name;
-                    break;
-                case ContentType.EmailAddress:
-                    m_LineType = LineType.SingleLine;
-                    m_InputType = InputType.Standard;
-                    m_CharacterValidation = CharacterValidation.EmailAddress;
-                    break;
-                case ContentType.Password:
-                    m_LineType = LineType.SingleLine;
-                    m_InputType = InputType.Password;
-                    m_CharacterValidation = CharacterValidation.None;
-                    break;
-                case ContentType.Pin:
-                    m_LineType = LineType.SingleLine;
-                    m_InputType = InputType.Password;
-                    m_CharacterValidation = CharacterValidation.Digit;
-                    break;
-            }
         }
 
         protected virtual char Validate(string text, int pos, char ch)
@@ -487,31 +338,6 @@ namespace TMPro
             }
         }
 
-        public void MoveTextEnd(bool shift)
-        {
-            var position = m_Text.Length;
-            if (shift)
-            {
-                m_StringSelectPosition = position;
-            }
-            else
-            {
-                m_StringPosition = m_StringSelectPosition = position;
-            }
-        }
-
-        public void MoveTextStart(bool shift)
-        {
-            if (shift)
-            {
-                m_StringSelectPosition = 0;
-            }
-            else
-            {
-                m_StringPosition = m_StringSelectPosition = 0;
-            }
-        }
-
         public virtual void OnUpdateSelected(BaseEventData eventData) { }
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
@@ -578,15 +404,8 @@ namespace TMPro
             DeactivateInputField();
             base.OnDisable();
         }
-
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
-        public virtual float minWidth { get { return 0; } }
         public virtual float preferredWidth { get { return m_TextComponent == null ? 0 : m_TextComponent.preferredWidth; } }
-        public virtual float flexibleWidth { get { return -1; } }
-        public virtual float minHeight { get { return 0; } }
         public virtual float preferredHeight { get { return m_TextComponent == null ? 0 : m_TextComponent.preferredHeight; } }
-        public virtual float flexibleHeight { get { return -1; } }
         public virtual int layoutPriority { get { return 1; } }
     }
 }

@@ -17,11 +17,7 @@ namespace UnityEngine.EventSystems
     {
         protected bool m_Used;
 
-        public virtual bool used { get { return m_Used; } }
-
         public virtual void Reset() { m_Used = false; }
-
-        public virtual void Use() { m_Used = true; }
     }
 
     public partial class BaseEventData : AbstractEventData
@@ -32,8 +28,6 @@ namespace UnityEngine.EventSystems
         {
             m_EventSystem = eventSystem;
         }
-
-        public BaseInputModule currentInputModule { get { return m_EventSystem != null ? m_EventSystem.currentInputModule : null; } }
 
         public GameObject selectedObject
         {
@@ -61,14 +55,6 @@ namespace UnityEngine.EventSystems
             Left = 0,
             Right = 1,
             Middle = 2
-        }
-
-        public enum FramePressState
-        {
-            Pressed,
-            Released,
-            PressedAndReleased,
-            NotChanged
         }
 
         public List<GameObject> hovered = new List<GameObject>();
@@ -123,11 +109,7 @@ namespace UnityEngine.EventSystems
         }
 
         private GameObject m_PointerPress;
-
-        public Camera enterEventCamera { get { return pointerCurrentRaycast.module == null ? null : pointerCurrentRaycast.module.eventCamera; } }
         public Camera pressEventCamera { get { return pointerPressRaycast.module == null ? null : pointerPressRaycast.module.eventCamera; } }
-
-        public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
         public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
 
         public override string ToString()
@@ -171,11 +153,6 @@ namespace UnityEngine.EventSystems
         }
 
         public bool isValid { get { return module != null && gameObject != null; } }
-
-        public void Clear()
-        {
-            this = default(RaycastResult);
-        }
 
         public override string ToString()
         {

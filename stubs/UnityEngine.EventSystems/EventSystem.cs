@@ -34,33 +34,15 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public bool sendNavigationEvents
-        {
-            get { return m_sendNavigationEvents; }
-            set { m_sendNavigationEvents = value; }
-        }
-
         public int pixelDragThreshold
         {
             get { return m_DragThreshold; }
             set { m_DragThreshold = value; }
         }
 
-        public GameObject firstSelectedGameObject
-        {
-            get { return m_FirstSelected; }
-            set { m_FirstSelected = value; }
-        }
-
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
 
-        public GameObject lastSelectedGameObject { get { return null; } }
-
-        public BaseInputModule currentInputModule { get { return GetComponent<BaseInputModule>(); } }
-
         public bool alreadySelecting { get { return m_SelectionGuard; } }
-
-        public bool isFocused { get { return true; } }
 
         private BaseEventData baseEventDataCache { get { return m_DummyData ??= new BaseEventData(this); } }
 
@@ -148,16 +130,6 @@ namespace UnityEngine.EventSystems
         private static int SortingLayerValue(int id)
         {
             return id;
-        }
-
-        public bool IsPointerOverGameObject()
-        {
-            return IsPointerOverGameObject(-1);
-        }
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            return s_Pointer.TryGetValue(PointerEventData.InputButton.Left, out var data) && data.pointerEnter != null;
         }
 
         protected override void OnEnable()

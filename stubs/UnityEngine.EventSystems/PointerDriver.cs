@@ -21,13 +21,6 @@ namespace UnityEngine.EventSystems
             return data;
         }
 
-        public static void ResetPointer()
-        {
-            s_Pointer.Clear();
-            s_Pressed.Clear();
-            lastPointerPosition = Vector2.zero;
-        }
-
         public static GameObject PointerMove(Vector2 screenPosition)
         {
             var left = GetPointerData(PointerEventData.InputButton.Left);
@@ -136,29 +129,6 @@ namespace UnityEngine.EventSystems
         {
             PointerDown(screenPosition, button);
             return PointerUp(screenPosition, button);
-        }
-
-        public static GameObject Scroll(Vector2 screenPosition, Vector2 scrollDelta)
-        {
-            PointerMove(screenPosition);
-            var data = GetPointerData(PointerEventData.InputButton.Left);
-            data.scrollDelta = scrollDelta;
-            var handler = ExecuteEvents.GetEventHandler<IScrollHandler>(data.pointerCurrentRaycast.gameObject);
-            var result = ExecuteEvents.ExecuteHierarchy(handler, data, ExecuteEvents.scrollHandler);
-            data.scrollDelta = Vector2.zero;
-            return result;
-        }
-
-        public static bool Submit()
-        {
-            var system = current;
-            return system != null && ExecuteEvents.Execute(system.currentSelectedGameObject, system.baseEventDataCache, ExecuteEvents.submitHandler);
-        }
-
-        public static bool Cancel()
-        {
-            var system = current;
-            return system != null && ExecuteEvents.Execute(system.currentSelectedGameObject, system.baseEventDataCache, ExecuteEvents.cancelHandler);
         }
 
         private static void DeselectIfSelectionChanged(GameObject currentOverGo, BaseEventData pointerEvent)

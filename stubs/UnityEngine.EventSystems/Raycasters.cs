@@ -45,12 +45,6 @@ namespace UnityEngine.EventSystems
             base.OnDisable();
         }
 
-        protected override void OnTransformParentChanged()
-        {
-            base.OnTransformParentChanged();
-            m_RootRaycaster = null;
-        }
-
         public override string ToString()
         {
             return "Name: " + gameObject + "\neventCamera: " + eventCamera + "\nsortOrderPriority: " + sortOrderPriority + "\nrenderOrderPriority: " + renderOrderPriority;
@@ -81,8 +75,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public virtual int depth { get { return eventCamera != null ? (int)eventCamera.depth : 0xFFFFFF; } }
-
         public LayerMask eventMask
         {
             get { return m_EventMask; }
@@ -90,12 +82,6 @@ namespace UnityEngine.EventSystems
         }
 
         public int finalEventMask { get { return m_EventMask; } }
-
-        public int maxRayIntersections
-        {
-            get { return m_MaxRayIntersections; }
-            set { m_MaxRayIntersections = value; }
-        }
 
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {

@@ -7,7 +7,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
     public enum UnityEventCallState
@@ -79,32 +78,6 @@ namespace UnityEngine.Events
             return m_Executing ??= m_Calls.ToArray();
         }
 
-        public void RemoveAllListeners()
-        {
-            m_Calls.Clear();
-            m_Executing = null;
-        }
-
-        public int GetPersistentEventCount()
-        {
-            return m_PersistentCalls.Count;
-        }
-
-        public string GetPersistentMethodName(int index)
-        {
-            return m_PersistentCalls[index].m_MethodName;
-        }
-
-        public Object GetPersistentTarget(int index)
-        {
-            return m_PersistentCalls[index].m_Target;
-        }
-
-        public void SetPersistentListenerState(int index, UnityEventCallState state)
-        {
-            m_PersistentCalls[index].m_CallState = state;
-        }
-
         public override string ToString()
         {
             return base.ToString() + " " + GetType().FullName;
@@ -115,7 +88,6 @@ namespace UnityEngine.Events
     public partial class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { AddCall(call); }
-        public void RemoveListener(UnityAction call) { RemoveCall(call); }
 
         public void Invoke()
         {
@@ -147,7 +119,6 @@ namespace UnityEngine.Events
     public partial class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { RemoveCall(call); }
 
         public void Invoke(T0 arg0, T1 arg1)
         {
@@ -162,25 +133,11 @@ namespace UnityEngine.Events
     [Serializable]
     public partial class UnityEvent<T0, T1, T2> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1, T2> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0, T1, T2> call) { RemoveCall(call); }
-
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-        {
-            InvokePersistentCalls();
-            foreach (var call in PrepareInvoke())
-            {
-                ((UnityAction<T0, T1, T2>)call)(arg0, arg1, arg2);
-            }
-        }
     }
 
     [Serializable]
     public partial class UnityEvent<T0, T1, T2, T3> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1, T2, T3> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0, T1, T2, T3> call) { RemoveCall(call); }
-
         public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
         {
             InvokePersistentCalls();

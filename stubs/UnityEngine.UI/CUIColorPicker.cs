@@ -13,19 +13,9 @@ public partial class CUIColorPicker : MonoBehaviour
         set { Setup(value); }
     }
 
-    public void SetOnValueChangeCallback(Action<Color> onValueChange)
-    {
-        _onValueChange = onValueChange;
-    }
-
     public void Init(Color inputColor)
     {
         Setup(inputColor);
-    }
-
-    public void SetRandomColor()
-    {
-        Color = new Color(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
     }
 
     private void Setup(Color inputColor)

@@ -5,16 +5,6 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public enum CanvasUpdate
-    {
-        Prelayout = 0,
-        Layout = 1,
-        PostLayout = 2,
-        PreRender = 3,
-        LatePreRender = 4,
-        MaxUpdateValue = 5
-    }
-
     public abstract partial class Graphic : UIBehaviour
     {
         internal static readonly List<Graphic> s_Graphics = new List<Graphic>();
@@ -78,10 +68,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual Material materialForRendering { get { return material; } }
-
-        public virtual Texture mainTexture { get { return null; } }
-
         public RectTransform rectTransform
         {
             get
@@ -98,8 +84,6 @@ namespace UnityEngine.UI
 
         public int depth { get { return UIHierarchy.Depth(transform); } }
 
-        public Color crossFadeColor { get { return m_CrossFadeColor; } }
-
         public bool isDirty { get; private set; }
 
         public virtual void SetAllDirty()
@@ -112,12 +96,6 @@ namespace UnityEngine.UI
         public virtual void SetLayoutDirty() { isDirty = true; }
         public virtual void SetVerticesDirty() { isDirty = true; }
         public virtual void SetMaterialDirty() { isDirty = true; }
-
-        public virtual void Rebuild(CanvasUpdate update) { isDirty = false; }
-        public virtual void LayoutComplete() { }
-        public virtual void GraphicUpdateComplete() { }
-        public virtual void SetNativeSize() { }
-        public virtual void OnCullingChanged() { }
 
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
         {
@@ -223,13 +201,6 @@ namespace UnityEngine.UI
         {
             SetLayoutDirty();
         }
-
-        protected override void OnTransformParentChanged()
-        {
-            base.OnTransformParentChanged();
-            m_RectTransform = null;
-            SetAllDirty();
-        }
     }
 
     public abstract partial class MaskableGraphic : Graphic
@@ -243,30 +214,5 @@ namespace UnityEngine.UI
 
         [SerializeField]
         private CullStateChangedEvent m_OnCullStateChanged = new CullStateChangedEvent();
-
-        public CullStateChangedEvent onCullStateChanged
-        {
-            get { return m_OnCullStateChanged; }
-            set { m_OnCullStateChanged = value; }
-        }
-
-        public bool maskable
-        {
-            get { return m_Maskable; }
-            set
-            {
-                if (value == m_Maskable)
-                {
-                    return;
-                }
-                m_Maskable = value;
-                SetMaterialDirty();
-            }
-        }
-
-        public bool isMaskingGraphic { get; set; }
-
-        public virtual void RecalculateClipping() { }
-        public virtual void RecalculateMasking() { SetMaterialDirty(); }
     }
 }

@@ -18,10 +18,6 @@ namespace UnityEngine.UI
         [SerializeField] private BlockingObjects m_BlockingObjects = BlockingObjects.None;
         [SerializeField] protected LayerMask m_BlockingMask = -1;
 
-        public bool ignoreReversedGraphics { get { return m_IgnoreReversedGraphics; } set { m_IgnoreReversedGraphics = value; } }
-        public BlockingObjects blockingObjects { get { return m_BlockingObjects; } set { m_BlockingObjects = value; } }
-        public LayerMask blockingMask { get { return m_BlockingMask; } set { m_BlockingMask = value; } }
-
         private Canvas canvas { get { return GetComponent<Canvas>(); } }
 
         public override Camera eventCamera { get { return UIHierarchy.EventCamera(canvas); } }

@@ -7,21 +7,13 @@ namespace UnityEngine.UI
 {
     public interface ILayoutElement
     {
-        void CalculateLayoutInputHorizontal();
-        void CalculateLayoutInputVertical();
-        float minWidth { get; }
         float preferredWidth { get; }
-        float flexibleWidth { get; }
-        float minHeight { get; }
         float preferredHeight { get; }
-        float flexibleHeight { get; }
         int layoutPriority { get; }
     }
 
     public interface ILayoutController
     {
-        void SetLayoutHorizontal();
-        void SetLayoutVertical();
     }
 
     public interface ILayoutGroup : ILayoutController { }
@@ -77,12 +69,8 @@ namespace UnityEngine.UI
 
         public virtual void CalculateLayoutInputHorizontal() { }
         public abstract void CalculateLayoutInputVertical();
-        public virtual float minWidth { get; protected set; }
         public virtual float preferredWidth { get; protected set; }
-        public virtual float flexibleWidth { get; protected set; }
-        public virtual float minHeight { get; protected set; }
         public virtual float preferredHeight { get; protected set; }
-        public virtual float flexibleHeight { get; protected set; }
         public virtual int layoutPriority { get { return 0; } }
         public abstract void SetLayoutHorizontal();
         public abstract void SetLayoutVertical();
@@ -120,13 +108,6 @@ namespace UnityEngine.UI
         [SerializeField] protected bool m_ReverseArrangement = false;
 
         public float spacing { get { return m_Spacing; } set { m_Spacing = value; SetDirty(); } }
-        public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; SetDirty(); } }
-        public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; SetDirty(); } }
-        public bool childControlWidth { get { return m_ChildControlWidth; } set { m_ChildControlWidth = value; SetDirty(); } }
-        public bool childControlHeight { get { return m_ChildControlHeight; } set { m_ChildControlHeight = value; SetDirty(); } }
-        public bool childScaleWidth { get { return m_ChildScaleWidth; } set { m_ChildScaleWidth = value; SetDirty(); } }
-        public bool childScaleHeight { get { return m_ChildScaleHeight; } set { m_ChildScaleHeight = value; SetDirty(); } }
-        public bool reverseArrangement { get { return m_ReverseArrangement; } set { m_ReverseArrangement = value; SetDirty(); } }
 
         protected void CalcAlongAxis(int axis, bool isVertical)
         {
@@ -210,14 +191,8 @@ namespace UnityEngine.UI
         [SerializeField] private int m_LayoutPriority = 1;
 
         public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; SetDirty(); } }
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
-        public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; SetDirty(); } }
-        public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; SetDirty(); } }
         public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; SetDirty(); } }
         public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; SetDirty(); } }
-        public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; SetDirty(); } }
-        public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; SetDirty(); } }
         public virtual int layoutPriority { get { return m_LayoutPriority; } set { m_LayoutPriority = value; SetDirty(); } }
 
         protected void SetDirty()
@@ -242,12 +217,7 @@ namespace UnityEngine.UI
 
         [SerializeField] private AspectMode m_AspectMode = AspectMode.None;
         [SerializeField] private float m_AspectRatio = 1;
-
-        public AspectMode aspectMode { get { return m_AspectMode; } set { m_AspectMode = value; SetDirty(); } }
         public float aspectRatio { get { return m_AspectRatio; } set { m_AspectRatio = value; SetDirty(); } }
-
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
 
         protected void SetDirty()
         {
@@ -256,22 +226,10 @@ namespace UnityEngine.UI
                 LayoutRebuilder.MarkLayoutForRebuild(transform as RectTransform);
             }
         }
-
-        public bool IsComponentValidOnObject()
-        {
-            return true;
-        }
-
-        public bool IsAspectModeValid()
-        {
-            return true;
-        }
     }
 
     public partial class LayoutRebuilder
     {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-
         public static void MarkLayoutForRebuild(RectTransform rect) { }
 
         internal static void StandInLayoutPass(IEnumerable<LayoutGroup> groups)

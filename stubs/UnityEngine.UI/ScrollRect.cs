@@ -39,8 +39,6 @@ namespace UnityEngine.UI
         [SerializeField] private Scrollbar m_VerticalScrollbar;
         [SerializeField] private ScrollbarVisibility m_HorizontalScrollbarVisibility;
         [SerializeField] private ScrollbarVisibility m_VerticalScrollbarVisibility;
-        [SerializeField] private float m_HorizontalScrollbarSpacing;
-        [SerializeField] private float m_VerticalScrollbarSpacing;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         private Vector2 m_PointerStartLocalCursor = Vector2.zero;
@@ -55,22 +53,11 @@ namespace UnityEngine.UI
         private Bounds m_PrevViewBounds;
         private RectTransform m_Rect;
         private readonly Vector3[] m_Corners = new Vector3[4];
-
-        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
         public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
         public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
-        public float elasticity { get { return m_Elasticity; } set { m_Elasticity = value; } }
-        public bool inertia { get { return m_Inertia; } set { m_Inertia = value; } }
-        public float decelerationRate { get { return m_DecelerationRate; } set { m_DecelerationRate = value; } }
-        public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
-        public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
         public ScrollbarVisibility horizontalScrollbarVisibility { get { return m_HorizontalScrollbarVisibility; } set { m_HorizontalScrollbarVisibility = value; } }
         public ScrollbarVisibility verticalScrollbarVisibility { get { return m_VerticalScrollbarVisibility; } set { m_VerticalScrollbarVisibility = value; } }
-        public float horizontalScrollbarSpacing { get { return m_HorizontalScrollbarSpacing; } set { m_HorizontalScrollbarSpacing = value; } }
-        public float verticalScrollbarSpacing { get { return m_VerticalScrollbarSpacing; } set { m_VerticalScrollbarSpacing = value; } }
-        public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 
         public Scrollbar horizontalScrollbar
         {
@@ -190,11 +177,6 @@ namespace UnityEngine.UI
         private static float Axis(Vector3 v, int axis)
         {
             return axis == 0 ? v.x : v.y;
-        }
-
-        public virtual void StopMovement()
-        {
-            m_Velocity = Vector2.zero;
         }
 
         public virtual void OnScroll(PointerEventData data)
@@ -537,29 +519,5 @@ namespace UnityEngine.UI
         {
             return base.IsActive() && m_Content != null;
         }
-
-        public virtual void Rebuild(CanvasUpdate executing)
-        {
-            if (executing == CanvasUpdate.PostLayout)
-            {
-                UpdateBounds();
-                UpdateScrollbars(Vector2.zero);
-                UpdatePrevData();
-            }
-        }
-
-        public virtual void LayoutComplete() { }
-        public virtual void GraphicUpdateComplete() { }
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
-        public virtual float minWidth { get { return -1; } }
-        public virtual float preferredWidth { get { return -1; } }
-        public virtual float flexibleWidth { get { return -1; } }
-        public virtual float minHeight { get { return -1; } }
-        public virtual float preferredHeight { get { return -1; } }
-        public virtual float flexibleHeight { get { return -1; } }
-        public virtual int layoutPriority { get { return -1; } }
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.UI: Selectable with real pointer/selection state and colour-tint transitions, ColorBlock, Navigation, SpriteState, AnimationTriggers.
 using System;
-using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -53,9 +52,6 @@ namespace UnityEngine.UI
                 && colorMultiplier == other.colorMultiplier && fadeDuration == other.fadeDuration;
         }
 
-        public static bool operator ==(ColorBlock point1, ColorBlock point2) { return point1.Equals(point2); }
-        public static bool operator !=(ColorBlock point1, ColorBlock point2) { return !point1.Equals(point2); }
-
         public override int GetHashCode()
         {
             return HashCode.Combine(normalColor, highlightedColor, pressedColor, selectedColor, disabledColor, colorMultiplier, fadeDuration);
@@ -83,7 +79,6 @@ namespace UnityEngine.UI
         [SerializeField] private Selectable m_SelectOnRight;
 
         public Mode mode { get { return m_Mode; } set { m_Mode = value; } }
-        public bool wrapAround { get { return m_WrapAround; } set { m_WrapAround = value; } }
         public Selectable selectOnUp { get { return m_SelectOnUp; } set { m_SelectOnUp = value; } }
         public Selectable selectOnDown { get { return m_SelectOnDown; } set { m_SelectOnDown = value; } }
         public Selectable selectOnLeft { get { return m_SelectOnLeft; } set { m_SelectOnLeft = value; } }
@@ -165,55 +160,16 @@ namespace UnityEngine.UI
         private bool m_EnableCalled;
         private string m_LastTrigger;
 
-        public static Selectable[] allSelectablesArray
-        {
-            get
-            {
-                var temp = new Selectable[s_SelectableCount];
-                Array.Copy(s_Selectables, temp, s_SelectableCount);
-                return temp;
-            }
-        }
-
-        public static int allSelectableCount { get { return s_SelectableCount; } }
-
-        public static List<Selectable> allSelectables { get { return new List<Selectable>(allSelectablesArray); } }
-
-        public static int AllSelectablesNoAlloc(Selectable[] selectables)
-        {
-            var copyCount = selectables.Length < s_SelectableCount ? selectables.Length : s_SelectableCount;
-            Array.Copy(s_Selectables, selectables, copyCount);
-            return copyCount;
-        }
-
         public Navigation navigation
         {
             get { return m_Navigation; }
             set { m_Navigation = value; OnSetProperty(); }
         }
 
-        public Transition transition
-        {
-            get { return m_Transition; }
-            set { m_Transition = value; OnSetProperty(); }
-        }
-
         public ColorBlock colors
         {
             get { return m_Colors; }
             set { m_Colors = value; OnSetProperty(); }
-        }
-
-        public SpriteState spriteState
-        {
-            get { return m_SpriteState; }
-            set { m_SpriteState = value; OnSetProperty(); }
-        }
-
-        public AnimationTriggers animationTriggers
-        {
-            get { return m_AnimationTriggers; }
-            set { m_AnimationTriggers = value; OnSetProperty(); }
         }
 
         public Graphic targetGraphic
@@ -245,10 +201,6 @@ namespace UnityEngine.UI
             get { return m_TargetGraphic as Image; }
             set { m_TargetGraphic = value; }
         }
-
-        public Animator animator { get { return GetComponent<Animator>(); } }
-
-        public string lastAnimationTrigger { get { return m_LastTrigger; } }
 
         protected bool isPointerInside { get; set; }
         protected bool isPointerDown { get; set; }
@@ -350,16 +302,6 @@ namespace UnityEngine.UI
             InstantClearState();
             base.OnDisable();
             m_EnableCalled = false;
-        }
-
-        protected override void OnCanvasGroupChanged()
-        {
-            OnSetProperty();
-        }
-
-        protected override void OnDidApplyAnimationProperties()
-        {
-            OnSetProperty();
         }
 
         private void OnSetProperty()
@@ -581,16 +523,6 @@ namespace UnityEngine.UI
                     Navigate(eventData, FindSelectableOnDown());
                     break;
             }
-        }
-
-        protected bool IsHighlighted()
-        {
-            return IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection;
-        }
-
-        protected bool IsPressed()
-        {
-            return IsActive() && IsInteractable() && isPointerDown;
         }
 
         public virtual void OnPointerDown(PointerEventData eventData)

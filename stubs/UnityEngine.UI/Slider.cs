@@ -29,10 +29,6 @@ namespace UnityEngine.UI
         [SerializeField] protected float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; } }
-        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
-        public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
-
         public float minValue
         {
             get { return m_MinValue; }
@@ -128,11 +124,6 @@ namespace UnityEngine.UI
                 UISystemProfilerApi.AddMarker("Slider.value", this);
                 m_OnValueChanged.Invoke(newValue);
             }
-        }
-
-        public void SetDirection(Direction direction, bool includeRectLayouts)
-        {
-            m_Direction = direction;
         }
 
         private void UpdateDrag(PointerEventData eventData)
@@ -238,16 +229,11 @@ namespace UnityEngine.UI
         public partial class ScrollEvent : UnityEvent<float>
         {
         }
-
-        [SerializeField] private RectTransform m_HandleRect;
         [SerializeField] private Direction m_Direction = Direction.LeftToRight;
         [SerializeField] private float m_Value;
         [SerializeField] private float m_Size = 0.2f;
         [SerializeField] private int m_NumberOfSteps = 0;
         [SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
-
-        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
-        public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
 
         public float value
         {
@@ -265,14 +251,7 @@ namespace UnityEngine.UI
 
         public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
 
-        public int numberOfSteps { get { return m_NumberOfSteps; } set { m_NumberOfSteps = value; Set(m_Value); } }
-
         public ScrollEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
-        }
 
         private void Set(float input, bool sendCallback = true)
         {
@@ -287,11 +266,6 @@ namespace UnityEngine.UI
                 UISystemProfilerApi.AddMarker("Scrollbar.value", this);
                 m_OnValueChanged.Invoke(value);
             }
-        }
-
-        public void SetDirection(Direction direction, bool includeRectLayouts)
-        {
-            m_Direction = direction;
         }
 
         public virtual void OnBeginDrag(PointerEventData eventData) { }

@@ -31,16 +31,6 @@ namespace UnityEngine.UI
         [SerializeField]
         private bool m_IsOn;
 
-        public ToggleGroup group
-        {
-            get { return m_Group; }
-            set
-            {
-                SetToggleGroup(value, true);
-                PlayEffect(true);
-            }
-        }
-
         public bool isOn
         {
             get { return m_IsOn; }
@@ -248,27 +238,6 @@ namespace UnityEngine.UI
         public Toggle GetFirstActiveToggle()
         {
             return ActiveToggles().FirstOrDefault();
-        }
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            var oldAllowSwitchOff = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            if (sendCallback)
-            {
-                for (var i = 0; i < m_Toggles.Count; i++)
-                {
-                    m_Toggles[i].isOn = false;
-                }
-            }
-            else
-            {
-                for (var i = 0; i < m_Toggles.Count; i++)
-                {
-                    m_Toggles[i].SetIsOnWithoutNotify(false);
-                }
-            }
-            m_AllowSwitchOff = oldAllowSwitchOff;
         }
     }
 }

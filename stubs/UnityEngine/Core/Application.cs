@@ -25,21 +25,7 @@ namespace UnityEngine
 
         public static string companyName { get; set; } = "";
 
-        public static string identifier => productName;
-
-        public static string unityVersion => "stand-in";
-
         public static bool isEditor => false;
-
-        public static bool isPlaying => true;
-
-        public static bool isFocused => true;
-
-        public static bool isMobilePlatform => false;
-
-        public static bool isBatchMode => true;
-
-        public static bool runInBackground { get; set; }
 
         public static int targetFrameRate { get; set; } = -1;
 
@@ -60,12 +46,6 @@ namespace UnityEngine
                 Directory.CreateDirectory(value);
             }
         }
-
-        public static string dataPath => AppContext.BaseDirectory;
-
-        public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-
-        public static string temporaryCachePath => Path.GetTempPath();
 
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
 

@@ -31,21 +31,7 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>() => Own.OfType<T>().ToArray();
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(Own.OfType<T>());
-        }
-
-        public Component[] GetComponents(Type type) => Own.Where(type.IsInstanceOfType).ToArray();
 
         private IEnumerable<T> InChildren<T>(bool includeInactive) =>
             gameObject.HierarchyObjects().Where(g => includeInactive || g.activeInHierarchy)
@@ -70,8 +56,6 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive) => InChildren<T>(includeInactive).FirstOrDefault();
 
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-
         public Component GetComponentInChildren(Type type, bool includeInactive) =>
             InChildren<Component>(includeInactive).FirstOrDefault(type.IsInstanceOfType);
 
@@ -79,17 +63,9 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) => InChildren<T>(includeInactive).ToArray();
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(InChildren<T>(includeInactive));
-        }
-
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 
         public T GetComponentInParent<T>(bool includeInactive) => InParents<T>(includeInactive).FirstOrDefault();
-
-        public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
 
         public Component GetComponentInParent(Type type, bool includeInactive) =>
             InParents<Component>(includeInactive).FirstOrDefault(type.IsInstanceOfType);
@@ -98,30 +74,11 @@ namespace UnityEngine
 
         public T[] GetComponentsInParent<T>(bool includeInactive) => InParents<T>(includeInactive).ToArray();
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             if (!Deliver(gameObject, methodName, value) && options == SendMessageOptions.RequireReceiver)
             {
                 Debug.LogError($"SendMessage {methodName} has no receiver!");
-            }
-        }
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool received = false;
-            foreach (GameObject go in gameObject.HierarchyObjects().Where(g => g.activeInHierarchy).ToList())
-            {
-                received |= Deliver(go, methodName, parameter);
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError($"BroadcastMessage {methodName} has no receiver!");
             }
         }
 
@@ -266,8 +223,6 @@ namespace UnityEngine
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal bool started;
 
-        public bool useGUILayout { get; set; }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null)
@@ -282,15 +237,6 @@ namespace UnityEngine
             return EngineLoop.StartCoroutine(this, routine);
         }
 
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            MethodInfo method = MessageMethods.Find(GetType(), methodName, value);
-            object[] args = method.GetParameters().Length == 0 ? null : new[] { value };
-            return StartCoroutine((IEnumerator)method.Invoke(this, args));
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null)
@@ -302,14 +248,6 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine)
         {
             foreach (Coroutine c in coroutines.Where(c => c.Routine == routine).ToList())
-            {
-                EngineLoop.StopCoroutine(c);
-            }
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            foreach (Coroutine c in coroutines.Where(c => c.MethodName == methodName).ToList())
             {
                 EngineLoop.StopCoroutine(c);
             }
@@ -334,18 +272,6 @@ namespace UnityEngine
             }
         }
 
-        public void CancelInvoke()
-        {
-            foreach (Coroutine c in coroutines.Where(c => c.MethodName?.StartsWith("Invoke:") == true).ToList())
-            {
-                EngineLoop.StopCoroutine(c);
-            }
-        }
-
-        public void CancelInvoke(string methodName) => StopCoroutine("Invoke:" + methodName);
-
-        public bool IsInvoking(string methodName) => coroutines.Any(c => c.MethodName == "Invoke:" + methodName);
-
         private IEnumerator Invoker(string methodName, float time, float repeatRate)
         {
             yield return new WaitForSeconds(time);
@@ -359,8 +285,6 @@ namespace UnityEngine
             }
             while (repeatRate >= 0f);
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     internal static class MessageMethods

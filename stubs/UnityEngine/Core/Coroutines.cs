@@ -100,18 +100,6 @@ namespace UnityEngine
         public override bool keepWaiting => !predicate();
     }
 
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => predicate();
-    }
-
     public partial class AsyncOperation : YieldInstruction
     {
         private Action<AsyncOperation> completedHandlers;
@@ -120,8 +108,6 @@ namespace UnityEngine
         public bool isDone { get; private set; }
 
         public float progress { get; internal set; }
-
-        public int priority { get; set; }
 
         public bool allowSceneActivation
         {
@@ -137,22 +123,6 @@ namespace UnityEngine
         }
 
         internal Action ActivationAllowed;
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone)
-                {
-                    value(this);
-                }
-                else
-                {
-                    completedHandlers += value;
-                }
-            }
-            remove => completedHandlers -= value;
-        }
 
         internal void Complete()
         {

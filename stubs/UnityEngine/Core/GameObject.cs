@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -77,8 +76,6 @@ namespace UnityEngine
         internal static IEnumerable<GameObject> LiveObjects() => AllObjects.Where(g => g.IsLive).ToList();
 
         internal static void ForgetAll() => AllObjects.Clear();
-
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public void SetActive(bool value)
         {
@@ -215,21 +212,11 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.isDestroyed);
 
-        public Component GetComponent(string type) => components.FirstOrDefault(c => c.GetType().Name == type && !c.isDestroyed);
-
-        public bool TryGetComponent<T>(out T component) => transform.TryGetComponent(out component);
-
         public T[] GetComponents<T>() => transform.GetComponents<T>();
-
-        public void GetComponents<T>(List<T> results) => transform.GetComponents(results);
-
-        public Component[] GetComponents(Type type) => transform.GetComponents(type);
 
         public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
 
         public T GetComponentInChildren<T>(bool includeInactive) => transform.GetComponentInChildren<T>(includeInactive);
-
-        public Component GetComponentInChildren(Type type) => transform.GetComponentInChildren(type);
 
         public T[] GetComponentsInChildren<T>() => transform.GetComponentsInChildren<T>();
 
@@ -237,48 +224,11 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
 
-        public T GetComponentInParent<T>(bool includeInactive) => transform.GetComponentInParent<T>(includeInactive);
-
         public T[] GetComponentsInParent<T>() => transform.GetComponentsInParent<T>();
-
-        public T[] GetComponentsInParent<T>(bool includeInactive) => transform.GetComponentsInParent<T>(includeInactive);
-
-        public void SendMessage(string methodName) => transform.SendMessage(methodName);
-
-        public void SendMessage(string methodName, object value) => transform.SendMessage(methodName, value);
 
         public void SendMessage(string methodName, object value, SendMessageOptions options) => transform.SendMessage(methodName, value, options);
 
-        public void SendMessage(string methodName, SendMessageOptions options) => transform.SendMessage(methodName, options);
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            transform.BroadcastMessage(methodName, parameter, options);
-
-        public static GameObject Find(string name)
-        {
-            string[] path = name.Trim('/').Split('/');
-            foreach (GameObject go in LiveObjects().Where(g => g.activeInHierarchy && g.name == path[path.Length - 1]))
-            {
-                Transform t = go.transform;
-                bool matches = true;
-                for (int i = path.Length - 2; i >= 0 && matches; i--)
-                {
-                    t = t.parent;
-                    matches = t != null && t.name == path[i];
-                }
-                if (matches && (!name.StartsWith("/") || t.parent == null))
-                {
-                    return go;
-                }
-            }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
         public static GameObject FindGameObjectWithTag(string tag) => LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-
-        public static GameObject[] FindGameObjectsWithTag(string tag) => LiveObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
 
         internal static GameObject CloneHierarchy(GameObject original, Dictionary<Object, Object> map)
         {
@@ -337,15 +287,5 @@ namespace UnityEngine
     {
         RequireReceiver,
         DontRequireReceiver
-    }
-
-    public enum PrimitiveType
-    {
-        Sphere,
-        Capsule,
-        Cylinder,
-        Cube,
-        Plane,
-        Quad
     }
 }

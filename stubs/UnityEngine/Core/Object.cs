@@ -21,8 +21,6 @@ namespace UnityEngine
             set => SetObjectName(value);
         }
 
-        public HideFlags hideFlags { get; set; }
-
         internal virtual string GetObjectName() => objectName;
 
         internal virtual void SetObjectName(string value) => objectName = value;
@@ -97,25 +95,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
             (T)Clone(original, parent, worldPositionStays, null);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Clone(original, null, false, (position, rotation));
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Clone(original, parent, false, (position, rotation));
-
-        public static Object Instantiate(Object original) => Clone(original, null, false, null);
-
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null);
-
-        public static Object Instantiate(Object original, Transform parent, bool worldPositionStays) =>
-            Clone(original, parent, worldPositionStays, null);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-            Clone(original, null, false, (position, rotation));
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
-            Clone(original, parent, false, (position, rotation));
-
         private static Object Clone(Object original, Transform parent, bool worldPositionStays, (Vector3, Quaternion)? placement)
         {
             if (IsNull(original))
@@ -158,8 +137,6 @@ namespace UnityEngine
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object =>
             (T)FindObjectOfType(typeof(T), includeInactive);
 
-        public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
-
         public static Object FindObjectOfType(Type type, bool includeInactive) =>
             FindAll(type, includeInactive).FirstOrDefault();
 
@@ -169,12 +146,6 @@ namespace UnityEngine
             FindAll(typeof(T), includeInactive).Cast<T>().ToArray();
 
         public static Object[] FindObjectsOfType(Type type) => FindAll(type, false).ToArray();
-
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => FindAll(type, includeInactive).ToArray();
-
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
 
         private static IEnumerable<Object> FindAll(Type type, bool includeInactive)
         {
@@ -197,19 +168,6 @@ namespace UnityEngine
                 }
             }
         }
-    }
-
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
     }
 
     internal static class FieldCopier

@@ -25,15 +25,9 @@ namespace UnityEngine.SceneManagement
 
         public string name => data?.name;
 
-        public int buildIndex => data?.buildIndex ?? -1;
-
         public bool isLoaded => data != null && data.loaded;
 
         public int handle => data == null ? 0 : data.GetHashCode();
-
-        public string path => name;
-
-        public int rootCount => GetRootGameObjects().Length;
 
         public bool IsValid() => data != null;
 
@@ -42,10 +36,6 @@ namespace UnityEngine.SceneManagement
             SceneData scene = data;
             return GameObject.LiveObjects().Where(g => g.sceneData == scene && g.transform.parent == null).ToArray();
         }
-
-        public static bool operator ==(Scene a, Scene b) => a.data == b.data;
-
-        public static bool operator !=(Scene a, Scene b) => a.data != b.data;
 
         public override bool Equals(object other) => other is Scene s && s.data == data;
 
@@ -74,8 +64,6 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         public static int sceneCount => Loaded.Count;
-
-        public static int sceneCountInBuildSettings => Registered.Count;
 
         internal static Scene DontDestroyOnLoadScene =>
             new Scene(dontDestroyOnLoad ??= new SceneData { name = "DontDestroyOnLoad", buildIndex = -1, loaded = true, awake = true });
@@ -126,21 +114,7 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetSceneByName(string name) => new Scene(Loaded.FirstOrDefault(s => s.name == name));
 
-        public static Scene GetSceneAt(int index) => new Scene(Loaded[index]);
-
-        public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(Loaded.FirstOrDefault(s => s.buildIndex == buildIndex));
-
         public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
-
-        public static void LoadScene(int sceneBuildIndex) => LoadSceneAsync(Registered[sceneBuildIndex].name, LoadSceneMode.Single);
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(Registered[sceneBuildIndex].name, mode);
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(Registered[sceneBuildIndex].name, LoadSceneMode.Single);
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(Registered[sceneBuildIndex].name, mode);
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 
@@ -158,8 +132,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
 
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {

@@ -9,15 +9,11 @@ namespace UnityEngine
 
         public static float time { get; internal set; }
 
-        public static double timeAsDouble => time;
-
         public static float deltaTime { get; internal set; }
 
         public static float unscaledTime { get; internal set; }
 
         public static float unscaledDeltaTime { get; internal set; }
-
-        public static float smoothDeltaTime => deltaTime;
 
         public static float timeScale { get; set; } = 1f;
 
@@ -29,17 +25,11 @@ namespace UnityEngine
 
         public static float fixedUnscaledTime { get; internal set; }
 
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
-
-        public static float timeSinceLevelLoad => time - EngineLoop.LevelLoadTime;
 
         public static bool inFixedTimeStep { get; internal set; }
 
         public static float realtimeSinceStartup => (float)Clock.Elapsed.TotalSeconds;
-
-        public static double realtimeSinceStartupAsDouble => Clock.Elapsed.TotalSeconds;
 
         internal static void Reset()
         {

@@ -19,23 +19,12 @@ namespace UnityEngine
 
         [SerializeField] private int m_Mask;
 
-        public int value { get => m_Mask; set => m_Mask = value; }
-
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
         public static void SetLayerName(int layer, string layerName)
         {
             layerNames[layer] = string.IsNullOrEmpty(layerName) ? null : layerName;
-        }
-
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= 32)
-            {
-                return "";
-            }
-            return layerNames[layer] ?? "";
         }
 
         public static int NameToLayer(string layerName)

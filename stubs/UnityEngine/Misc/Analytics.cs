@@ -20,8 +20,6 @@ namespace UnityEngine.Analytics
     {
         public static event Action<string, IDictionary<string, object>> Sent;
 
-        public static bool debugMode { get; set; }
-
         private static AnalyticsResult Send(string eventName, IDictionary<string, object> data)
         {
             Sent?.Invoke(eventName, data ?? new Dictionary<string, object>());
@@ -42,32 +40,14 @@ namespace UnityEngine.Analytics
 
         public static AnalyticsResult FirstInteraction(string actionId = null, IDictionary<string, object> eventData = null) => Send("first_interaction", With(eventData, "action_id", actionId));
 
-        public static AnalyticsResult GameStart(IDictionary<string, object> eventData = null) => Send("game_start", eventData);
-
-        public static AnalyticsResult GameOver(string name = null, IDictionary<string, object> eventData = null) => Send("game_over", With(eventData, "level_name", name));
-
         public static AnalyticsResult LevelStart(string levelName, IDictionary<string, object> eventData = null) => Send("level_start", With(eventData, "level_name", levelName));
-
-        public static AnalyticsResult LevelStart(int levelIndex, IDictionary<string, object> eventData = null) => Send("level_start", With(eventData, "level_index", levelIndex));
 
         public static AnalyticsResult LevelComplete(string levelName, IDictionary<string, object> eventData = null) => Send("level_complete", With(eventData, "level_name", levelName));
 
-        public static AnalyticsResult LevelComplete(int levelIndex, IDictionary<string, object> eventData = null) => Send("level_complete", With(eventData, "level_index", levelIndex));
-
         public static AnalyticsResult LevelFail(string levelName, IDictionary<string, object> eventData = null) => Send("level_fail", With(eventData, "level_name", levelName));
-
-        public static AnalyticsResult LevelFail(int levelIndex, IDictionary<string, object> eventData = null) => Send("level_fail", With(eventData, "level_index", levelIndex));
-
-        public static AnalyticsResult LevelQuit(string levelName, IDictionary<string, object> eventData = null) => Send("level_quit", With(eventData, "level_name", levelName));
 
         public static AnalyticsResult LevelUp(string newLevelName, IDictionary<string, object> eventData = null) => Send("level_up", With(eventData, "new_level_name", newLevelName));
 
-        public static AnalyticsResult LevelUp(int newLevelIndex, IDictionary<string, object> eventData = null) => Send("level_up", With(eventData, "new_level_index", newLevelIndex));
-
-        public static AnalyticsResult TutorialStart(string tutorialId = null, IDictionary<string, object> eventData = null) => Send("tutorial_start", With(eventData, "tutorial_id", tutorialId));
-
         public static AnalyticsResult TutorialStep(int stepIndex, string tutorialId = null, IDictionary<string, object> eventData = null) => Send("tutorial_step", With(With(eventData, "step_index", stepIndex), "tutorial_id", tutorialId));
-
-        public static AnalyticsResult TutorialComplete(string tutorialId = null, IDictionary<string, object> eventData = null) => Send("tutorial_complete", With(eventData, "tutorial_id", tutorialId));
     }
 }

@@ -100,19 +100,6 @@ namespace UnityEngine
             }
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json))
-            {
-                return;
-            }
-            if (objectToOverwrite == null || (objectToOverwrite is Object o && o == null))
-            {
-                throw new ArgumentNullException(nameof(objectToOverwrite));
-            }
-            Populate(json, objectToOverwrite);
-        }
-
         private static void Populate(string json, object target)
         {
             JObject root = JObject.Parse(json);

@@ -1,19 +1,10 @@
 // Stand-in for the Unity engine: PlayerPrefs, kept in a JSON file at PlayerPrefs.FilePath.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-    public partial class PlayerPrefsException : Exception
-    {
-        public PlayerPrefsException(string error)
-            : base(error)
-        {
-        }
-    }
-
     public partial class PlayerPrefs
     {
         private sealed partial class Store

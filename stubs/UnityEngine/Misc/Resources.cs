@@ -27,10 +27,6 @@ namespace UnityEngine
             return new TextAsset { data = bytes, name = name };
         }
 
-        public byte[] bytes => (byte[])data.Clone();
-
-        public long dataSize => data.LongLength;
-
         public string text
         {
             get
@@ -46,14 +42,6 @@ namespace UnityEngine
     public partial class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(string className)
-        {
-            Type type = AppDomain.CurrentDomain.GetAssemblies()
-                .Select(a => a.GetType(className, false))
-                .FirstOrDefault(t => t != null && typeof(ScriptableObject).IsAssignableFrom(t));
-            return type == null ? null : CreateInstance(type);
-        }
 
         public static ScriptableObject CreateInstance(Type type)
         {
@@ -81,11 +69,6 @@ namespace UnityEngine
         }
     }
 
-    public partial class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
-    }
-
     public static partial class Resources
     {
         private static readonly string[] textExtensions = { ".txt", ".json", ".bytes", ".csv", ".xml", ".html", ".htm", ".yaml", ".fnt" };
@@ -108,21 +91,9 @@ namespace UnityEngine
 
         public static Func<string, Type, Object> AssetLoader { get; set; }
 
-        public static void Add(string path, Object asset)
-        {
-            registered[Normalize(path)] = asset;
-        }
-
-        public static void Remove(string path)
-        {
-            registered.Remove(Normalize(path));
-        }
-
         private static string Normalize(string path) => (path ?? "").Replace('\\', '/').Trim('/');
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static Object Load(string path, Type systemTypeInstance)
         {
@@ -220,8 +191,6 @@ namespace UnityEngine
 
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
 
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             string key = Normalize(path);
@@ -256,21 +225,6 @@ namespace UnityEngine
                 }
             }
             return result.ToArray();
-        }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var request = new ResourceRequest { asset = Load(path, type) };
-            request.Complete();
-            return request;
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
         }
 
         public static AsyncOperation UnloadUnusedAssets()

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Screen, Resolution, FullScreenMode, Display, Cursor and SystemInfo (plain values).
+// Stand-in for the Unity engine: Screen, Resolution, FullScreenMode and Cursor (plain values).
 using System;
 using System.Globalization;
 
@@ -43,8 +43,6 @@ namespace UnityEngine
 
         public int width { get => m_Width; set => m_Width = value; }
         public int height { get => m_Height; set => m_Height = value; }
-
-        public RefreshRate refreshRateRatio { get => m_RefreshRate; set => m_RefreshRate = value; }
 
         public int refreshRate
         {
@@ -106,8 +104,6 @@ namespace UnityEngine
             set => safeAreaOverride = value;
         }
 
-        public static Rect[] cutouts => new Rect[0];
-
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
 
         public static int sleepTimeout { get; set; } = -2;
@@ -117,11 +113,6 @@ namespace UnityEngine
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
-        }
-
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreen);
         }
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
@@ -135,42 +126,6 @@ namespace UnityEngine
                 current.height = height;
             }
         }
-
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, RefreshRate preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreenMode);
-        }
-    }
-
-    public partial class Display
-    {
-        private static Display[] all;
-
-        public static Display main => displays[0];
-
-        public static Display[] displays
-        {
-            get => all ??= new[] { new Display() };
-            set => all = value;
-        }
-
-        public static event Action onDisplaysUpdated;
-
-        public int renderingWidth => Screen.width;
-        public int renderingHeight => Screen.height;
-        public int systemWidth => Screen.currentResolution.width;
-        public int systemHeight => Screen.currentResolution.height;
-        public bool active { get; private set; } = true;
-
-        public void Activate() => active = true;
-
-        public void Activate(int width, int height, int refreshRate) => active = true;
-
-        public void SetRenderingResolution(int w, int h)
-        {
-            Screen.width = w;
-            Screen.height = h;
-        }
     }
 
     public enum CursorLockMode
@@ -180,64 +135,10 @@ namespace UnityEngine
         Confined = 2,
     }
 
-    public enum CursorMode
-    {
-        Auto = 0,
-        ForceSoftware = 1,
-    }
-
     public partial class Cursor
     {
         public static bool visible { get; set; } = true;
 
         public static CursorLockMode lockState { get; set; } = CursorLockMode.None;
-    }
-
-    public enum DeviceType
-    {
-        Unknown = 0,
-        Handheld = 1,
-        Console = 2,
-        Desktop = 3,
-    }
-
-    public enum OperatingSystemFamily
-    {
-        Other = 0,
-        MacOSX = 1,
-        Windows = 2,
-        Linux = 3,
-    }
-
-    public sealed partial class SystemInfo
-    {
-        public const string unsupportedIdentifier = "n/a";
-
-        public static string operatingSystem => Environment.OSVersion.VersionString;
-
-        public static OperatingSystemFamily operatingSystemFamily =>
-            OperatingSystem.IsWindows() ? OperatingSystemFamily.Windows :
-            OperatingSystem.IsMacOS() ? OperatingSystemFamily.MacOSX :
-            OperatingSystem.IsLinux() ? OperatingSystemFamily.Linux : OperatingSystemFamily.Other;
-
-        public static int processorCount => Environment.ProcessorCount;
-
-        public static string processorType => System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
-
-        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-
-        public static string deviceName => Environment.MachineName;
-
-        public static string deviceModel => unsupportedIdentifier;
-
-        public static string deviceUniqueIdentifier => unsupportedIdentifier;
-
-        public static DeviceType deviceType => DeviceType.Desktop;
-
-        public static string graphicsDeviceName => unsupportedIdentifier;
-
-        public static string graphicsDeviceVendor => unsupportedIdentifier;
-
-        public static int graphicsMemorySize => 0;
     }
 }

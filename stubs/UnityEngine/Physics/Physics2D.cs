@@ -38,10 +38,6 @@ namespace UnityEngine
 
         public Collider2D collider => m_Collider;
 
-        public Rigidbody2D rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
-
-        public Transform transform => m_Collider != null ? m_Collider.transform : null;
-
         public static implicit operator bool(RaycastHit2D hit) => hit.m_Collider != null;
     }
 
@@ -94,67 +90,20 @@ namespace UnityEngine
             return n;
         }
 
-        private static int Fill<T>(IList<T> found, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(found);
-            return results.Count;
-        }
-
         private static List<Collider2D> Overlap(Shape2D query, ContactFilter2D filter) =>
             Candidates(filter).Where(c => Shape2D.Overlaps(query, c.WorldShape())).OrderBy(c => c.Depth).ToList();
 
         private static List<Collider2D> OverlapPointList(Vector2 point, ContactFilter2D filter) =>
             Candidates(filter).Where(c => c.WorldShape().Contains(point)).OrderBy(c => c.Depth).ToList();
 
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
-            OverlapPointList(point, Filter(layerMask, minDepth, maxDepth)).FirstOrDefault();
-
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
             OverlapPointList(point, Filter(layerMask, minDepth, maxDepth)).ToArray();
-
-        public static int OverlapPointNonAlloc(Vector2 point, Collider2D[] results, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
-            Fill(OverlapPointList(point, Filter(layerMask, minDepth, maxDepth)), results);
-
-        public static int OverlapPoint(Vector2 point, ContactFilter2D contactFilter, Collider2D[] results) => Fill(OverlapPointList(point, contactFilter), results);
-
-        public static int OverlapPoint(Vector2 point, ContactFilter2D contactFilter, List<Collider2D> results) => Fill(OverlapPointList(point, contactFilter), results);
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
-            Overlap(Shape2D.Circle(point, radius), Filter(layerMask, minDepth, maxDepth)).FirstOrDefault();
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
             Overlap(Shape2D.Circle(point, radius), Filter(layerMask, minDepth, maxDepth)).ToArray();
 
         public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
             Fill(Overlap(Shape2D.Circle(point, radius), Filter(layerMask, minDepth, maxDepth)), results);
-
-        public static int OverlapCircle(Vector2 point, float radius, ContactFilter2D contactFilter, Collider2D[] results) =>
-            Fill(Overlap(Shape2D.Circle(point, radius), contactFilter), results);
-
-        public static int OverlapCircle(Vector2 point, float radius, ContactFilter2D contactFilter, List<Collider2D> results) =>
-            Fill(Overlap(Shape2D.Circle(point, radius), contactFilter), results);
-
-        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
-            Overlap(Shape2D.Box(point, size, angle), Filter(layerMask, minDepth, maxDepth)).FirstOrDefault();
-
-        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
-            Overlap(Shape2D.Box(point, size, angle), Filter(layerMask, minDepth, maxDepth)).ToArray();
-
-        public static int OverlapBoxNonAlloc(Vector2 point, Vector2 size, float angle, Collider2D[] results, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
-            Fill(Overlap(Shape2D.Box(point, size, angle), Filter(layerMask, minDepth, maxDepth)), results);
-
-        public static int OverlapBox(Vector2 point, Vector2 size, float angle, ContactFilter2D contactFilter, List<Collider2D> results) =>
-            Fill(Overlap(Shape2D.Box(point, size, angle), contactFilter), results);
-
-        public static Collider2D OverlapArea(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
-            OverlapAreaAll(pointA, pointB, layerMask, minDepth, maxDepth).FirstOrDefault();
-
-        public static Collider2D[] OverlapAreaAll(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-        {
-            Vector2 min = Vector2.Min(pointA, pointB), max = Vector2.Max(pointA, pointB);
-            return Overlap(Shape2D.Box((min + max) * 0.5f, max - min, 0f), Filter(layerMask, minDepth, maxDepth)).ToArray();
-        }
 
         private static List<RaycastHit2D> Cast(Vector2 origin, Vector2 direction, float distance, ContactFilter2D filter)
         {
@@ -180,56 +129,6 @@ namespace UnityEngine
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
             Cast(origin, direction, distance, Filter(layerMask, minDepth, maxDepth)).FirstOrDefault();
-
-        public static int Raycast(Vector2 origin, Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance = float.PositiveInfinity) =>
-            Fill(Cast(origin, direction, distance, contactFilter), results);
-
-        public static int Raycast(Vector2 origin, Vector2 direction, ContactFilter2D contactFilter, List<RaycastHit2D> results, float distance = float.PositiveInfinity) =>
-            Fill(Cast(origin, direction, distance, contactFilter), results);
-
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
-            Cast(origin, direction, distance, Filter(layerMask, minDepth, maxDepth)).ToArray();
-
-        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
-            Fill(Cast(origin, direction, distance, Filter(layerMask, minDepth, maxDepth)), results);
-
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity) =>
-            Raycast(start, end - start, (end - start).magnitude, layerMask, minDepth, maxDepth);
-
-        private static List<RaycastHit2D> Intersect(Ray ray, float distance, int layerMask)
-        {
-            var hits = new List<(RaycastHit2D hit, float depth)>();
-            Vector3 o = ray.origin, d = ray.direction.normalized;
-            foreach (Collider2D c in Candidates(Filter(layerMask, float.NegativeInfinity, float.PositiveInfinity)))
-            {
-                float z = c.Depth;
-                float t = Math.Abs(d.z) > 1e-9f ? (z - o.z) / d.z : (Math.Abs(o.z - z) < 1e-6f ? 0f : -1f);
-                if (t < 0f || t > distance)
-                {
-                    continue;
-                }
-                Vector3 p = o + d * t;
-                if (c.WorldShape().Contains(new Vector2(p.x, p.y)))
-                {
-                    float fraction = float.IsPositiveInfinity(distance) || distance == 0f ? 0f : t / distance;
-                    hits.Add((new RaycastHit2D(c, new Vector2(p.x, p.y), new Vector2(-d.x, -d.y), t, fraction, new Vector2(p.x, p.y)), z));
-                }
-            }
-            return hits.OrderBy(h => h.hit.distance).ThenBy(h => h.depth).Select(h => h.hit).ToList();
-        }
-
-        public static RaycastHit2D GetRayIntersection(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Intersect(ray, distance, layerMask).FirstOrDefault();
-
-        public static RaycastHit2D[] GetRayIntersectionAll(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Intersect(ray, distance, layerMask).ToArray();
-
-        public static int GetRayIntersectionNonAlloc(Ray ray, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Fill(Intersect(ray, distance, layerMask), results);
-
-        public static void SyncTransforms()
-        {
-        }
 
         public static void StandInFixedUpdate(float step)
         {

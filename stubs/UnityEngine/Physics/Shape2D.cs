@@ -18,16 +18,6 @@ namespace UnityEngine
             return s;
         }
 
-        public static Shape2D Box(Vector2 center, Vector2 size, float angleDegrees, float depth = 0f)
-        {
-            float rad = angleDegrees * (float)Math.PI / 180f;
-            float c = (float)Math.Cos(rad), n = (float)Math.Sin(rad);
-            Vector2 hx = new Vector2(c, n) * (size.x * 0.5f), hy = new Vector2(-n, c) * (size.y * 0.5f);
-            var s = new Shape2D { Closed = true, Depth = depth };
-            s.Paths.Add(new[] { center - hx - hy, center + hx - hy, center + hx + hy, center - hx + hy });
-            return s;
-        }
-
         public IEnumerable<(Vector2 a, Vector2 b)> Segments()
         {
             foreach (Vector2[] path in Paths)

@@ -38,11 +38,7 @@ namespace UnityEngine
             }
         }
 
-        public static Camera current => null;
-
         public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).ToArray();
-
-        public static int allCamerasCount => allCameras.Length;
 
         public bool orthographic
         {
@@ -74,36 +70,6 @@ namespace UnityEngine
             set => m_FarClipPlane = value;
         }
 
-        public Rect rect
-        {
-            get => m_Rect;
-            set => m_Rect = value;
-        }
-
-        public Color backgroundColor
-        {
-            get => m_BackgroundColor;
-            set => m_BackgroundColor = value;
-        }
-
-        public CameraClearFlags clearFlags
-        {
-            get => m_ClearFlags;
-            set => m_ClearFlags = value;
-        }
-
-        public int cullingMask
-        {
-            get => m_CullingMask;
-            set => m_CullingMask = value;
-        }
-
-        public int eventMask
-        {
-            get => m_EventMask;
-            set => m_EventMask = value;
-        }
-
         public float depth
         {
             get => m_Depth;
@@ -121,8 +87,6 @@ namespace UnityEngine
             get => aspectOverride ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f);
             set => aspectOverride = value;
         }
-
-        public void ResetAspect() => aspectOverride = null;
 
         private Vector2 TargetSize => m_TargetTexture != null
             ? new Vector2(m_TargetTexture.width, m_TargetTexture.height)
@@ -147,10 +111,6 @@ namespace UnityEngine
         public int pixelWidth => (int)Math.Round(pixelRect.width);
 
         public int pixelHeight => (int)Math.Round(pixelRect.height);
-
-        public int scaledPixelWidth => pixelWidth;
-
-        public int scaledPixelHeight => pixelHeight;
 
         private float HalfHeightAt(float distance) => m_Orthographic
             ? m_OrthographicSize

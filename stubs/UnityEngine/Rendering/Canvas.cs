@@ -1,6 +1,5 @@
-// Stand-in for the Unity engine: Canvas, CanvasGroup, CanvasRenderer and their enums (hold their values; draw nothing).
+// Stand-in for the Unity engine: Canvas, CanvasGroup and their enums (hold their values; draw nothing).
 using System;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -24,7 +23,6 @@ namespace UnityEngine
 
     public interface ICanvasRaycastFilter
     {
-        bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
     }
 
     public partial class Canvas : Behaviour
@@ -32,7 +30,6 @@ namespace UnityEngine
         [SerializeField] private RenderMode m_RenderMode;
         [SerializeField] private Camera m_Camera;
         [SerializeField] private float m_PlaneDistance = 100f;
-        [SerializeField] private bool m_PixelPerfect;
         [SerializeField] private bool m_OverrideSorting;
         [SerializeField] private int m_SortingOrder;
         [SerializeField] private string m_SortingLayerName = "Default";
@@ -57,18 +54,6 @@ namespace UnityEngine
         {
             get => m_Camera;
             set => m_Camera = value;
-        }
-
-        public float planeDistance
-        {
-            get => m_PlaneDistance;
-            set => m_PlaneDistance = value;
-        }
-
-        public bool pixelPerfect
-        {
-            get => m_PixelPerfect;
-            set => m_PixelPerfect = value;
         }
 
         public bool overrideSorting
@@ -112,29 +97,6 @@ namespace UnityEngine
             get => m_AdditionalShaderChannels;
             set => m_AdditionalShaderChannels = value;
         }
-
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (Transform t = transform.parent; t != null; t = t.parent)
-                {
-                    Canvas c = t.GetComponent<Canvas>();
-                    if (c != null)
-                    {
-                        root = c;
-                    }
-                }
-                return root;
-            }
-        }
-
-        public Rect pixelRect => new Rect(0f, 0f, Screen.width, Screen.height);
-
-        public int renderOrder => m_SortingOrder;
     }
 
     public partial class CanvasGroup : Behaviour, ICanvasRaycastFilter
@@ -166,46 +128,6 @@ namespace UnityEngine
         {
             get => m_IgnoreParentGroups;
             set => m_IgnoreParentGroups = value;
-        }
-
-        public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) => m_BlocksRaycasts;
-    }
-
-    public partial class CanvasRenderer : Component
-    {
-        private Color color = new Color(1f, 1f, 1f, 1f);
-
-        public bool cull { get; set; }
-
-        public bool cullTransparentMesh { get; set; }
-
-        public int absoluteDepth => -1;
-
-        public void SetColor(Color color) => this.color = color;
-
-        public Color GetColor() => color;
-
-        public void SetAlpha(float alpha) => color = new Color(color.r, color.g, color.b, alpha);
-
-        public float GetAlpha() => color.a;
-
-        public float GetInheritedAlpha()
-        {
-            float alpha = color.a;
-            bool ignoreParents = false;
-            for (Transform t = transform; t != null && !ignoreParents; t = t.parent)
-            {
-                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>().Where(g => g.enabled))
-                {
-                    alpha *= g.alpha;
-                    ignoreParents |= g.ignoreParentGroups;
-                }
-            }
-            return alpha;
-        }
-
-        public void Clear()
-        {
         }
     }
 }

@@ -22,39 +22,17 @@ namespace UnityEngine.Video
 
     public sealed partial class VideoClip : Object
     {
-        public double length { get; set; }
-
-        public uint width { get; set; }
-
-        public uint height { get; set; }
-
-        public double frameRate { get; set; }
-
-        public ulong frameCount { get; set; }
-
-        public string originalPath { get; set; }
     }
 
     public sealed partial class VideoPlayer : Behaviour
     {
         [SerializeField] private VideoClip m_Clip;
-        [SerializeField] private string m_Url;
         [SerializeField] private VideoSource m_Source;
         [SerializeField] private VideoRenderMode m_RenderMode = VideoRenderMode.CameraFarPlane;
-        [SerializeField] private RenderTexture m_TargetTexture;
         [SerializeField] private bool m_PlayOnAwake = true;
-        [SerializeField] private bool m_Looping;
         [SerializeField] private float m_PlaybackSpeed = 1f;
         private bool playing;
         private bool paused;
-
-        public delegate void EventHandler(VideoPlayer source);
-
-        public event EventHandler prepareCompleted;
-
-        public event EventHandler started;
-
-        public event EventHandler loopPointReached;
 
         public VideoClip clip
         {
@@ -65,99 +43,6 @@ namespace UnityEngine.Video
                 m_Source = VideoSource.VideoClip;
                 playing = paused = false;
             }
-        }
-
-        public string url
-        {
-            get => m_Url;
-            set
-            {
-                m_Url = value;
-                m_Source = VideoSource.Url;
-                playing = paused = false;
-            }
-        }
-
-        public VideoSource source
-        {
-            get => m_Source;
-            set => m_Source = value;
-        }
-
-        public VideoRenderMode renderMode
-        {
-            get => m_RenderMode;
-            set => m_RenderMode = value;
-        }
-
-        public RenderTexture targetTexture
-        {
-            get => m_TargetTexture;
-            set => m_TargetTexture = value;
-        }
-
-        public bool playOnAwake
-        {
-            get => m_PlayOnAwake;
-            set => m_PlayOnAwake = value;
-        }
-
-        public bool isLooping
-        {
-            get => m_Looping;
-            set => m_Looping = value;
-        }
-
-        public float playbackSpeed
-        {
-            get => m_PlaybackSpeed;
-            set => m_PlaybackSpeed = value;
-        }
-
-        public bool isPrepared { get; private set; }
-
-        public bool isPlaying => playing && !paused;
-
-        public bool isPaused => paused;
-
-        public double time { get; set; }
-
-        public double length => m_Clip != null ? m_Clip.length : 0d;
-
-        private bool HasSource => m_Source == VideoSource.VideoClip ? m_Clip != null : !string.IsNullOrEmpty(m_Url);
-
-        public void Prepare()
-        {
-            if (HasSource && !isPrepared)
-            {
-                isPrepared = true;
-                prepareCompleted?.Invoke(this);
-            }
-        }
-
-        public void Play()
-        {
-            if (!HasSource)
-            {
-                return;
-            }
-            Prepare();
-            bool wasPlaying = playing;
-            playing = true;
-            paused = false;
-            if (!wasPlaying)
-            {
-                started?.Invoke(this);
-            }
-        }
-
-        public void Pause() => paused = playing;
-
-        public void Stop()
-        {
-            playing = paused = false;
-            isPrepared = false;
-            time = 0d;
         }
     }
 }
@@ -207,12 +92,6 @@ namespace UnityEngine.Playables
             set => m_PlayableAsset = value;
         }
 
-        public bool playOnAwake
-        {
-            get => m_PlayOnAwake;
-            set => m_PlayOnAwake = value;
-        }
-
         public DirectorWrapMode extrapolationMode
         {
             get => m_WrapMode;
@@ -236,12 +115,6 @@ namespace UnityEngine.Playables
                 Playing.Add(this);
             }
             played?.Invoke(this);
-        }
-
-        public void Play(PlayableAsset asset)
-        {
-            m_PlayableAsset = asset;
-            Play();
         }
 
         public void Pause()
@@ -301,14 +174,6 @@ namespace UnityEngine.Playables
                 Stop();
             }
         }
-
-        public void Evaluate()
-        {
-        }
-
-        public void RebuildGraph()
-        {
-        }
     }
 }
 
@@ -316,32 +181,5 @@ namespace UnityEngine.U2D
 {
     public partial class SpriteAtlas : Object
     {
-        private readonly List<Sprite> sprites = new List<Sprite>();
-
-        public int spriteCount => sprites.Count;
-
-        public bool isVariant => false;
-
-        public string tag { get; set; }
-
-        public void Add(params Sprite[] sprites) => this.sprites.AddRange(sprites.Where(s => s != null));
-
-        public Sprite GetSprite(string name)
-        {
-            Sprite found = sprites.FirstOrDefault(s => s.name == name);
-            return found != null ? Object.Instantiate(found) : null;
-        }
-
-        public int GetSprites(Sprite[] sprites)
-        {
-            int n = Math.Min(sprites.Length, this.sprites.Count);
-            for (int i = 0; i < n; i++)
-            {
-                sprites[i] = Object.Instantiate(this.sprites[i]);
-            }
-            return n;
-        }
-
-        public bool CanBindTo(Sprite sprite) => sprites.Contains(sprite);
     }
 }

@@ -26,34 +26,12 @@ namespace UnityEngine.Rendering
             get => m_OverrideState;
             set => m_OverrideState = value;
         }
-
-        public virtual T value
-        {
-            get => m_Value;
-            set => m_Value = value;
-        }
-
-        public void Override(T x)
-        {
-            overrideState = true;
-            value = x;
-        }
-
-        public static implicit operator T(VolumeParameter<T> prop) => prop.m_Value;
     }
 
     [Serializable]
     public partial class BoolParameter : VolumeParameter<bool>
     {
         public BoolParameter(bool value, bool overrideState = false) : base(value, overrideState)
-        {
-        }
-    }
-
-    [Serializable]
-    public partial class FloatParameter : VolumeParameter<float>
-    {
-        public FloatParameter(float value, bool overrideState = false) : base(value, overrideState)
         {
         }
     }
@@ -70,12 +48,6 @@ namespace UnityEngine.Rendering
         public float min;
 
         public float max;
-
-        public override float value
-        {
-            get => m_Value;
-            set => m_Value = Math.Max(min, Math.Min(max, value));
-        }
     }
 
     [Serializable]
@@ -103,39 +75,10 @@ namespace UnityEngine.Rendering
     {
         public List<VolumeComponent> components = new List<VolumeComponent>();
 
-        public bool isDirty { get; set; }
-
         public bool TryGet<T>(out T component) where T : VolumeComponent
         {
             component = components.OfType<T>().FirstOrDefault();
             return component != null;
-        }
-
-        public bool TryGet<T>(Type type, out T component) where T : VolumeComponent
-        {
-            component = components.Where(type.IsInstanceOfType).OfType<T>().FirstOrDefault();
-            return component != null;
-        }
-
-        public bool Has<T>() where T : VolumeComponent => components.OfType<T>().Any();
-
-        public T Add<T>(bool overrides = false) where T : VolumeComponent
-        {
-            if (Has<T>())
-            {
-                throw new InvalidOperationException("Component already exists in the volume");
-            }
-            var component = (T)Activator.CreateInstance(typeof(T), true);
-            component.name = typeof(T).Name;
-            components.Add(component);
-            isDirty = true;
-            return component;
-        }
-
-        public void Remove<T>() where T : VolumeComponent
-        {
-            components.RemoveAll(c => c is T);
-            isDirty = true;
         }
     }
 
@@ -143,8 +86,6 @@ namespace UnityEngine.Rendering
     {
         public bool isGlobal = true;
         public float weight = 1f;
-        public float priority;
-        public float blendDistance;
         public VolumeProfile sharedProfile;
         private VolumeProfile instancedProfile;
 
@@ -166,8 +107,6 @@ namespace UnityEngine.Rendering
                 sharedProfile = value;
             }
         }
-
-        public bool HasInstantiatedProfile() => instancedProfile != null;
     }
 }
 
@@ -180,15 +119,11 @@ namespace UnityEngine.Rendering.Universal
         public ClampedFloatParameter intensity = new ClampedFloatParameter(0f, 0f, 1f);
         public ClampedFloatParameter smoothness = new ClampedFloatParameter(0.2f, 0.01f, 1f);
         public BoolParameter rounded = new BoolParameter(false);
-
-        public bool IsActive() => active && intensity.value > 0f;
     }
 
     public sealed partial class ChromaticAberration : VolumeComponent
     {
         public ClampedFloatParameter intensity = new ClampedFloatParameter(0f, 0f, 1f);
-
-        public bool IsActive() => active && intensity.value > 0f;
     }
 
     public enum Light2DType
@@ -205,65 +140,15 @@ namespace UnityEngine.Rendering.Universal
         [SerializeField] private Light2DType m_LightType = Light2DType.Point;
         [SerializeField] private Color m_Color = new Color(1f, 1f, 1f, 1f);
         [SerializeField] private float m_Intensity = 1f;
-        [SerializeField] private float m_PointLightInnerRadius;
         [SerializeField] private float m_PointLightOuterRadius = 1f;
         [SerializeField] private float m_PointLightInnerAngle = 360f;
         [SerializeField] private float m_PointLightOuterAngle = 360f;
         [SerializeField] private float m_FalloffIntensity = 0.5f;
-        [SerializeField] private Sprite m_LightCookieSprite;
-
-        public Light2DType lightType
-        {
-            get => m_LightType;
-            set => m_LightType = value;
-        }
 
         public Color color
         {
             get => m_Color;
             set => m_Color = value;
-        }
-
-        public float intensity
-        {
-            get => m_Intensity;
-            set => m_Intensity = value;
-        }
-
-        public float pointLightInnerRadius
-        {
-            get => m_PointLightInnerRadius;
-            set => m_PointLightInnerRadius = value;
-        }
-
-        public float pointLightOuterRadius
-        {
-            get => m_PointLightOuterRadius;
-            set => m_PointLightOuterRadius = value;
-        }
-
-        public float pointLightInnerAngle
-        {
-            get => m_PointLightInnerAngle;
-            set => m_PointLightInnerAngle = value;
-        }
-
-        public float pointLightOuterAngle
-        {
-            get => m_PointLightOuterAngle;
-            set => m_PointLightOuterAngle = value;
-        }
-
-        public float falloffIntensity
-        {
-            get => m_FalloffIntensity;
-            set => m_FalloffIntensity = value;
-        }
-
-        public Sprite lightCookieSprite
-        {
-            get => m_LightCookieSprite;
-            set => m_LightCookieSprite = value;
         }
     }
 }

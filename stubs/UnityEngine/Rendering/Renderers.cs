@@ -27,18 +27,10 @@ namespace UnityEngine
             set => m_Enabled = value;
         }
 
-        public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
-
         public int sortingOrder
         {
             get => m_SortingOrder;
             set => m_SortingOrder = value;
-        }
-
-        public string sortingLayerName
-        {
-            get => m_SortingLayerName;
-            set => m_SortingLayerName = value ?? "Default";
         }
 
         public int sortingLayerID
@@ -80,44 +72,7 @@ namespace UnityEngine
             }
         }
 
-        public Material[] sharedMaterials
-        {
-            get => (Material[])m_Materials.Clone();
-            set
-            {
-                m_Materials = (Material[])(value ?? new Material[0]).Clone();
-                materialInstanced = false;
-            }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                if (!materialInstanced)
-                {
-                    m_Materials = m_Materials.Select(m => m != null ? new Material(m) { name = m.name + " (Instance)" } : null).ToArray();
-                    materialInstanced = true;
-                }
-                return (Material[])m_Materials.Clone();
-            }
-            set
-            {
-                m_Materials = (Material[])(value ?? new Material[0]).Clone();
-                materialInstanced = true;
-            }
-        }
-
         public virtual Bounds bounds => TransformedBounds(LocalRect(), transform);
-
-        public Bounds localBounds
-        {
-            get
-            {
-                var (min, max) = LocalRect();
-                return new Bounds((Vector3)((min + max) * 0.5f), (Vector3)(max - min));
-            }
-        }
 
         internal virtual (Vector2 min, Vector2 max) LocalRect() => (Vector2.zero, Vector2.zero);
 
@@ -177,18 +132,6 @@ namespace UnityEngine
             set => m_FlipX = value;
         }
 
-        public bool flipY
-        {
-            get => m_FlipY;
-            set => m_FlipY = value;
-        }
-
-        public SpriteDrawMode drawMode
-        {
-            get => m_DrawMode;
-            set => m_DrawMode = value;
-        }
-
         public Vector2 size
         {
             get => m_Size;
@@ -236,23 +179,11 @@ namespace UnityEngine
         [SerializeField] private Color m_StartColor = new Color(1f, 1f, 1f, 1f);
         [SerializeField] private Color m_EndColor = new Color(1f, 1f, 1f, 1f);
         [SerializeField] private bool m_UseWorldSpace = true;
-        [SerializeField] private bool m_Loop;
-        [SerializeField] private int m_NumCornerVertices;
-        [SerializeField] private int m_NumCapVertices;
 
         public int positionCount
         {
             get => m_Positions.Length;
             set => Array.Resize(ref m_Positions, Math.Max(0, value));
-        }
-
-        public void SetPosition(int index, Vector3 position)
-        {
-            if (index < 0 || index >= m_Positions.Length)
-            {
-                throw new IndexOutOfRangeException($"LineRenderer.SetPosition index {index} out of bounds");
-            }
-            m_Positions[index] = position;
         }
 
         public Vector3 GetPosition(int index)
@@ -283,12 +214,6 @@ namespace UnityEngine
             set => m_StartWidth = value;
         }
 
-        public float endWidth
-        {
-            get => m_EndWidth;
-            set => m_EndWidth = value;
-        }
-
         public float widthMultiplier
         {
             get => m_WidthMultiplier;
@@ -305,30 +230,6 @@ namespace UnityEngine
         {
             get => m_EndColor;
             set => m_EndColor = value;
-        }
-
-        public bool useWorldSpace
-        {
-            get => m_UseWorldSpace;
-            set => m_UseWorldSpace = value;
-        }
-
-        public bool loop
-        {
-            get => m_Loop;
-            set => m_Loop = value;
-        }
-
-        public int numCornerVertices
-        {
-            get => m_NumCornerVertices;
-            set => m_NumCornerVertices = value;
-        }
-
-        public int numCapVertices
-        {
-            get => m_NumCapVertices;
-            set => m_NumCapVertices = value;
         }
 
         public override Bounds bounds

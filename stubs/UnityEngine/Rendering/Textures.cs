@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Texture, Texture2D (pixels kept in memory), RenderTexture, Sprite and their enums.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -82,25 +81,7 @@ namespace UnityEngine
 
         public TextureWrapMode wrapMode { get; set; }
 
-        public TextureWrapMode wrapModeU
-        {
-            get => wrapMode;
-            set => wrapMode = value;
-        }
-
-        public TextureWrapMode wrapModeV
-        {
-            get => wrapMode;
-            set => wrapMode = value;
-        }
-
         public int anisoLevel { get; set; } = 1;
-
-        public float mipMapBias { get; set; }
-
-        public virtual int mipmapCount => 1;
-
-        public Vector2 texelSize => new Vector2(m_Width > 0 ? 1f / m_Width : 0f, m_Height > 0 ? 1f / m_Height : 0f);
     }
 
     public partial class Texture2D : Texture
@@ -130,12 +111,6 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; }
-
-        public override int mipmapCount => mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(m_Width, m_Height)), 2)) : 1;
-
-        public bool isReadable => true;
-
-        public bool alphaIsTransparency { get; set; }
 
         internal bool HasAlpha => format != TextureFormat.RGB24 && format != TextureFormat.RGB565 && format != TextureFormat.DXT1
             && format != TextureFormat.R8 && format != TextureFormat.R16 && format != TextureFormat.RG16
@@ -181,26 +156,7 @@ namespace UnityEngine
             return Color.Lerp(bottom, top, fy);
         }
 
-        public Color[] GetPixels() => (Color[])pixels.Clone();
-
-        public Color[] GetPixels(int miplevel) => GetPixels();
-
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-            {
-                for (int i = 0; i < blockWidth; i++)
-                {
-                    result[j * blockWidth + i] = pixels[(y + j) * m_Width + x + i];
-                }
-            }
-            return result;
-        }
-
         public void SetPixels(Color[] colors) => SetPixels(0, 0, m_Width, m_Height, colors);
-
-        public void SetPixels(Color[] colors, int miplevel) => SetPixels(colors);
 
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
@@ -217,35 +173,9 @@ namespace UnityEngine
             }
         }
 
-        public Color32[] GetPixels32()
-        {
-            var result = new Color32[pixels.Length];
-            for (int i = 0; i < pixels.Length; i++)
-            {
-                result[i] = pixels[i];
-            }
-            return result;
-        }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            var converted = new Color[colors.Length];
-            for (int i = 0; i < colors.Length; i++)
-            {
-                converted[i] = colors[i];
-            }
-            SetPixels(converted);
-        }
-
         public void Apply()
         {
         }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
-        {
-        }
-
-        public bool Reinitialize(int width, int height) => Reinitialize(width, height, format, mipChain);
 
         public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
         {
@@ -255,10 +185,6 @@ namespace UnityEngine
             pixels = new Color[width * height];
             return true;
         }
-
-        public bool Resize(int width, int height) => Reinitialize(width, height);
-
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) => Reinitialize(width, height, format, hasMipMap);
 
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
 
@@ -280,17 +206,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public static Texture2D whiteTexture => Solid(new Color(1f, 1f, 1f, 1f));
-
-        public static Texture2D blackTexture => Solid(new Color(0f, 0f, 0f, 1f));
-
-        private static Texture2D Solid(Color c)
-        {
-            var t = new Texture2D(4, 4, TextureFormat.RGBA32, false);
-            t.SetPixels(new[] { c, c, c, c, c, c, c, c, c, c, c, c, c, c, c, c });
-            return t;
-        }
     }
 
     public partial class RenderTexture : Texture
@@ -298,21 +213,12 @@ namespace UnityEngine
         private static RenderTexture activeTexture;
         private Color[] buffer;
 
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default)
-        {
-        }
-
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             m_Width = width;
             m_Height = height;
             this.depth = depth;
             this.format = format;
-        }
-
-        public RenderTexture(RenderTexture textureToCopy) : this(textureToCopy.width, textureToCopy.height, textureToCopy.depth, textureToCopy.format)
-        {
-            antiAliasing = textureToCopy.antiAliasing;
         }
 
         public static RenderTexture active
@@ -347,8 +253,6 @@ namespace UnityEngine
 
         public int antiAliasing { get; set; } = 1;
 
-        public bool useMipMap { get; set; }
-
         public bool autoGenerateMips { get; set; } = true;
 
         public bool Create()
@@ -360,18 +264,7 @@ namespace UnityEngine
             return true;
         }
 
-        public bool IsCreated() => buffer != null;
-
         public void Release() => buffer = null;
-
-        public void DiscardContents()
-        {
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default) =>
-            new RenderTexture(width, height, depthBuffer, format);
-
-        public static void ReleaseTemporary(RenderTexture temp) => temp?.Release();
 
         internal void Fill(Color color)
         {
@@ -398,15 +291,6 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
             Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero, false);
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) =>
-            Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero, false);
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) =>
-            Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero, false);
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
-            Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, border, false);
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border, bool generateFallbackPhysicsShape)
         {
             if (texture == null)
@@ -424,21 +308,11 @@ namespace UnityEngine
             };
         }
 
-        public Texture2D texture => m_Texture;
-
         public Rect rect => m_Rect;
-
-        public Rect textureRect => m_Rect;
-
-        public Vector2 textureRectOffset => Vector2.zero;
 
         public Vector2 pivot => m_Pivot;
 
         public float pixelsPerUnit => m_PixelsPerUnit;
-
-        public Vector4 border => m_Border;
-
-        public bool packed => false;
 
         public Bounds bounds
         {
