@@ -91,12 +91,5 @@ namespace Tests
                 ClickNode(name);
             }
         }
-
-        private static void Perform(InputAction action, object value)
-        {
-            action.StandInSetValue(value);
-            EngineLoop.Frame();
-            action.StandInSetValue(Activator.CreateInstance(value.GetType()));
-        }
     }
 }

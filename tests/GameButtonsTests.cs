@@ -222,12 +222,5 @@ namespace Tests
             Object.FindObjectsOfType<BuildingButton>().Single(b => b.BuildingItem.Id == item).OnClick();
             EngineLoop.Run(3);
         }
-
-        private static Vector2 Point(Vector3 world)
-        {
-            Vector2 screen = Camera.main.WorldToScreenPoint(world);
-            Ctx.Deps.InputActions.GameControls.CurrentInteractionPosition.StandInSetValue(screen);
-            return screen;
-        }
     }
 }

@@ -127,19 +127,36 @@ namespace Tests
 
         protected static void Press(InputAction action, Vector3 world, int frames = 0)
         {
-            Ctx.Deps.InputActions.GameControls.CurrentInteractionPosition.StandInSetValue((Vector2)Camera.main.WorldToScreenPoint(world));
-            action.StandInSetValue(1f);
-            EngineLoop.Frame();
-            action.StandInSetValue(0f);
+            Point(world);
+            Perform(action, 1f);
             EngineLoop.Run(frames);
+        }
+
+        // The pointer over a world point: its screen point, where the game reads the interaction.
+        protected static Vector2 Point(Vector3 world)
+        {
+            Vector2 screen = Camera.main.WorldToScreenPoint(world);
+            Ctx.Deps.InputActions.GameControls.CurrentInteractionPosition.StandInSetValue(screen);
+            return screen;
+        }
+
+        // An action held for a frame with the given value, then released.
+        protected static void Perform(InputAction action, object value)
+        {
+            action.StandInSetValue(value);
+            EngineLoop.Frame();
+            action.StandInSetValue(Activator.CreateInstance(value.GetType()));
+        }
+
+        protected static void Press(UnityEngine.InputSystem.Controls.KeyControl key)
+        {
+            key.StandInSetValue(1f);
+            key.StandInSetValue(0f);
         }
 
         protected static void Escape()
         {
-            InputAction close = Ctx.Deps.InputActions.UiControls.ClosePanel;
-            close.StandInSetValue(1f);
-            EngineLoop.Frame();
-            close.StandInSetValue(0f);
+            Perform(Ctx.Deps.InputActions.UiControls.ClosePanel, 1f);
             EngineLoop.Run(3);
         }
     }

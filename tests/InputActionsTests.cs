@@ -56,11 +56,5 @@ namespace Tests
 
             Assert.Equal(1, performed);
         }
-
-        private static void Press(UnityEngine.InputSystem.Controls.KeyControl key)
-        {
-            key.StandInSetValue(1f);
-            key.StandInSetValue(0f);
-        }
     }
 }

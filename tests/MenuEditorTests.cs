@@ -115,8 +115,7 @@ namespace Tests
             int performed = 0;
             Ctx.Deps.InputActions.TimeControls.Time5.performed += _ => performed++;
             keyboard = InputSystem.AddDevice<Keyboard>();
-            keyboard[Key.F5].StandInSetValue(1f);
-            keyboard[Key.F5].StandInSetValue(0f);
+            Press(keyboard[Key.F5]);
             Assert.Equal(1, performed);
         }
 

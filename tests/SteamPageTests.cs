@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Game.Context;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using Xunit;
 
 namespace Tests
@@ -15,10 +14,7 @@ namespace Tests
             var urls = new List<string>();
             System.Action<string, LogType> logged = (message, type) => { if (message.StartsWith("OpenURL")) urls.Add(message); };
             Debug.Logged += logged;
-            InputAction key = Ctx.Deps.InputActions.UiControls.OpenSteamPage;
-            key.StandInSetValue(1f);
-            EngineLoop.Frame();
-            key.StandInSetValue(0f);
+            Perform(Ctx.Deps.InputActions.UiControls.OpenSteamPage, 1f);
             Debug.Logged -= logged;
 
             Assert.Contains(urls, u => u.Contains("store.steampowered.com/app/"));
