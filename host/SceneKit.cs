@@ -427,7 +427,7 @@ namespace Host
         /// <summary>
         /// A new object under owner: part of the scene, or of the prefab that owner belongs to.
         /// </summary>
-        private static GameObject Child(string name, Transform owner, bool ui, bool active, bool inPrefab)
+        internal static GameObject Child(string name, Transform owner, bool ui, bool active, bool inPrefab)
         {
             if (!inPrefab)
             {

@@ -146,7 +146,6 @@ namespace Host
             return unityEvent;
         }
 
-        private static GameObject Part(string name, Transform parent, bool prefab) =>
-            prefab ? PrefabChild(parent.gameObject, name, typeof(RectTransform)) : UiObject(name, parent);
+        private static GameObject Part(string name, Transform parent, bool prefab) => Child(name, parent, true, true, prefab);
     }
 }
