@@ -4,7 +4,9 @@ using System.Reflection;
 using FMODUnity;
 using Game;
 using Game.Controller;
+using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.Localization;
 using UnityEngine.UI;
 using Utils;
@@ -94,6 +96,18 @@ namespace Host
             Add<CanvasScaler>(canvas.gameObject);
             Add<GraphicRaycaster>(canvas.gameObject);
             return canvas;
+        }
+
+        /// <summary>
+        /// The dialog controller on a canvas of its own above the others, where the dialogs that
+        /// it opens beside it take pointer clicks.
+        /// </summary>
+        public static void ModalCanvas(Game.Hud.ModalDialogUiController modals, Transform parent)
+        {
+            Canvas canvas = UiCanvas("ModalCanvas", parent);
+            canvas.sortingOrder = 10;
+            modals.transform.SetParent(canvas.transform, false);
+            modals.ModalPrefabs = Modals();
         }
 
         public static GameObject Prefab(string name, params Type[] components) => EngineLoop.CreatePrefab(name, components);
@@ -436,6 +450,103 @@ namespace Host
             GameObject child = PrefabChild(owner.gameObject, name, ui ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             child.SetActive(active);
             return child;
+        }
+
+        private static int joined;
+
+        /// <summary>
+        /// Joins owner's handler to its element as the game's prefab holds the call: the element
+        /// that field names (a bare object gets its button), else a button of its own named after
+        /// the handler. A button's click passes argument, or itself where the handler takes its
+        /// element; a toggle, slider, dropdown or input field passes its value when it changes (an
+        /// input field's handler that ends an edit, when the edit ends); a handler named for a
+        /// pointer's entry or exit is called on it. An element without a graphic gets a blank image
+        /// in a place of its own, so that a pointer click finds it.
+        /// </summary>
+        public static Selectable Join(Component owner, string handler, string field = null, object argument = null)
+        {
+            MethodInfo method = owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).First(m => m.Name == handler);
+            object value = null;
+            for (Type t = owner.GetType(); field != null && value == null && t != null; t = t.BaseType)
+            {
+                value = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)?.GetValue(owner);
+            }
+            GameObject go = value is Component component ? component.gameObject : value as GameObject ??
+                Child(handler, owner.transform, true, true, !owner.gameObject.scene.IsValid());
+            Selectable element = value as Selectable ?? go.GetComponent<Selectable>() ?? go.AddComponent<Button>();
+            if (go.GetComponent<Graphic>() == null)
+            {
+                var rect = go.GetComponent<RectTransform>() ?? go.AddComponent<RectTransform>();
+                element.targetGraphic = go.AddComponent<Image>();
+                int slot = joined++ % 384;
+                rect.sizeDelta = new Vector2(26f, 26f);
+                rect.anchoredPosition = new Vector2(-345f + slot % 24 * 30f, 225f - slot / 24 * 30f);
+            }
+            Type parameter = method.GetParameters().FirstOrDefault()?.ParameterType;
+            if (handler.StartsWith("OnPointerEnter") || handler.StartsWith("OnPointerExit"))
+            {
+                var trigger = go.GetComponent<UnityEngine.EventSystems.EventTrigger>() ?? go.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+                var entry = new UnityEngine.EventSystems.EventTrigger.Entry
+                {
+                    eventID = handler.StartsWith("OnPointerEnter") ? UnityEngine.EventSystems.EventTriggerType.PointerEnter : UnityEngine.EventSystems.EventTriggerType.PointerExit
+                };
+                UnityEventTools.AddVoidPersistentListener(entry.callback, (UnityAction)method.CreateDelegate(typeof(UnityAction), owner));
+                trigger.triggers.Add(entry);
+            }
+            else if (element is Button button)
+            {
+                argument ??= parameter != null && parameter.IsInstanceOfType(element) ? element : null;
+                if (parameter == null)
+                {
+                    UnityEventTools.AddPersistentListener(button.onClick, (UnityAction)method.CreateDelegate(typeof(UnityAction), owner));
+                }
+                else if (argument is int number)
+                {
+                    UnityEventTools.AddIntPersistentListener(button.onClick, (UnityAction<int>)method.CreateDelegate(typeof(UnityAction<int>), owner), number);
+                }
+                else if (argument is string text)
+                {
+                    UnityEventTools.AddStringPersistentListener(button.onClick, (UnityAction<string>)method.CreateDelegate(typeof(UnityAction<string>), owner), text);
+                }
+                else if (argument is bool flag)
+                {
+                    UnityEventTools.AddBoolPersistentListener(button.onClick, (UnityAction<bool>)method.CreateDelegate(typeof(UnityAction<bool>), owner), flag);
+                }
+                else
+                {
+                    typeof(UnityEventTools).GetMethod(nameof(UnityEventTools.AddObjectPersistentListener)).MakeGenericMethod(parameter)
+                        .Invoke(null, new[] { button.onClick, method.CreateDelegate(typeof(UnityAction<>).MakeGenericType(parameter), owner), argument });
+                }
+            }
+            else if (element is Toggle toggle)
+            {
+                Listen(toggle.onValueChanged, owner, method);
+            }
+            else if (element is Slider slider)
+            {
+                Listen(slider.onValueChanged, owner, method);
+            }
+            else if (element is TMPro.TMP_Dropdown dropdown)
+            {
+                Listen(dropdown.onValueChanged, owner, method);
+            }
+            else if (element is TMPro.TMP_InputField input)
+            {
+                Listen(handler.Contains("End") || handler.Contains("Finished") ? input.onEndEdit : (UnityEvent<string>)input.onValueChanged, owner, method);
+            }
+            return element;
+        }
+
+        private static void Listen<T>(UnityEvent<T> changed, Component owner, MethodInfo method)
+        {
+            if (method.GetParameters().Length == 0)
+            {
+                UnityEventTools.AddVoidPersistentListener(changed, (UnityAction)method.CreateDelegate(typeof(UnityAction), owner));
+            }
+            else
+            {
+                UnityEventTools.AddPersistentListener(changed, (UnityAction<T>)method.CreateDelegate(typeof(UnityAction<T>), owner));
+            }
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace Tests
             Assert.Equal(level.InitialScore + 20, score);
             Assert.Equal(score.ToString(), victory.Precision.text);
 
-            victory.MainMenuClicked();
+            Assert.Equal(victory.MainMenuButton, UnityEngine.EventSystems.EventSystem.PointerClick(victory.MainMenuButton.transform.position));
             WaitForMenu();
             EngineLoop.Run(60);
             LevelListItem row = UnityEngine.Object.FindObjectsOfType<LevelListItem>()

@@ -94,7 +94,7 @@ namespace Host
             WireWithout(root, EditorAbsent);
             foreach (ModalDialogUiController modals in root.GetComponentsInChildren<ModalDialogUiController>(true))
             {
-                modals.ModalPrefabs = Modals();
+                ModalCanvas(modals, root.transform);
             }
             RegisterBuilders();
         }

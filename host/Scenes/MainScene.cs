@@ -191,7 +191,7 @@ namespace Host
             {
                 detail.ControlVisibilityByCanvas = true;
             }
-            controllers.GetComponentInChildren<ModalDialogUiController>(true).ModalPrefabs = Modals();
+            ModalCanvas(controllers.GetComponentInChildren<ModalDialogUiController>(true), controllers.transform);
             foreach ((MultiTargetToggle toggle, UnityAction call) in new (MultiTargetToggle, UnityAction)[]
             {
                 (configuration.StationSignColorsToggle, configuration.ToggleStationColors), (configuration.BrakingTrainAlertsToggle, configuration.ToggleBrakingTrainAlerts),
