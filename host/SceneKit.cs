@@ -17,7 +17,7 @@ namespace Host
     /// Composes scenes in code, as the engine would load them from scene files: objects, their
     /// components and the inspector fields that the game's code reads.
     /// </summary>
-    public static class SceneKit
+    public static partial class SceneKit
     {
         public const string UiTable = "UI";
 
@@ -313,6 +313,25 @@ namespace Host
                         }
                     }
                 }
+            }
+            JoinCalls(component);
+        }
+
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Component, object> Joined = new System.Runtime.CompilerServices.ConditionalWeakTable<Component, object>();
+
+        /// <summary>
+        /// Joins the calls of <see cref="Calls"/> that a component's prefab or scene gives it, once.
+        /// </summary>
+        private static void JoinCalls(Component component)
+        {
+            if (Joined.TryGetValue(component, out _))
+            {
+                return;
+            }
+            Joined.Add(component, null);
+            foreach ((Type type, string handler, string field) in Calls.Where(c => c.type.IsInstanceOfType(component)))
+            {
+                Join(component, handler, field);
             }
         }
 

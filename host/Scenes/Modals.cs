@@ -4,7 +4,6 @@ using System.Linq;
 using Game.Hud;
 using Game.Hud.Modals;
 using Game.Hud.Score;
-using Game.Score;
 using TMPro;
 using UnityEditor.Events;
 using UnityEngine;
@@ -39,10 +38,6 @@ namespace Host
                 options.ColorsStationSignsLabels = StationColors.Select(_ => PrefabChild(options.gameObject, "ColorStationSignLabel", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>()).ToArray();
             }
             WirePrefab(prefab);
-            if (modal is VictoryScreen victoryScreen)
-            {
-                Join(victoryScreen, nameof(VictoryScreen.MainMenuClicked), nameof(VictoryScreen.MainMenuButton));
-            }
             if (options != null)
             {
                 options.Fullscreen.AddOptions(new List<string> { nameof(FullScreenMode.FullScreenWindow), nameof(FullScreenMode.Windowed) });
