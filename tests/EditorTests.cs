@@ -63,7 +63,7 @@ namespace Tests
                 Escape();
             }
             Assert.True(editor.EditorPauseController.IsShown());
-            editor.EditorPauseController.MainMenu();
+            PointerClick(Element(editor.EditorPauseController, nameof(editor.EditorPauseController.MainMenu)));
             WaitForMenu();
             Assert.Equal("Menu", SceneManager.GetActiveScene().name);
             Assert.Equal("Created", Ctx.Deps.StorageController.GetLevelDefinition(Storage.Community, uuid)?.Name);

@@ -154,6 +154,23 @@ namespace Tests
             key.StandInSetValue(0f);
         }
 
+        // A pointer click on a shown element, which takes it, then the given frames.
+        internal static void PointerClick(Component element, int frames = 5)
+        {
+            Assert.Equal(element.gameObject, UnityEngine.EventSystems.EventSystem.PointerClick(element.transform.position));
+            EngineLoop.Run(frames);
+        }
+
+        // A level row's main button, clicked beside the row's name.
+        protected static void ClickRow(LevelListItem row)
+        {
+            Assert.Equal(row.MainButton.gameObject, UnityEngine.EventSystems.EventSystem.PointerClick(row.MainButton.transform.position - new Vector3(600f, 0f)));
+            EngineLoop.Frame();
+        }
+
+        // The element of its own that carries owner's handler.
+        protected static Transform Element(Component owner, string handler) => owner.GetComponentsInChildren<Transform>(true).First(t => t.name == handler);
+
         protected static void Escape()
         {
             Perform(Ctx.Deps.InputActions.UiControls.ClosePanel, 1f);

@@ -24,7 +24,8 @@ namespace Tests
             AcceptTrain(200);
             TimeSpan time = Ctx.Deps.GameControllers.TimeController.CurrentTime;
 
-            UnityEngine.Object.FindObjectOfType<PauseController>(true).MainMenu();
+            Escape();
+            PointerClick(UnityEngine.Object.FindObjectOfType<PauseController>().MainMenuButton, 0);
             // The save is written on a background thread, so frames run until the menu is back.
             var watch = Stopwatch.StartNew();
             while (!(SceneManager.GetActiveScene().name == "Menu" && SceneManager.sceneCount == 1) && watch.Elapsed < TimeSpan.FromSeconds(30))
@@ -34,11 +35,12 @@ namespace Tests
             }
             EngineLoop.Run(60);
             Assert.False(Ctx.Deps.StorageController.IsFinished("two-stations"));
+            PointerClick(UnityEngine.Object.FindObjectOfType<MainMenu>().PlayNowButton);
             LevelListItem row = UnityEngine.Object.FindObjectsOfType<LevelListItem>()
-                .Single(r => r.Item?.Uuid == "two-stations" && r.LevelList.DisplayedCategory == LevelCategory.Timetable);
+                .Single(r => r.Item?.Uuid == "two-stations" && r.LevelList.DisplayedCategory == LevelCategory.PlayNow);
             Assert.True(row.LastSaveToLoad);
 
-            row.Clicked();
+            ClickRow(row);
             EngineLoop.Run(2);
             WaitForGame();
             Assert.Equal(time, Ctx.Deps.GameControllers.TimeController.CurrentTime);

@@ -39,7 +39,8 @@ namespace Tests
             Object.FindObjectsOfType<ResearchPanelItem>().Single(i => i.Item.Research == ResearchController.Research.DepartureSensor).ResearchButton.onClick.Invoke();
             EngineLoop.Run(2);
             buttons.ResearchPanel.ResearchDetail.GetComponentInChildren<PlayTutorialButton>().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            Object.FindObjectOfType<PlayTutorialModal>().YesClicked();
+            EngineLoop.Frame();
+            PointerClick(Element(Object.FindObjectOfType<PlayTutorialModal>(), nameof(PlayTutorialModal.YesClicked)), 0);
             EngineLoop.RunUntil(() => Ctx.Deps.LevelController.CurrentLevel?.LevelDefinition.Uuid == "stationSensorTutorial" && Shown() != null, 2000);
             IControllers deps = Ctx.Deps;
             Assert.Equal("stationSensorTutorial_building_step0_text", Shown().MainText);

@@ -55,7 +55,9 @@ namespace Tests
             Assert.Equal("2", Ctx.Deps.LevelController.StartSettings.RandomGeneratorSeed);
             ((Game.Time.TimeController)Ctx.Deps.GameControllers.TimeController).Time25();
             EngineLoop.RunUntil(() => Object.FindObjectOfType<WavesScreen>() != null && Ctx.Deps.StorageController.GetLastFinished(level, null) != null, 3000);
-            Object.FindObjectOfType<WavesScreen>().MainMenuClicked();
+            WavesScreen screen = Object.FindObjectOfType<WavesScreen>();
+            EngineLoop.RunUntil(() => screen.IsShown(), 600);
+            PointerClick(screen.MainMenuButton);
             WaitForMenu();
             EngineLoop.Run(60);
 
@@ -87,7 +89,7 @@ namespace Tests
             EngineLoop.Run(3);
             ColorPickerModal picker = Object.FindObjectOfType<ColorPickerModal>();
             picker.colorPicker.Color = blinking;
-            picker.AcceptClicked();
+            PointerClick(Element(picker, nameof(picker.AcceptClicked)));
             Keyboard keyboard = InputSystem.AddDevice<Keyboard>();
             options.ControlsInputActionsContent.GetComponentsInChildren<RebindActionUI>().Single(r => r.actionReference.action.name == "Time5").StartInteractiveRebind();
             keyboard[Key.F5].StandInSetValue(1f);
@@ -178,7 +180,7 @@ namespace Tests
             {
                 Escape();
             }
-            editor.EditorPauseController.MainMenu();
+            PointerClick(Element(editor.EditorPauseController, nameof(editor.EditorPauseController.MainMenu)));
             WaitForMenu();
             EngineLoop.Run(10);
             // Listed with the main levels, each row in its own place.
@@ -202,12 +204,6 @@ namespace Tests
             train.ScheduledVisits.Select(v => $"{v.Station.Name} {v.Platform?.StationNumber} {v.From}-{v.To}").ToArray();
 
         // A click delivered as the pointer's press and release over the component, on top there.
-        private static void PointerClick(Component target)
-        {
-            Assert.Equal(target.gameObject, EventSystem.PointerClick(target.transform.position));
-            EngineLoop.Run(5);
-        }
-
         // The pointer over a level row brings out its actions.
         private static void Hover(LevelListItem row)
         {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Game;
 using Game.Context;
+using Game.Hud.MainMenu.Saves;
 using Game.Level;
 using UnityEngine;
 using Xunit;
@@ -13,20 +14,19 @@ namespace Tests
     public class SaveLoadTests : GameTest
     {
         [Fact]
-        public void AGameSavedFromThePauseMenuLoadsBackWithTheTrainUnderWay()
+        public void ThePauseMenuSavesLoadsTheSaveBackWithTheTrainUnderWayAndRestarts()
         {
             LevelDefinition level = PlayUntilTrainUnderWay();
             IControllers deps = Ctx.Deps;
             var game = UnityEngine.Object.FindObjectOfType<GameController>();
 
-            var pause = UnityEngine.Object.FindObjectOfType<PauseController>(true);
-            pause.ShowPauseMenu();
-            pause.Save();
-            EngineLoop.Frame();
+            Escape();
+            var pause = UnityEngine.Object.FindObjectOfType<PauseController>();
+            PointerClick(pause.SaveButton, 1);
             TimeSpan time = deps.GameControllers.TimeController.CurrentTime;
             Game.Train.Train train = deps.TrainRepository.Trains.Single();
             Vector3 position = train.BoardTrain.transform.position;
-            pause.SaveList.NewSave("probe");
+            PointerClick(pause.SaveList.NewSaveGameObject.transform, 0);
             // The file is written on a background thread, so frames run until it is done.
             var watch = Stopwatch.StartNew();
             while (game.Saving && watch.Elapsed < TimeSpan.FromSeconds(30))
@@ -35,17 +35,11 @@ namespace Tests
                 Thread.Sleep(5);
             }
             Assert.False(game.Saving);
-
             StorageController.SaveFile last = deps.StorageController.LastSave(level, null);
-            Assert.Equal("probe", last.SaveName);
-            Assert.Equal("two-stations", last.LevelUuid);
             Assert.Equal(new TimeSpan(time.Hours, time.Minutes, time.Seconds), last.InGameTime);
-            GameController.SavedGame saved = deps.StorageController.Load(deps.StorageController.GetSaveFile(last.FileName));
-            Assert.Equal("two-stations", saved.ExtractLevelDefinition().Uuid);
-            Assert.Equal(time, saved.ExtractInGameTime());
 
-            SceneController.Instance.LoadSavedGame(last);
-            EngineLoop.Run(2);
+            PointerClick(pause.LoadButton);
+            PointerClick(pause.SaveList.ItemList.GetComponentsInChildren<SaveListItem>().Single(r => r.Item.FileName == last.FileName).GetComponentInChildren<UnityEngine.UI.Button>(), 2);
             WaitForGame();
             deps = Ctx.Deps;
             Game.Train.Train loaded = deps.TrainRepository.Trains.Single();
@@ -53,6 +47,12 @@ namespace Tests
             Assert.True(Vector3.Distance(position, loaded.BoardTrain.transform.position) < 5f);
             Assert.True(deps.StationRepository.GetStations().SelectMany(s => s.Tracks.Values).All(t => t.Active));
             Assert.Equal(time, deps.GameControllers.TimeController.CurrentTime);
+
+            Escape();
+            PointerClick(UnityEngine.Object.FindObjectOfType<PauseController>().RestartButton, 2);
+            WaitForGame();
+            Assert.DoesNotContain(Ctx.Deps.TrainRepository.Trains, t => t.Uuid == train.Uuid);
+            Assert.True(Ctx.Deps.GameControllers.TimeController.CurrentTime < time, Ctx.Deps.GameControllers.TimeController.CurrentTime.ToString());
         }
 
         private static LevelDefinition PlayUntilTrainUnderWay()

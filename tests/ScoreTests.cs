@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Game;
 using Game.Context;
@@ -26,24 +27,12 @@ namespace Tests
             game.AutoSave();
             EngineLoop.RunUntil(() => !game.Saving, 600);
             Assert.NotNull(deps.StorageController.LastSave(level, null));
-            Game.Train.Train train = AcceptTrain(200);
-
-            Semaphore[] signals = deps.NodeRepository.GetSemaphores().OrderBy(s => s.GridPoint.x).ToArray();
-            float waiting = train.BoardTrain.transform.position.x;
-            Click(signals.First(s => s.GetBoardNode().transform.position.x > waiting).GetBoardNode().transform.position);
-            // After its terminus at Beta the train waits at Beta's exit signal to leave the board.
-            EngineLoop.RunUntil(() => train.FinishedSchedule && train.StopReasons.Contains(Game.Train.StopReason.Semaphore), 3000);
-            Assert.Null(UnityEngine.Object.FindObjectOfType<VictoryScreen>());
-            Click(signals.Last().GetBoardNode().transform.position);
-            EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<VictoryScreen>()?.IsShown() == true, 600);
-
-            VictoryScreen victory = UnityEngine.Object.FindObjectOfType<VictoryScreen>();
-            Assert.True(victory.IsShown());
+            VictoryScreen victory = PlayToTheEnd();
             int score = deps.GameControllers.IncreasingScore.Score;
             Assert.Equal(level.InitialScore + 20, score);
             Assert.Equal(score.ToString(), victory.Precision.text);
 
-            Assert.Equal(victory.MainMenuButton, UnityEngine.EventSystems.EventSystem.PointerClick(victory.MainMenuButton.transform.position));
+            PointerClick(victory.MainMenuButton.transform, 0);
             WaitForMenu();
             EngineLoop.Run(60);
             LevelListItem row = UnityEngine.Object.FindObjectsOfType<LevelListItem>()
@@ -52,6 +41,39 @@ namespace Tests
             Assert.Equal(score.Score(), row.Score.text);
             Assert.False(row.LastSaveToLoad);
             Assert.True(Ctx.Deps.StorageController.IsFinished("two-stations"));
+        }
+
+        [Fact]
+        public void ALevelPlayedToItsEndStartsAgainFromTheVictoryScreensRestart()
+        {
+            Boot();
+            Play(Storage.Main, "two-stations");
+            BuyStationTracks();
+            VictoryScreen victory = PlayToTheEnd();
+            TimeSpan end = Ctx.Deps.GameControllers.TimeController.CurrentTime;
+
+            PointerClick(victory.RestartButton.transform, 2);
+            WaitForGame();
+            EngineLoop.Run(60);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<VictoryScreen>());
+            Assert.True(Ctx.Deps.GameControllers.TimeController.CurrentTime < end);
+        }
+
+        // The timetable's train accepted and sent through by clicks on its signals, to the level's end.
+        private static VictoryScreen PlayToTheEnd()
+        {
+            Game.Train.Train train = AcceptTrain(200);
+            Semaphore[] signals = Ctx.Deps.NodeRepository.GetSemaphores().OrderBy(s => s.GridPoint.x).ToArray();
+            float waiting = train.BoardTrain.transform.position.x;
+            Click(signals.First(s => s.GetBoardNode().transform.position.x > waiting).GetBoardNode().transform.position);
+            // After its terminus at Beta the train waits at Beta's exit signal to leave the board.
+            EngineLoop.RunUntil(() => train.FinishedSchedule && train.StopReasons.Contains(Game.Train.StopReason.Semaphore), 3000);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<VictoryScreen>());
+            Click(signals.Last().GetBoardNode().transform.position);
+            EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<VictoryScreen>()?.IsShown() == true, 600);
+            VictoryScreen victory = UnityEngine.Object.FindObjectOfType<VictoryScreen>();
+            Assert.True(victory.IsShown());
+            return victory;
         }
     }
 }

@@ -57,7 +57,7 @@ namespace Tests
             Assert.IsType<StoryS7P10Chapter>(Deps.StoryController.ActiveChapter);
 
             EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<GenericModal>()?.IsShown() == true, 600);
-            UnityEngine.Object.FindObjectOfType<GenericModal>().FirstButtonClicked();
+            GameTest.PointerClick(UnityEngine.Object.FindObjectOfType<GenericModal>().FirstButton);
             EngineLoop.RunUntil(() => Deps.StoryController.GetChapter<StoryS8P1Chapter>() != null, 2000);
             Assert.NotNull(Deps.StoryController.GetChapter<StoryS8P1Chapter>());
         }

@@ -63,7 +63,8 @@ namespace Tests
             Assert.Equal("Shared", row.Item.Name);
             Assert.Equal(Path.Combine(SteamUGC.StandInWorkshopDirectory, fileId.ToString()), Ctx.Deps.StorageController.LevelDirPath(Storage.Steam, row.Item.Uuid));
 
-            row.Clicked();
+            PointerClick(menu.PlayNowButton);
+            ClickRow(row);
             WaitForGame();
             LevelDefinition played = Ctx.Deps.LevelController.CurrentLevel.LevelDefinition;
             Assert.Equal((Storage.Steam, fileId.ToString(), "Shared"), (played.Storage, played.Uuid, played.Name));

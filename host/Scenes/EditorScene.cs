@@ -90,6 +90,7 @@ namespace Host
             root.GetComponentInChildren<GameGrid>().CurrencyWallet = unlimited;
             root.GetComponentInChildren<GameBoard>().Wallet = unlimited;
             EditorUi(root.transform, editor);
+            editor.EditorPauseController = PauseMenu<EditorPauseController>(root.transform);
             Add<EventSystem>("EventSystem", root.transform);
             WireWithout(root, EditorAbsent);
             foreach (ModalDialogUiController modals in root.GetComponentsInChildren<ModalDialogUiController>(true))

@@ -55,7 +55,7 @@ namespace Host
             typeof(PlaceableController), typeof(DecorationController), typeof(HighlightController),
             typeof(OverlayController), typeof(IllustrationController), typeof(InterfaceController),
             typeof(InputController), typeof(RoutingInputController), typeof(BuildInputController),
-            typeof(CameraController), typeof(PauseController), typeof(SocialLinks), typeof(Colors)
+            typeof(CameraController), typeof(SocialLinks), typeof(Colors)
         };
 
         private static readonly Color[] StationColors =
@@ -173,8 +173,8 @@ namespace Host
             var hints = controllers.GetComponentInChildren<HintsController>();
             hints.HintsMainButton = AddUi<Button>("HintsMainButton", canvas.transform).gameObject;
             hints.HintsMainButton.GetComponent<Button>().onClick.AddListener(hints.ToggleHints);
-            var pause = controllers.GetComponentInChildren<PauseController>();
-            pause.SaveList = AddUi<SaveList>("SaveList", pause.transform, false);
+            var pause = PauseMenu<PauseController>(controllers.transform);
+            pause.SaveList = MenuUi.SaveListView(pause.transform, controllers.GetComponentInChildren<StorageController>());
             NotificationPanels(canvas.transform);
             SensorPanel(canvas.transform);
             Add<EventSystem>("EventSystem", controllers.transform);
@@ -186,6 +186,7 @@ namespace Host
             controllers.GetComponentInChildren<TrainRepository>().TrainPrefab = train;
             Illustrations(controllers.GetComponentInChildren<IllustrationController>());
             Wire(controllers);
+            pause.SaveList.transform.SetAsLastSibling();
             BoardPrefabParts(controllers);
             foreach (TrainDetail detail in controllers.GetComponentsInChildren<TrainDetail>(true))
             {
@@ -202,6 +203,10 @@ namespace Host
                 toggle.onValueChanged.AddListener(_ => call());
             }
             Timeline timeline = controllers.GetComponentInChildren<Timeline>(true);
+            PlatformsPage page = timeline.PlatformsPagePrefab;
+            var pageToggle = Add<MultiTargetToggle>(page.gameObject);
+            pageToggle.targetGraphic = Add<Image>(page.gameObject);
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(pageToggle.onValueChanged, page.ShowPageClicked);
             for (int i = 0; i < 6; i++)
             {
                 timeline.TimeLabels.Add(AddUi<TMPro.TextMeshProUGUI>("TimeLabel", timeline.transform));
@@ -210,6 +215,22 @@ namespace Host
             }
             RegisterBuilders();
             RegisterCustomElements();
+        }
+
+        /// <summary>
+        /// A pause menu, hidden until it is shown, over the screen on a canvas of its own above the
+        /// HUD and below the dialogs, where its buttons take pointer clicks.
+        /// </summary>
+        private static T PauseMenu<T>(Transform parent) where T : Component
+        {
+            Canvas canvas = UiCanvas("PauseCanvas", parent);
+            canvas.sortingOrder = 5;
+            var menu = AddUi<T>(typeof(T).Name, canvas.transform, false);
+            var rect = (RectTransform)menu.transform;
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
+            rect.sizeDelta = Vector2.zero;
+            return menu;
         }
 
         /// <summary>

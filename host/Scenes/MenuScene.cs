@@ -161,7 +161,41 @@ namespace Host
                 Add<VerticalLayoutGroup>(list.gameObject);
                 list.ZeroContent = Node("ZeroContent", list.transform).transform;
                 list.LoadingContent = Node("LoadingContent", list.transform).transform;
+                if (band > 0)
+                {
+                    ListHeader(list);
+                }
                 return list;
+            }
+
+            /// <summary>
+            /// A sorted list's header above its rows: a button per column, which passes the column's
+            /// sorting icon, then the buttons that reset the order and close the list.
+            /// </summary>
+            private static void ListHeader(LevelList list)
+            {
+                GameObject header = Node("Header", list.transform);
+                header.transform.SetAsFirstSibling();
+                Size(header, 0, 40);
+                string[] columns =
+                {
+                    nameof(LevelList.HeaderNameClicked), nameof(LevelList.HeaderDifficultyClicked), nameof(LevelList.HeaderDurationClicked),
+                    nameof(LevelList.HeaderTrainsClicked), nameof(LevelList.HeaderStationsClicked), nameof(LevelList.HeaderRightClicked), nameof(LevelList.CancelClicked)
+                };
+                for (int i = 0; i < columns.Length; i++)
+                {
+                    SortingIcon icon = null;
+                    if (i < 5)
+                    {
+                        icon = Comp<SortingIcon>("SortingIcon", header.transform);
+                        icon.Icon = Label("Icon", icon.transform);
+                        icon.Icon.raycastTarget = false;
+                    }
+                    GameObject column = Join(list, columns[i], null, icon).gameObject;
+                    column.transform.SetParent(header.transform, false);
+                    Area(column, (float)i / columns.Length, 0, (i + 1f) / columns.Length, 1);
+                    icon?.transform.SetParent(column.transform, false);
+                }
             }
 
             /// <summary>
@@ -198,6 +232,9 @@ namespace Host
                 item.RankTooltip = Tip(item.Rank.gameObject);
                 item.Percentile = Label("Percentile", score);
                 item.PercentileTooltip = Tip(item.Percentile.gameObject);
+                GameObject deleteScore = Join(item, nameof(item.OnScoreDeleteClicked)).gameObject;
+                deleteScore.transform.SetParent(score, false);
+                ((RectTransform)deleteScore.transform).anchoredPosition = new Vector2(-80, 0);
 
                 item.AdditionalActionsRect = (RectTransform)Node("AdditionalActions", t).transform;
                 Size(item.AdditionalActionsRect.gameObject, 500, 160);
@@ -250,9 +287,10 @@ namespace Host
                 contest.NotRandomisedIcon = Node("NotRandomisedIcon", t);
                 contest.ContestTooltip = Tip(contest.TileButton.gameObject);
                 contest.EndsIn = Label("EndsIn", t);
+                Area(Join(contest, nameof(contest.ShowSavesClicked)).gameObject, 0.9f, 0, 1, 1);
             }
 
-            private static SaveList SaveListView(Transform parent, StorageController storage)
+            internal static SaveList SaveListView(Transform parent, StorageController storage)
             {
                 var saves = Comp<SaveList>("SaveList", parent, false);
                 Area(saves.gameObject, 0.3f, 0, 1, 1);
@@ -266,6 +304,9 @@ namespace Host
                 saves.ZeroContent = Node("ZeroContent", t).transform;
                 saves.LoadingContent = Node("LoadingContent", t).transform;
                 saves.NewSaveGameObject = Node("NewSave", t);
+                Join(saves, nameof(SaveList.NewSave), nameof(SaveList.NewSaveGameObject), "");
+                Size(saves.NewSaveGameObject, 480, 80);
+                ((RectTransform)saves.NewSaveGameObject.transform).anchoredPosition = new Vector2(0, 300);
                 saves.DiscriminatorAppliedInfo = Node("DiscriminatorAppliedInfo", t);
                 Btn("ClearDiscriminatorButton", saves.DiscriminatorAppliedInfo.transform, 1, saves.ClearDiscriminatorClicked);
                 Btn("CancelButton", t, 0, saves.CancelClicked);

@@ -20,7 +20,8 @@ namespace Host
         /// awake: the leaderboard's panel, and the options view, with a colour preview and a label
         /// for each station colour; the options' widgets call UpdateSettings when they change, the
         /// volume sliders run in decibels down to silence (-80), the interface scale in percent,
-        /// and the window-mode dropdown holds its two modes.
+        /// and the window-mode dropdown holds its two modes. An offered contract's Accept and Decline
+        /// sit in its normal buttons, its Ok in its info buttons.
         /// </summary>
         internal static AbstractModal ModalPrefab(Type type)
         {
@@ -38,6 +39,13 @@ namespace Host
                 options.ColorsStationSignsLabels = StationColors.Select(_ => PrefabChild(options.gameObject, "ColorStationSignLabel", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>()).ToArray();
             }
             WirePrefab(prefab);
+            if (modal is OfferedContractModal offered)
+            {
+                foreach ((string handler, GameObject buttons) in new[] { (nameof(offered.AcceptClicked), offered.NormalButtons), (nameof(offered.DeclineClicked), offered.NormalButtons), (nameof(offered.OkClicked), offered.InfoButtons) })
+                {
+                    Join(offered, handler).transform.SetParent(buttons.transform, false);
+                }
+            }
             if (options != null)
             {
                 options.Fullscreen.AddOptions(new List<string> { nameof(FullScreenMode.FullScreenWindow), nameof(FullScreenMode.Windowed) });
