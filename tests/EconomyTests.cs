@@ -32,8 +32,8 @@ namespace Tests
 
             EngineLoop.RunUntil(() => spawn.WaitingTrains.Any(t => t.Contract == offered), 2000);
             Game.Train.Train train = spawn.WaitingTrains.First(t => t.Contract == offered);
-            spawn.SpawnManuallyAcceptedTrainInStation(train, train.FirstScheduled.Platform?.StationNumber ?? 1);
-            EngineLoop.Run(10);
+            SelectWaitingTrain(train);
+            Click(PlatformMiddle(train.FirstScheduled.Station.Tracks[train.FirstScheduled.PlatformNumber ?? 1]), 10);
             Assert.True(train.OnBoard);
         }
 
@@ -77,12 +77,11 @@ namespace Tests
         private static IControllers StartEconomyTwoStations()
         {
             Boot();
-            // An endless Economy level with contracts; its platforms end at the borders and the stations draw IC contracts.
+            // An endless Economy level with contracts; the stations draw IC contracts.
             PlayText(MainLevelText("two-stations")
                 .Replace("\"ContractsEnabled\":false", "\"ContractsEnabled\":true")
                 .Replace("\"Endless\":false", "\"Endless\":true")
                 .Replace("\"ScoringModel\":0", "\"ScoringModel\":1")
-                .Replace("~⡄⃖_A1_⡄⃗⡄⡄⃖_B1_⡄⃗~", "~⡄_A1_⡄⃗⡄⡄⃖_B1_⡄~")
                 .Replace("A = Alpha", "A = Alpha | 0 0 | 0 1 0 0")
                 .Replace("B = Beta", "B = Beta | 0 0 | 0 1 0 0"));
             BuyStationTracks();

@@ -32,7 +32,7 @@ namespace Tests
             Play(Storage.Main, "two-stations");
             IControllers deps = Ctx.Deps;
             Assert.Equal(new[] { "Alpha", "Beta" }, deps.StationRepository.GetStations().Select(s => s.Name).OrderBy(n => n));
-            Assert.Equal(4, deps.NodeRepository.GetSemaphores().Count());
+            Assert.Equal(2, deps.NodeRepository.GetSemaphores().Count());
 
             BuyStationTracks();
             Game.Train.Train train = AcceptTrain(200);
@@ -48,6 +48,30 @@ namespace Tests
             WaitForMenu();
             Assert.Equal("Menu", SceneManager.GetActiveScene().name);
             Assert.False(EngineLoop.QuitRequested);
+        }
+
+        [Fact]
+        public void AWaitingTrainIsTakenInByItsDetailsPlatformButtonAndNotByAnotherStationsPlatform()
+        {
+            Boot();
+            Play(Storage.Main, "two-stations");
+            BuyStationTracks();
+            Game.Train.Train train = WaitingTrain();
+
+            SelectWaitingTrain(train);
+            var detail = UnityEngine.Object.FindObjectOfType<Game.Hud.Detail.TrainPanel.TrainDetail>();
+            Assert.True(detail.IsShown());
+            Assert.Equal(train, detail.Train);
+            // Beta's platform can't take a train that starts at Alpha.
+            Click(PlatformMiddle(Ctx.Deps.StationRepository.GetStationByName("Beta").Tracks[1]), 3);
+            Assert.False(train.OnBoard);
+
+            // On another try, the detail's button for platform 1.
+            SelectWaitingTrain(train);
+            UIElements.MultiTargetButton platform = detail.TrainEnterPanel.TrackSelector.TrackButtons[0];
+            Assert.Equal(platform.gameObject, UnityEngine.EventSystems.EventSystem.PointerClick(platform.transform.position));
+            EngineLoop.Run(3);
+            Assert.True(train.OnBoard);
         }
     }
 }

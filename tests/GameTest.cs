@@ -12,6 +12,7 @@ using Game.Time;
 using Host;
 using Steamworks;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Utils;
@@ -109,17 +110,36 @@ namespace Tests
             }
         }
 
-        // At speed 25 until a train waits, which then enters at platform 1 and runs for the given frames.
-        protected static Game.Train.Train AcceptTrain(int frames)
+        // At speed 25 until a train waits to be taken in.
+        protected static Game.Train.Train WaitingTrain()
         {
             ((TimeController)Ctx.Deps.GameControllers.TimeController).Time25();
             var spawn = (TrainSpawnController)Ctx.Deps.GameControllers.TrainSpawnController;
             EngineLoop.RunUntil(() => spawn.WaitingTrains.Count > 0, 600);
-            Game.Train.Train train = spawn.WaitingTrains.Single();
-            spawn.SpawnManuallyAcceptedTrainInStation(train, 1);
-            EngineLoop.Run(frames);
+            return spawn.WaitingTrains.Single();
+        }
+
+        // A waiting train taken in from its station's sign at platform 1, then run for the given frames.
+        protected static Game.Train.Train AcceptTrain(int frames)
+        {
+            Game.Train.Train train = WaitingTrain();
+            SelectWaitingTrain(train);
+            Click(PlatformMiddle(train.FirstScheduled.Station.Tracks[1]), frames);
             return train;
         }
+
+        // A pointer click on the waiting train's button on its station's sign.
+        protected static void SelectWaitingTrain(Game.Train.Train train)
+        {
+            Station station = train.FirstScheduled.Station;
+            UIElements.WaitingTrainButton button = station.StationSign.AcceptButtons.AcceptTrainButtons[station.WaitingTrains.IndexOf(train)];
+            EngineLoop.Run(1);
+            Assert.Equal(button.gameObject, EventSystem.PointerClick(Camera.main.WorldToScreenPoint(button.transform.position)));
+            EngineLoop.Run(1);
+        }
+
+        // The middle of a platform on the board.
+        protected static Vector3 PlatformMiddle(Track track) => (Vector3)(track.EndPoints.First().GridPoint + track.EndPoints.Last().GridPoint) * 48f;
 
         protected static Vector3 Cell(int column, int row) => new Vector3(column * 96f, row * 96f, 0f);
 

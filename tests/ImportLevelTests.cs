@@ -19,8 +19,8 @@ namespace Tests
             var menu = Object.FindObjectOfType<MainMenu>();
             menu.SkipToMenu();
             // A level with a signal's facing in its content line, and its stations in their own section.
-            string code = CompressUtils.Compress(MainLevelText("two-stations") +
-                "\n+++level content\n{\"semaphoreContent\":{\"semaphores\":[{\"gridPoint\":{\"x\":1.0,\"y\":0.0},\"facingAzimuth\":90.0}]}}\n");
+            string code = CompressUtils.Compress(MainLevelText("two-stations").Replace("{\"availableResearchState\"",
+                "{\"semaphoreContent\":{\"semaphores\":[{\"gridPoint\":{\"x\":6.0,\"y\":0.0},\"facingAzimuth\":90.0}]},\"availableResearchState\""));
             AddCommunityLevelPanel panel = Paste(menu, code);
             Assert.NotNull(Ctx.Deps.StorageController.GetLevelDefinition(Storage.Community, "two-stations"));
 

@@ -19,7 +19,7 @@ namespace Tests
             "\"ConfirmEachContract\":false,\"SaveLoadPossible\":true,\"BuildingEnabled\":true,\"Endless\":false,\"HasInventory\":false," +
             "\"ScoringModel\":3,\"PerfectScore\":0,\"TrainEnterTimeout\":0,\"Difficulty\":0,\"Trains\":1,\"Stations\":2,\"TotalMinutes\":30}\n" +
             "   A       B\n" +
-            "~\u2844\u20D6_A1_\u2844\u20D1\u2844\u2844\u20D6_B1_\u2844\u20D7~\n" +
+            "~\u2844\u20D6_A1_\u2844\u20D1\u2844\u2844\u20D6_B1_\u2844~\n" +
             "+++stations\nA = Alpha\nB = Beta\n+++timetable\nR1 REG 80 LCC 0B 0 B#1#08:01:00#1 A#1#08:10:00#1#1\n";
 
         public MendTests()
@@ -68,8 +68,10 @@ namespace Tests
             EngineLoop.Run(3);
             Assert.True(routing.IsPossibleDestination(beta));
 
+            // Taking the train in from Beta's sign ends the signal's selection; the signal is selected again.
             AcceptTrain(20);
             Assert.Equal(Node.State.Occupied, beta.AllocationState);
+            Click(signal.GetBoardNode().transform.position, 3);
             Assert.False(routing.IsPossibleDestination(beta));
 
             deps.ResearchController.CompleteResearch(ResearchController.Research.AutoRoutingQueue);
@@ -77,7 +79,7 @@ namespace Tests
             Assert.True(routing.IsPossibleDestination(beta));
             // The platform's far end from the standing train, so that the click reaches the track.
             Vector3 west = beta.EndPoints.First().GetBoardNode().transform.position, east = beta.EndPoints.Last().GetBoardNode().transform.position;
-            Click(east + (west - east) * 0.1f, 3);
+            Click(west + (east - west) * 0.1f, 3);
             Assert.Equal(beta, signal.AutoRouteQueue.Single());
             Assert.Equal(Node.State.Free, signal.AllocationState);
         }

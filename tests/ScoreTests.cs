@@ -28,14 +28,10 @@ namespace Tests
             Assert.NotNull(deps.StorageController.LastSave(level, null));
             Game.Train.Train train = AcceptTrain(200);
 
-            Semaphore[] signals = deps.NodeRepository.GetSemaphores().OrderBy(s => s.GridPoint.x).ToArray();
             float waiting = train.BoardTrain.transform.position.x;
-            Click(signals.First(s => s.GetBoardNode().transform.position.x > waiting).GetBoardNode().transform.position);
-            // After its terminus at Beta the train waits at Beta's exit signal to leave the board.
-            EngineLoop.RunUntil(() => train.FinishedSchedule && train.StopReasons.Contains(Game.Train.StopReason.Semaphore), 3000);
-            Assert.Null(UnityEngine.Object.FindObjectOfType<VictoryScreen>());
-            Click(signals.Last().GetBoardNode().transform.position);
-            EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<VictoryScreen>()?.IsShown() == true, 600);
+            Click(deps.NodeRepository.GetSemaphores().First(s => s.GetBoardNode().transform.position.x > waiting).GetBoardNode().transform.position);
+            // After its terminus at Beta the train leaves the board at Beta's border.
+            EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<VictoryScreen>()?.IsShown() == true, 3600);
 
             VictoryScreen victory = UnityEngine.Object.FindObjectOfType<VictoryScreen>();
             Assert.True(victory.IsShown());

@@ -118,6 +118,88 @@ namespace Host
             return panel;
         }
 
+        /// <summary>
+        /// A station sign, with its train buttons' canvas in the world above it: the accept
+        /// buttons, awake, each a button whose click accepts its waiting train and whose pointer
+        /// enter and exit show and hide the train's schedule popup; the overflow button; the
+        /// schedule popup with its destinations.
+        /// </summary>
+        private static StationSign StationSignPrefab()
+        {
+            GameObject prefab = Prefab("StationSignPrefab", typeof(StationSign));
+            var sign = prefab.GetComponent<StationSign>();
+            GameObject canvas = PrefabChild(prefab, "TrainButtonsCanvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
+            canvas.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+            sign.TrainButtonsCanvas = (RectTransform)canvas.transform;
+            sign.TrainButtonsCanvas.anchoredPosition = new Vector2(0f, 48f);
+            sign.TrainButtonsCanvas.sizeDelta = new Vector2(60f, 40f);
+            var accept = sign.AcceptButtons = PrefabChild(canvas, "AcceptButtons", typeof(RectTransform), typeof(WaitingTrainDetail)).GetComponent<WaitingTrainDetail>();
+            accept.AcceptTrainButtons = new System.Collections.Generic.List<WaitingTrainButton>();
+            for (int i = 0; i < 3; i++)
+            {
+                WaitingTrainButton button = WaitingButton(accept, "AcceptTrainButton", i);
+                UnityEditor.Events.UnityEventTools.AddIntPersistentListener(button.GetComponent<Button>().onClick, accept.AcceptTrainButtonClicked, i);
+                var hover = Add<EventTrigger>(button.gameObject);
+                var enter = new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter };
+                UnityEditor.Events.UnityEventTools.AddIntPersistentListener(enter.callback, accept.HoverOverButton, i);
+                var exit = new EventTrigger.Entry { eventID = EventTriggerType.PointerExit };
+                UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(exit.callback, accept.StopHoverOverButton);
+                hover.triggers.Add(enter);
+                hover.triggers.Add(exit);
+                accept.AcceptTrainButtons.Add(button);
+            }
+            accept.MoreTrainsButton = WaitingButton(accept, "MoreTrainsButton", 3);
+            accept.TrainSchedulePopup = PrefabChild(accept.gameObject, "TrainSchedulePopup", typeof(RectTransform));
+            accept.TrainSchedulePopup.SetActive(false);
+            accept.SimpleDestinations = PrefabChild(accept.TrainSchedulePopup, "SimpleDestinations", typeof(RectTransform), typeof(SimpleDestinations)).GetComponent<SimpleDestinations>();
+            return WirePrefab(prefab).GetComponent<StationSign>();
+        }
+
+        /// <summary>
+        /// A waiting train's button, side by side with the others: its background image takes the
+        /// pointer, its timeout images lie over it.
+        /// </summary>
+        private static WaitingTrainButton WaitingButton(WaitingTrainDetail accept, string name, int index)
+        {
+            GameObject go = PrefabChild(accept.gameObject, name, typeof(RectTransform), typeof(Image), typeof(Button), typeof(WaitingTrainButton));
+            var rect = (RectTransform)go.transform;
+            rect.sizeDelta = new Vector2(40f, 40f);
+            rect.anchoredPosition = new Vector2((index - 1.5f) * 48f, 0f);
+            var button = go.GetComponent<WaitingTrainButton>();
+            button.IconBackground = go.GetComponent<Image>();
+            button.TimeoutImage = PrefabChild(go, "TimeoutImage", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+            button.TimeoutCircle = PrefabChild(go, "TimeoutCircle", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+            foreach (Image image in new[] { button.TimeoutImage, button.TimeoutCircle })
+            {
+                image.rectTransform.sizeDelta = rect.sizeDelta;
+                image.raycastTarget = false;
+            }
+            return button;
+        }
+
+        /// <summary>
+        /// The train detail, awake so that its first show shows it, with its own enter panel: its
+        /// track selector's eleven platform buttons, each with its tooltip, choose their platform.
+        /// </summary>
+        private static TrainDetail TrainDetailPanel(Transform parent)
+        {
+            var detail = AddUi<TrainDetail>("TrainDetail", parent);
+            var enter = detail.TrainEnterPanel = AddUi<TrainEnterPanel>("TrainEnterPanel", detail.transform, false);
+            enter.ArrivalGroup = UiObject("ArrivalGroup", enter.transform);
+            var selector = enter.TrackSelector = AddUi<TrackSelector>("TrackSelector", enter.ArrivalGroup.transform);
+            for (int i = 0; i < 11; i++)
+            {
+                var button = AddUi<MultiTargetButton>("TrackButton", selector.transform);
+                var rect = (RectTransform)button.transform;
+                rect.sizeDelta = new Vector2(40f, 40f);
+                rect.anchoredPosition = new Vector2((i - 5) * 48f, 0f);
+                button.targetGraphic = Add<Image>(button.gameObject);
+                Add<Tooltip>(button.gameObject);
+                UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(button.onClick, selector.ChooseTrack, button);
+            }
+            return detail;
+        }
+
         private static void BuildMain()
         {
             GameObject controllers = Object("Controllers");
@@ -144,10 +226,11 @@ namespace Host
             var grid = Add<GameGrid>("GameGrid", controllers.transform);
             grid.gameObject.layer = LayerMask.NameToLayer("BuildGrid");
             grid.transform.localPosition = new Vector3(0f, 0f, 1f);
-            Add<GameBoard>("GameBoard", controllers.transform);
+            Add<GameBoard>("GameBoard", controllers.transform).StationSignPrefab = StationSignPrefab();
 
             Canvas canvas = UiCanvas("Canvas", controllers.transform);
             var detailPanel = AddUi<DetailPanel>("DetailPanel", canvas.transform);
+            detailPanel.TrainDetail = TrainDetailPanel(detailPanel.transform);
             detailPanel.NodeDetailPanel = AddUi<NodeDetailPanel>("NodeDetailPanel", detailPanel.transform, false);
             detailPanel.NodeDetailPanel.CoachYardDetailPanel = CoachYardPanel(detailPanel.NodeDetailPanel.transform);
             Add<LeftPanel>(AddUi<NewContractsPanel>("NewContractsPanel", canvas.transform, false).gameObject);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates, UnityEvent with runtime listeners and serialized persistent calls (Instantiate copies them), and the editor's UnityEventTools that adds them.
+// Stand-in for UnityEngine.Events: UnityAction delegates, UnityEvent with runtime listeners and serialized persistent calls (void, or with an int or object argument; Instantiate copies them), and the editor's UnityEventTools that adds them.
 using System;
 using System.Collections.Generic;
 
@@ -8,6 +8,14 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
+
+    public enum PersistentListenerMode
+    {
+        EventDefined = 0,
+        Void = 1,
+        Object = 2,
+        Int = 3
+    }
 
     public enum UnityEventCallState
     {
@@ -21,6 +29,9 @@ namespace UnityEngine.Events
     {
         public Object m_Target;
         public string m_MethodName;
+        public PersistentListenerMode m_Mode = PersistentListenerMode.Void;
+        public int m_IntArgument;
+        public Object m_ObjectArgument;
         public UnityEventCallState m_CallState = UnityEventCallState.RuntimeOnly;
     }
 
@@ -31,22 +42,34 @@ namespace UnityEngine.Events
         private Delegate[] m_Executing;
         [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
-        internal void AddPersistentCall(UnityAction call)
+        internal void AddPersistentCall(Delegate call, PersistentListenerMode mode = PersistentListenerMode.Void, int intArgument = 0, Object objectArgument = null)
         {
             if (!(call?.Target is Object target))
             {
                 throw new ArgumentException("A persistent call's target must be a UnityEngine.Object.", nameof(call));
             }
-            m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = call.Method.Name });
+            m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = call.Method.Name, m_Mode = mode, m_IntArgument = intArgument, m_ObjectArgument = objectArgument });
         }
 
         protected void InvokePersistentCalls()
         {
             foreach (PersistentCall call in m_PersistentCalls.ToArray())
             {
-                if (call.m_CallState != UnityEventCallState.Off && call.m_Target != null)
+                if (call.m_CallState == UnityEventCallState.Off || call.m_Target == null)
                 {
-                    ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.m_Target, call.m_MethodName))();
+                    continue;
+                }
+                switch (call.m_Mode)
+                {
+                    case PersistentListenerMode.Int:
+                        ((UnityAction<int>)Delegate.CreateDelegate(typeof(UnityAction<int>), call.m_Target, call.m_MethodName))(call.m_IntArgument);
+                        break;
+                    case PersistentListenerMode.Object:
+                        call.m_Target.GetType().GetMethod(call.m_MethodName, new[] { call.m_ObjectArgument.GetType() }).Invoke(call.m_Target, new object[] { call.m_ObjectArgument });
+                        break;
+                    default:
+                        ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.m_Target, call.m_MethodName))();
+                        break;
                 }
             }
         }
@@ -156,5 +179,11 @@ namespace UnityEditor.Events
         public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) => unityEvent.AddPersistentCall(call);
 
         public static void AddVoidPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction call) => unityEvent.AddPersistentCall(call);
+
+        public static void AddIntPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<int> call, int argument) =>
+            unityEvent.AddPersistentCall(call, UnityEngine.Events.PersistentListenerMode.Int, argument);
+
+        public static void AddObjectPersistentListener<T>(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<T> call, T argument) where T : UnityEngine.Object =>
+            unityEvent.AddPersistentCall(call, UnityEngine.Events.PersistentListenerMode.Object, 0, argument);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI: Graphic and MaskableGraphic (values kept, nothing drawn) with the registry used by GraphicRaycaster.
+// Stand-in for UnityEngine.UI: Graphic and MaskableGraphic (values kept, nothing drawn, the default material blank) with the registry used by GraphicRaycaster.
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -24,7 +24,19 @@ namespace UnityEngine.UI
         private RectTransform m_RectTransform;
         private Color m_CrossFadeColor = Color.white;
 
-        public static Material defaultGraphicMaterial { get; set; }
+        private static Material s_DefaultUI;
+
+        public static Material defaultGraphicMaterial
+        {
+            get
+            {
+                if (s_DefaultUI == null)
+                {
+                    s_DefaultUI = new Material((Shader)null);
+                }
+                return s_DefaultUI;
+            }
+        }
 
         public virtual Color color
         {
