@@ -474,6 +474,12 @@ namespace Host
         private static int joined;
 
         /// <summary>
+        /// Starts a scene's elements at the first slot, so that they take the same places each
+        /// time the scene is composed.
+        /// </summary>
+        internal static void FirstSlot() => joined = 0;
+
+        /// <summary>
         /// Joins owner's handler to its element as the game's prefab holds the call: the element
         /// that field names (a bare object gets its button), else a button of its own named after
         /// the handler. A button's click passes argument, or itself where the handler takes its
@@ -484,7 +490,7 @@ namespace Host
         /// </summary>
         public static Selectable Join(Component owner, string handler, string field = null, object argument = null)
         {
-            MethodInfo method = owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).First(m => m.Name == handler);
+            MethodInfo method = owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(m => !m.IsPublic).First(m => m.Name == handler);
             object value = null;
             for (Type t = owner.GetType(); field != null && value == null && t != null; t = t.BaseType)
             {

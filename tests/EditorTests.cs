@@ -1,13 +1,16 @@
 using System.IO;
 using System.Linq;
+using Game.Board;
 using Game.Context;
+using Game.Hud.Detail.EditorTimetable;
+using Game.Hud.LeftPanel;
 using Game.Level;
 using Game.LevelEditor;
 using Game.LevelStorage;
 using Game.Railroad;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using Object = UnityEngine.Object;
 using Path = System.IO.Path;
 
 namespace Tests
@@ -15,11 +18,12 @@ namespace Tests
     public class EditorTests : GameTest
     {
         [Fact]
-        public void ALevelCreatedInTheEditorWithATrackIsSavedAndLoadsBack()
+        public void ALevelCreatedInTheEditorWithATrackIsSavedAndTestPlayedFromTheBar()
         {
             Boot();
             EditorController editor = OpenEditor();
-            SettingsPanel settings = editor.EditorGameButtons.SettingsPanel;
+            EditorGameButtons buttons = editor.EditorGameButtons;
+            SettingsPanel settings = buttons.SettingsPanel;
             Assert.True(settings.IsShown());
             Assert.Null(editor.LevelController.CurrentLevel);
 
@@ -27,9 +31,8 @@ namespace Tests
             Assert.Equal(10, editor.GameGrid.RowsCount());
             Assert.Equal(16, editor.GameGrid.ColumnsCount());
 
-            // The build button's handler: build mode with the first track item selected.
-            editor.EditorGameButtons.BuildClicked();
-            EngineLoop.Frame();
+            // The build button: build mode with the first track item selected.
+            PointerClick(buttons.BuildButton);
             Press(Ctx.Deps.InputActions.GameControls.PrimaryAction, Cell(2, 3), 1);
             Press(Ctx.Deps.InputActions.GameControls.PrimaryAction, Cell(7, 3), 1);
             // A right click ends the track at its last cell.
@@ -37,10 +40,9 @@ namespace Tests
             Track track = Ctx.Deps.NodeRepository.GetNodes().OfType<Track>().Single();
             Assert.Equal(new[] { new Vector2(2, 3), new Vector2(7, 3) }, track.EndPoints.Select(p => p.GridPoint).OrderBy(p => p.x));
 
-            editor.EditorGameButtons.SettingsClicked();
+            PointerClick(buttons.SettingsButton);
             Assert.True(settings.IsShown());
-            settings.SaveClicked();
-            EngineLoop.Frame();
+            PointerClick(settings.SaveButton);
             EngineLoop.RunUntil(() => !editor.savingInProgress && settings.SaveButton.interactable, 600);
             Assert.False(editor.savingInProgress);
             string uuid = editor.LevelController.CurrentLevel.LevelDefinition.Uuid;
@@ -58,15 +60,60 @@ namespace Tests
                 }
             }
 
-            for (int i = 0; i < 3 && !editor.EditorPauseController.IsShown(); i++)
+            // The bar's Play button plays the stored level, started from the editor.
+            PointerClick(buttons.PlayMapButton);
+            WaitForGame();
+            LevelDefinition played = Ctx.Deps.LevelController.CurrentLevel.LevelDefinition;
+            Assert.Equal((Storage.Community, uuid, "Created"), (played.Storage, played.Uuid, played.Name));
+            Assert.True(Ctx.Deps.LevelController.StartSettings.FromEditor);
+            Assert.Single(Ctx.Deps.NodeRepository.GetNodes().OfType<Track>());
+        }
+
+        [Fact]
+        public void AStationWithTwoPlatformsAndATimetableTrainAreMadeInTheEditorsPanels()
+        {
+            Boot();
+            EditorController editor = OpenEditor();
+            CreateLevel(editor, "Stations");
+            EditorGameButtons buttons = editor.EditorGameButtons;
+            StationsPanel stations = buttons.StationsPanel;
+            // A new station's sign, and each new platform, is placed where the board is clicked next.
+            PointerClick(buttons.StationsButton);
+            PointerClick(stations, nameof(StationsPanel.NewEntryClicked));
+            Click(Cell(2, 6), 2);
+            StationsPanelItem row = stations.ItemList.GetComponentsInChildren<StationsPanelItem>().Single();
+            PointerClick(row, nameof(StationsPanelItem.NewPlatformClicked));
+            Click(Cell(2, 3), 2);
+            PointerClick(row, nameof(StationsPanelItem.NewPlatformClicked));
+            Click(Cell(2, 1), 2);
+            PointerClick(row, nameof(StationsPanelItem.PlaceSignClicked));
+            Click(Cell(10, 6), 2);
+            Station station = Ctx.Deps.StationRepository.GetStations().Single();
+            Assert.Equal(new[] { 1, 2 }, station.Tracks.Where(t => t.Value != null).Select(t => t.Key));
+            Assert.InRange(Object.FindObjectOfType<StationSign>().transform.position.x, Cell(10, 6).x, Cell(11, 6).x);
+            PointerClick(buttons.StationsButton);
+
+            TimetablePanel timetable = Ctx.Deps.DetailPanel.TimetablePanel;
+            TimetableDetailPanel detail = timetable.EditorDetailPanel.TimetableDetailPanel;
+            PointerClick(timetable, nameof(TimetablePanel.NewEntryClicked));
+            // Each stop's platform is picked with a click on it.
+            for (int v = 0; v < 2; v++)
             {
-                Escape();
+                PointerClick(detail, nameof(TimetableDetailPanel.AddStopClicked));
+                Click(Cell(4, 3 - 2 * v), 3);
             }
-            Assert.True(editor.EditorPauseController.IsShown());
-            editor.EditorPauseController.MainMenu();
-            WaitForMenu();
-            Assert.Equal("Menu", SceneManager.GetActiveScene().name);
-            Assert.Equal("Created", Ctx.Deps.StorageController.GetLevelDefinition(Storage.Community, uuid)?.Name);
+            TimetablePanelItemStop last = detail.Stops.GetComponentsInChildren<TimetablePanelItemStop>().Last();
+            PointerClick(last.ButtonPlus);
+            PointerClick(last.ButtonPlus);
+            PointerClick(last.ButtonMinus);
+            Type(last.Duration, "3");
+            Type(detail.MaxSpeed, "abc");
+            Game.Train.Train train = Ctx.Deps.Timetable.GetScheduledTrains().Single();
+            Assert.Equal(train.MaxSpeedKmph.ToString(), detail.MaxSpeed.text);
+            PointerClick(detail, nameof(TimetableDetailPanel.BackClicked));
+            Assert.False(detail.IsShown());
+            Assert.Equal(new[] { "1 08:00:00-08:00:00", "2 08:02:00-08:05:00" },
+                train.ScheduledVisits.Select(v => $"{v.Platform.StationNumber} {v.From}-{v.To}"));
         }
     }
 }

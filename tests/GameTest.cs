@@ -11,7 +11,9 @@ using Game.Railroad;
 using Game.Time;
 using Host;
 using Steamworks;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Utils;
@@ -93,11 +95,29 @@ namespace Tests
         protected static void CreateLevel(EditorController editor, string name)
         {
             SettingsPanel settings = editor.EditorGameButtons.SettingsPanel;
-            settings.NameField.text = name;
-            settings.HeightField.text = "10";
-            settings.WidthField.text = "16";
-            settings.CreateButtonClicked();
+            Type(settings.NameField, name);
+            Type(settings.HeightField, "10");
+            Type(settings.WidthField, "16");
+            PointerClick(settings.CreateButton);
             EngineLoop.RunUntil(() => editor.LevelController.CurrentLevel?.LevelDefinition.Name == name, 300);
+        }
+
+        // A click delivered as the pointer's press and release over the component, on top there.
+        protected static void PointerClick(Component target)
+        {
+            Assert.Equal(target.gameObject, EventSystem.PointerClick(target.transform.position));
+            EngineLoop.Run(5);
+        }
+
+        // A click on the element of the owner's own that carries its handler.
+        protected static void PointerClick(Component owner, string handler) => PointerClick(owner.transform.Find(handler));
+
+        // Typed into a field: it takes the input, and reports the end of editing when left.
+        protected static void Type(TMP_InputField field, string text)
+        {
+            field.ActivateInputField();
+            field.text = text;
+            field.DeactivateInputField();
         }
 
         protected static void BuyStationTracks()

@@ -14,7 +14,6 @@ using Game.Score;
 using Host;
 using Steamworks;
 using Utils;
-using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -128,51 +127,44 @@ namespace Tests
             CreateLevel(editor, "Timetabled");
             // Two stations, each with a sign and a platform placed with clicks.
             EditorGameButtons buttons = editor.EditorGameButtons;
-            buttons.StationsClicked();
+            PointerClick(buttons.StationsButton);
             for (int s = 0; s < 2; s++)
             {
-                buttons.StationsPanel.NewEntryClicked();
-                EngineLoop.Run(3);
+                PointerClick(buttons.StationsPanel, nameof(StationsPanel.NewEntryClicked));
                 Click(Cell(2 + 8 * s, 6), 2);
-                buttons.StationsPanel.ItemList.GetComponentsInChildren<StationsPanelItem>().Last().NewPlatformClicked();
-                EngineLoop.Run(3);
+                PointerClick(buttons.StationsPanel.ItemList.GetComponentsInChildren<StationsPanelItem>().Last(), nameof(StationsPanelItem.NewPlatformClicked));
                 Click(Cell(2 + 8 * s, 3), 2);
             }
-            buttons.StationsClicked();
+            PointerClick(buttons.StationsButton);
 
             TimetablePanel timetable = Ctx.Deps.DetailPanel.TimetablePanel;
             TimetableDetailPanel detail = timetable.EditorDetailPanel.TimetableDetailPanel;
             for (int t = 0; t < 2; t++)
             {
-                timetable.NewEntryClicked();
-                EngineLoop.Run(3);
+                PointerClick(timetable, nameof(TimetablePanel.NewEntryClicked));
                 // Each stop's station is picked with a click on its platform: there and back.
                 for (int v = 0; v < 2; v++)
                 {
-                    detail.AddStopClicked();
-                    EngineLoop.Run(3);
+                    PointerClick(detail, nameof(TimetableDetailPanel.AddStopClicked));
                     Click(Cell(4 + 8 * ((t + v) % 2), 3), 3);
                 }
                 TimetablePanelItemStop[] stops = detail.Stops.GetComponentsInChildren<TimetablePanelItemStop>();
                 Type(stops[0].Duration, "5");
-                stops[1].TimePlusClicked();
+                PointerClick(stops[1].ButtonPlus);
                 Type(stops[1].Duration, "abc");
                 EngineLoop.Run(3);
                 Assert.Equal("0", stops[1].Duration.text);
-                detail.BackClicked();
-                EngineLoop.Run(3);
+                PointerClick(detail, nameof(TimetableDetailPanel.BackClicked));
             }
-            timetable.ItemClicked(Ctx.Deps.Timetable.GetScheduledTrains()[1]);
-            EngineLoop.Run(3);
-            detail.RemoveClicked();
-            EngineLoop.Run(3);
+            Game.Train.Train second = Ctx.Deps.Timetable.GetScheduledTrains()[1];
+            PointerClick(timetable.ItemList.GetComponentsInChildren<TimetablePanelItem>().Single(r => r.Item == second), nameof(TimetablePanelItem.Clicked));
+            PointerClick(detail, nameof(TimetableDetailPanel.RemoveClicked));
             Game.Train.Train train = Ctx.Deps.Timetable.GetScheduledTrains().Single();
             string[] visits = Visits(train);
             Assert.Equal(new[] { "LsNewStation 1 1 08:00:00-08:05:00", "LsNewStation 2 1 08:02:00-08:02:00" }, visits);
 
-            buttons.SettingsClicked();
-            buttons.SettingsPanel.SaveClicked();
-            EngineLoop.Frame();
+            PointerClick(buttons.SettingsButton);
+            PointerClick(buttons.SettingsPanel.SaveButton);
             EngineLoop.RunUntil(() => !editor.savingInProgress && buttons.SettingsPanel.SaveButton.interactable, 600);
             for (int i = 0; i < 3 && !editor.EditorPauseController.IsShown(); i++)
             {
@@ -201,26 +193,11 @@ namespace Tests
         private static string[] Visits(Game.Train.Train train) =>
             train.ScheduledVisits.Select(v => $"{v.Station.Name} {v.Platform?.StationNumber} {v.From}-{v.To}").ToArray();
 
-        // A click delivered as the pointer's press and release over the component, on top there.
-        private static void PointerClick(Component target)
-        {
-            Assert.Equal(target.gameObject, EventSystem.PointerClick(target.transform.position));
-            EngineLoop.Run(5);
-        }
-
         // The pointer over a level row brings out its actions.
         private static void Hover(LevelListItem row)
         {
             EventSystem.PointerMove(row.MainButton.transform.position);
             EngineLoop.Run(30);
-        }
-
-        // Typed into a field: it takes the input, and reports the end of editing when left.
-        private static void Type(TMP_InputField field, string text)
-        {
-            field.ActivateInputField();
-            field.text = text;
-            field.DeactivateInputField();
         }
     }
 }

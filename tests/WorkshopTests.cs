@@ -36,16 +36,13 @@ namespace Tests
             CreateLevel(editor, "Shared");
             LevelDefinition definition = editor.LevelController.CurrentLevel.LevelDefinition;
             // The screenshot button saves the level with the screenshot that the upload's preview is made from.
-            settings.CaptureScreenshot();
-            EngineLoop.Frame();
+            PointerClick(settings, nameof(SettingsPanel.CaptureScreenshot));
             EngineLoop.RunUntil(() => !editor.savingInProgress, 600);
 
-            editor.EditorGameButtons.ShareClicked();
+            PointerClick(editor.EditorGameButtons.ShareButton);
             ShareLevelPanel share = editor.EditorGameButtons.ShareLevelPanel;
-            EngineLoop.Run(3);
             Assert.True(share.ShareButton.interactable);
-            // The panel's workshop button calls ShareClicked.
-            share.ShareClicked();
+            PointerClick(share.ShareButton);
             EngineLoop.RunUntil(() => Ctx.Deps.SteamController.SharedInWorkshop(definition), 600);
             Assert.Null(Ctx.Deps.SteamController.ErrorMessage);
             ulong fileId = Ctx.Deps.StorageController.GetCustomLevelSteamId(definition).Value;

@@ -74,6 +74,7 @@ namespace Host
 
         private static void BuildEditor()
         {
+            FirstSlot();
             GameObject root = Object("Controllers");
             Add<Controllers>(root);
             // First child: its Awake points Ctx.Deps at this scene's hub before the components
@@ -92,6 +93,7 @@ namespace Host
             EditorUi(root.transform, editor);
             Add<EventSystem>("EventSystem", root.transform);
             WireWithout(root, EditorAbsent);
+            PassClicks(root);
             foreach (ModalDialogUiController modals in root.GetComponentsInChildren<ModalDialogUiController>(true))
             {
                 ModalCanvas(modals, root.transform);
@@ -140,13 +142,16 @@ namespace Host
             editor.TimeSlider = AddUi<TimeSlider>("TimeSlider", editor.BottomPanel.transform);
             var buttons = AddUi<EditorGameButtons>("EditorGameButtons", ui);
             buttons.Enabled = true;
+            // The research tree's content lies under the bar and the other panels.
+            buttons.ResearchPanel = ResearchTree(buttons.transform);
             Children(buttons, "BuildButton", "StationsButton", "ResearchButton", "SettingsButton", "ShareButton",
                 "ModeConfigurationButton", "PlayMapButton");
             buttons.SecondaryButtonsPanel = AddUi<Game.Hud.Panels.VisibilityPanel>("SecondaryButtonsPanel", buttons.transform, false);
             buttons.StationsPanel = AddUi<Game.Hud.LeftPanel.StationsPanel>("StationsPanel", buttons.transform, false);
+            buttons.StationsPanel.StationsPanelItemPrefab = StationsPanelItemPrefab();
+            buttons.WaveOnsetPhasesPanel = WaveOnsetPhasesPanel(buttons.transform);
             buttons.BuildButtons = BuildBar(buttons.transform);
             buttons.SettingsPanel = EditorSettingsPanel(buttons.transform);
-            buttons.ResearchPanel = ResearchTree(buttons.transform);
             buttons.ShareLevelPanel = EditorShareLevelPanel(buttons.transform);
             EditorDetail(AddUi<DetailPanel>("DetailPanel", ui));
             // The game's button bar is in the scene (EditorController.ClearBoard deactivates it)
@@ -196,13 +201,17 @@ namespace Host
             Children(train, "Composition", "MaxSpeed");
             Add<Tooltip>(train.Composition.gameObject);
             Add<Tooltip>(train.MaxSpeed.gameObject);
-            train.StopPrefab = StopPrefab();
+            train.Stops = UiObject("Stops", train.transform).transform;
+            Add<UnityEngine.UI.VerticalLayoutGroup>(train.Stops.gameObject);
+            train.StopPrefab = Row(StopPrefab(), 555f);
+            timetable.Prefab = Row(WirePrefab(Prefab("TimetablePanelItem", typeof(RectTransform), typeof(Game.Hud.Detail.EditorTimetable.TimetablePanelItem))).GetComponent<Game.Hud.Detail.EditorTimetable.TimetablePanelItem>(), 375f);
         }
 
         /// <summary>
         /// A train's stop in the timetable detail: its station is picked by a click on a track
-        /// (the station selector's own selection starts and ends that), and the duration and
-        /// any-platform fields report their changes.
+        /// (the station selector's own selection starts and ends that), the duration and
+        /// any-platform fields report their changes, and the time shift buttons report the
+        /// pointer's entry, exit and hovering.
         /// </summary>
         private static Game.Hud.Detail.EditorTimetable.TimetablePanelItemStop StopPrefab()
         {
@@ -212,12 +221,76 @@ namespace Host
             stop.StationSelect.Type = Game.Automation.SelectObject.SelectType.Custom;
             stop.Duration = PrefabChild(prefab, "Duration", typeof(RectTransform), typeof(TMPro.TMP_InputField)).GetComponent<TMPro.TMP_InputField>();
             stop.Duration.textComponent = PrefabChild(stop.Duration.gameObject, "Text", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();
+            stop.ButtonPlus = PrefabChild(prefab, "ButtonPlus", typeof(RectTransform), typeof(UIElements.MultiTargetButton), typeof(UIElements.HoverAction)).GetComponent<UIElements.MultiTargetButton>();
+            stop.ButtonMinus = PrefabChild(prefab, "ButtonMinus", typeof(RectTransform), typeof(UIElements.MultiTargetButton), typeof(UIElements.HoverAction)).GetComponent<UIElements.MultiTargetButton>();
             WirePrefab(prefab);
+            Hover(stop.ButtonPlus.GetComponent<UIElements.HoverAction>(), stop.OnPointerEnterShiftPlusButton, stop.OnPointerExitShiftButton, stop.OnPointerHoveringPlus);
+            Hover(stop.ButtonMinus.GetComponent<UIElements.HoverAction>(), stop.OnPointerEnterShiftMinusButton, stop.OnPointerExitShiftButton, stop.OnPointerHoveringMinus);
             UnityEditor.Events.UnityEventTools.AddPersistentListener(stop.StationSelect.OnCustomSelect, stop.OnPlatformSelect);
             UnityEditor.Events.UnityEventTools.AddPersistentListener(stop.StationSelect.OnCustomDeselect, stop.OnPlatformDeselect);
             UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(stop.Duration.onEndEdit, stop.OnDurationUpdated);
             UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(stop.AnyPlatform.onValueChanged, stop.OnAnyUpdated);
             return stop;
+        }
+
+        /// <summary>
+        /// A station's row in the stations panel: its platforms' rows stack in their list.
+        /// </summary>
+        private static Game.Hud.LeftPanel.StationsPanelItem StationsPanelItemPrefab()
+        {
+            GameObject prefab = Prefab("StationsPanelItemPrefab", typeof(RectTransform), typeof(Game.Hud.LeftPanel.StationsPanelItem));
+            var item = prefab.GetComponent<Game.Hud.LeftPanel.StationsPanelItem>();
+            item.Platforms = PrefabChild(prefab, "Platforms", typeof(RectTransform), typeof(UnityEngine.UI.VerticalLayoutGroup)).transform;
+            item.PlatformPrefab = Row(WirePrefab(Prefab("PlatformPrefab", typeof(RectTransform), typeof(Game.Hud.LeftPanel.StationsPanelItemPlatform))).GetComponent<Game.Hud.LeftPanel.StationsPanelItemPlatform>(), -675f);
+            return Row(WirePrefab(prefab).GetComponent<Game.Hud.LeftPanel.StationsPanelItem>(), -945f);
+        }
+
+        /// <summary>
+        /// The Rush Hour wave phases: the phase list with its row prefab, and the trains of the
+        /// phase shown. The panel and its lists start hidden; the bar's mode button shows them.
+        /// </summary>
+        private static WaveOnsetPhasesPanel WaveOnsetPhasesPanel(Transform parent)
+        {
+            var panel = AddUi<WaveOnsetPhasesPanel>("WaveOnsetPhasesPanel", parent, false);
+            panel.WaveOnsetPhasesList = AddUi<WaveOnsetPhasesList>("WaveOnsetPhasesList", panel.transform, false);
+            panel.WaveOnsetPhasesList.WaveOnsetPhasesItem = Row(WirePrefab(Prefab("WaveOnsetPhasesItem", typeof(RectTransform), typeof(WaveOnsetPhasesItem))).GetComponent<WaveOnsetPhasesItem>(), -945f);
+            panel.WaveOnsetPhaseTrainList = AddUi<WaveOnsetPhaseTrainsList>("WaveOnsetPhaseTrainList", panel.transform, false);
+            panel.WaveOnsetPhaseTrainList.WaveOnsetPhaseTrainSchedulePrefab = Row(WirePrefab(Prefab("WaveOnsetPhaseTrainSchedulePrefab", typeof(RectTransform), typeof(WaveOnsetPhaseTrainSchedule))).GetComponent<WaveOnsetPhaseTrainSchedule>(), -675f);
+            return panel;
+        }
+
+        /// <summary>
+        /// Texts without a tooltip let a pointer click through to the elements under them.
+        /// </summary>
+        private static void PassClicks(GameObject root)
+        {
+            foreach (TMPro.TMP_Text text in root.GetComponentsInChildren<TMPro.TMP_Text>(true).Where(t => t.GetComponent<Tooltip>() == null))
+            {
+                text.raycastTarget = false;
+            }
+        }
+
+        /// <summary>
+        /// A list row's elements side by side on the row's own line, from x off its centre (beside
+        /// the elements of the panels, which lie around the centre), so that stacked rows keep
+        /// their elements apart.
+        /// </summary>
+        private static T Row<T>(T row, float x) where T : Component
+        {
+            foreach (UnityEngine.UI.Selectable element in row.GetComponentsInChildren<UnityEngine.UI.Selectable>(true).Where(e => e.targetGraphic != null && e.targetGraphic.gameObject == e.gameObject))
+            {
+                ((RectTransform)element.transform).anchoredPosition = new Vector2(x, 0f);
+                x += 30f;
+            }
+            PassClicks(row.gameObject);
+            return row;
+        }
+
+        private static void Hover(UIElements.HoverAction hover, UnityEngine.Events.UnityAction enter, UnityEngine.Events.UnityAction exit, UnityEngine.Events.UnityAction hovering)
+        {
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(hover.OnPointerEnterAction, enter);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(hover.OnPointerExitAction, exit);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(hover.OnPointerHoveringAction, hovering);
         }
 
         /// <summary>
@@ -237,13 +310,19 @@ namespace Host
             {
                 UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(field.onValueChanged, settings.OnAnyFieldUpdate);
             }
+            settings.ModeDropdown = AddUi<TMPro.TMP_Dropdown>("ModeDropdown", settings.transform);
+            settings.ModeDropdown.AddOptions(new[] { ScoringModel.Score, ScoringModel.Economy, ScoringModel.RushHour }.Select(m => m.ToString()).ToList());
             settings.ErrorMessage = UiObject("ErrorMessage", settings.transform);
             AddUi<TMPro.TextMeshProUGUI>("Text", settings.ErrorMessage.transform);
             return settings;
         }
 
-        private static ResearchPanelItem ResearchItemPrefab(string name) =>
-            WirePrefab(Prefab(name, typeof(RectTransform), typeof(ResearchPanelItem))).GetComponent<ResearchPanelItem>();
+        private static ResearchPanelItem ResearchItemPrefab(string name)
+        {
+            GameObject prefab = WirePrefab(Prefab(name, typeof(RectTransform), typeof(ResearchPanelItem)));
+            PassClicks(prefab);
+            return prefab.GetComponent<ResearchPanelItem>();
+        }
 
         /// <summary>
         /// The research tree. It is awake from the start (hidden by its own canvas), because it
