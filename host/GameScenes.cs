@@ -31,11 +31,17 @@ namespace Host
             {
                 LayerMask.SetLayerName(8 + i, ProjectLayers[i]);
             }
-            SceneManager.StandInRegisterScene(Boot, BuildBoot);
-            SceneManager.StandInRegisterScene("Menu", BuildMenu);
-            SceneManager.StandInRegisterScene("Loader", BuildLoader);
-            SceneManager.StandInRegisterScene("Main", BuildMain);
-            SceneManager.StandInRegisterScene("Editor", BuildEditor);
+            foreach ((string name, System.Action build) in new (string, System.Action)[]
+            {
+                (Boot, BuildBoot), ("Menu", BuildMenu), ("Loader", BuildLoader), ("Main", BuildMain), ("Editor", BuildEditor)
+            })
+            {
+                SceneManager.StandInRegisterScene(name, () =>
+                {
+                    FirstSlot();
+                    build();
+                });
+            }
         }
 
         public static void Start() => SceneManager.LoadScene(Boot);

@@ -11,6 +11,7 @@ using Game.Railroad;
 using Game.Time;
 using Host;
 using Steamworks;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -94,11 +95,22 @@ namespace Tests
         protected static void CreateLevel(EditorController editor, string name)
         {
             SettingsPanel settings = editor.EditorGameButtons.SettingsPanel;
-            settings.NameField.text = name;
-            settings.HeightField.text = "10";
-            settings.WidthField.text = "16";
-            settings.CreateButtonClicked();
+            Type(settings.NameField, name);
+            Type(settings.HeightField, "10");
+            Type(settings.WidthField, "16");
+            PointerClick(settings.CreateButton);
             EngineLoop.RunUntil(() => editor.LevelController.CurrentLevel?.LevelDefinition.Name == name, 300);
+        }
+
+        // A click on the element of the owner's own that carries its handler.
+        protected static void PointerClick(Component owner, string handler) => PointerClick(Element(owner, handler));
+
+        // Typed into a field: it takes the input, and reports the end of editing when left.
+        protected static void Type(TMP_InputField field, string text)
+        {
+            field.ActivateInputField();
+            field.text = text;
+            field.DeactivateInputField();
         }
 
         protected static void BuyStationTracks()
@@ -189,7 +201,8 @@ namespace Tests
         }
 
         // The element of its own that carries owner's handler.
-        protected static Transform Element(Component owner, string handler) => owner.GetComponentsInChildren<Transform>(true).First(t => t.name == handler);
+        protected static Transform Element(Component owner, string handler) =>
+            owner.transform.Find(handler) ?? owner.GetComponentsInChildren<Transform>(true).First(t => t.name == handler);
 
         protected static void Escape()
         {
