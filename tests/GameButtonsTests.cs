@@ -39,14 +39,14 @@ namespace Tests
             int nodes = deps.NodeRepository.GetNodes().Count;
             int money = wallet.MoneyAmount;
 
-            buttons.BuildButton.onClick.Invoke();
+            PointerClick(buttons.BuildButton);
             EngineLoop.Run(3);
             Assert.Equal(GameGrid.TypeToBuild.Track, deps.GameGrid.CurrentTypeToBuild);
             Click(Cell(7, 0), 1);
             Click(Cell(8, 1), 1);
             Click(Cell(10, 1), 1);
             Assert.Single(deps.NodeRepository.GetNodes().OfType<Switch>());
-            buttons.BuildButtons.Bulldoze.onClick.Invoke();
+            PointerClick(buttons.BuildButtons.Bulldoze);
             Click(Cell(10, 1), 1);
             Click(Cell(7, 0), 5);
             Assert.Empty(deps.NodeRepository.GetNodes().OfType<Switch>());
@@ -54,7 +54,7 @@ namespace Tests
             Assert.Equal(money, wallet.MoneyAmount);
 
             // Two tracks that end facing each other, for a tunnel between them and a sensor on each.
-            buttons.BuildButtons.Tracks.onClick.Invoke();
+            PointerClick(buttons.BuildButtons.Tracks);
             Choose("track0");
             Click(Cell(4, 1), 1);
             Click(Cell(6, 1), 1);
@@ -63,14 +63,14 @@ namespace Tests
             Click(Cell(10, 1), 1);
             int semaphores = deps.NodeRepository.GetSemaphores().Count();
             money = wallet.MoneyAmount;
-            buttons.BuildButtons.Controls.onClick.Invoke();
+            PointerClick(buttons.BuildButtons.Controls);
             Choose("manualSignal");
             Click(Cell(7, 0), 1);
             Choose("routingSensor");
             Click(Cell(9, 1), 1);
             Choose("arrivalSensor");
             Click(Cell(5, 1), 1);
-            buttons.BuildButtons.Tracks.onClick.Invoke();
+            PointerClick(buttons.BuildButtons.Tracks);
             Choose("tunnel");
             Click(Cell(6, 1), 1);
             Click(Cell(8, 1), 1);
@@ -79,7 +79,7 @@ namespace Tests
             Assert.Single(deps.NodeRepository.GetNodes().OfType<ArrivalSensor>());
             Assert.Single(deps.NodeRepository.GetNodes().OfType<Tunnel>());
 
-            buttons.BuildButtons.Bulldoze.onClick.Invoke();
+            PointerClick(buttons.BuildButtons.Bulldoze);
             Click(Cell(7, 0), 5);
             Click(Cell(9, 1), 5);
             Click(Cell(5, 1), 5);
@@ -91,10 +91,10 @@ namespace Tests
             Assert.Equal(money, wallet.MoneyAmount);
 
             // The walls category opens on its first button, Build wall.
-            buttons.BuildButtons.Walls.onClick.Invoke();
+            PointerClick(buttons.BuildButtons.Walls);
             Click(Cell(13, 1), 1);
             Assert.True(deps.GameGrid.GetGridCell(13, 1).IsVisibleWall());
-            buttons.BuildButtons.RemoveWallButton.Button.onClick.Invoke();
+            PointerClick(buttons.BuildButtons.RemoveWallButton.Button);
             Click(Cell(13, 1), 1);
             Assert.False(deps.GameGrid.GetGridCell(13, 1).IsVisibleWall());
             Assert.Empty(Object.FindObjectsOfType<BoardWall>());
@@ -106,12 +106,12 @@ namespace Tests
             IControllers deps = Start(EconomyLevel);
             var buttons = (GameButtons)deps.GameButtons;
             var wallet = (CryptoCurrencyWallet)deps.GameControllers.Wallet;
-            buttons.BuildButton.onClick.Invoke();
+            PointerClick(buttons.BuildButton);
             EngineLoop.Run(3);
             GameButton coachYard = Object.FindObjectsOfType<BuildingButton>().Single(b => b.BuildingItem.Id == "coachYard").GetComponent<GameButton>();
             Assert.False(coachYard.Button.interactable);
 
-            buttons.ResearchButton.onClick.Invoke();
+            PointerClick(buttons.ResearchButton);
             EngineLoop.Run(3);
             Assert.True(buttons.ResearchPanel.ContractResearch.IsShown());
             ResearchPanelItem item = Object.FindObjectsOfType<ResearchPanelItem>().Single(i => i.Item.Research == Research.CoachYard);
@@ -151,14 +151,14 @@ namespace Tests
             EngineLoop.RunUntil(() => contracts.OfferedContracts.Any(), 60000);
             Contract offered = contracts.OfferedContracts.First();
 
-            buttons.ContractsButton.onClick.Invoke();
+            PointerClick(buttons.ContractsButton);
             NewContractItem offer = null;
             EngineLoop.RunUntil(() => (offer = Object.FindObjectsOfType<NewContractItem>().FirstOrDefault(r => r.Item == offered)) != null, 40);
             offer.AcceptClicked();
             EngineLoop.Run(2);
             Assert.False(buttons.ContractsPanel.IsShown());
 
-            buttons.ContractsButton.onClick.Invoke();
+            PointerClick(buttons.ContractsButton);
             EngineLoop.Run(2);
             buttons.ContractsPanel.ActiveContractsClicked();
             ActiveContractItem row = null;
@@ -182,7 +182,7 @@ namespace Tests
         {
             IControllers deps = Start(EconomyLevel);
             var buttons = (GameButtons)deps.GameButtons;
-            buttons.BuildButton.onClick.Invoke();
+            PointerClick(buttons.BuildButton);
             EngineLoop.Run(3);
             GameButton rectangle = buttons.BuildButtons.DecorationsContent.GetComponentInChildren<GameButton>();
             rectangle.Button.onClick.Invoke();
@@ -213,14 +213,12 @@ namespace Tests
         {
             Boot();
             PlayText(level);
+            // The level's start shows the buttons it allows.
+            EngineLoop.Run(5);
             return Ctx.Deps;
         }
 
-        // What a building button's click does.
-        private static void Choose(string item)
-        {
-            Object.FindObjectsOfType<BuildingButton>().Single(b => b.BuildingItem.Id == item).OnClick();
-            EngineLoop.Run(3);
-        }
+        private static void Choose(string item) =>
+            PointerClick(Object.FindObjectsOfType<BuildingButton>().Single(b => b.BuildingItem.Id == item).GetComponent<GameButton>().Button);
     }
 }

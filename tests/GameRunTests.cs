@@ -4,6 +4,7 @@ using Game.Level;
 using Game.Railroad;
 using Host;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -43,6 +44,14 @@ namespace Tests
             Assert.Equal(Node.State.Allocated, exit.AllocationState);
             EngineLoop.RunUntil(() => train.BoardTrain.transform.position.x > waiting + 300f, 600);
             Assert.True(train.BoardTrain.transform.position.x > waiting + 300f);
+            // Past the HUD in the screen's middle, the pointer over the train shows its label's timeline, and a click on it opens its detail.
+            EngineLoop.RunUntil(() => Camera.main.WorldToScreenPoint(train.BoardTrain.GetBounds().center).x > 1030f, 600);
+            Vector3 at = train.BoardTrain.GetBounds().center;
+            EventSystem.PointerMove(Point(at));
+            Assert.True(train.BoardTrain.IsHighlighted);
+            Click(at, 3);
+            Assert.Equal(train, deps.DetailPanel.TrainDetail.Train);
+            Assert.Empty(EngineLoop.Exceptions);
 
             UnityEngine.Object.FindObjectOfType<Game.GameController>().MainMenu();
             WaitForMenu();

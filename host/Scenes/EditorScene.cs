@@ -178,6 +178,19 @@ namespace Host
             build.BuildWallButton = EditorGameButton("BuildWallButton", build.WallsCategory.transform, build.BuildWall);
             build.RemoveWallButton = EditorGameButton("RemoveWallButton", build.WallsCategory.transform, build.RemoveWall);
             Children(build, "Tracks", "Controls", "Walls", "Bulldoze");
+            Row(-360, build.Tracks.gameObject, build.Controls.gameObject, build.Walls.gameObject, build.Bulldoze.gameObject);
+            foreach (GameObject content in new[] { build.ConnectionsCategory, build.ConnectionsSection, build.ControlsCategory, build.SignalsSection, build.SensorsSection, build.WallsCategory })
+            {
+                Add<UnityEngine.UI.HorizontalLayoutGroup>(content);
+            }
+            foreach (GameObject category in new[] { build.ConnectionsCategory, build.ControlsCategory, build.WallsCategory })
+            {
+                Row(-240, category);
+            }
+            foreach (UIElements.MultiTargetButton header in new[] { build.Tracks, build.Controls, build.Walls, build.Bulldoze })
+            {
+                Pressable(header);
+            }
             Add<Accordion>(build.gameObject).Holder = build.transform;
             build.TracksCategoryAccordion = Accordion(build.Tracks, build.ConnectionsCategory, true, build.TracksCategoryClicked);
             build.ControlsCategoryAccordion = Accordion(build.Controls, build.ControlsCategory, false, build.ControlsCategoryClicked);
@@ -378,12 +391,35 @@ namespace Host
         private static GameButton EditorGameButton(string name, Transform parent, UnityEngine.Events.UnityAction click = null)
         {
             var button = AddUi<GameButton>(name, parent);
-            button.Button = Add<UIElements.MultiTargetButton>(button.gameObject);
+            button.Button = Pressable(Add<UIElements.MultiTargetButton>(button.gameObject));
             if (click != null)
             {
                 button.Button.onClick.AddListener(click);
             }
             return button;
+        }
+
+        /// <summary>
+        /// A button keeps its image (blank, as art is): what a pointer click hits.
+        /// </summary>
+        private static UIElements.MultiTargetButton Pressable(UIElements.MultiTargetButton button)
+        {
+            var image = button.GetComponent<UnityEngine.UI.Image>() ?? Add<UnityEngine.UI.Image>(button.gameObject);
+            button.targetGraphic = image;
+            button.m_TargetGraphics = new UnityEngine.UI.Graphic[] { image };
+            return button;
+        }
+
+        /// <summary>
+        /// Places buttons side by side in 120-unit slots from the screen's left edge, at a height
+        /// from the screen's centre (their parents sit there), so that none covers another.
+        /// </summary>
+        private static void Row(float y, params GameObject[] items)
+        {
+            for (int i = 0; i < items.Length; i++)
+            {
+                ((RectTransform)items[i].transform).anchoredPosition = new Vector2(-880 + 120 * i, y);
+            }
         }
 
         /// <summary>
@@ -410,10 +446,12 @@ namespace Host
         /// </summary>
         private static BuildingButton BuildingButtonPrefab()
         {
-            GameObject prefab = Prefab("BuildingButton", typeof(RectTransform), typeof(UIElements.MultiTargetButton),
+            GameObject prefab = Prefab("BuildingButton", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UIElements.MultiTargetButton),
                 typeof(GameButton), typeof(TextChangeButton), typeof(BuildingButton), typeof(Game.Hud.Elements.UnlockedByResearch));
             WirePrefab(prefab);
             var button = prefab.GetComponent<BuildingButton>();
+            Pressable(prefab.GetComponent<UIElements.MultiTargetButton>());
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(prefab.GetComponent<UIElements.MultiTargetButton>().onClick, button.OnClick);
             button.InventoryAmountPlayMode.text = "0";
             button.InventoryAmountEditor.text = "0";
             return button;

@@ -240,6 +240,7 @@ namespace Host
             gameButtons.BuyButton = (gameButtons.BuyButtonHolder = EditorGameButton("BuyButtonHolder", gameButtons.transform, gameButtons.BuyClicked)).Button;
             gameButtons.ContractsButton = (gameButtons.ContractsButtonHolder = EditorGameButton("ContractsButtonHolder", gameButtons.transform, gameButtons.ContractsClicked)).Button;
             gameButtons.ResearchButton = (gameButtons.ResearchButtonHolder = EditorGameButton("ResearchButtonHolder", gameButtons.transform, gameButtons.ResearchClicked)).Button;
+            Row(-480, gameButtons.BuildButtonHolder.gameObject, gameButtons.BuyButtonHolder.gameObject, gameButtons.ContractsButtonHolder.gameObject, gameButtons.ResearchButtonHolder.gameObject);
             Children(gameButtons, "BuyButtonsPanel", "SecondaryButtonsPanel");
             gameButtons.ActiveContractsPanel = AddUi<LeftPanel>("ActiveContractsPanel", canvas.transform, false);
             var activeContracts = Add<ActiveContractsPanel>(gameButtons.ActiveContractsPanel.gameObject);
