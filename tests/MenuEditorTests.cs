@@ -80,6 +80,12 @@ namespace Tests
             PointerClick(menu.SkipIntroButton);
             PointerClick(menu.OptionsButton);
             Options options = Object.FindObjectOfType<Options>();
+            // Another screen mode is taken at once and asks to be kept; left unanswered, the old one comes back.
+            options.Resolutions.value = options.Resolutions.options.FindIndex(o => o.text == "1600 x 900");
+            Assert.Equal((1600, 900), (Screen.width, Screen.height));
+            Assert.True(Object.FindObjectOfType<ResolutionConfigurationModal>().IsShown());
+            EngineLoop.Run(maxSeconds: 21);
+            Assert.Equal((1920, 1080), (Screen.width, Screen.height));
             options.FpsLimit.value = 3;
             options.MusicVolumeSlider.value = -20;
             options.MasterVolumeSlider.value = -6;

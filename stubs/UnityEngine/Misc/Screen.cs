@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Screen, Resolution, FullScreenMode and Cursor (plain values).
+// Stand-in for the Unity engine: Screen (a display with a few usual desktop modes), Resolution, FullScreenMode and Cursor (plain values).
 using System;
 using System.Globalization;
 
@@ -61,7 +61,7 @@ namespace UnityEngine
         private static int screenWidth = 1920;
         private static int screenHeight = 1080;
         private static Resolution current = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
-        private static Resolution[] available;
+        private static Resolution[] available = { Mode(1280, 720), Mode(1366, 768), Mode(1600, 900), Mode(1920, 1080), Mode(2560, 1440) };
         private static Rect? safeAreaOverride;
 
         public static int width
@@ -86,9 +86,11 @@ namespace UnityEngine
 
         public static Resolution[] resolutions
         {
-            get => (Resolution[])(available ?? new[] { current }).Clone();
+            get => (Resolution[])available.Clone();
             set => available = value;
         }
+
+        private static Resolution Mode(int width, int height) => new Resolution { width = width, height = height, refreshRate = 60 };
 
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
 
