@@ -6,6 +6,8 @@ using Game.Context;
 using Game.Level;
 using Game.Steam;
 using UnityEngine;
+using UnityEngine.Localization;
+using UnityEngine.Localization.Settings;
 using UnityEngine.SceneManagement;
 using static Host.SceneKit;
 
@@ -44,7 +46,27 @@ namespace Host
             }
         }
 
-        public static void Start() => SceneManager.LoadScene(Boot);
+        /// <summary>
+        /// The locales the game ships, English first (their strings are their keys: no tables are
+        /// shipped).
+        /// </summary>
+        private static readonly string[] Locales = { "en", "zh-Hans", "fr", "jp-JP", "de" };
+
+        /// <summary>
+        /// Loads the project's localization settings, whose startup selector picks the locale that
+        /// the options stored in the player prefs, then the first scene.
+        /// </summary>
+        public static void Start()
+        {
+            var localization = ScriptableObject.CreateInstance<LocalizationSettings>();
+            foreach (string code in Locales)
+            {
+                localization.GetAvailableLocales().Locales.Add(Locale.CreateLocale(code));
+            }
+            localization.GetStartupLocaleSelectors().Add(new PlayerPrefLocaleSelector { PlayerPreferenceKey = "Options.Language" });
+            LocalizationSettings.Instance = localization;
+            SceneManager.LoadScene(Boot);
+        }
 
         private static void BuildBoot()
         {

@@ -60,6 +60,20 @@ namespace Tests
             EngineLoop.RunUntil(() => SceneController.Instance != null && SceneController.Instance.Bootstrapped, 300);
         }
 
+        // The game quits from its menu and starts again, with the same data folder.
+        protected void Restart()
+        {
+            UnityEngine.Object.FindObjectOfType<MainMenu>().ExitClicked();
+            EngineLoop.Reset();
+            InputSystem.StandInReset();
+            MainControllerHolder.Reset();
+            Application.targetFrameRate = -1;
+            PlayerPrefs.FilePath = PrefsPath;
+            GameScenes.Register();
+            Boot();
+            EngineLoop.Run(5);
+        }
+
         protected static LevelDefinition Play(Storage storage, string uuid)
         {
             LevelDefinition level = Ctx.Deps.StorageController.GetLevelDefinition(storage, uuid);

@@ -17,6 +17,7 @@ using Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.Localization.Settings;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -102,16 +103,7 @@ namespace Tests
             keyboard[Key.F5].StandInSetValue(0f);
             Assert.Equal(60, Application.targetFrameRate);
 
-            // The game quits from its menu and starts again, with the same data folder.
-            menu.ExitClicked();
-            EngineLoop.Reset();
-            InputSystem.StandInReset();
-            MainControllerHolder.Reset();
-            Application.targetFrameRate = -1;
-            PlayerPrefs.FilePath = PrefsPath;
-            GameScenes.Register();
-            Boot();
-            EngineLoop.Run(5);
+            Restart();
 
             Assert.Equal(60, Application.targetFrameRate);
             RuntimeManager.GetBus("bus:/Master/Music").getVolume(out float music);
@@ -202,6 +194,23 @@ namespace Tests
             train.ScheduledVisits.Select(v => $"{v.Station.Name} {v.Platform?.StationNumber} {v.From}-{v.To}").ToArray();
 
         // The pointer over a level row brings out its actions.
+        [Fact]
+        public void ALanguageChosenInTheOptionsIsSelectedAgainAfterTheGameIsStartedAgain()
+        {
+            Boot();
+            MainMenu menu = Object.FindObjectOfType<MainMenu>();
+            PointerClick(menu.SkipIntroButton);
+            PointerClick(menu.OptionsButton);
+            TMPro.TMP_Dropdown languages = Object.FindObjectOfType<Options>().Languages;
+            string[] codes = languages.options.Select(o => o.text.Split('(', ')')[^2]).ToArray();
+            Assert.Equal(new[] { "en", "zh-Hans", "fr", "jp-JP", "de" }, codes);
+            languages.value = Array.IndexOf(codes, "fr");
+            Assert.Equal("fr", LocalizationSettings.SelectedLocale.Identifier.Code);
+
+            Restart();
+            Assert.Equal("fr", LocalizationSettings.SelectedLocale.Identifier.Code);
+        }
+
         private static void Hover(LevelListItem row)
         {
             EventSystem.PointerMove(row.MainButton.transform.position);

@@ -1,4 +1,4 @@
-// Stand-in for Unity Localization: LocalizationSettings, the locales provider and the string database.
+// Stand-in for Unity Localization: LocalizationSettings (the first read of the selected locale asks the startup selectors), the locales provider, the player-prefs locale selector and the string database.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Localization.Metadata;
@@ -23,6 +23,29 @@ namespace UnityEngine.Localization.Settings
     public interface ILocalesProvider
     {
         List<Locale> Locales { get; }
+    }
+
+    public interface IStartupLocaleSelector
+    {
+        Locale GetStartupLocale(ILocalesProvider availableLocales);
+    }
+
+    /// <summary>
+    /// Picks the available locale whose code is stored in the player prefs under its key.
+    /// </summary>
+    [Serializable]
+    public partial class PlayerPrefLocaleSelector : IStartupLocaleSelector
+    {
+        [SerializeField]
+        private string m_PlayerPreferenceKey = "selected-locale";
+
+        public string PlayerPreferenceKey { get => m_PlayerPreferenceKey; set => m_PlayerPreferenceKey = value; }
+
+        public Locale GetStartupLocale(ILocalesProvider availableLocales)
+        {
+            string code = PlayerPrefs.GetString(m_PlayerPreferenceKey);
+            return string.IsNullOrEmpty(code) ? null : availableLocales.Locales.Find(l => l != null && l.Identifier.Code == code);
+        }
     }
 
     [Serializable]
@@ -62,6 +85,7 @@ namespace UnityEngine.Localization.Settings
         private readonly LocalesProvider m_AvailableLocales = new LocalesProvider();
         private readonly LocalizedStringDatabase m_StringDatabase = new LocalizedStringDatabase();
         private readonly LocalizedAssetDatabase m_AssetDatabase = new LocalizedAssetDatabase();
+        private readonly List<IStartupLocaleSelector> m_StartupSelectors = new List<IStartupLocaleSelector>();
         private Locale m_SelectedLocale;
         private Locale m_ProjectLocale;
         private event Action<Locale> m_SelectedLocaleChanged;
@@ -99,8 +123,16 @@ namespace UnityEngine.Localization.Settings
             remove => Instance.m_SelectedLocaleChanged -= value;
         }
 
+        public ILocalesProvider GetAvailableLocales() => m_AvailableLocales;
+
+        public List<IStartupLocaleSelector> GetStartupLocaleSelectors() => m_StartupSelectors;
+
         public Locale GetSelectedLocale()
         {
+            for (int i = 0; m_SelectedLocale == null && i < m_StartupSelectors.Count; i++)
+            {
+                m_SelectedLocale = m_StartupSelectors[i].GetStartupLocale(m_AvailableLocales);
+            }
             if (m_SelectedLocale == null)
             {
                 m_SelectedLocale = m_ProjectLocale ?? (m_AvailableLocales.Locales.Count > 0 ? m_AvailableLocales.Locales[0] : null);
