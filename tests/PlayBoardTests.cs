@@ -62,6 +62,19 @@ namespace Tests
         }
 
         [Fact]
+        public void TheStationDetailsTimetableButtonOpensTheStationsTimetableWithItsTimes()
+        {
+            EventSystem.PointerClick(Camera.main.WorldToScreenPoint(Ctx.Deps.StationRepository.GetStationByName("Alpha").StationSign.transform.position));
+            EngineLoop.Run(3);
+            PointerClick(Ctx.Deps.DetailPanel.StationDetail.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "TimetableButton"));
+
+            var timetable = Object.FindObjectOfType<Game.Hud.Detail.StationPanel.StationTimetable>();
+            Assert.Equal("Alpha", timetable.Title.text);
+            Assert.Equal(new[] { "08:00", "08:10", "08:20", "08:30", "08:40", "08:50" },
+                timetable.Timeline.TimeLabels.Where(l => l.gameObject.activeInHierarchy).Select(l => l.text).OrderBy(t => t));
+        }
+
+        [Fact]
         public void HoveringAnOfferedPlatformPreselectsItAndAClickSetsTheRoute()
         {
             IRoutingController routing = Ctx.Deps.GameControllers.RoutingController;

@@ -291,12 +291,8 @@ namespace Host
             var pageToggle = Add<MultiTargetToggle>(page.gameObject);
             pageToggle.targetGraphic = Add<Image>(page.gameObject);
             UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(pageToggle.onValueChanged, page.ShowPageClicked);
-            for (int i = 0; i < 6; i++)
-            {
-                timeline.TimeLabels.Add(AddUi<TMPro.TextMeshProUGUI>("TimeLabel", timeline.transform));
-                timeline.TimeLabels[i].raycastTarget = false;
-                timeline.TimeLabelLines.Add((RectTransform)UiObject("TimeLabelLine", timeline.transform).transform);
-            }
+            TimeAxis(timeline, false);
+            StationTimetableButton(detailPanel.StationDetail);
             RegisterBuilders();
             RegisterCustomElements();
         }
@@ -315,6 +311,33 @@ namespace Host
             rect.anchorMax = Vector2.one;
             rect.sizeDelta = Vector2.zero;
             return menu;
+        }
+
+        /// <summary>
+        /// A timeline's time axis (the station detail's and the station timetable's): six time
+        /// labels, which let the pointer through, and their six lines, one for each ten minutes of
+        /// an hour.
+        /// </summary>
+        internal static void TimeAxis(Timeline timeline, bool inPrefab)
+        {
+            for (int i = 0; i < 6; i++)
+            {
+                timeline.TimeLabels.Add(Child("TimeLabel", timeline.transform, true, true, inPrefab).AddComponent<TMPro.TextMeshProUGUI>());
+                timeline.TimeLabels[i].raycastTarget = false;
+                timeline.TimeLabelLines.Add((RectTransform)Child("TimeLabelLine", timeline.transform, true, true, inPrefab).transform);
+            }
+        }
+
+        /// <summary>
+        /// The station detail's timetable button (its blank image takes the click), which opens the
+        /// station's timetable.
+        /// </summary>
+        private static void StationTimetableButton(StationDetail detail)
+        {
+            var button = AddUi<Button>("TimetableButton", detail.transform);
+            button.targetGraphic = Add<Image>(button.gameObject);
+            ((RectTransform)button.transform).anchoredPosition = new Vector2(880, 480);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, detail.ShowTimeline);
         }
 
         /// <summary>

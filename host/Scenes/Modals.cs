@@ -21,7 +21,8 @@ namespace Host
         /// for each station colour; the options' widgets call UpdateSettings when they change, the
         /// volume sliders run in decibels down to silence (-80), the interface scale in percent,
         /// and the window-mode dropdown holds its two modes. An offered contract's Accept and Decline
-        /// sit in its normal buttons, its Ok in its info buttons.
+        /// sit in its normal buttons, its Ok in its info buttons. The station timetable's timeline
+        /// has its time axis.
         /// </summary>
         internal static AbstractModal ModalPrefab(Type type)
         {
@@ -45,6 +46,10 @@ namespace Host
                 {
                     Join(offered, handler).transform.SetParent(buttons.transform, false);
                 }
+            }
+            if (modal is Game.Hud.Detail.StationPanel.StationTimetable timetable)
+            {
+                TimeAxis(timetable.Timeline, true);
             }
             if (options != null)
             {
