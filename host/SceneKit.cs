@@ -31,6 +31,11 @@ namespace Host
         /// </summary>
         private const float ClickSize = 48f;
 
+        /// <summary>
+        /// A rectangle decoration's resize handle: a quarter of a grid cell.
+        /// </summary>
+        private const float HandleSize = 24f;
+
         private static readonly System.Collections.Generic.Dictionary<Type, Type> Concrete = new System.Collections.Generic.Dictionary<Type, Type>
         {
             { typeof(TMPro.TMP_Text), typeof(TMPro.TextMeshProUGUI) },
@@ -125,8 +130,9 @@ namespace Host
         /// <summary>
         /// The builders' prefabs that the building items load by their addressable keys: each is
         /// the board element it builds, with its builder. And the build menu's rectangle
-        /// decoration: one cell of sprite, with the mover that drags it (on the layer that the
-        /// camera's raycast selects while placing).
+        /// decoration: one cell of sprite, with the mover that drags it and a resize handle on
+        /// each side and corner, a little nearer the camera than the mover (all on the layer that
+        /// the camera's raycast selects while placing); it is resized down to half a cell.
         /// </summary>
         public static void RegisterBuilders()
         {
@@ -135,6 +141,17 @@ namespace Host
             GameObject mover = PrefabChild(rectangle, "Mover", typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Game.Placeables.Construction.PlaceableMover));
             mover.layer = LayerMask.NameToLayer("Placeable");
             mover.GetComponent<Game.Placeables.Construction.PlaceableMover>().Target = rectangle.GetComponent<SpriteRenderer>();
+            foreach (Vector2 side in new[] { new Vector2(1, 0), new Vector2(1, 1), new Vector2(0, 1), new Vector2(-1, 1), new Vector2(-1, 0), new Vector2(-1, -1), new Vector2(0, -1), new Vector2(1, -1) })
+            {
+                GameObject handle = PrefabChild(rectangle, "Resizer", typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Game.Placeables.Construction.PlaceableResizer));
+                handle.layer = mover.layer;
+                handle.transform.localPosition = new Vector3(side.x * ClickSize, side.y * ClickSize, -1f);
+                handle.GetComponent<BoxCollider2D>().size = new Vector2(HandleSize, HandleSize);
+                var resizer = handle.GetComponent<Game.Placeables.Construction.PlaceableResizer>();
+                resizer.Target = rectangle.GetComponent<SpriteRenderer>();
+                resizer.PivotPoint = side;
+                resizer.MinSize = new Vector2(ClickSize, ClickSize);
+            }
             UnityEngine.AddressableAssets.Addressables.StandInRegister("Placeables/Rectangle.prefab", WirePrefab(rectangle));
             Builder("Assets/Prefabs/Semaphore Prefab.prefab", typeof(Game.Board.BoardSemaphore), typeof(Game.Building.Signal.ManualSignalBuilder), typeof(Game.Building.Signal.AutoSignalBuilder));
             Builder("Assets/Prefabs/Tunnel Portal Prefab.prefab", typeof(Game.Board.BoardTunnelPortal), typeof(Game.Building.Tunnel.TunnelBuilder));

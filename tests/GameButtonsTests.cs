@@ -6,6 +6,7 @@ using Game.Context;
 using Game.Contract;
 using Game.Hud.LeftPanel;
 using Game.Hud.Menu;
+using Game.Placeables.Construction;
 using Game.Placeables.Items;
 using Game.Railroad;
 using Game.Railroad.Sensor;
@@ -180,16 +181,7 @@ namespace Tests
         [Fact]
         public void ARectangleDecorationFollowsThePointerIsPlacedWithAClickAndIsDraggedByItsMover()
         {
-            IControllers deps = Start(EconomyLevel);
-            var buttons = (GameButtons)deps.GameButtons;
-            PointerClick(buttons.BuildButton);
-            EngineLoop.Run(3);
-            GameButton rectangle = buttons.BuildButtons.DecorationsContent.GetComponentInChildren<GameButton>();
-            rectangle.Button.onClick.Invoke();
-            EngineLoop.Run(1);
-            Point(Cell(12, 1));
-            EngineLoop.Run(1);
-            var placeable = Object.FindObjectOfType<BoardRectanglePlaceable>();
+            BoardRectanglePlaceable placeable = ChooseRectangle();
             bool At(int column) => Vector2.Distance(Cell(column, 1), placeable.transform.position) < 1f;
             Assert.True(At(12));
 
@@ -200,13 +192,31 @@ namespace Tests
             Assert.NotNull(placeable.Placeable);
 
             // The drag starts once the pointer has moved a cell and carries the rectangle a cell further.
-            EventSystem.PointerDown(Point(Cell(12, 1)));
-            EventSystem.PointerMove(Point(Cell(11, 1)));
-            EngineLoop.Frame();
-            EventSystem.PointerMove(Point(Cell(10, 1)));
-            EngineLoop.Frame();
-            EventSystem.PointerUp(Point(Cell(10, 1)));
+            Drag(Cell(12, 1), Cell(11, 1), Cell(10, 1));
             Assert.True(At(11));
+        }
+
+        [Fact]
+        public void APlacedRectangleShowsItsHandlesUnderThePointerAndADragOfItsRightHandleResizesIt()
+        {
+            BoardRectanglePlaceable placeable = ChooseRectangle();
+            Click(Cell(12, 1), 1);
+            PlaceableResizer[] handles = placeable.GetComponentsInChildren<PlaceableResizer>(true);
+            // Its handles hide when the pointer leaves it and show when the pointer is over it again.
+            EventSystem.PointerMove(Point(Cell(12, 1)));
+            EventSystem.PointerMove(Point(Cell(5, 1)));
+            Assert.All(handles, h => Assert.False(h.gameObject.activeSelf));
+            EventSystem.PointerMove(Point(Cell(12, 1)));
+            Assert.Equal(8, handles.Count(h => h.gameObject.activeSelf));
+
+            // The drag starts a little inside the rectangle: from there, half a cell to the right makes it a cell
+            // wider (it grows on both sides); far to the left, it keeps half a cell.
+            SpriteRenderer sprite = placeable.GetComponent<SpriteRenderer>();
+            Transform right = handles.Single(h => h.PivotPoint == Vector2.right).transform;
+            Drag(right.position, right.position - new Vector3(36f, 0f), right.position + new Vector3(12f, 0f));
+            Assert.Equal(192f, sprite.size.x, 1);
+            Drag(right.position, right.position - new Vector3(36f, 0f), Cell(5, 1));
+            Assert.Equal(48f, sprite.size.x, 1);
         }
 
         private static IControllers Start(string level)
@@ -216,6 +226,30 @@ namespace Tests
             // The level's start shows the buttons it allows.
             EngineLoop.Run(5);
             return Ctx.Deps;
+        }
+
+        // The build bar's rectangle decoration, chosen and following the pointer to a cell.
+        private static BoardRectanglePlaceable ChooseRectangle()
+        {
+            var buttons = (GameButtons)Start(EconomyLevel).GameButtons;
+            PointerClick(buttons.BuildButton);
+            buttons.BuildButtons.DecorationsContent.GetComponentInChildren<GameButton>().Button.onClick.Invoke();
+            EngineLoop.Run(1);
+            Point(Cell(12, 1));
+            EngineLoop.Run(1);
+            return Object.FindObjectOfType<BoardRectanglePlaceable>();
+        }
+
+        // Pressed at a point, moved through another (where the drag starts) to the last, and released there.
+        private static void Drag(Vector3 from, Vector3 via, Vector3 to)
+        {
+            EventSystem.PointerDown(Point(from));
+            EventSystem.PointerMove(Point(via));
+            EngineLoop.Frame();
+            EventSystem.PointerMove(Point(to));
+            EngineLoop.Frame();
+            EventSystem.PointerUp(Point(to));
+            EngineLoop.Frame();
         }
 
         private static void Choose(string item) =>
