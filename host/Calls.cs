@@ -79,6 +79,7 @@ namespace Host
             (typeof(EditorPauseController), nameof(EditorPauseController.Exit), null),
 
             // The game's HUD: detail panels, contracts panels and the build bar.
+            (typeof(StationDetail), nameof(StationDetail.ShowTimeline), null),
 
             // The level editor's panels.
             (typeof(EditorGameButtons), nameof(EditorGameButtons.BuildClicked), nameof(EditorGameButtons.BuildButton)),

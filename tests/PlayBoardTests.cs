@@ -3,6 +3,7 @@ using System.Linq;
 using Game;
 using Game.Context;
 using Game.Hud;
+using Game.Hud.Detail.StationPanel;
 using Game.Hud.Modals;
 using Game.Level;
 using Game.Railroad;
@@ -66,9 +67,9 @@ namespace Tests
         {
             EventSystem.PointerClick(Camera.main.WorldToScreenPoint(Ctx.Deps.StationRepository.GetStationByName("Alpha").StationSign.transform.position));
             EngineLoop.Run(3);
-            PointerClick(Ctx.Deps.DetailPanel.StationDetail.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "TimetableButton"));
+            PointerClick(Ctx.Deps.DetailPanel.StationDetail.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == nameof(StationDetail.ShowTimeline)));
 
-            var timetable = Object.FindObjectOfType<Game.Hud.Detail.StationPanel.StationTimetable>();
+            var timetable = Object.FindObjectOfType<StationTimetable>();
             Assert.Equal("Alpha", timetable.Title.text);
             Assert.Equal(new[] { "08:00", "08:10", "08:20", "08:30", "08:40", "08:50" },
                 timetable.Timeline.TimeLabels.Where(l => l.gameObject.activeInHierarchy).Select(l => l.text).OrderBy(t => t));

@@ -292,7 +292,6 @@ namespace Host
             pageToggle.targetGraphic = Add<Image>(page.gameObject);
             UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(pageToggle.onValueChanged, page.ShowPageClicked);
             TimeAxis(timeline, false);
-            StationTimetableButton(detailPanel.StationDetail);
             RegisterBuilders();
             RegisterCustomElements();
         }
@@ -326,18 +325,6 @@ namespace Host
                 timeline.TimeLabels[i].raycastTarget = false;
                 timeline.TimeLabelLines.Add((RectTransform)Child("TimeLabelLine", timeline.transform, true, true, inPrefab).transform);
             }
-        }
-
-        /// <summary>
-        /// The station detail's timetable button (its blank image takes the click), which opens the
-        /// station's timetable.
-        /// </summary>
-        private static void StationTimetableButton(StationDetail detail)
-        {
-            var button = AddUi<Button>("TimetableButton", detail.transform);
-            button.targetGraphic = Add<Image>(button.gameObject);
-            ((RectTransform)button.transform).anchoredPosition = new Vector2(880, 480);
-            UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, detail.ShowTimeline);
         }
 
         /// <summary>
