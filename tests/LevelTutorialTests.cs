@@ -29,19 +29,7 @@ namespace Tests
         [Fact]
         public void TheStationSensorTutorialStartsFromTheResearchScreenAndIsPlayedToItsEnd()
         {
-            Boot();
-            EngineLoop.Exceptions.Clear();
-            PlayText(MainLevelText("two-stations").Replace("\"ContractsEnabled\":false", "\"ContractsEnabled\":true").Replace("\"ScoringModel\":0", "\"ScoringModel\":1"));
-            var buttons = (GameButtons)Ctx.Deps.GameButtons;
-            buttons.ResearchButton.onClick.Invoke();
-            buttons.ResearchPanel.AutomationResearchButton.onClick.Invoke();
-            EngineLoop.Run(10);
-            Object.FindObjectsOfType<ResearchPanelItem>().Single(i => i.Item.Research == ResearchController.Research.DepartureSensor).ResearchButton.onClick.Invoke();
-            EngineLoop.Run(2);
-            buttons.ResearchPanel.ResearchDetail.GetComponentInChildren<PlayTutorialButton>().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            EngineLoop.Frame();
-            PointerClick(Element(Object.FindObjectOfType<PlayTutorialModal>(), nameof(PlayTutorialModal.YesClicked)), 0);
-            EngineLoop.RunUntil(() => Ctx.Deps.LevelController.CurrentLevel?.LevelDefinition.Uuid == "stationSensorTutorial" && Shown() != null, 2000);
+            StartTutorial(ResearchController.Research.DepartureSensor, "stationSensorTutorial");
             IControllers deps = Ctx.Deps;
             Assert.Equal("stationSensorTutorial_building_step0_text", Shown().MainText);
 
@@ -93,6 +81,35 @@ namespace Tests
         }
 
         [Fact]
+        public void TheAutoRoutingTutorialStartsFromTheResearchScreenAndIsPlayedToItsEnd()
+        {
+            StartTutorial(ResearchController.Research.AutomaticRouting, "automaticRoutingTutorial");
+            IControllers deps = Ctx.Deps;
+            Station central = deps.StationRepository.GetStationByName("Central");
+            Shows("tutorial5_step1_text");
+            Game.Train.Train train = WaitingTrain();
+            Assert.Equal("Com1050", train.ReportingNumber);
+            SelectWaitingTrain(train);
+            Click(PlatformMiddle(central.Tracks[2]), 3);
+            Shows("tutorial5_step2_text", 3000);
+            Click(Signal("5:1").GetBoardNode().transform.position, 3);
+            Shows("tutorial5_step3_text");
+            Click(PlatformMiddle(deps.StationRepository.GetStationByName("East End").Tracks[1]), 3);
+            Shows("tutorial5_step4_text");
+            Perform(deps.InputActions.TimeControls.Time25, 1f);
+            Shows("tutorial5_step5_text", 6000);
+
+            // Reversed by a right click on the train.
+            Press(deps.InputActions.GameControls.SecondaryAction, train.BoardTrain.GetComponentInChildren<Collider2D>().transform.position, 3);
+            Shows("tutorial5_step6_text");
+            Click(Signal("15:0").GetBoardNode().transform.position, 3);
+            Click(PlatformMiddle(central.Tracks[1]), 3);
+            Perform(deps.InputActions.TimeControls.Time25, 1f);
+            Shows("tutorial_custom_completed", 6000);
+            Assert.DoesNotContain(EngineLoop.Exceptions, e => !e.Message.Contains("EndlessHints"));
+        }
+
+        [Fact]
         public void AnArrivalSensorHoldsTheSignalAndTheStationPickedOnTheBoard()
         {
             Boot();
@@ -118,10 +135,30 @@ namespace Tests
             Assert.Empty(EngineLoop.Exceptions);
         }
 
-        private static void Step(string key, int frames = 600)
+        // From a timetable level, the research screen's tutorial button of the research's item, and the dialog's Yes.
+        private static void StartTutorial(ResearchController.Research research, string uuid)
         {
-            EngineLoop.RunUntil(() => Shown()?.MainText == "stationSensorTutorial_" + key + "_text", frames);
-            Assert.Equal("stationSensorTutorial_" + key + "_text", Shown().MainText);
+            Boot();
+            EngineLoop.Exceptions.Clear();
+            PlayText(MainLevelText("two-stations").Replace("\"ContractsEnabled\":false", "\"ContractsEnabled\":true").Replace("\"ScoringModel\":0", "\"ScoringModel\":1"));
+            var buttons = (GameButtons)Ctx.Deps.GameButtons;
+            buttons.ResearchButton.onClick.Invoke();
+            buttons.ResearchPanel.AutomationResearchButton.onClick.Invoke();
+            EngineLoop.Run(10);
+            Object.FindObjectsOfType<ResearchPanelItem>().Single(i => i.Item.Research == research).ResearchButton.onClick.Invoke();
+            EngineLoop.Run(2);
+            buttons.ResearchPanel.ResearchDetail.GetComponentInChildren<PlayTutorialButton>().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            EngineLoop.Frame();
+            PointerClick(Element(Object.FindObjectOfType<PlayTutorialModal>(), nameof(PlayTutorialModal.YesClicked)), 0);
+            EngineLoop.RunUntil(() => Ctx.Deps.LevelController.CurrentLevel?.LevelDefinition.Uuid == uuid && Shown() != null, 2000);
+        }
+
+        private static void Step(string key, int frames = 600) => Shows("stationSensorTutorial_" + key + "_text", frames);
+
+        private static void Shows(string text, int frames = 600)
+        {
+            EngineLoop.RunUntil(() => Shown()?.MainText == text, frames);
+            Assert.Equal(text, Shown()?.MainText);
         }
 
         private static Notification Shown() => Object.FindObjectsOfType<NotificationItem>().FirstOrDefault()?.Notification;
