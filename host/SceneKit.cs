@@ -471,7 +471,10 @@ namespace Host
             return child;
         }
 
-        private static int joined;
+        /// <summary>
+        /// The slots taken in the scene being composed (Main and Editor count from the start).
+        /// </summary>
+        internal static int joined;
 
         /// <summary>
         /// Joins owner's handler to its element as the game's prefab holds the call: the element

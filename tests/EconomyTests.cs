@@ -4,6 +4,7 @@ using Game;
 using Game.Context;
 using Game.Contract;
 using Game.Hud.LeftPanel;
+using Game.Hud.Menu;
 using Game.Time;
 using UnityEngine;
 using Xunit;
@@ -23,11 +24,11 @@ namespace Tests
             EngineLoop.RunUntil(() => contracts.OfferedContracts.Any(), 60000);
             Contract offered = contracts.OfferedContracts.First();
 
-            deps.GameButtons.ShowContracts();
+            Press(Element((GameButtons)deps.GameButtons, nameof(GameButtons.ShowContracts)));
             NewContractItem row = null;
             EngineLoop.RunUntil(() => (row = UnityEngine.Object.FindObjectsOfType<NewContractItem>().FirstOrDefault(r => r.Item == offered)) != null, 40);
             Assert.True(row.AcceptButton.interactable);
-            row.AcceptClicked();
+            Press(row.AcceptButton);
             Assert.Equal(ContractStatus.TRIAL, offered.Status);
 
             EngineLoop.RunUntil(() => spawn.WaitingTrains.Any(t => t.Contract == offered), 2000);
@@ -53,9 +54,10 @@ namespace Tests
                 Thread.Sleep(10);
                 EngineLoop.Frame();
             }
+            Press(((GameButtons)deps.GameButtons).ContractsButton);
             foreach (Contract extra in contracts.OfferedContracts.Skip(3).ToList())
             {
-                ((NewContractsPanel)deps.GameButtons.ContractsPanel).RejectClicked(extra);
+                Press(UnityEngine.Object.FindObjectsOfType<NewContractItem>().Single(r => r.Item == extra).RejectButton);
             }
             time.Time25();
             EngineLoop.Run(2000);

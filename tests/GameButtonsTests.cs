@@ -154,13 +154,12 @@ namespace Tests
             buttons.ContractsButton.onClick.Invoke();
             NewContractItem offer = null;
             EngineLoop.RunUntil(() => (offer = Object.FindObjectsOfType<NewContractItem>().FirstOrDefault(r => r.Item == offered)) != null, 40);
-            offer.AcceptClicked();
-            EngineLoop.Run(2);
+            Press(offer.AcceptButton);
             Assert.False(buttons.ContractsPanel.IsShown());
 
             buttons.ContractsButton.onClick.Invoke();
             EngineLoop.Run(2);
-            buttons.ContractsPanel.ActiveContractsClicked();
+            Press(Element(buttons.ContractsPanel, nameof(NewContractsPanel.ActiveContractsClicked)));
             ActiveContractItem row = null;
             EngineLoop.RunUntil(() => (row = Object.FindObjectsOfType<ActiveContractItem>().FirstOrDefault(r => r.Item == offered)) != null, 40);
             EngineLoop.Run(2);

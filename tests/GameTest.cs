@@ -148,6 +148,16 @@ namespace Tests
             action.StandInSetValue(Activator.CreateInstance(value.GetType()));
         }
 
+        // A pointer click on a UI element, which must be the one that takes it.
+        protected static void Press(Component element, int frames = 2)
+        {
+            Assert.Equal(element.gameObject, UnityEngine.EventSystems.EventSystem.PointerClick(element.transform.position));
+            EngineLoop.Run(frames);
+        }
+
+        // The element of its own that a handler was given in its owner.
+        protected static Component Element(Component owner, string handler) => owner.transform.Find(handler);
+
         protected static void Press(UnityEngine.InputSystem.Controls.KeyControl key)
         {
             key.StandInSetValue(1f);

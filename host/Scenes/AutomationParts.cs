@@ -117,6 +117,39 @@ namespace Host
         }
 
         /// <summary>
+        /// The HUD's pickers report their picks to their panels (a station's picker picks a
+        /// station, the visit editor's picks a platform itself); the station's colour list
+        /// reports its choice, and the tunnel's length field shows what is typed in it.
+        /// </summary>
+        private static void HudParts(GameObject root)
+        {
+            foreach (Game.Hud.Menu.NewContractUI contract in root.GetComponentsInChildren<Game.Hud.Menu.NewContractUI>(true))
+            {
+                contract.SelectOrigin.Type = contract.SelectDestination.Type = SelectObject.SelectType.Station;
+                UnityEventTools.AddPersistentListener(contract.SelectOrigin.OnSelection, contract.OnOriginSelected);
+            }
+            foreach (Game.Hud.LeftPanel.AutoContractsManagerPanel manager in root.GetComponentsInChildren<Game.Hud.LeftPanel.AutoContractsManagerPanel>(true))
+            {
+                manager.stationSelectorRegional.Type = SelectObject.SelectType.Station;
+                UnityEventTools.AddPersistentListener(manager.stationSelectorRegional.OnSelection, manager.OnStationSelected);
+            }
+            foreach (Game.Hud.Detail.TrainPanel.VisitEditorPanel visit in root.GetComponentsInChildren<Game.Hud.Detail.TrainPanel.VisitEditorPanel>(true))
+            {
+                visit.PlatformSelector.Type = SelectObject.SelectType.Custom;
+                UnityEventTools.AddPersistentListener(visit.PlatformSelector.OnCustomSelect, visit.OnPlatformSelect);
+                UnityEventTools.AddPersistentListener(visit.PlatformSelector.OnCustomDeselect, visit.OnPlatformDeselect);
+            }
+            foreach (Game.Hud.Detail.StationPanel.StationDetail station in root.GetComponentsInChildren<Game.Hud.Detail.StationPanel.StationDetail>(true))
+            {
+                UnityEventTools.AddVoidPersistentListener(station.StationColorDropdown.GetComponentInChildren<TMP_Dropdown>(true).onValueChanged, station.StationColorSelected);
+            }
+            foreach (TunnelDetail tunnel in root.GetComponentsInChildren<TunnelDetail>(true))
+            {
+                tunnel.LengthField.textComponent = Add<TextMeshProUGUI>(Part("Text", tunnel.LengthField.transform, false));
+            }
+        }
+
+        /// <summary>
         /// A picker: it blinks while picking, its toggle shows the state, its label the pick.
         /// </summary>
         private static SelectObject Picker(string name, Transform parent, SelectObject.SelectType type, bool prefab, UnityAction selection,

@@ -74,6 +74,7 @@ namespace Host
 
         private static void BuildEditor()
         {
+            joined = 0;
             GameObject root = Object("Controllers");
             Add<Controllers>(root);
             // First child: its Awake points Ctx.Deps at this scene's hub before the components
@@ -92,6 +93,7 @@ namespace Host
             EditorUi(root.transform, editor);
             Add<EventSystem>("EventSystem", root.transform);
             WireWithout(root, EditorAbsent);
+            HudParts(root);
             foreach (ModalDialogUiController modals in root.GetComponentsInChildren<ModalDialogUiController>(true))
             {
                 ModalCanvas(modals, root.transform);
@@ -157,18 +159,25 @@ namespace Host
         /// <summary>
         /// The build bar. BuildButtons looks its building buttons up under the category objects,
         /// so each section sits in its category; its Awake makes one button per building item
-        /// from the prefab. It stays active (hidden by its own canvas): the editor calls it
-        /// before it is first shown. Its category, bulldoze and wall buttons call their handlers.
+        /// from the prefab, which the section's layout group sets in a row at the foot of the
+        /// screen. It stays active (hidden by its own canvas): the editor calls it before it is
+        /// first shown. Its category, bulldoze and wall buttons call their handlers; a
+        /// decoration's button is made from a button prefab of its own.
         /// </summary>
         private static BuildButtons BuildBar(Transform parent)
         {
             var build = AddUi<BuildButtons>("BuildButtons", parent);
+            ((RectTransform)build.transform).anchoredPosition = new Vector2(0f, 100f - Screen.height / 2f);
             build.ControlVisibilityByCanvas = true;
             build.ConnectionsCategory = UiObject("ConnectionsCategory", build.transform);
             build.ConnectionsSection = UiObject("ConnectionsSection", build.ConnectionsCategory.transform);
             build.ControlsCategory = UiObject("ControlsCategory", build.transform);
             build.SignalsSection = UiObject("SignalsSection", build.ControlsCategory.transform);
             build.SensorsSection = UiObject("SensorsSection", build.ControlsCategory.transform);
+            foreach (GameObject section in new[] { build.ConnectionsSection, build.SignalsSection, build.SensorsSection })
+            {
+                Add<UnityEngine.UI.HorizontalLayoutGroup>(section);
+            }
             build.WallsCategory = UiObject("WallsCategory", build.transform);
             build.BuildWallButton = EditorGameButton("BuildWallButton", build.WallsCategory.transform, build.BuildWall);
             build.RemoveWallButton = EditorGameButton("RemoveWallButton", build.WallsCategory.transform, build.RemoveWall);
@@ -179,6 +188,9 @@ namespace Host
             build.WallsCategoryAccordion = Accordion(build.Walls, build.WallsCategory, false, build.WallsCategoryClicked);
             build.Bulldoze.onClick.AddListener(build.BulldozeClicked);
             build.BuildingButtonPrefab = BuildingButtonPrefab();
+            GameObject decoration = Prefab("ButtonPrefab", typeof(RectTransform), typeof(UIElements.MultiTargetButton), typeof(GameButton));
+            decoration.GetComponent<GameButton>().Button = decoration.GetComponent<UIElements.MultiTargetButton>();
+            build.ButtonPrefab = WirePrefab(decoration).GetComponent<GameButton>();
             return build;
         }
 
@@ -326,15 +338,19 @@ namespace Host
         }
 
         /// <summary>
-        /// A building button: its GameButton and TextChangeButton sit on the same object, and the
-        /// inventory count is read back as a number.
+        /// A building button: its GameButton and TextChangeButton sit on the same object, the
+        /// inventory count is read back as a number, and its two count buttons (its decrease
+        /// button its own, not the building button) sit in the holder that the editor shows.
         /// </summary>
         private static BuildingButton BuildingButtonPrefab()
         {
             GameObject prefab = Prefab("BuildingButton", typeof(RectTransform), typeof(UIElements.MultiTargetButton),
                 typeof(GameButton), typeof(TextChangeButton), typeof(BuildingButton), typeof(Game.Hud.Elements.UnlockedByResearch));
-            WirePrefab(prefab);
             var button = prefab.GetComponent<BuildingButton>();
+            button.InventoryAmountChangeButtons = PrefabChild(prefab, "InventoryAmountChangeButtons", typeof(RectTransform));
+            button.InventoryDecreaseAmount = PrefabChild(button.InventoryAmountChangeButtons, "InventoryDecreaseAmount", typeof(RectTransform), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
+            WirePrefab(prefab);
+            prefab.transform.Find(nameof(button.IncreaseInventoryCountClicked)).SetParent(button.InventoryAmountChangeButtons.transform, false);
             button.InventoryAmountPlayMode.text = "0";
             button.InventoryAmountEditor.text = "0";
             return button;

@@ -114,12 +114,19 @@ namespace Host
             {
                 row.ToggleButton = AddUi<UIElements.MultiTargetToggle>("ToggleButton", row.transform);
                 row.ToggleButton.onValueChanged.AddListener(_ => row.OnToggleToggled());
+                row.MinusOneMinuteButton = AddUi<MultiTargetButton>("MinusOneMinuteButton", row.transform);
+                row.MinusFiveMinutesButton = AddUi<MultiTargetButton>("MinusFiveMinutesButton", row.transform);
+                Join(row, nameof(row.IncreaseAdvance), nameof(row.MinusOneMinuteButton), -1);
+                Join(row, nameof(row.IncreaseAdvance), nameof(row.MinusFiveMinutesButton), -5);
+                Join(row, nameof(row.IncreaseAdvance), null, 1);
+                Join(row, nameof(row.IncreaseAdvance), null, 5);
             }
             return panel;
         }
 
         private static void BuildMain()
         {
+            joined = 0;
             GameObject controllers = Object("Controllers");
             Add<Controllers>(controllers);
             foreach (Type type in MainControllers)
@@ -148,20 +155,30 @@ namespace Host
 
             Canvas canvas = UiCanvas("Canvas", controllers.transform);
             var detailPanel = AddUi<DetailPanel>("DetailPanel", canvas.transform);
+            ((RectTransform)detailPanel.transform).anchoredPosition = new Vector2(560f, 0f);
             detailPanel.NodeDetailPanel = AddUi<NodeDetailPanel>("NodeDetailPanel", detailPanel.transform, false);
             detailPanel.NodeDetailPanel.CoachYardDetailPanel = CoachYardPanel(detailPanel.NodeDetailPanel.transform);
             Add<LeftPanel>(AddUi<NewContractsPanel>("NewContractsPanel", canvas.transform, false).gameObject);
             var gameButtons = AddUi<GameButtons>("GameButtons", canvas.transform);
             gameButtons.Enabled = true;
-            gameButtons.BuildButton = (gameButtons.BuildButtonHolder = EditorGameButton("BuildButtonHolder", gameButtons.transform, gameButtons.BuildClicked)).Button;
-            gameButtons.BuyButton = (gameButtons.BuyButtonHolder = EditorGameButton("BuyButtonHolder", gameButtons.transform, gameButtons.BuyClicked)).Button;
-            gameButtons.ContractsButton = (gameButtons.ContractsButtonHolder = EditorGameButton("ContractsButtonHolder", gameButtons.transform, gameButtons.ContractsClicked)).Button;
-            gameButtons.ResearchButton = (gameButtons.ResearchButtonHolder = EditorGameButton("ResearchButtonHolder", gameButtons.transform, gameButtons.ResearchClicked)).Button;
+            gameButtons.BuildButton = (gameButtons.BuildButtonHolder = EditorGameButton("BuildButtonHolder", gameButtons.transform)).Button;
+            gameButtons.BuyButton = (gameButtons.BuyButtonHolder = EditorGameButton("BuyButtonHolder", gameButtons.transform)).Button;
+            gameButtons.ContractsButton = (gameButtons.ContractsButtonHolder = EditorGameButton("ContractsButtonHolder", gameButtons.transform)).Button;
+            gameButtons.ResearchButton = (gameButtons.ResearchButtonHolder = EditorGameButton("ResearchButtonHolder", gameButtons.transform)).Button;
+            Join(gameButtons, nameof(gameButtons.BuildClicked), nameof(gameButtons.BuildButton));
+            Join(gameButtons, nameof(gameButtons.BuyClicked), nameof(gameButtons.BuyButton));
+            Join(gameButtons, nameof(gameButtons.ContractsClicked), nameof(gameButtons.ContractsButton));
+            Join(gameButtons, nameof(gameButtons.ResearchClicked), nameof(gameButtons.ResearchButton));
             Children(gameButtons, "BuyButtonsPanel", "SecondaryButtonsPanel");
             gameButtons.ActiveContractsPanel = AddUi<LeftPanel>("ActiveContractsPanel", canvas.transform, false);
             var activeContracts = Add<ActiveContractsPanel>(gameButtons.ActiveContractsPanel.gameObject);
             activeContracts.ReportingNumberFilterField = AddUi<TMPro.TMP_InputField>("ReportingNumberFilterField", activeContracts.transform);
             activeContracts.ReportingNumberFilterField.onValueChanged.AddListener(_ => activeContracts.FilterByNumber(activeContracts.ReportingNumberFilterField));
+            foreach (string header in new[] { "HeaderNumberClicked", "HeaderTrainTypeClicked", "HeaderFromClicked", "HeaderMandatoryClicked", "HeaderToClicked", "HeaderRewardClicked", "HeaderNextClicked" })
+            {
+                var icon = AddUi<SortingIcon>("SortingIcon", activeContracts.transform);
+                icon.transform.SetParent(Join(activeContracts, header, null, icon).transform, false);
+            }
             gameButtons.BuildButtons = BuildBar(gameButtons.transform);
             gameButtons.ResearchPanel = ResearchTree(gameButtons.transform);
             Add<UiHider>(canvas.gameObject);
@@ -187,6 +204,14 @@ namespace Host
             Illustrations(controllers.GetComponentInChildren<IllustrationController>());
             Wire(controllers);
             BoardPrefabParts(controllers);
+            HudParts(controllers);
+            foreach (GameButton holder in new[] { gameButtons.BuildButtonHolder, gameButtons.BuyButtonHolder, gameButtons.ContractsButtonHolder, gameButtons.ResearchButtonHolder })
+            {
+                foreach (TMPro.TMP_Text text in holder.GetComponentsInChildren<TMPro.TMP_Text>(true))
+                {
+                    text.raycastTarget = false;
+                }
+            }
             foreach (TrainDetail detail in controllers.GetComponentsInChildren<TrainDetail>(true))
             {
                 detail.ControlVisibilityByCanvas = true;
