@@ -488,7 +488,10 @@ namespace Host
             return child;
         }
 
-        private static int joined;
+        /// <summary>
+        /// The slots taken in the scene being composed (Main and Editor count from the start).
+        /// </summary>
+        internal static int joined;
 
         /// <summary>
         /// Starts a scene's elements at the first slot, so that they take the same places each

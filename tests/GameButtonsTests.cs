@@ -155,13 +155,12 @@ namespace Tests
             PointerClick(buttons.ContractsButton);
             NewContractItem offer = null;
             EngineLoop.RunUntil(() => (offer = Object.FindObjectsOfType<NewContractItem>().FirstOrDefault(r => r.Item == offered)) != null, 40);
-            offer.AcceptClicked();
-            EngineLoop.Run(2);
+            PointerClick(offer.AcceptButton);
             Assert.False(buttons.ContractsPanel.IsShown());
 
             PointerClick(buttons.ContractsButton);
             EngineLoop.Run(2);
-            buttons.ContractsPanel.ActiveContractsClicked();
+            PointerClick(Element(buttons.ContractsPanel, nameof(NewContractsPanel.ActiveContractsClicked)));
             ActiveContractItem row = null;
             EngineLoop.RunUntil(() => (row = Object.FindObjectsOfType<ActiveContractItem>().FirstOrDefault(r => r.Item == offered)) != null, 40);
             EngineLoop.Run(2);

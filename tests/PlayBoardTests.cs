@@ -67,7 +67,7 @@ namespace Tests
         {
             EventSystem.PointerClick(Camera.main.WorldToScreenPoint(Ctx.Deps.StationRepository.GetStationByName("Alpha").StationSign.transform.position));
             EngineLoop.Run(3);
-            PointerClick(Ctx.Deps.DetailPanel.StationDetail.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == nameof(StationDetail.ShowTimeline)));
+            PointerClick(Ctx.Deps.DetailPanel.StationDetail.TimelineLegendButton.transform);
 
             var timetable = Object.FindObjectOfType<StationTimetable>();
             Assert.Equal("Alpha", timetable.Title.text);

@@ -114,6 +114,12 @@ namespace Host
             {
                 row.ToggleButton = AddUi<UIElements.MultiTargetToggle>("ToggleButton", row.transform);
                 row.ToggleButton.onValueChanged.AddListener(_ => row.OnToggleToggled());
+                row.MinusOneMinuteButton = AddUi<MultiTargetButton>("MinusOneMinuteButton", row.transform);
+                row.MinusFiveMinutesButton = AddUi<MultiTargetButton>("MinusFiveMinutesButton", row.transform);
+                Join(row, nameof(row.IncreaseAdvance), nameof(row.MinusOneMinuteButton), -1);
+                Join(row, nameof(row.IncreaseAdvance), nameof(row.MinusFiveMinutesButton), -5);
+                Join(row, nameof(row.IncreaseAdvance), null, 1);
+                Join(row, nameof(row.IncreaseAdvance), null, 5);
             }
             return panel;
         }
@@ -231,6 +237,7 @@ namespace Host
             Canvas canvas = UiCanvas("Canvas", controllers.transform);
             var detailPanel = AddUi<DetailPanel>("DetailPanel", canvas.transform);
             detailPanel.TrainDetail = TrainDetailPanel(detailPanel.transform);
+            ((RectTransform)detailPanel.transform).anchoredPosition = new Vector2(560f, 0f);
             detailPanel.NodeDetailPanel = AddUi<NodeDetailPanel>("NodeDetailPanel", detailPanel.transform, false);
             detailPanel.NodeDetailPanel.CoachYardDetailPanel = CoachYardPanel(detailPanel.NodeDetailPanel.transform);
             Add<LeftPanel>(AddUi<NewContractsPanel>("NewContractsPanel", canvas.transform, false).gameObject);
@@ -246,6 +253,11 @@ namespace Host
             var activeContracts = Add<ActiveContractsPanel>(gameButtons.ActiveContractsPanel.gameObject);
             activeContracts.ReportingNumberFilterField = AddUi<TMPro.TMP_InputField>("ReportingNumberFilterField", activeContracts.transform);
             activeContracts.ReportingNumberFilterField.onValueChanged.AddListener(_ => activeContracts.FilterByNumber(activeContracts.ReportingNumberFilterField));
+            foreach (string header in new[] { "HeaderNumberClicked", "HeaderTrainTypeClicked", "HeaderFromClicked", "HeaderMandatoryClicked", "HeaderToClicked", "HeaderRewardClicked", "HeaderNextClicked" })
+            {
+                var icon = AddUi<SortingIcon>("SortingIcon", activeContracts.transform);
+                icon.transform.SetParent(Join(activeContracts, header, null, icon).transform, false);
+            }
             gameButtons.BuildButtons = BuildBar(gameButtons.transform);
             gameButtons.ResearchPanel = ResearchTree(gameButtons.transform);
             Add<UiHider>(canvas.gameObject);
@@ -272,6 +284,14 @@ namespace Host
             Wire(controllers);
             pause.SaveList.transform.SetAsLastSibling();
             BoardPrefabParts(controllers);
+            HudParts(controllers);
+            foreach (GameButton holder in new[] { gameButtons.BuildButtonHolder, gameButtons.BuyButtonHolder, gameButtons.ContractsButtonHolder, gameButtons.ResearchButtonHolder })
+            {
+                foreach (TMPro.TMP_Text text in holder.GetComponentsInChildren<TMPro.TMP_Text>(true))
+                {
+                    text.raycastTarget = false;
+                }
+            }
             foreach (TrainDetail detail in controllers.GetComponentsInChildren<TrainDetail>(true))
             {
                 detail.ControlVisibilityByCanvas = true;
