@@ -171,17 +171,12 @@ namespace Host
         private static BuildButtons BuildBar(Transform parent)
         {
             var build = AddUi<BuildButtons>("BuildButtons", parent);
-            ((RectTransform)build.transform).anchoredPosition = new Vector2(0f, 100f - Screen.height / 2f);
             build.ControlVisibilityByCanvas = true;
             build.ConnectionsCategory = UiObject("ConnectionsCategory", build.transform);
             build.ConnectionsSection = UiObject("ConnectionsSection", build.ConnectionsCategory.transform);
             build.ControlsCategory = UiObject("ControlsCategory", build.transform);
             build.SignalsSection = UiObject("SignalsSection", build.ControlsCategory.transform);
             build.SensorsSection = UiObject("SensorsSection", build.ControlsCategory.transform);
-            foreach (GameObject section in new[] { build.ConnectionsSection, build.SignalsSection, build.SensorsSection })
-            {
-                Add<UnityEngine.UI.HorizontalLayoutGroup>(section);
-            }
             build.WallsCategory = UiObject("WallsCategory", build.transform);
             build.BuildWallButton = EditorGameButton("BuildWallButton", build.WallsCategory.transform, build.BuildWall);
             build.RemoveWallButton = EditorGameButton("RemoveWallButton", build.WallsCategory.transform, build.RemoveWall);
@@ -295,16 +290,18 @@ namespace Host
         }
 
         /// <summary>
-        /// A list row's elements side by side on the row's own line, from x off its centre (beside
-        /// the elements of the panels, which lie around the centre), so that stacked rows keep
-        /// their elements apart.
+        /// A list row's elements side by side on the row's own band, three lines high, from x off
+        /// its centre (beside the elements of the panels, which lie around the centre, and within
+        /// the screen), so that stacked rows keep their elements apart.
         /// </summary>
         private static T Row<T>(T row, float x) where T : Component
         {
-            foreach (UnityEngine.UI.Selectable element in row.GetComponentsInChildren<UnityEngine.UI.Selectable>(true).Where(e => e.targetGraphic != null && e.targetGraphic.gameObject == e.gameObject))
+            UnityEngine.UI.Selectable[] elements = row.GetComponentsInChildren<UnityEngine.UI.Selectable>(true).Where(e => e.targetGraphic != null && e.targetGraphic.gameObject == e.gameObject).ToArray();
+            int columns = (elements.Length + 2) / 3;
+            x = Mathf.Min(x, Screen.width / 2f - 90f - columns * 30f);
+            for (int i = 0; i < elements.Length; i++)
             {
-                ((RectTransform)element.transform).anchoredPosition = new Vector2(x, 0f);
-                x += 30f;
+                ((RectTransform)elements[i].transform).anchoredPosition = new Vector2(x + i % columns * 30f, 30f - i / columns * 30f);
             }
             PassClicks(row.gameObject);
             return row;

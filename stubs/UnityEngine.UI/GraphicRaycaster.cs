@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI: GraphicRaycaster, real hit tests of the raycast-target graphics of its canvas.
+// Stand-in for UnityEngine.UI: GraphicRaycaster, real hit tests of the raycast-target graphics of its canvas at a point on the screen.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -49,6 +49,10 @@ namespace UnityEngine.UI
             }
             var cam = eventCamera;
             var position = eventData.position;
+            if (position.x < 0f || position.y < 0f || position.x > Screen.width || position.y > Screen.height)
+            {
+                return;
+            }
             var hits = new List<Graphic>();
             foreach (var graphic in Graphic.s_Graphics.ToArray())
             {
