@@ -138,11 +138,9 @@ namespace Tests
         }
 
         [Fact]
-        public void AnAcceptedOfferClosesTheOffersAndIsListedAmongTheActiveContracts()
+        public void AnAcceptedOfferIsListedAmongTheActiveContractsAndRejectedWithItsConfirmationAndTheAutoManagerSetsWhatIsAccepted()
         {
-            // Platforms that end at the borders, so that the stations draw contracts.
             IControllers deps = Start(EconomyLevel
-                .Replace("~⡄⃖_A1_⡄⃗⡄⡄⃖_B1_⡄⃗~", "~⡄_A1_⡄⃗⡄⡄⃖_B1_⡄~")
                 .Replace("A = Alpha", "A = Alpha | 0 0 | 0 1 0 0")
                 .Replace("B = Beta", "B = Beta | 0 0 | 0 1 0 0"));
             BuyStationTracks();
@@ -174,7 +172,19 @@ namespace Tests
             // Shown from elsewhere (a notification), the panel is filtered to that contract.
             buttons.ShowContract(offered);
             EngineLoop.Run(3);
-            Assert.All(Object.FindObjectsOfType<ActiveContractItem>(), r => Assert.Equal(offered, r.Item));
+            row = Object.FindObjectsOfType<ActiveContractItem>().Single();
+            Assert.Equal(offered, row.Item);
+
+            PointerClick(row.RejectButton);
+            Assert.True(row.Reject.activeSelf);
+            PointerClick(Element(row, nameof(ActiveContractItem.RejectConfirmClicked)));
+            Assert.DoesNotContain(offered, contracts.ActiveContracts);
+
+            PointerClick(buttons.ContractsButton);
+            PointerClick(Element(buttons.ContractsPanel, nameof(NewContractsPanel.AutoContractsManagerClicked)));
+            bool commuter = contracts.RecurrentCommuterEnabled;
+            PointerClick(buttons.AutoContractsManagerPanel.toggleRecurrentCommuter);
+            Assert.Equal(!commuter, contracts.RecurrentCommuterEnabled);
         }
 
         [Fact]
