@@ -489,7 +489,7 @@ namespace Host
         }
 
         /// <summary>
-        /// The slots taken in the scene being composed (Main and Editor count from the start).
+        /// The slots taken in the scene being composed (each scene counts from the start).
         /// </summary>
         internal static int joined;
 
@@ -502,11 +502,11 @@ namespace Host
         /// <summary>
         /// Joins owner's handler to its element as the game's prefab holds the call: the element
         /// that field names (a bare object gets its button), else a button of its own named after
-        /// the handler. A button's click passes argument, or itself where the handler takes its
-        /// element; a toggle, slider, dropdown or input field passes its value when it changes (an
-        /// input field's handler that ends an edit, when the edit ends); a handler named for a
-        /// pointer's entry or exit is called on it. An element without a graphic gets a blank image
-        /// in a place of its own, so that a pointer click finds it.
+        /// the handler. A button's click passes argument (a number, a text or an object), or itself
+        /// where the handler takes its element; a toggle, slider, dropdown or input field passes
+        /// its value when it changes (an input field's handler that ends an edit, when the edit
+        /// ends); a handler named for a pointer's entry or exit is called on it. An element without
+        /// a graphic gets a blank image in a place of its own, so that a pointer click finds it.
         /// </summary>
         public static Selectable Join(Component owner, string handler, string field = null, object argument = null)
         {
@@ -552,10 +552,6 @@ namespace Host
                 else if (argument is string text)
                 {
                     UnityEventTools.AddStringPersistentListener(button.onClick, (UnityAction<string>)method.CreateDelegate(typeof(UnityAction<string>), owner), text);
-                }
-                else if (argument is bool flag)
-                {
-                    UnityEventTools.AddBoolPersistentListener(button.onClick, (UnityAction<bool>)method.CreateDelegate(typeof(UnityAction<bool>), owner), flag);
                 }
                 else
                 {

@@ -34,7 +34,6 @@ namespace UnityEngine.Events
         public Object m_ObjectArgument;
         public int m_IntArgument;
         public string m_StringArgument;
-        public bool m_BoolArgument;
         public string m_ArgumentType;
         public UnityEventCallState m_CallState = UnityEventCallState.RuntimeOnly;
 
@@ -45,7 +44,7 @@ namespace UnityEngine.Events
                 case PersistentListenerMode.EventDefined:
                     return eventArguments;
                 case PersistentListenerMode.Argument:
-                    return new[] { m_ArgumentType == typeof(int).FullName ? m_IntArgument : m_ArgumentType == typeof(string).FullName ? m_StringArgument : m_ArgumentType == typeof(bool).FullName ? m_BoolArgument : (object)m_ObjectArgument };
+                    return new[] { m_ArgumentType == typeof(int).FullName ? m_IntArgument : m_ArgumentType == typeof(string).FullName ? m_StringArgument : (object)m_ObjectArgument };
                 default:
                     return Array.Empty<object>();
             }
@@ -68,7 +67,7 @@ namespace UnityEngine.Events
             m_PersistentCalls.Add(new PersistentCall
             {
                 m_Target = target, m_MethodName = call.Method.Name, m_Mode = mode, m_ArgumentType = call.Method.GetParameters().FirstOrDefault()?.ParameterType.FullName,
-                m_ObjectArgument = argument as Object, m_IntArgument = argument is int i ? i : 0, m_StringArgument = argument as string, m_BoolArgument = argument is true
+                m_ObjectArgument = argument as Object, m_IntArgument = argument is int i ? i : 0, m_StringArgument = argument as string
             });
         }
 
@@ -199,9 +198,6 @@ namespace UnityEditor.Events
             unityEvent.AddPersistentCall(call, UnityEngine.Events.PersistentListenerMode.Argument, argument);
 
         public static void AddStringPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<string> call, string argument) =>
-            unityEvent.AddPersistentCall(call, UnityEngine.Events.PersistentListenerMode.Argument, argument);
-
-        public static void AddBoolPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<bool> call, bool argument) =>
             unityEvent.AddPersistentCall(call, UnityEngine.Events.PersistentListenerMode.Argument, argument);
 
         public static void AddObjectPersistentListener<T>(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<T> call, T argument) where T : UnityEngine.Object =>
