@@ -505,8 +505,8 @@ namespace Host
         /// the handler. A button's click passes argument (a number, a text or an object), or itself
         /// where the handler takes its element; a toggle, slider, dropdown or input field passes
         /// its value when it changes (an input field's handler that ends an edit, when the edit
-        /// ends); a handler named for a pointer's entry or exit is called on it. An element without
-        /// a graphic gets a blank image in a place of its own, so that a pointer click finds it.
+        /// ends). An element without a graphic gets a blank image in a place of its own, so that a
+        /// pointer click finds it.
         /// </summary>
         public static Selectable Join(Component owner, string handler, string field = null, object argument = null)
         {
@@ -528,17 +528,7 @@ namespace Host
                 rect.anchoredPosition = new Vector2(-345f + slot % 24 * 30f, 225f - slot / 24 * 30f);
             }
             Type parameter = method.GetParameters().FirstOrDefault()?.ParameterType;
-            if (handler.StartsWith("OnPointerEnter") || handler.StartsWith("OnPointerExit"))
-            {
-                var trigger = go.GetComponent<UnityEngine.EventSystems.EventTrigger>() ?? go.AddComponent<UnityEngine.EventSystems.EventTrigger>();
-                var entry = new UnityEngine.EventSystems.EventTrigger.Entry
-                {
-                    eventID = handler.StartsWith("OnPointerEnter") ? UnityEngine.EventSystems.EventTriggerType.PointerEnter : UnityEngine.EventSystems.EventTriggerType.PointerExit
-                };
-                UnityEventTools.AddVoidPersistentListener(entry.callback, (UnityAction)method.CreateDelegate(typeof(UnityAction), owner));
-                trigger.triggers.Add(entry);
-            }
-            else if (element is Button button)
+            if (element is Button button)
             {
                 argument ??= parameter != null && parameter.IsInstanceOfType(element) ? element : null;
                 if (parameter == null)
@@ -576,6 +566,18 @@ namespace Host
                 Listen(handler.Contains("End") || handler.Contains("Finished") ? input.onEndEdit : (UnityEvent<string>)input.onValueChanged, owner, method);
             }
             return element;
+        }
+
+        /// <summary>
+        /// The event that an element's trigger raises for a pointer event, where a call on the
+        /// pointer's entry or exit goes.
+        /// </summary>
+        internal static UnityEngine.EventSystems.EventTrigger.TriggerEvent PointerEvent(GameObject element, UnityEngine.EventSystems.EventTriggerType type)
+        {
+            var trigger = element.GetComponent<UnityEngine.EventSystems.EventTrigger>() ?? element.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+            var entry = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = type };
+            trigger.triggers.Add(entry);
+            return entry.callback;
         }
 
         private static void Listen<T>(UnityEvent<T> changed, Component owner, MethodInfo method)

@@ -145,13 +145,8 @@ namespace Host
             {
                 WaitingTrainButton button = WaitingButton(accept, "AcceptTrainButton", i);
                 UnityEditor.Events.UnityEventTools.AddIntPersistentListener(button.GetComponent<Button>().onClick, accept.AcceptTrainButtonClicked, i);
-                var hover = Add<EventTrigger>(button.gameObject);
-                var enter = new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter };
-                UnityEditor.Events.UnityEventTools.AddIntPersistentListener(enter.callback, accept.HoverOverButton, i);
-                var exit = new EventTrigger.Entry { eventID = EventTriggerType.PointerExit };
-                UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(exit.callback, accept.StopHoverOverButton);
-                hover.triggers.Add(enter);
-                hover.triggers.Add(exit);
+                UnityEditor.Events.UnityEventTools.AddIntPersistentListener(PointerEvent(button.gameObject, EventTriggerType.PointerEnter), accept.HoverOverButton, i);
+                UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(PointerEvent(button.gameObject, EventTriggerType.PointerExit), accept.StopHoverOverButton);
                 accept.AcceptTrainButtons.Add(button);
             }
             accept.MoreTrainsButton = WaitingButton(accept, "MoreTrainsButton", 3);
@@ -287,10 +282,7 @@ namespace Host
             HudParts(controllers);
             foreach (GameButton holder in new[] { gameButtons.BuildButtonHolder, gameButtons.BuyButtonHolder, gameButtons.ContractsButtonHolder, gameButtons.ResearchButtonHolder })
             {
-                foreach (TMPro.TMP_Text text in holder.GetComponentsInChildren<TMPro.TMP_Text>(true))
-                {
-                    text.raycastTarget = false;
-                }
+                PassClicks(holder.gameObject);
             }
             foreach (TrainDetail detail in controllers.GetComponentsInChildren<TrainDetail>(true))
             {

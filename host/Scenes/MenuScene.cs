@@ -254,16 +254,8 @@ namespace Host
                 item.MapStartSettings = Comp<MapStartSettingsPanel>("MapStartSettings", t, false);
                 item.MapStartSettings.RandomGeneratorSeed = TextInput("RandomGeneratorSeed", item.MapStartSettings.transform);
                 UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(item.MapStartSettings.RandomGeneratorSeed.onValueChanged, item.MapStartSettings.OnRandomGeneratorSeedChanged);
-                var playHover = Add<EventTrigger>(item.PlayButton.gameObject);
-                foreach ((EventTriggerType type, UnityEngine.Events.UnityAction call) in new (EventTriggerType, UnityEngine.Events.UnityAction)[]
-                {
-                    (EventTriggerType.PointerEnter, item.OnPointerEnterPlay), (EventTriggerType.PointerExit, item.OnPointerExitPlay)
-                })
-                {
-                    var entry = new EventTrigger.Entry { eventID = type };
-                    UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(entry.callback, call);
-                    playHover.triggers.Add(entry);
-                }
+                UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(PointerEvent(item.PlayButton.gameObject, EventTriggerType.PointerEnter), item.OnPointerEnterPlay);
+                UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(PointerEvent(item.PlayButton.gameObject, EventTriggerType.PointerExit), item.OnPointerExitPlay);
                 PlainLabels(row);
                 return item;
             }
