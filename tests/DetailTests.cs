@@ -25,8 +25,7 @@ namespace Tests
             deps.ResearchController.CompleteResearch(Research.AutomationAutoAccept);
             Station alpha = deps.StationRepository.GetStationByName("Alpha");
             DetailPanel detail = deps.GameControllers.DetailPanel;
-            UnityEngine.EventSystems.EventSystem.PointerClick(Camera.main.WorldToScreenPoint(alpha.StationSign.transform.position));
-            EngineLoop.Run(3);
+            Sign("Alpha", 3);
             Assert.True(detail.StationDetail.IsShown());
             PointerClick(detail.StationDetail.AutoAcceptToggle);
             Assert.False(alpha.AutoAccept);

@@ -207,6 +207,13 @@ namespace Tests
             EngineLoop.Run(frames);
         }
 
+        // A click on a station's sign on the board, which opens its detail, then the given frames.
+        protected static void Sign(string station, int frames)
+        {
+            EventSystem.PointerClick(Camera.main.WorldToScreenPoint(Ctx.Deps.StationRepository.GetStationByName(station).StationSign.transform.position));
+            EngineLoop.Run(frames);
+        }
+
         // A level row's main button, clicked beside the row's name.
         protected static void ClickRow(LevelListItem row)
         {

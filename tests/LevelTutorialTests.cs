@@ -168,12 +168,6 @@ namespace Tests
         private static void Tap(Component target) =>
             ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
 
-        private static void Sign(string station, int frames)
-        {
-            EventSystem.PointerClick(Camera.main.WorldToScreenPoint(Ctx.Deps.StationRepository.GetStationByName(station).StationSign.transform.position));
-            EngineLoop.Run(frames);
-        }
-
         private static void Build(string id, int column, int row)
         {
             IControllers deps = Ctx.Deps;

@@ -65,8 +65,7 @@ namespace Tests
         [Fact]
         public void TheStationDetailsTimetableButtonOpensTheStationsTimetableWithItsTimes()
         {
-            EventSystem.PointerClick(Camera.main.WorldToScreenPoint(Ctx.Deps.StationRepository.GetStationByName("Alpha").StationSign.transform.position));
-            EngineLoop.Run(3);
+            Sign("Alpha", 3);
             PointerClick(Ctx.Deps.DetailPanel.StationDetail.TimelineLegendButton.transform);
 
             var timetable = Object.FindObjectOfType<StationTimetable>();
