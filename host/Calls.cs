@@ -110,6 +110,7 @@ namespace Host
             (typeof(StationDetail), nameof(StationDetail.AutoAcceptContractsChanged), nameof(StationDetail.AutoAcceptToggle)),
             (typeof(StationDetail), nameof(StationDetail.AutoReverseTrainsChanged), nameof(StationDetail.AutoReverseToggle)),
             (typeof(StationDetail), nameof(StationDetail.ShowTimeline), nameof(StationDetail.TimelineLegendButton)),
+            (typeof(StationDetail), nameof(StationDetail.HighlightDeadEnds), null),
             (typeof(OverviewTrainItem), nameof(OverviewTrainItem.FocusClicked), nameof(OverviewTrainItem.TrainFocusButton)),
             (typeof(OverviewTrainItem), nameof(OverviewTrainItem.CurrentStationClicked), null),
             (typeof(OverviewTrainItem), nameof(OverviewTrainItem.NextStation1Clicked), nameof(OverviewTrainItem.DestinationsV1)),

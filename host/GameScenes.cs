@@ -33,6 +33,9 @@ namespace Host
             {
                 LayerMask.SetLayerName(8 + i, ProjectLayers[i]);
             }
+            // The project's script execution order: the research tree opens its first tab through
+            // its content panel once that has found its tabs.
+            EngineLoop.ExecutionOrder[typeof(Game.Hud.Menu.ResearchPanel)] = 1;
             foreach ((string name, System.Action build) in new (string, System.Action)[]
             {
                 (Boot, BuildBoot), ("Menu", BuildMenu), ("Loader", BuildLoader), ("Main", BuildMain), ("Editor", BuildEditor)

@@ -32,9 +32,11 @@ namespace Host
         private const float ClickSize = 48f;
 
         /// <summary>
-        /// A rectangle decoration's resize handle: a quarter of a grid cell.
+        /// A rectangle decoration's resize handle: three quarters of a grid cell, 24 pixels at the
+        /// start zoom, so that a drag outward from its middle passes the event system's drag
+        /// threshold (10 pixels) while the pointer is still on it.
         /// </summary>
-        private const float HandleSize = 24f;
+        private const float HandleSize = 72f;
 
         private static readonly System.Collections.Generic.Dictionary<Type, Type> Concrete = new System.Collections.Generic.Dictionary<Type, Type>
         {
@@ -502,11 +504,11 @@ namespace Host
         /// <summary>
         /// Joins owner's handler to its element as the game's prefab holds the call: the element
         /// that field names (a bare object gets its button), else a button of its own named after
-        /// the handler. A button's click passes argument (a number, a text or an object), or itself
-        /// where the handler takes its element; a toggle, slider, dropdown or input field passes
-        /// its value when it changes (an input field's handler that ends an edit, when the edit
-        /// ends). An element without a graphic gets a blank image in a place of its own, so that a
-        /// pointer click finds it.
+        /// the handler (a toggle, where the handler takes a flag). A button's click passes argument
+        /// (a number, a text or an object), or itself where the handler takes its element; a toggle,
+        /// slider, dropdown or input field passes its value when it changes (an input field's
+        /// handler that ends an edit, when the edit ends). An element without a graphic gets a place
+        /// of its own.
         /// </summary>
         public static Selectable Join(Component owner, string handler, string field = null, object argument = null)
         {
@@ -518,16 +520,14 @@ namespace Host
             }
             GameObject go = value is Component component ? component.gameObject : value as GameObject ??
                 Child(handler, owner.transform, true, true, !owner.gameObject.scene.IsValid());
-            Selectable element = value as Selectable ?? go.GetComponent<Selectable>() ?? go.AddComponent<Button>();
+            Type parameter = method.GetParameters().FirstOrDefault()?.ParameterType;
+            Selectable element = value as Selectable ?? go.GetComponent<Selectable>() ??
+                (parameter == typeof(bool) ? go.AddComponent<Toggle>() : go.AddComponent<Button>());
             if (go.GetComponent<Graphic>() == null)
             {
-                var rect = go.GetComponent<RectTransform>() ?? go.AddComponent<RectTransform>();
-                element.targetGraphic = go.AddComponent<Image>();
                 int slot = joined++ % 384;
-                rect.sizeDelta = new Vector2(26f, 26f);
-                rect.anchoredPosition = new Vector2(-345f + slot % 24 * 30f, 225f - slot / 24 * 30f);
+                Place(element, -345f + slot % 24 * 30f, 225f - slot / 24 * 30f);
             }
-            Type parameter = method.GetParameters().FirstOrDefault()?.ParameterType;
             if (element is Button button)
             {
                 argument ??= parameter != null && parameter.IsInstanceOfType(element) ? element : null;
@@ -565,6 +565,19 @@ namespace Host
             {
                 Listen(handler.Contains("End") || handler.Contains("Finished") ? input.onEndEdit : (UnityEvent<string>)input.onValueChanged, owner, method);
             }
+            return element;
+        }
+
+        /// <summary>
+        /// An element with a blank image (art is blank), which a pointer click hits, a little
+        /// smaller than the 30 units between places, at x, y from its parent's centre.
+        /// </summary>
+        internal static T Place<T>(T element, float x, float y) where T : Selectable
+        {
+            var rect = element.GetComponent<RectTransform>() ?? element.gameObject.AddComponent<RectTransform>();
+            element.targetGraphic = element.GetComponent<Graphic>() ?? element.gameObject.AddComponent<Image>();
+            rect.sizeDelta = new Vector2(26f, 26f);
+            rect.anchoredPosition = new Vector2(x, y);
             return element;
         }
 

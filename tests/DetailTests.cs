@@ -1,7 +1,9 @@
 using System.Linq;
 using Game;
+using Game.Board;
 using Game.Context;
 using Game.Hud.Detail;
+using Game.Hud.Detail.StationPanel;
 using Game.Railroad;
 using Game.Time;
 using UnityEngine;
@@ -47,6 +49,21 @@ namespace Tests
             Assert.NotEqual(heading, train.HeadsTowards);
             PointerClick(detail.TrainDetail.FocusToggle);
             Assert.Equal(train, deps.CameraController.FollowedTrain);
+        }
+
+        [Fact]
+        public void AStationsDeadEndToggleHighlightsItsPlatformsThatEndAtABufferAndClearsThem()
+        {
+            Boot();
+            PlayText(MainLevelText("platformSelectorTutorial"));
+            EngineLoop.Run(5);
+            Station central = Ctx.Deps.StationRepository.GetStationByName("Central");
+            BoardNode[] deadEnds = central.Tracks.Values.Where(t => t != null && t.DeadEnds.Count() == 1).Select(t => t.GetBoardNode()).ToArray();
+            Sign("Central", 3);
+            PointerClick(Ctx.Deps.DetailPanel.StationDetail, nameof(StationDetail.HighlightDeadEnds));
+            Assert.Equal(6, deadEnds.Count(n => n.State == VisualState.HighlightedForRouteDestination));
+            PointerClick(Ctx.Deps.DetailPanel.StationDetail, nameof(StationDetail.HighlightDeadEnds));
+            Assert.All(deadEnds, n => Assert.Equal(VisualState.Normal, n.State));
         }
     }
 }

@@ -4,6 +4,8 @@ using Game.Board;
 using Game.Context;
 using Game.Hud.Detail.EditorTimetable;
 using Game.Hud.LeftPanel;
+using Game.Hud.MainMenu;
+using Game.Hud.Menu;
 using Game.Level;
 using Game.LevelEditor;
 using Game.LevelStorage;
@@ -21,6 +23,7 @@ namespace Tests
         public void ALevelCreatedInTheEditorWithATrackIsSavedAndTestPlayedFromTheBar()
         {
             Boot();
+            PointerClick(Object.FindObjectOfType<MainMenu>().SkipIntroButton);
             EditorController editor = OpenEditor();
             EditorGameButtons buttons = editor.EditorGameButtons;
             SettingsPanel settings = buttons.SettingsPanel;
@@ -30,6 +33,13 @@ namespace Tests
             CreateLevel(editor, "Created");
             Assert.Equal(10, editor.GameGrid.RowsCount());
             Assert.Equal(16, editor.GameGrid.ColumnsCount());
+
+            // The research screen's toggle sets an item researched from the level's start.
+            PointerClick(buttons.ResearchButton, 10);
+            ResearchPanelItem item = Object.FindObjectsOfType<ResearchPanelItem>().First(i => !i.Item.Researched);
+            PointerClick(item.DefaultResearchedStateToggle);
+            Assert.True(item.Item.Researched);
+            PointerClick(buttons.ResearchButton);
 
             // The build button: build mode with the first track item selected.
             PointerClick(buttons.BuildButton);
@@ -73,6 +83,7 @@ namespace Tests
         public void AStationWithTwoPlatformsAndATimetableTrainAreMadeInTheEditorsPanels()
         {
             Boot();
+            PointerClick(Object.FindObjectOfType<MainMenu>().SkipIntroButton);
             EditorController editor = OpenEditor();
             CreateLevel(editor, "Stations");
             EditorGameButtons buttons = editor.EditorGameButtons;

@@ -116,13 +116,12 @@ namespace Tests
             EngineLoop.Run(3);
             Assert.True(buttons.ResearchPanel.ContractResearch.IsShown());
             ResearchPanelItem item = Object.FindObjectsOfType<ResearchPanelItem>().Single(i => i.Item.Research == Research.CoachYard);
-            item.ResearchButtonClicked();
-            EngineLoop.Run(2);
+            PointerClick(item.ResearchButton, 2);
             ResearchDetail detail = buttons.ResearchPanel.ResearchDetail;
             Assert.Equal(item.Item.Title, detail.DetailHeader.text);
             Assert.False(detail.DetailResearchButton.interactable);
             Assert.Equal(detail.LsNotEnoughPoints.GetLocalizedString(), detail.DetailResearchButtonText.text);
-            detail.DetailResearchButton.onClick.Invoke();
+            PointerClick(detail.DetailResearchButton);
             Assert.False(deps.ResearchController.HasResearched(Research.CoachYard));
 
             // A contract train run on time pays its points this way.
@@ -130,11 +129,15 @@ namespace Tests
             wallet.AddResearchPointsSecondary(item.Item.SecondaryPointsNeeded);
             EngineLoop.Run(2);
             Assert.True(detail.DetailResearchButton.interactable);
-            detail.DetailResearchButton.onClick.Invoke();
+            PointerClick(detail.DetailResearchButton);
             Assert.True(deps.ResearchController.HasResearched(Research.CoachYard));
             Assert.Equal(0, wallet.ResearchPointsPrimary);
             Assert.True(detail.DetailResearchUpgradedButton.gameObject.activeSelf);
             Assert.True(coachYard.Button.interactable);
+
+            // Closed, the research screen leaves nothing of it under the pointer.
+            PointerClick(buttons.ResearchButton);
+            Assert.NotEqual(item.ResearchButton.gameObject, EventSystem.PointerClick(item.ResearchButton.transform.position));
         }
 
         [Fact]
@@ -218,13 +221,13 @@ namespace Tests
             EventSystem.PointerMove(Point(Cell(12, 1)));
             Assert.Equal(8, handles.Count(h => h.gameObject.activeSelf));
 
-            // The drag starts a little inside the rectangle: from there, half a cell to the right makes it a cell
-            // wider (it grows on both sides); far to the left, it keeps half a cell.
+            // The drag starts a third of a cell out from the handle, still on it: from there, half a cell further
+            // makes it a cell wider (it grows on both sides); far to the left, it keeps half a cell.
             SpriteRenderer sprite = placeable.GetComponent<SpriteRenderer>();
             Transform right = handles.Single(h => h.PivotPoint == Vector2.right).transform;
-            Drag(right.position, right.position - new Vector3(36f, 0f), right.position + new Vector3(12f, 0f));
+            Drag(right.position, right.position + new Vector3(32f, 0f), right.position + new Vector3(80f, 0f));
             Assert.Equal(192f, sprite.size.x, 1);
-            Drag(right.position, right.position - new Vector3(36f, 0f), Cell(5, 1));
+            Drag(right.position, right.position + new Vector3(32f, 0f), Cell(5, 1));
             Assert.Equal(48f, sprite.size.x, 1);
         }
 
@@ -242,8 +245,7 @@ namespace Tests
         {
             var buttons = (GameButtons)Start(EconomyLevel).GameButtons;
             PointerClick(buttons.BuildButton);
-            buttons.BuildButtons.DecorationsContent.GetComponentInChildren<GameButton>().Button.onClick.Invoke();
-            EngineLoop.Run(1);
+            PointerClick(buttons.BuildButtons.DecorationsContent.GetComponentInChildren<GameButton>().Button, 1);
             Point(Cell(12, 1));
             EngineLoop.Run(1);
             return Object.FindObjectOfType<BoardRectanglePlaceable>();

@@ -63,7 +63,7 @@ namespace Tests
         // The game quits from its menu and starts again, with the same data folder.
         protected void Restart()
         {
-            UnityEngine.Object.FindObjectOfType<MainMenu>().ExitClicked();
+            PointerClick(UnityEngine.Object.FindObjectOfType<MainMenu>(), "ExitButton", 0);
             EngineLoop.Reset();
             InputSystem.StandInReset();
             MainControllerHolder.Reset();
@@ -98,7 +98,7 @@ namespace Tests
 
         protected static EditorController OpenEditor()
         {
-            UnityEngine.Object.FindObjectOfType<MainMenu>().EditorClicked();
+            PointerClick(UnityEngine.Object.FindObjectOfType<MainMenu>(), "EditorButton", 0);
             EditorController editor = null;
             EngineLoop.RunUntil(() => (editor = UnityEngine.Object.FindObjectOfType<EditorController>()) != null && editor.Loaded && SceneManager.sceneCount == 1, 600);
             // The panel refreshes its fields a frame after it is shown, before the player types in them.
@@ -117,7 +117,7 @@ namespace Tests
         }
 
         // A click on the element of the owner's own that carries its handler.
-        protected static void PointerClick(Component owner, string handler) => PointerClick(Element(owner, handler));
+        protected static void PointerClick(Component owner, string handler, int frames = 5) => PointerClick(Element(owner, handler), frames);
 
         // Typed into a field: it takes the input, and reports the end of editing when left.
         protected static void Type(TMP_InputField field, string text)

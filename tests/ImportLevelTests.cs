@@ -24,8 +24,8 @@ namespace Tests
             AddCommunityLevelPanel panel = Paste(menu, code);
             Assert.NotNull(Ctx.Deps.StorageController.GetLevelDefinition(Storage.Community, "two-stations"));
 
-            Paste(menu, code).AddAsNewClicked();
-            Paste(menu, code).OverwriteExistingClicked();
+            PointerClick(Paste(menu, code), "AddAsNewButton");
+            PointerClick(Paste(menu, code), "OverwriteButton");
             Assert.False(panel.WriteFailedMessage.activeSelf);
             string[] uuids = Directory.GetDirectories(Path.Combine(DataPath, "community levels")).Select(Path.GetFileName).ToArray();
             Assert.Equal(2, uuids.Length);

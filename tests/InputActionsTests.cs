@@ -31,6 +31,13 @@ namespace Tests
             start = time.CurrentTime;
             EngineLoop.Run(50);
             Assert.Equal(start, time.CurrentTime);
+
+            // The clock's speed buttons take the same choices by pointer clicks.
+            TimeInfo clock = UnityEngine.Object.FindObjectOfType<TimeInfo>();
+            PointerClick(clock.Fast25Button.Button);
+            Assert.Equal(TimeController.TimeFasterMultiplier, time.TimeMultiplier);
+            PointerClick(clock.PauseButton.Button);
+            Assert.Equal(TimeController.PauseMultiplier, time.TimeMultiplier);
             Assert.DoesNotContain(EngineLoop.Exceptions, e => !e.Message.Contains("EndlessHints"));
         }
 

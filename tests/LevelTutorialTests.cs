@@ -141,14 +141,12 @@ namespace Tests
             Boot();
             EngineLoop.Exceptions.Clear();
             PlayText(MainLevelText("two-stations").Replace("\"ContractsEnabled\":false", "\"ContractsEnabled\":true").Replace("\"ScoringModel\":0", "\"ScoringModel\":1"));
+            EngineLoop.Run(5);
             var buttons = (GameButtons)Ctx.Deps.GameButtons;
-            buttons.ResearchButton.onClick.Invoke();
-            buttons.ResearchPanel.AutomationResearchButton.onClick.Invoke();
-            EngineLoop.Run(10);
-            Object.FindObjectsOfType<ResearchPanelItem>().Single(i => i.Item.Research == research).ResearchButton.onClick.Invoke();
-            EngineLoop.Run(2);
-            buttons.ResearchPanel.ResearchDetail.GetComponentInChildren<PlayTutorialButton>().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            EngineLoop.Frame();
+            PointerClick(buttons.ResearchButton);
+            PointerClick(buttons.ResearchPanel.AutomationResearchButton, 10);
+            PointerClick(Object.FindObjectsOfType<ResearchPanelItem>().Single(i => i.Item.Research == research).ResearchButton, 2);
+            PointerClick(buttons.ResearchPanel.ResearchDetail.GetComponentInChildren<PlayTutorialButton>(), 1);
             PointerClick(Element(Object.FindObjectOfType<PlayTutorialModal>(), nameof(PlayTutorialModal.YesClicked)), 0);
             EngineLoop.RunUntil(() => Ctx.Deps.LevelController.CurrentLevel?.LevelDefinition.Uuid == uuid && Shown() != null, 2000);
         }

@@ -19,6 +19,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.Localization.Settings;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -82,14 +83,14 @@ namespace Tests
             PointerClick(menu.OptionsButton);
             Options options = Object.FindObjectOfType<Options>();
             // Another screen mode is taken at once and asks to be kept; left unanswered, the old one comes back.
-            options.Resolutions.value = options.Resolutions.options.FindIndex(o => o.text == "1600 x 900");
+            Choose(options.Resolutions, "1600 x 900");
             Assert.Equal((1600, 900), (Screen.width, Screen.height));
             Assert.True(Object.FindObjectOfType<ResolutionConfigurationModal>().IsShown());
             EngineLoop.Run(maxSeconds: 21);
             Assert.Equal((1920, 1080), (Screen.width, Screen.height));
-            options.FpsLimit.value = 3;
-            options.MusicVolumeSlider.value = -20;
-            options.MasterVolumeSlider.value = -6;
+            Choose(options.FpsLimit, "60 fps");
+            Slide(options.MusicVolumeSlider, -20);
+            Slide(options.MasterVolumeSlider, -6);
             Color blinking = new Color(0.2f, 0.4f, 0.6f, 1f);
             options.ColorTimelineBlinking.PickColor();
             EngineLoop.Run(3);
@@ -103,6 +104,7 @@ namespace Tests
             keyboard[Key.F5].StandInSetValue(0f);
             Assert.Equal(60, Application.targetFrameRate);
 
+            Escape();
             Restart();
 
             Assert.Equal(60, Application.targetFrameRate);
@@ -122,7 +124,7 @@ namespace Tests
         public void AnEditorTimetableWithTwoTrainsIsSavedAndComesBackWithTheLevel()
         {
             Boot();
-            Object.FindObjectOfType<MainMenu>().SkipToMenu();
+            PointerClick(Object.FindObjectOfType<MainMenu>().SkipIntroButton);
             EditorController editor = OpenEditor();
             CreateLevel(editor, "Timetabled");
             // Two stations, each with a sign and a platform placed with clicks.
@@ -193,7 +195,6 @@ namespace Tests
         private static string[] Visits(Game.Train.Train train) =>
             train.ScheduledVisits.Select(v => $"{v.Station.Name} {v.Platform?.StationNumber} {v.From}-{v.To}").ToArray();
 
-        // The pointer over a level row brings out its actions.
         [Fact]
         public void ALanguageChosenInTheOptionsIsSelectedAgainAfterTheGameIsStartedAgain()
         {
@@ -204,13 +205,31 @@ namespace Tests
             TMPro.TMP_Dropdown languages = Object.FindObjectOfType<Options>().Languages;
             string[] codes = languages.options.Select(o => o.text.Split('(', ')')[^2]).ToArray();
             Assert.Equal(new[] { "en", "zh-Hans", "fr", "jp-JP", "de" }, codes);
-            languages.value = Array.IndexOf(codes, "fr");
+            Choose(languages, languages.options[Array.IndexOf(codes, "fr")].text);
             Assert.Equal("fr", LocalizationSettings.SelectedLocale.Identifier.Code);
 
+            Escape();
             Restart();
             Assert.Equal("fr", LocalizationSettings.SelectedLocale.Identifier.Code);
         }
 
+        // A dropdown's option chosen as a player does: the dropdown, then the option in its list.
+        private static void Choose(TMPro.TMP_Dropdown dropdown, string option)
+        {
+            PointerClick(dropdown, 0);
+            PointerClick(dropdown.GetComponentsInChildren<Toggle>().Single(t => t.name.EndsWith(": " + option)), 0);
+        }
+
+        // A slider pressed where it stands for the value.
+        private static void Slide(Slider slider, float value)
+        {
+            var rect = (RectTransform)slider.transform;
+            Vector3 point = rect.position + new Vector3((Mathf.InverseLerp(slider.minValue, slider.maxValue, value) - 0.5f) * rect.rect.width, 0f);
+            Assert.Equal(slider.gameObject, EventSystem.PointerDown(point));
+            EventSystem.PointerUp(point);
+        }
+
+        // The pointer over a level row brings out its actions.
         private static void Hover(LevelListItem row)
         {
             EventSystem.PointerMove(row.MainButton.transform.position);

@@ -31,6 +31,7 @@ namespace Tests
         public void ALevelSharedFromTheEditorIsListedAndPlayedAsAWorkshopLevel()
         {
             Start();
+            PointerClick(Object.FindObjectOfType<MainMenu>().SkipIntroButton);
             EditorController editor = OpenEditor();
             SettingsPanel settings = editor.EditorGameButtons.SettingsPanel;
             CreateLevel(editor, "Shared");

@@ -24,7 +24,7 @@ namespace Host
         private static void RegisterCustomElements()
         {
             GameObject play = Prefab("PlayTutorialButton", typeof(RectTransform), typeof(Button), typeof(PlayTutorialButton));
-            UnityEventTools.AddPersistentListener(play.GetComponent<Button>().onClick, play.GetComponent<PlayTutorialButton>().OnButtonClick);
+            UnityEventTools.AddPersistentListener(Place(play.GetComponent<Button>(), 0f, 0f).onClick, play.GetComponent<PlayTutorialButton>().OnButtonClick);
             Addressables.StandInRegister("CustomElements/PlayTutorialButton", WirePrefab(play));
             Addressables.StandInRegister("CustomElements/Video", WirePrefab(Prefab("Video", typeof(RectTransform), typeof(Video))));
         }

@@ -317,15 +317,20 @@ namespace Host
         /// <summary>
         /// The level settings, shown when the editor starts (hidden until then). Its Awake reads
         /// the colour of the money field's background image and of the error message's text; its
-        /// input fields have background images, and the level's fields report each change.
+        /// input fields have background images, side by side above the editor's elements, and the
+        /// level's fields report each change. Its screenshot lies below the editor's elements.
         /// </summary>
         private static SettingsPanel EditorSettingsPanel(Transform parent)
         {
             var settings = AddUi<SettingsPanel>("SettingsPanel", parent, false);
+            settings.ImageView = AddUi<ImageView>("ImageView", settings.transform);
+            ((RectTransform)settings.ImageView.transform).anchoredPosition = new Vector2(0f, -300f);
             Children(settings, "NameField", "WidthField", "HeightField", "StartingMoneyField", "PerfectTimeField");
+            int place = 0;
             foreach (TMPro.TMP_InputField field in settings.GetComponentsInChildren<TMPro.TMP_InputField>(true))
             {
                 field.image = Add<UnityEngine.UI.Image>(field.gameObject);
+                Place(field, -60f + place++ * 30f, 270f);
             }
             foreach (TMPro.TMP_InputField field in new[] { settings.NameField, settings.StartingMoneyField, settings.PerfectTimeField })
             {
@@ -338,45 +343,73 @@ namespace Host
             return settings;
         }
 
-        private static ResearchPanelItem ResearchItemPrefab(string name)
+        /// <summary>
+        /// A research item: its elements side by side on the item, which is as wide as they are.
+        /// </summary>
+        private static ResearchPanelItem ResearchItemPrefab(string name, Func<ResearchPanelItem, UnityEngine.UI.Selectable[]> elements)
         {
             GameObject prefab = WirePrefab(Prefab(name, typeof(RectTransform), typeof(ResearchPanelItem)));
             PassClicks(prefab);
-            return prefab.GetComponent<ResearchPanelItem>();
+            var item = prefab.GetComponent<ResearchPanelItem>();
+            UnityEngine.UI.Selectable[] row = elements(item);
+            ((RectTransform)prefab.transform).sizeDelta = new Vector2(row.Length * 30f, 30f);
+            for (int i = 0; i < row.Length; i++)
+            {
+                Place(row[i], (i - (row.Length - 1) / 2f) * 30f, 0f);
+            }
+            return item;
         }
 
         /// <summary>
         /// The research tree. It is awake from the start (hidden by its own canvas), because it
         /// fills itself when the level's research state is set. Its Awake opens the contracts tab
-        /// through the content panel, whose own Awake must have run: that panel comes first and
-        /// holds the four tabs' panels (awake, so that it finds them). The research detail is
+        /// through the content panel and its four tabs' panels (awake, so that the content finds
+        /// them), which wake before it (the project's execution order). The research detail is
         /// awake too (its Start clears it); its locked text is localized by its own component.
         /// Each tab's button opens its tab; an item's button shows its detail, and in the editor its
-        /// toggles set the level's initial research state.
+        /// toggles set the level's initial research state. The content lies at the left, its tabs'
+        /// buttons above it and the detail at the right; a tab lays its tree out as the game's
+        /// holders do: an item above its children, who stand side by side (their lines and arrow
+        /// take no room).
         /// </summary>
         private static Game.Hud.Menu.ResearchPanel ResearchTree(Transform parent)
         {
-            var content = AddUi<Game.Hud.Panels.ContentPanel>("ResearchContent", parent);
             var research = AddUi<Game.Hud.Menu.ResearchPanel>("ResearchPanel", parent);
             research.ControlVisibilityByCanvas = true;
-            research.ResearchContent = content;
+            var content = research.ResearchContent = AddUi<Game.Hud.Panels.ContentPanel>("ResearchContent", research.transform);
+            ((RectTransform)content.transform).anchoredPosition = new Vector2(-500f, 300f);
             research.ContractResearch = AddUi<Game.Hud.Panels.VisibilityPanel>("ContractResearch", content.transform);
             research.AutomationResearch = AddUi<Game.Hud.Panels.VisibilityPanel>("AutomationResearch", content.transform);
             research.ControlsResearch = AddUi<Game.Hud.Panels.VisibilityPanel>("ControlsResearch", content.transform);
             research.InterfaceResearch = AddUi<Game.Hud.Panels.VisibilityPanel>("InterfaceResearch", content.transform);
             Children(research, "ContractResearchButton", "AutomationResearchButton", "ControlsResearchButton", "InterfaceResearchButton");
-            research.ContractResearchButton.onClick.AddListener(research.ShowContractsCategory);
-            research.AutomationResearchButton.onClick.AddListener(research.ShowAutomationCategory);
-            research.ControlsResearchButton.onClick.AddListener(research.ShowControlCategory);
-            research.InterfaceResearchButton.onClick.AddListener(research.ShowInterfaceCategory);
+            var tabs = new[] { research.ContractResearch, research.AutomationResearch, research.ControlsResearch, research.InterfaceResearch };
+            var tabButtons = new[] { research.ContractResearchButton, research.AutomationResearchButton, research.ControlsResearchButton, research.InterfaceResearchButton };
+            UnityEngine.Events.UnityAction[] showTab = { research.ShowContractsCategory, research.ShowAutomationCategory, research.ShowControlCategory, research.ShowInterfaceCategory };
+            for (int i = 0; i < tabs.Length; i++)
+            {
+                Add<UnityEngine.UI.HorizontalLayoutGroup>(tabs[i].gameObject);
+                Place(tabButtons[i], -550f + i * 30f, 450f).onClick.AddListener(showTab[i]);
+            }
+            GameObject itemHolder = WirePrefab(Prefab("ItemHolder", typeof(RectTransform), typeof(ResearchItemHolder), typeof(UnityEngine.UI.VerticalLayoutGroup)));
+            GameObject childrenHolder = WirePrefab(Prefab("ChildrenHolder", typeof(RectTransform), typeof(ResearchChildrenHolder), typeof(UnityEngine.UI.HorizontalLayoutGroup)));
+            foreach (Transform part in itemHolder.transform.Cast<Transform>().Concat(childrenHolder.transform.Cast<Transform>()))
+            {
+                var room = Add<UnityEngine.UI.LayoutElement>(part.gameObject);
+                room.preferredWidth = room.preferredHeight = 0f;
+            }
+            research.ItemHolder = itemHolder.GetComponent<ResearchItemHolder>();
+            research.ChildrenHolder = childrenHolder.GetComponent<ResearchChildrenHolder>();
             ResearchDetail detail = research.ResearchDetail = AddUi<ResearchDetail>("ResearchDetail", research.transform);
+            ((RectTransform)detail.transform).anchoredPosition = new Vector2(450f, 0f);
             detail.LockedDescription = AddUi<TMPro.TextMeshProUGUI>("LockedDescription", detail.transform);
             Add<UnityEngine.Localization.Components.LocalizeStringEvent>(detail.LockedDescription.gameObject);
-            detail.DetailResearchButton = AddUi<UIElements.MultiTargetButton>("DetailResearchButton", detail.transform);
+            detail.DetailResearchButton = Place(AddUi<UIElements.MultiTargetButton>("DetailResearchButton", detail.transform), 0f, 90f);
             detail.DetailResearchButton.onClick.AddListener(detail.ResearchClicked);
-            ResearchPanelItem item = research.ResearchPanelItemPrefab = ResearchItemPrefab("ResearchPanelItemPrefab");
+            ResearchPanelItem item = research.ResearchPanelItemPrefab = ResearchItemPrefab("ResearchPanelItemPrefab", i => new UnityEngine.UI.Selectable[] { i.ResearchButton });
             UnityEditor.Events.UnityEventTools.AddPersistentListener(item.ResearchButton.onClick, item.ResearchButtonClicked);
-            ResearchPanelItem editorItem = research.EditorResearchPanelItemPrefab = ResearchItemPrefab("EditorResearchPanelItemPrefab");
+            ResearchPanelItem editorItem = research.EditorResearchPanelItemPrefab = ResearchItemPrefab("EditorResearchPanelItemPrefab",
+                i => new UnityEngine.UI.Selectable[] { i.ResearchButton, i.DefaultResearchedStateToggle, i.ResearchableStateToggle });
             UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(editorItem.DefaultResearchedStateToggle.onValueChanged, editorItem.ToggleResearchedOnStartClicked);
             UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(editorItem.ResearchableStateToggle.onValueChanged, editorItem.ToggleLockedClicked);
             return research;

@@ -242,7 +242,6 @@ namespace Host
             gameButtons.BuyButton = (gameButtons.BuyButtonHolder = EditorGameButton("BuyButtonHolder", gameButtons.transform, gameButtons.BuyClicked)).Button;
             gameButtons.ContractsButton = (gameButtons.ContractsButtonHolder = EditorGameButton("ContractsButtonHolder", gameButtons.transform, gameButtons.ContractsClicked)).Button;
             gameButtons.ResearchButton = (gameButtons.ResearchButtonHolder = EditorGameButton("ResearchButtonHolder", gameButtons.transform, gameButtons.ResearchClicked)).Button;
-            Row(-480, gameButtons.BuildButtonHolder.gameObject, gameButtons.BuyButtonHolder.gameObject, gameButtons.ContractsButtonHolder.gameObject, gameButtons.ResearchButtonHolder.gameObject);
             Children(gameButtons, "BuyButtonsPanel", "SecondaryButtonsPanel");
             gameButtons.ActiveContractsPanel = AddUi<LeftPanel>("ActiveContractsPanel", canvas.transform, false);
             var activeContracts = Add<ActiveContractsPanel>(gameButtons.ActiveContractsPanel.gameObject);
@@ -280,10 +279,14 @@ namespace Host
             pause.SaveList.transform.SetAsLastSibling();
             BoardPrefabParts(controllers);
             HudParts(controllers);
+            Row(-480, gameButtons.BuildButtonHolder.gameObject, gameButtons.BuyButtonHolder.gameObject, gameButtons.ContractsButtonHolder.gameObject, gameButtons.ResearchButtonHolder.gameObject,
+                gameButtons.transform.Find(nameof(GameButtons.ShowContracts)).gameObject, gameButtons.transform.Find(nameof(GameButtons.ShowBuild)).gameObject);
             foreach (GameButton holder in new[] { gameButtons.BuildButtonHolder, gameButtons.BuyButtonHolder, gameButtons.ContractsButtonHolder, gameButtons.ResearchButtonHolder })
             {
                 PassClicks(holder.gameObject);
             }
+            PassClicks(gameButtons.ResearchPanel.gameObject);
+            PassClicks(subtitles.gameObject);
             foreach (TrainDetail detail in controllers.GetComponentsInChildren<TrainDetail>(true))
             {
                 detail.ControlVisibilityByCanvas = true;
@@ -340,12 +343,14 @@ namespace Host
         }
 
         /// <summary>
-        /// The clock and its speed buttons, each with the call its click makes, and the benchmark
-        /// panel, awake so that it hears the level start.
+        /// The clock at the top of the screen and its speed buttons in a row right of it, each with
+        /// the call its click makes (its border lets the pointer through), and the benchmark panel,
+        /// awake so that it hears the level start.
         /// </summary>
         private static TimeInfo TimeHud(Transform parent)
         {
             var info = AddUi<TimeInfo>("PanelTime", parent);
+            ((RectTransform)info.transform).anchoredPosition = new Vector2(0f, 480f);
             info.BenchmarkTimePanel = AddUi<BenchmarkTimePanel>("BenchmarkTimePanel", info.transform);
             Children(info.BenchmarkTimePanel, "SwitchBenchmarkGlobal", "SwitchBenchmarkFriends", "SwitchBenchmarkPersonal");
             info.PauseButton = SpeedButton("PauseButton", info.transform, 0, info.TimePauseSet);
@@ -360,7 +365,9 @@ namespace Host
         {
             var button = AddUi<TimeButton>(name, parent);
             button.TimeMultiplier = multiplier;
-            button.Button = Add<MultiTargetButton>(button.gameObject);
+            button.Button = Place(Add<MultiTargetButton>(button.gameObject), 80f + parent.childCount * 30f, 0f);
+            button.Border = AddUi<Image>("Border", button.transform);
+            button.Border.raycastTarget = false;
             button.Button.onClick.AddListener(onClick);
             Children(button, "PrimaryTooltip", "DisabledBySpeedConstraintTooltip");
             return button;

@@ -20,9 +20,10 @@ namespace Host
         /// awake: the leaderboard's panel, and the options view, with a colour preview and a label
         /// for each station colour; the options' widgets call UpdateSettings when they change, the
         /// volume sliders run in decibels down to silence (-80), the interface scale in percent,
-        /// and the window-mode dropdown holds its two modes. An offered contract's Accept and Decline
-        /// sit in its normal buttons, its Ok in its info buttons. The station timetable's timeline
-        /// has its time axis.
+        /// and the window-mode dropdown holds its two modes; the widgets stand in a row above the
+        /// centre, and the key bindings' headers let a click through. An offered contract's Accept
+        /// and Decline sit in its normal buttons, its Ok in its info buttons. The station
+        /// timetable's timeline has its time axis.
         /// </summary>
         internal static AbstractModal ModalPrefab(Type type)
         {
@@ -54,6 +55,7 @@ namespace Host
             if (options != null)
             {
                 options.Fullscreen.AddOptions(new List<string> { nameof(FullScreenMode.FullScreenWindow), nameof(FullScreenMode.Windowed) });
+                int place = 0;
                 foreach (Selectable widget in options.GetComponentsInChildren<Selectable>(true))
                 {
                     if (widget is Slider range)
@@ -65,8 +67,10 @@ namespace Host
                     if (changed != null)
                     {
                         UnityEventTools.AddVoidPersistentListener(changed, options.UpdateSettings);
+                        Place(widget, -255f + place++ * 30f, 270f);
                     }
                 }
+                PassClicks(options.OptionsHeaderPrefab.gameObject);
             }
             return modal;
         }

@@ -1,4 +1,4 @@
-// Stand-in for TextMeshPro: TMP_Dropdown with real options, value and onValueChanged; the list is not drawn (stand-in-only SelectOption picks an item).
+// Stand-in for TextMeshPro: TMP_Dropdown with real options, value and onValueChanged; shown, it lists its options below it, each a toggle that a click chooses, on a canvas above the others.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -47,6 +47,7 @@ namespace TMPro
         [SerializeField] private bool m_MultiSelect;
 
         private bool m_Expanded;
+        private GameObject m_Dropdown;
         public List<OptionData> options { get { return m_Options.options; } set { m_Options.options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
@@ -127,11 +128,40 @@ namespace TMPro
                 return;
             }
             m_Expanded = true;
+            m_Dropdown = new GameObject("Dropdown List", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
+            m_Dropdown.transform.SetParent(transform, false);
+            var canvas = m_Dropdown.GetComponent<Canvas>();
+            canvas.overrideSorting = true;
+            canvas.sortingOrder = 30000;
+            var size = ((RectTransform)transform).rect.size;
+            for (var i = 0; i < options.Count; i++)
+            {
+                var item = new GameObject("Item " + i + ": " + options[i].text, typeof(RectTransform), typeof(Image), typeof(Toggle));
+                item.transform.SetParent(m_Dropdown.transform, false);
+                var rect = (RectTransform)item.transform;
+                rect.sizeDelta = size;
+                rect.anchoredPosition = new Vector2(0f, -(i + 1) * size.y);
+                var toggle = item.GetComponent<Toggle>();
+                toggle.targetGraphic = item.GetComponent<Image>();
+                toggle.SetIsOnWithoutNotify(i == m_Value);
+                var index = i;
+                toggle.onValueChanged.AddListener(_ => OnSelectItem(index));
+            }
+        }
+
+        private void OnSelectItem(int index)
+        {
+            value = index;
+            Hide();
         }
 
         public void Hide()
         {
             m_Expanded = false;
+            if (m_Dropdown != null)
+            {
+                Destroy(m_Dropdown);
+            }
             if (IsActive())
             {
                 Select();
@@ -162,6 +192,10 @@ namespace TMPro
         protected override void OnDisable()
         {
             m_Expanded = false;
+            if (m_Dropdown != null)
+            {
+                Destroy(m_Dropdown);
+            }
             base.OnDisable();
         }
     }

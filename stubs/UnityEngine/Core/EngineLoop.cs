@@ -31,6 +31,12 @@ namespace UnityEngine
 
         public static List<Exception> Exceptions { get; } = new List<Exception>();
 
+        /// <summary>
+        /// The project's script execution order: when objects wake together, the types with a lower
+        /// number wake first (the default time is 0).
+        /// </summary>
+        public static Dictionary<Type, int> ExecutionOrder { get; } = new Dictionary<Type, int>();
+
         internal static float LevelLoadTime;
 
         private static EngineSynchronizationContext mainThreadContext;

@@ -120,13 +120,20 @@ namespace UnityEngine
             {
                 return;
             }
-            foreach (GameObject go in HierarchyObjects().ToList())
+            List<GameObject> objects = HierarchyObjects().ToList();
+            foreach (int order in EngineLoop.ExecutionOrder.Values.Append(0).Distinct().OrderBy(o => o).ToList())
             {
-                if (go.activeInHierarchy && !go.isDestroyed)
+                foreach (GameObject go in objects)
                 {
-                    foreach (Component c in go.components.ToList())
+                    if (go.activeInHierarchy && !go.isDestroyed)
                     {
-                        (c as Behaviour)?.Activated();
+                        foreach (Component c in go.components.ToList())
+                        {
+                            if (EngineLoop.ExecutionOrder.GetValueOrDefault(c.GetType()) == order)
+                            {
+                                (c as Behaviour)?.Activated();
+                            }
+                        }
                     }
                 }
             }
