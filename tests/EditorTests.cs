@@ -8,6 +8,7 @@ using Game.Hud.MainMenu;
 using Game.Hud.Menu;
 using Game.Level;
 using Game.LevelEditor;
+using Game.LevelEditor.RushHour;
 using Game.LevelStorage;
 using Game.Railroad;
 using UnityEngine;
@@ -133,6 +134,41 @@ namespace Tests
             Assert.True(editor.EditorPauseController.IsShown());
             PointerClick(Element(editor.EditorPauseController, nameof(editor.EditorPauseController.MainMenu)));
             WaitForMenu();
+        }
+
+        [Fact]
+        public void ARushHourLevelsWavePhasesAreAddedInTheModePanelWhichLeavesTheBarToThePointer()
+        {
+            Boot();
+            PointerClick(Object.FindObjectOfType<MainMenu>().SkipIntroButton);
+            EditorController editor = OpenEditor();
+            CreateLevel(editor, "Waves");
+            EditorGameButtons buttons = editor.EditorGameButtons;
+            // Another mode is taken once the dialog that asks for it is answered.
+            TMPro.TMP_Dropdown mode = buttons.SettingsPanel.ModeDropdown;
+            PointerClick(mode, 0);
+            PointerClick(mode.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name.EndsWith(": RushHour")));
+            PointerClick(Object.FindObjectOfType<Game.Hud.Modals.GenericModal>().FirstButton);
+            Assert.Equal(ScoringModel.RushHour, editor.LevelController.CurrentLevel.LevelDefinition.ScoringModel);
+
+            PointerClick(buttons.ModeConfigurationButton, 10);
+            WaveOnsetPhasesPanel phases = buttons.WaveOnsetPhasesPanel;
+            Assert.True(phases.IsShown());
+            PointerClick(phases.WaveOnsetPhasesList, nameof(WaveOnsetPhasesList.NewEntryClicked));
+            Assert.Equal(2, editor.LevelController.CurrentLevel.RushHourConfiguration.waveOnsetPhases.Count);
+            Assert.Equal(1, phases.ShownPhase);
+            PointerClick(phases, nameof(WaveOnsetPhasesPanel.ShowNextPhase));
+            Assert.Equal(0, phases.ShownPhase);
+
+            // The graph leaves the bar's buttons free: Share takes the panel's place, and Mode closes it.
+            Assert.Equal(buttons.PlayMapButton.gameObject, UnityEngine.EventSystems.EventSystem.PointerMove(buttons.PlayMapButton.transform.position));
+            PointerClick(buttons.ShareButton);
+            Assert.False(phases.IsShown());
+            Assert.True(buttons.ShareLevelPanel.IsShown());
+            PointerClick(buttons.ModeConfigurationButton, 10);
+            Assert.True(phases.IsShown());
+            PointerClick(buttons.ModeConfigurationButton);
+            Assert.False(phases.IsShown());
         }
     }
 }

@@ -134,6 +134,11 @@ namespace Tests
             Assert.Equal(0, wallet.ResearchPointsPrimary);
             Assert.True(detail.DetailResearchUpgradedButton.gameObject.activeSelf);
             Assert.True(coachYard.Button.interactable);
+            // What it unlocks is told in a dialog, until it is closed.
+            var unlocked = Object.FindObjectOfType<Game.Hud.Modals.UpgradeInstallationModal>();
+            Assert.Equal(item.Item.Title, unlocked.Title.text);
+            PointerClick(unlocked, nameof(unlocked.Hide));
+            Assert.Null(Object.FindObjectOfType<Game.Hud.Modals.UpgradeInstallationModal>());
 
             // Closed, the research screen leaves nothing of it under the pointer.
             PointerClick(buttons.ResearchButton);

@@ -104,7 +104,7 @@ namespace Tests
             keyboard[Key.F5].StandInSetValue(0f);
             Assert.Equal(60, Application.targetFrameRate);
 
-            Escape();
+            PointerClick(Object.FindObjectOfType<ModalOptions>(), nameof(ModalOptions.Hide));
             Restart();
 
             Assert.Equal(60, Application.targetFrameRate);
@@ -208,7 +208,7 @@ namespace Tests
             Choose(languages, languages.options[Array.IndexOf(codes, "fr")].text);
             Assert.Equal("fr", LocalizationSettings.SelectedLocale.Identifier.Code);
 
-            Escape();
+            PointerClick(Object.FindObjectOfType<ModalOptions>(), nameof(ModalOptions.Hide));
             Restart();
             Assert.Equal("fr", LocalizationSettings.SelectedLocale.Identifier.Code);
         }

@@ -266,11 +266,16 @@ namespace Host
 
         /// <summary>
         /// The Rush Hour wave phases: the phase list with its row prefab, and the trains of the
-        /// phase shown. The panel and its lists start hidden; the bar's mode button shows them.
+        /// phase shown. The panel and its lists start hidden; the bar's mode button shows them. Its
+        /// graph lies below the bar, so that its labels and legend leave the bar's buttons free. As
+        /// a left panel, it closes with the others when the bar closes all panels.
         /// </summary>
         private static WaveOnsetPhasesPanel WaveOnsetPhasesPanel(Transform parent)
         {
             var panel = AddUi<WaveOnsetPhasesPanel>("WaveOnsetPhasesPanel", parent, false);
+            Add<LeftPanel>(panel.gameObject);
+            panel.Graph = AddUi<GraphTimeSpanInt>("Graph", panel.transform);
+            ((RectTransform)panel.Graph.transform).anchoredPosition = new Vector2(0f, -300f);
             panel.WaveOnsetPhasesList = AddUi<WaveOnsetPhasesList>("WaveOnsetPhasesList", panel.transform, false);
             panel.WaveOnsetPhasesList.WaveOnsetPhasesItem = Row(WirePrefab(Prefab("WaveOnsetPhasesItem", typeof(RectTransform), typeof(WaveOnsetPhasesItem))).GetComponent<WaveOnsetPhasesItem>(), -945f);
             panel.WaveOnsetPhaseTrainList = AddUi<WaveOnsetPhaseTrainsList>("WaveOnsetPhaseTrainList", panel.transform, false);

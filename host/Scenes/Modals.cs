@@ -23,12 +23,14 @@ namespace Host
         /// and the window-mode dropdown holds its two modes; the widgets stand in a row above the
         /// centre, and the key bindings' headers let a click through. An offered contract's Accept
         /// and Decline sit in its normal buttons, its Ok in its info buttons. The station
-        /// timetable's timeline has its time axis.
+        /// timetable's timeline has its time axis. The options, the leaderboard, the upgrade's
+        /// information and the refused rejection close with Esc, as with their close buttons.
         /// </summary>
         internal static AbstractModal ModalPrefab(Type type)
         {
             GameObject prefab = Prefab(type.Name, typeof(RectTransform), type);
             var modal = (AbstractModal)prefab.GetComponent(type);
+            modal.ClosableWithEscape |= modal is ModalOptions || modal is LeaderboardModal || modal is UpgradeInstallationModal || modal is StopContractRejectionModal;
             if (modal is LeaderboardModal leaderboard)
             {
                 leaderboard.LeaderboardPanel = PrefabChild(prefab, "LeaderboardPanel", typeof(RectTransform), typeof(LeaderboardPanel)).GetComponent<LeaderboardPanel>();
