@@ -145,9 +145,8 @@ namespace Tests
             CreateLevel(editor, "Waves");
             EditorGameButtons buttons = editor.EditorGameButtons;
             // Another mode is taken once the dialog that asks for it is answered.
-            TMPro.TMP_Dropdown mode = buttons.SettingsPanel.ModeDropdown;
-            PointerClick(mode, 0);
-            PointerClick(mode.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name.EndsWith(": RushHour")));
+            Choose(buttons.SettingsPanel.ModeDropdown, nameof(ScoringModel.RushHour));
+            EngineLoop.Run(5);
             PointerClick(Object.FindObjectOfType<Game.Hud.Modals.GenericModal>().FirstButton);
             Assert.Equal(ScoringModel.RushHour, editor.LevelController.CurrentLevel.LevelDefinition.ScoringModel);
 

@@ -207,6 +207,13 @@ namespace Tests
             EngineLoop.Run(frames);
         }
 
+        // A dropdown's option chosen as a player does: the dropdown, then the option in its list.
+        protected static void Choose(TMP_Dropdown dropdown, string option)
+        {
+            PointerClick(dropdown, 0);
+            PointerClick(dropdown.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name.EndsWith(": " + option)), 0);
+        }
+
         // A click on a station's sign on the board, which opens its detail, then the given frames.
         protected static void Sign(string station, int frames)
         {

@@ -213,13 +213,6 @@ namespace Tests
             Assert.Equal("fr", LocalizationSettings.SelectedLocale.Identifier.Code);
         }
 
-        // A dropdown's option chosen as a player does: the dropdown, then the option in its list.
-        private static void Choose(TMPro.TMP_Dropdown dropdown, string option)
-        {
-            PointerClick(dropdown, 0);
-            PointerClick(dropdown.GetComponentsInChildren<Toggle>().Single(t => t.name.EndsWith(": " + option)), 0);
-        }
-
         // A slider pressed where it stands for the value.
         private static void Slide(Slider slider, float value)
         {
