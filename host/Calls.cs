@@ -62,6 +62,11 @@ namespace Host
             (typeof(UpgradeInstallationModal), nameof(UpgradeInstallationModal.Hide), null),
             (typeof(StopContractRejectionModal), nameof(StopContractRejectionModal.Hide), null),
             (typeof(ModalOptions), nameof(ModalOptions.Hide), null),
+            (typeof(Options), nameof(Options.ShowGameplay), nameof(Options.GameplayButton)),
+            (typeof(Options), nameof(Options.ShowVideo), nameof(Options.VideoButton)),
+            (typeof(Options), nameof(Options.ShowAudio), nameof(Options.AudioButton)),
+            (typeof(Options), nameof(Options.ShowControls), nameof(Options.ControlsButton)),
+            (typeof(Options), nameof(Options.ShowAccessibility), nameof(Options.AccessibilityButton)),
             (typeof(PlayTutorialModal), nameof(PlayTutorialModal.YesClicked), null),
             (typeof(PlayTutorialModal), nameof(PlayTutorialModal.NoClicked), null),
             (typeof(ResolutionConfigurationModal), nameof(ResolutionConfigurationModal.YesClicked), null),
@@ -262,6 +267,58 @@ namespace Host
             (typeof(TimetablePanelItemStop), nameof(TimetablePanelItemStop.RemoveClicked), null),
             (typeof(TimetablePanelItemStop), nameof(TimetablePanelItemStop.MoveUp), null),
             (typeof(TimetablePanelItemStop), nameof(TimetablePanelItemStop.MoveDown), null),
+        };
+
+        /// <summary>
+        /// The holders and contents that the game's views show and hide, each with the fields of
+        /// the parts that its prefab holds in it (a holder inside another is put in it first).
+        /// </summary>
+        private static readonly (Type type, string holder, string[] parts)[] Holders =
+        {
+            (typeof(GameButton), nameof(GameButton.BadgeHolder), new[] { nameof(GameButton.Badge) }),
+            (typeof(EditorGameButtons), nameof(EditorGameButtons.ResearchButtonHolder), new[] { nameof(EditorGameButtons.ResearchButton) }),
+            (typeof(EditorGameButtons), nameof(EditorGameButtons.ModeConfigurationButtonHolder), new[] { nameof(EditorGameButtons.ModeConfigurationButton) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.IdContent), new[] { nameof(SettingsPanel.IdField) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.WidthFieldContent), new[] { nameof(SettingsPanel.WidthField) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.HeightFieldContent), new[] { nameof(SettingsPanel.HeightField) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.ModeContent), new[] { nameof(SettingsPanel.ModeDropdown) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.InventoryContent), new[] { nameof(SettingsPanel.InventoryToggle) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.BuildingEnabledContent), new[] { nameof(SettingsPanel.BuildingEnabledToggle) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.StartingMoneyContent), new[] { nameof(SettingsPanel.StartingMoneyField) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.PerfectTimeFieldContent), new[] { nameof(SettingsPanel.PerfectTimeField) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.WaveTrainEnterTimeoutContent), new[] { nameof(SettingsPanel.WaveTrainEnterTimeoutField) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.DifficultyContent), new[] { nameof(SettingsPanel.Difficulty) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.ModeChecklistTrainsContent), new[] { nameof(SettingsPanel.ModeChecklistTrainsToggle) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.ModeChecklistStationsContent), new[] { nameof(SettingsPanel.ModeChecklistStationsToggle) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.ModeChecklistTwoStopsContent), new[] { nameof(SettingsPanel.ModeChecklistTwoStopsToggle) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.ModeChecklistStationSignsContent), new[] { nameof(SettingsPanel.ModeChecklistStationSignsToggle) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.ModeChecklistInitialStationsContent), new[] { nameof(SettingsPanel.ModeChecklistInitialStationsToggle) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.ModeChecklistContent), new[]
+            {
+                nameof(SettingsPanel.ModeChecklistTrainsContent), nameof(SettingsPanel.ModeChecklistStationsContent), nameof(SettingsPanel.ModeChecklistTwoStopsContent),
+                nameof(SettingsPanel.ModeChecklistStationSignsContent), nameof(SettingsPanel.ModeChecklistInitialStationsContent)
+            }),
+            (typeof(TimetablePanelItem), nameof(TimetablePanelItem.OccurrenceDropdownContent), new[] { nameof(TimetablePanelItem.OccurrenceDropdown) }),
+            (typeof(Options), nameof(Options.GameplayContent), new[] { nameof(Options.LeaderboardSubmissions) }),
+            (typeof(Options), nameof(Options.VideoContent), new[]
+            {
+                nameof(Options.Fullscreen), nameof(Options.Resolutions), nameof(Options.FpsLimit), nameof(Options.FpsLimitDisabledTooltip), nameof(Options.VSync),
+                nameof(Options.UIScaleSlider), nameof(Options.ChromaticAberration), nameof(Options.TrainParticles), nameof(Options.Lights), nameof(Options.Vignette)
+            }),
+            (typeof(Options), nameof(Options.AudioContent), new[]
+            {
+                nameof(Options.MasterVolumeSlider), nameof(Options.UiVolumeSlider), nameof(Options.AlertsVolumeSlider),
+                nameof(Options.MusicVolumeSlider), nameof(Options.AmbientVolumeSlider), nameof(Options.VoiceVolumeSlider)
+            }),
+            (typeof(Options), nameof(Options.ControlsContent), new[] { nameof(Options.ControlsInputActionsContent) }),
+            (typeof(Options), nameof(Options.AccessibilityContent), new[]
+            {
+                nameof(Options.Languages), nameof(Options.ColorTimelineBlinking), nameof(Options.ColorTimelineStopping), nameof(Options.ColorTimelinePassing),
+                nameof(Options.ColorTimelinePast), nameof(Options.ColorTrackSpeed0), nameof(Options.ColorTrackSpeed1), nameof(Options.ColorTrackSpeed2),
+                nameof(Options.ColorTrackSpeed3), nameof(Options.ColorStationSignsDefault), nameof(Options.ColorsStationSigns), nameof(Options.ColorsStationSignsLabels),
+                nameof(Options.Subtitles), nameof(Options.TrackSpeedOriginalText), nameof(Options.TrackSpeedBasicText), nameof(Options.TrackSpeedAdvancedText),
+                nameof(Options.TrackSpeedCorridorText)
+            }),
         };
     }
 }

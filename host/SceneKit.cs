@@ -339,7 +339,8 @@ namespace Host
         private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Component, object> Joined = new System.Runtime.CompilerServices.ConditionalWeakTable<Component, object>();
 
         /// <summary>
-        /// Joins the calls of <see cref="Calls"/> that a component's prefab or scene gives it, once.
+        /// Joins the calls of <see cref="Calls"/> that a component's prefab or scene gives it, and
+        /// puts its parts in their <see cref="Holders"/>, once.
         /// </summary>
         private static void JoinCalls(Component component)
         {
@@ -352,6 +353,42 @@ namespace Host
             {
                 Join(component, handler, field);
             }
+            foreach ((Type type, string holder, string[] parts) in Holders.Where(h => h.type.IsInstanceOfType(component)))
+            {
+                Hold(component, holder, parts);
+            }
+        }
+
+        /// <summary>
+        /// Puts the parts of owner's own that its fields name in the object of its holder field,
+        /// where the game's prefab holds them, each keeping its place.
+        /// </summary>
+        private static void Hold(Component owner, string holder, string[] parts)
+        {
+            Transform into = ((GameObject)FieldValue(owner, holder)).transform;
+            foreach (object part in parts.Select(p => FieldValue(owner, p)))
+            {
+                foreach (Transform t in (part as Array ?? new[] { part }).Cast<object>().Select(o => o is GameObject go ? go.transform : ((Component)o).transform))
+                {
+                    if (t != owner.transform && owner.GetComponentsInChildren<Transform>(true).Contains(t))
+                    {
+                        t.SetParent(into, true);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The value of owner's field of that name, declared by its class or a base class.
+        /// </summary>
+        private static object FieldValue(Component owner, string field)
+        {
+            object value = null;
+            for (Type t = owner.GetType(); field != null && value == null && t != null; t = t.BaseType)
+            {
+                value = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)?.GetValue(owner);
+            }
+            return value;
         }
 
         private static object Blank(string name, Type type, Transform owner, System.Collections.Generic.List<Component> scene, bool inPrefab, int depth)
@@ -513,11 +550,7 @@ namespace Host
         public static Selectable Join(Component owner, string handler, string field = null, object argument = null)
         {
             MethodInfo method = owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(m => !m.IsPublic).First(m => m.Name == handler);
-            object value = null;
-            for (Type t = owner.GetType(); field != null && value == null && t != null; t = t.BaseType)
-            {
-                value = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)?.GetValue(owner);
-            }
+            object value = FieldValue(owner, field);
             GameObject go = value is Component component ? component.gameObject : value as GameObject ??
                 Child(handler, owner.transform, true, true, !owner.gameObject.scene.IsValid());
             Type parameter = method.GetParameters().FirstOrDefault()?.ParameterType;

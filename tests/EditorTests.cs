@@ -137,6 +137,34 @@ namespace Tests
         }
 
         [Fact]
+        public void TheSettingsAndTheBarShowWhatANewLevelAndEachModeTakeAndOnlyARushHourTimetableRowShowsItsOccurrence()
+        {
+            Boot();
+            PointerClick(Object.FindObjectOfType<MainMenu>().SkipIntroButton);
+            EditorController editor = OpenEditor();
+            EditorGameButtons buttons = editor.EditorGameButtons;
+            SettingsPanel s = buttons.SettingsPanel;
+            Component[] parts = { s.WidthField, s.HeightField, s.IdField, s.ModeDropdown, s.Difficulty, s.InventoryToggle, s.StartingMoneyField, s.PerfectTimeField,
+                s.WaveTrainEnterTimeoutField, s.ModeChecklistTrainsToggle, s.ModeChecklistStationsToggle, buttons.ResearchButton, buttons.ModeConfigurationButton };
+            string Shown() => string.Concat(parts.Select(p => p.gameObject.activeInHierarchy ? "1" : "0"));
+            Assert.Equal("1100000000000", Shown());
+
+            // A new level is an Economy level, with a train in its timetable.
+            CreateLevel(editor, "Modes");
+            TimetablePanel timetable = Ctx.Deps.DetailPanel.TimetablePanel;
+            PointerClick(timetable, nameof(TimetablePanel.NewEntryClicked));
+            PointerClick(timetable.EditorDetailPanel.TimetableDetailPanel, nameof(TimetableDetailPanel.BackClicked));
+            TimetablePanelItem row = timetable.GetComponentsInChildren<TimetablePanelItem>().Single();
+            Assert.Equal("0011101100010", Shown());
+            Assert.False(row.OccurrenceDropdown.gameObject.activeInHierarchy);
+            ChangeMode(s, ScoringModel.Score);
+            Assert.Equal("0011110101010", Shown());
+            ChangeMode(s, ScoringModel.RushHour);
+            Assert.Equal("0011100110101", Shown());
+            Assert.True(row.OccurrenceDropdown.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
         public void ARushHourLevelsWavePhasesAreAddedInTheModePanelWhichLeavesTheBarToThePointer()
         {
             Boot();
@@ -144,10 +172,7 @@ namespace Tests
             EditorController editor = OpenEditor();
             CreateLevel(editor, "Waves");
             EditorGameButtons buttons = editor.EditorGameButtons;
-            // Another mode is taken once the dialog that asks for it is answered.
-            Choose(buttons.SettingsPanel.ModeDropdown, nameof(ScoringModel.RushHour));
-            EngineLoop.Run(5);
-            PointerClick(Object.FindObjectOfType<Game.Hud.Modals.GenericModal>().FirstButton);
+            ChangeMode(buttons.SettingsPanel, ScoringModel.RushHour);
             Assert.Equal(ScoringModel.RushHour, editor.LevelController.CurrentLevel.LevelDefinition.ScoringModel);
 
             PointerClick(buttons.ModeConfigurationButton, 10);
@@ -168,6 +193,14 @@ namespace Tests
             Assert.True(phases.IsShown());
             PointerClick(buttons.ModeConfigurationButton);
             Assert.False(phases.IsShown());
+        }
+
+        // Another mode is taken once the dialog that asks for it is answered.
+        private static void ChangeMode(SettingsPanel settings, ScoringModel mode)
+        {
+            Choose(settings.ModeDropdown, mode.ToString());
+            EngineLoop.Run(5);
+            PointerClick(Object.FindObjectOfType<Game.Hud.Modals.GenericModal>().FirstButton);
         }
     }
 }

@@ -157,12 +157,20 @@ namespace Tests
             ((TimeController)deps.GameControllers.TimeController).Time25();
             EngineLoop.RunUntil(() => contracts.OfferedContracts.Any(), 60000);
             Contract offered = contracts.OfferedContracts.First();
+            // The offer's badge on the contracts button goes when the panel opens, and the next offer brings it back.
+            TMPro.TextMeshProUGUI badge = buttons.ContractsButtonHolder.Badge;
+            EngineLoop.Run(1);
+            Assert.True(badge.gameObject.activeInHierarchy);
+            Assert.Equal("1", badge.text);
 
             PointerClick(buttons.ContractsButton);
+            Assert.False(badge.gameObject.activeInHierarchy);
             NewContractItem offer = null;
             EngineLoop.RunUntil(() => (offer = Object.FindObjectsOfType<NewContractItem>().FirstOrDefault(r => r.Item == offered)) != null, 40);
             PointerClick(offer.AcceptButton);
             Assert.False(buttons.ContractsPanel.IsShown());
+            EngineLoop.RunUntil(() => badge.gameObject.activeInHierarchy, 60000);
+            Assert.Equal("1", badge.text);
 
             PointerClick(buttons.ContractsButton);
             EngineLoop.Run(2);

@@ -82,6 +82,9 @@ namespace Tests
             PointerClick(menu.SkipIntroButton);
             PointerClick(menu.OptionsButton);
             Options options = Object.FindObjectOfType<Options>();
+            // The options open on Video, and each tab shows its own widgets only.
+            Assert.True(options.Resolutions.gameObject.activeInHierarchy);
+            Assert.False(options.MusicVolumeSlider.gameObject.activeInHierarchy);
             // Another screen mode is taken at once and asks to be kept; left unanswered, the old one comes back.
             Choose(options.Resolutions, "1600 x 900");
             Assert.Equal((1600, 900), (Screen.width, Screen.height));
@@ -89,15 +92,20 @@ namespace Tests
             EngineLoop.Run(maxSeconds: 21);
             Assert.Equal((1920, 1080), (Screen.width, Screen.height));
             Choose(options.FpsLimit, "60 fps");
+            PointerClick(options.AudioButton);
+            Assert.False(options.Resolutions.gameObject.activeInHierarchy);
             Slide(options.MusicVolumeSlider, -20);
             Slide(options.MasterVolumeSlider, -6);
             Color blinking = new Color(0.2f, 0.4f, 0.6f, 1f);
+            PointerClick(options.AccessibilityButton);
+            Assert.False(options.MusicVolumeSlider.gameObject.activeInHierarchy);
             options.ColorTimelineBlinking.PickColor();
             EngineLoop.Run(3);
             ColorPickerModal picker = Object.FindObjectOfType<ColorPickerModal>();
             picker.colorPicker.Color = blinking;
             PointerClick(Element(picker, nameof(picker.AcceptClicked)));
             Keyboard keyboard = InputSystem.AddDevice<Keyboard>();
+            PointerClick(options.ControlsButton);
             options.ControlsInputActionsContent.GetComponentsInChildren<RebindActionUI>().Single(r => r.actionReference.action.name == "Time5").StartInteractiveRebind();
             keyboard[Key.F5].StandInSetValue(1f);
             EngineLoop.Run(2);
@@ -202,6 +210,7 @@ namespace Tests
             MainMenu menu = Object.FindObjectOfType<MainMenu>();
             PointerClick(menu.SkipIntroButton);
             PointerClick(menu.OptionsButton);
+            PointerClick(Object.FindObjectOfType<Options>().AccessibilityButton);
             TMPro.TMP_Dropdown languages = Object.FindObjectOfType<Options>().Languages;
             string[] codes = languages.options.Select(o => o.text.Split('(', ')')[^2]).ToArray();
             Assert.Equal(new[] { "en", "zh-Hans", "fr", "jp-JP", "de" }, codes);
