@@ -62,6 +62,12 @@ namespace Host
             (typeof(UpgradeInstallationModal), nameof(UpgradeInstallationModal.Hide), null),
             (typeof(StopContractRejectionModal), nameof(StopContractRejectionModal.Hide), null),
             (typeof(ModalOptions), nameof(ModalOptions.Hide), null),
+            (typeof(Options), nameof(Options.ResetGameplaySettings), null),
+            (typeof(Options), nameof(Options.ResetVideoSettings), null),
+            (typeof(Options), nameof(Options.ResetAudioSettings), null),
+            (typeof(Options), nameof(Options.ResetControls), null),
+            (typeof(Options), nameof(Options.ResetAcccessibility), null),
+            (typeof(Options), nameof(Options.ResetAllSettings), null),
             (typeof(Options), nameof(Options.ShowGameplay), nameof(Options.GameplayButton)),
             (typeof(Options), nameof(Options.ShowVideo), nameof(Options.VideoButton)),
             (typeof(Options), nameof(Options.ShowAudio), nameof(Options.AudioButton)),
@@ -205,6 +211,17 @@ namespace Host
             (typeof(SettingsPanel), nameof(SettingsPanel.TrainEnterTimeoutIncreaseClicked), null),
             (typeof(SettingsPanel), nameof(SettingsPanel.TrainEnterTimeoutDecreaseClicked), null),
             (typeof(SettingsPanel), nameof(SettingsPanel.CaptureScreenshot), null),
+            (typeof(SettingsPanel), nameof(SettingsPanel.GenerateNewId), null),
+            (typeof(SettingsPanel), nameof(SettingsPanel.OpenWiki), null),
+            (typeof(SettingsPanel), nameof(SettingsPanel.FillComputedScore), null),
+            (typeof(SettingsPanel), nameof(SettingsPanel.ValidateMapSize), nameof(SettingsPanel.WidthField)),
+            (typeof(SettingsPanel), nameof(SettingsPanel.ValidateMapSize), nameof(SettingsPanel.HeightField)),
+            (typeof(TimeSlider), nameof(TimeSlider.SliderUpdated), nameof(TimeSlider.Slider)),
+            (typeof(TimeSlider), nameof(TimeSlider.PrevClicked), null),
+            (typeof(TimeSlider), nameof(TimeSlider.NextClicked), null),
+            (typeof(TimeSlider), nameof(TimeSlider.PrevMinute), null),
+            (typeof(TimeSlider), nameof(TimeSlider.NextMinute), null),
+            (typeof(TimeSlider), nameof(TimeSlider.TimeEditEnded), nameof(TimeSlider.TimeInput)),
             (typeof(ShareLevelPanel), nameof(ShareLevelPanel.CopyToClipboardClicked), nameof(ShareLevelPanel.CopyButton)),
             (typeof(ShareLevelPanel), nameof(ShareLevelPanel.SaveClicked), nameof(ShareLevelPanel.SaveButton)),
             (typeof(ShareLevelPanel), nameof(ShareLevelPanel.ShareClicked), nameof(ShareLevelPanel.ShareButton)),
@@ -243,6 +260,9 @@ namespace Host
             (typeof(WaveOnsetPhasesItem), nameof(WaveOnsetPhasesItem.ItemClicked), null),
             (typeof(TimetablePanel), nameof(TimetablePanel.NewEntryClicked), null),
             (typeof(TimetablePanel), nameof(TimetablePanel.MaximizeClicked), null),
+            (typeof(TimetablePanel), nameof(TimetablePanel.FilterByNumber), null),
+            (typeof(TimetablePanel), nameof(TimetablePanel.FilterByOrigin), null),
+            (typeof(TimetablePanel), nameof(TimetablePanel.FilterByDestination), null),
             (typeof(TimetablePanelItem), nameof(TimetablePanelItem.Clicked), null),
             (typeof(TimetablePanelItem), nameof(TimetablePanelItem.RemoveClicked), null),
             (typeof(TimetablePanelItem), nameof(TimetablePanelItem.OccurrenceChanged), nameof(TimetablePanelItem.OccurrenceDropdown)),
@@ -270,15 +290,16 @@ namespace Host
         };
 
         /// <summary>
-        /// The holders and contents that the game's views show and hide, each with the fields of
-        /// the parts that its prefab holds in it (a holder inside another is put in it first).
+        /// The holders and contents that the game's views show and hide, each with the parts that
+        /// its prefab holds in it: fields, or the elements joined to handlers of that name.
         /// </summary>
         private static readonly (Type type, string holder, string[] parts)[] Holders =
         {
             (typeof(GameButton), nameof(GameButton.BadgeHolder), new[] { nameof(GameButton.Badge) }),
             (typeof(EditorGameButtons), nameof(EditorGameButtons.ResearchButtonHolder), new[] { nameof(EditorGameButtons.ResearchButton) }),
             (typeof(EditorGameButtons), nameof(EditorGameButtons.ModeConfigurationButtonHolder), new[] { nameof(EditorGameButtons.ModeConfigurationButton) }),
-            (typeof(SettingsPanel), nameof(SettingsPanel.IdContent), new[] { nameof(SettingsPanel.IdField) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.IdContent), new[] { nameof(SettingsPanel.IdField), nameof(SettingsPanel.GenerateNewId) }),
+            (typeof(SettingsPanel), nameof(SettingsPanel.MapWikiContent), new[] { nameof(SettingsPanel.OpenWiki) }),
             (typeof(SettingsPanel), nameof(SettingsPanel.WidthFieldContent), new[] { nameof(SettingsPanel.WidthField) }),
             (typeof(SettingsPanel), nameof(SettingsPanel.HeightFieldContent), new[] { nameof(SettingsPanel.HeightField) }),
             (typeof(SettingsPanel), nameof(SettingsPanel.ModeContent), new[] { nameof(SettingsPanel.ModeDropdown) }),
@@ -299,25 +320,26 @@ namespace Host
                 nameof(SettingsPanel.ModeChecklistStationSignsContent), nameof(SettingsPanel.ModeChecklistInitialStationsContent)
             }),
             (typeof(TimetablePanelItem), nameof(TimetablePanelItem.OccurrenceDropdownContent), new[] { nameof(TimetablePanelItem.OccurrenceDropdown) }),
-            (typeof(Options), nameof(Options.GameplayContent), new[] { nameof(Options.LeaderboardSubmissions) }),
+            (typeof(Options), nameof(Options.GameplayContent), new[] { nameof(Options.LeaderboardSubmissions), nameof(Options.ResetGameplaySettings) }),
             (typeof(Options), nameof(Options.VideoContent), new[]
             {
                 nameof(Options.Fullscreen), nameof(Options.Resolutions), nameof(Options.FpsLimit), nameof(Options.FpsLimitDisabledTooltip), nameof(Options.VSync),
-                nameof(Options.UIScaleSlider), nameof(Options.ChromaticAberration), nameof(Options.TrainParticles), nameof(Options.Lights), nameof(Options.Vignette)
+                nameof(Options.UIScaleSlider), nameof(Options.ChromaticAberration), nameof(Options.TrainParticles), nameof(Options.Lights), nameof(Options.Vignette),
+                nameof(Options.ResetVideoSettings)
             }),
             (typeof(Options), nameof(Options.AudioContent), new[]
             {
                 nameof(Options.MasterVolumeSlider), nameof(Options.UiVolumeSlider), nameof(Options.AlertsVolumeSlider),
-                nameof(Options.MusicVolumeSlider), nameof(Options.AmbientVolumeSlider), nameof(Options.VoiceVolumeSlider)
+                nameof(Options.MusicVolumeSlider), nameof(Options.AmbientVolumeSlider), nameof(Options.VoiceVolumeSlider), nameof(Options.ResetAudioSettings)
             }),
-            (typeof(Options), nameof(Options.ControlsContent), new[] { nameof(Options.ControlsInputActionsContent) }),
+            (typeof(Options), nameof(Options.ControlsContent), new[] { nameof(Options.ControlsInputActionsContent), nameof(Options.ResetControls) }),
             (typeof(Options), nameof(Options.AccessibilityContent), new[]
             {
                 nameof(Options.Languages), nameof(Options.ColorTimelineBlinking), nameof(Options.ColorTimelineStopping), nameof(Options.ColorTimelinePassing),
                 nameof(Options.ColorTimelinePast), nameof(Options.ColorTrackSpeed0), nameof(Options.ColorTrackSpeed1), nameof(Options.ColorTrackSpeed2),
                 nameof(Options.ColorTrackSpeed3), nameof(Options.ColorStationSignsDefault), nameof(Options.ColorsStationSigns), nameof(Options.ColorsStationSignsLabels),
                 nameof(Options.Subtitles), nameof(Options.TrackSpeedOriginalText), nameof(Options.TrackSpeedBasicText), nameof(Options.TrackSpeedAdvancedText),
-                nameof(Options.TrackSpeedCorridorText)
+                nameof(Options.TrackSpeedCorridorText), nameof(Options.ResetAcccessibility)
             }),
         };
     }

@@ -360,13 +360,14 @@ namespace Host
         }
 
         /// <summary>
-        /// Puts the parts of owner's own that its fields name in the object of its holder field,
-        /// where the game's prefab holds them, each keeping its place.
+        /// Puts the parts of owner's own that its fields name (or its joined elements, by their
+        /// handlers' names) in the object of its holder field, where the game's prefab holds them,
+        /// each keeping its place.
         /// </summary>
         private static void Hold(Component owner, string holder, string[] parts)
         {
             Transform into = ((GameObject)FieldValue(owner, holder)).transform;
-            foreach (object part in parts.Select(p => FieldValue(owner, p)))
+            foreach (object part in parts.Select(p => FieldValue(owner, p) ?? owner.transform.Find(p)))
             {
                 foreach (Transform t in (part as Array ?? new[] { part }).Cast<object>().Select(o => o is GameObject go ? go.transform : ((Component)o).transform))
                 {
@@ -541,21 +542,23 @@ namespace Host
         /// <summary>
         /// Joins owner's handler to its element as the game's prefab holds the call: the element
         /// that field names (a bare object gets its button), else a button of its own named after
-        /// the handler (a toggle, where the handler takes a flag). A button's click passes argument
-        /// (a number, a text or an object), or itself where the handler takes its element; a toggle,
-        /// slider, dropdown or input field passes its value when it changes (an input field's
-        /// handler that ends an edit, when the edit ends). An element without a graphic gets a place
-        /// of its own.
+        /// the handler (a toggle, where the handler takes a flag; an input field, where it takes one).
+        /// A button's click passes argument (a number, a text or an object), or itself where the
+        /// handler takes its element; a toggle, slider, dropdown or input field passes its value when
+        /// it changes (an input field's handler that ends an edit or validates it, when the edit
+        /// ends), an input field itself where the handler takes it; an input field takes a text of
+        /// its own where it has none. An element without a graphic gets a place of its own.
         /// </summary>
         public static Selectable Join(Component owner, string handler, string field = null, object argument = null)
         {
             MethodInfo method = owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(m => !m.IsPublic).First(m => m.Name == handler);
             object value = FieldValue(owner, field);
+            bool inPrefab = !owner.gameObject.scene.IsValid();
             GameObject go = value is Component component ? component.gameObject : value as GameObject ??
-                Child(handler, owner.transform, true, true, !owner.gameObject.scene.IsValid());
+                Child(handler, owner.transform, true, true, inPrefab);
             Type parameter = method.GetParameters().FirstOrDefault()?.ParameterType;
             Selectable element = value as Selectable ?? go.GetComponent<Selectable>() ??
-                (parameter == typeof(bool) ? go.AddComponent<Toggle>() : go.AddComponent<Button>());
+                (parameter == typeof(bool) ? go.AddComponent<Toggle>() : parameter == typeof(TMPro.TMP_InputField) ? go.AddComponent<TMPro.TMP_InputField>() : go.AddComponent<Button>());
             if (go.GetComponent<Graphic>() == null)
             {
                 int slot = joined++ % 384;
@@ -596,7 +599,20 @@ namespace Host
             }
             else if (element is TMPro.TMP_InputField input)
             {
-                Listen(handler.Contains("End") || handler.Contains("Finished") ? input.onEndEdit : (UnityEvent<string>)input.onValueChanged, owner, method);
+                if (input.textComponent == null)
+                {
+                    input.textComponent = Child("Text", go.transform, true, true, inPrefab).AddComponent<TMPro.TextMeshProUGUI>();
+                    input.textComponent.raycastTarget = false;
+                }
+                UnityEvent<string> edited = handler.Contains("End") || handler.Contains("Finished") || handler.StartsWith("Validate") ? input.onEndEdit : input.onValueChanged;
+                if (parameter == typeof(TMPro.TMP_InputField))
+                {
+                    UnityEventTools.AddObjectPersistentListener(edited, (UnityAction<TMPro.TMP_InputField>)method.CreateDelegate(typeof(UnityAction<TMPro.TMP_InputField>), owner), input);
+                }
+                else
+                {
+                    Listen(edited, owner, method);
+                }
             }
             return element;
         }

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Game.Board;
 using Game.Context;
+using Game.Hud;
 using Game.Hud.Detail.EditorTimetable;
 using Game.Hud.LeftPanel;
 using Game.Hud.MainMenu;
@@ -12,6 +13,7 @@ using Game.LevelEditor.RushHour;
 using Game.LevelStorage;
 using Game.Railroad;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using Object = UnityEngine.Object;
 using Path = System.IO.Path;
@@ -162,6 +164,63 @@ namespace Tests
             ChangeMode(s, ScoringModel.RushHour);
             Assert.Equal("0011100110101", Shown());
             Assert.True(row.OccurrenceDropdown.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void TheEditorsSizeFieldsIdTimePickerAndTimetableHeadersAndFiltersTakeThePlayersInput()
+        {
+            Boot();
+            PointerClick(Object.FindObjectOfType<MainMenu>().SkipIntroButton);
+            EditorController editor = OpenEditor();
+            SettingsPanel settings = editor.EditorGameButtons.SettingsPanel;
+            // A size out of range is brought within it as the field is left.
+            Type(settings.WidthField, "1000");
+            Assert.Equal("350", settings.WidthField.text);
+            Type(settings.WidthField, "1");
+            Assert.Equal("3", settings.WidthField.text);
+            CreateLevel(editor, "Inputs");
+            LevelDefinition level = editor.LevelController.CurrentLevel.LevelDefinition;
+            string uuid = level.Uuid;
+            PointerClick(settings, nameof(SettingsPanel.GenerateNewId));
+            Assert.NotEqual(uuid, level.Uuid);
+            Assert.Equal(level.Uuid, settings.IdField.text);
+
+            TimeSlider time = editor.TimeSlider;
+            Slide(time.Slider, 59);
+            Assert.Equal("08:59", time.CurrentTime.text);
+            PointerClick(time, nameof(TimeSlider.NextMinute));
+            Assert.Equal("09:00", time.CurrentTime.text);
+            PointerClick(time, nameof(TimeSlider.TimeClicked));
+            Type(time.TimeInput, "1030");
+            Assert.Equal("10:30", time.CurrentTime.text);
+
+            TimetablePanel timetable = Ctx.Deps.DetailPanel.TimetablePanel;
+            for (int t = 0; t < 2; t++)
+            {
+                PointerClick(timetable, nameof(TimetablePanel.NewEntryClicked));
+                PointerClick(timetable.EditorDetailPanel.TimetableDetailPanel, nameof(TimetableDetailPanel.BackClicked));
+            }
+            string[] Rows() => timetable.ItemList.GetComponentsInChildren<TimetablePanelItem>().Select(r => r.Number.text).ToArray();
+            string[] numbers = Rows().OrderBy(n => n).ToArray();
+            PointerClick(timetable, nameof(TimetablePanel.SortByNumber));
+            Assert.Equal(numbers, Rows());
+            PointerClick(timetable, nameof(TimetablePanel.SortByNumber));
+            Assert.Equal(numbers.Reverse(), Rows());
+            // A number that no train has leaves no rows, until it is corrected.
+            var filter = Element(timetable, nameof(TimetablePanel.FilterByNumber)).GetComponent<TMPro.TMP_InputField>();
+            PointerClick(filter);
+            filter.TypeText("x");
+            EngineLoop.Run(3);
+            Assert.Empty(Rows());
+            filter.TypeText("\b" + numbers[1]);
+            EngineLoop.Run(3);
+            Assert.Equal(new[] { numbers[1] }, Rows());
+
+            // In Rush Hour, the pointer over Play brings out the start settings.
+            ChangeMode(settings, ScoringModel.RushHour);
+            EventSystem.PointerMove(editor.EditorGameButtons.PlayMapButton.transform.position);
+            EngineLoop.Run(30);
+            Assert.True(editor.EditorGameButtons.MapStartSettingsPanel.IsShown());
         }
 
         [Fact]

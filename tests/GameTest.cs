@@ -214,6 +214,15 @@ namespace Tests
             PointerClick(dropdown.GetComponentsInChildren<UnityEngine.UI.Toggle>().Single(t => t.name.EndsWith(": " + option)), 0);
         }
 
+        // A slider pressed where it stands for the value.
+        protected static void Slide(UnityEngine.UI.Slider slider, float value)
+        {
+            var rect = (RectTransform)slider.transform;
+            Vector3 point = rect.position + new Vector3((Mathf.InverseLerp(slider.minValue, slider.maxValue, value) - 0.5f) * rect.rect.width, 0f);
+            Assert.Equal(slider.gameObject, EventSystem.PointerDown(point));
+            EventSystem.PointerUp(point);
+        }
+
         // A click on a station's sign on the board, which opens its detail, then the given frames.
         protected static void Sign(string station, int frames)
         {

@@ -99,11 +99,11 @@ namespace Tests
             Color blinking = new Color(0.2f, 0.4f, 0.6f, 1f);
             PointerClick(options.AccessibilityButton);
             Assert.False(options.MusicVolumeSlider.gameObject.activeInHierarchy);
-            options.ColorTimelineBlinking.PickColor();
-            EngineLoop.Run(3);
+            PointerClick(options.ColorTimelineBlinking.colorPreview, 3);
             ColorPickerModal picker = Object.FindObjectOfType<ColorPickerModal>();
             picker.colorPicker.Color = blinking;
             PointerClick(Element(picker, nameof(picker.AcceptClicked)));
+            Assert.Equal(blinking, options.ColorTimelineBlinking.colorPreview.color);
             Keyboard keyboard = InputSystem.AddDevice<Keyboard>();
             PointerClick(options.ControlsButton);
             options.ControlsInputActionsContent.GetComponentsInChildren<RebindActionUI>().Single(r => r.actionReference.action.name == "Time5").StartInteractiveRebind();
@@ -126,6 +126,26 @@ namespace Tests
             keyboard = InputSystem.AddDevice<Keyboard>();
             Press(keyboard[Key.F5]);
             Assert.Equal(1, performed);
+        }
+
+        [Fact]
+        public void AVolumeResetByItsTabsResetKeepsItWhenAnsweredNoAndReadsItsDefaultAfterYes()
+        {
+            Boot();
+            MainMenu menu = Object.FindObjectOfType<MainMenu>();
+            PointerClick(menu.SkipIntroButton);
+            PointerClick(menu.OptionsButton);
+            Options options = Object.FindObjectOfType<Options>();
+            PointerClick(options.AudioButton);
+            float standard = options.MusicVolumeSlider.value;
+            Slide(options.MusicVolumeSlider, -20);
+            PointerClick(options, nameof(Options.ResetAudioSettings));
+            PointerClick(Object.FindObjectOfType<GenericModal>().SecondButton);
+            Assert.Equal(-20f, options.MusicVolumeSlider.value, 0);
+            PointerClick(options, nameof(Options.ResetAudioSettings));
+            PointerClick(Object.FindObjectOfType<GenericModal>().FirstButton);
+            Assert.Equal(standard, options.MusicVolumeSlider.value);
+            Assert.True(options.MusicVolumeSlider.gameObject.activeInHierarchy);
         }
 
         [Fact]
@@ -220,15 +240,6 @@ namespace Tests
             PointerClick(Object.FindObjectOfType<ModalOptions>(), nameof(ModalOptions.Hide));
             Restart();
             Assert.Equal("fr", LocalizationSettings.SelectedLocale.Identifier.Code);
-        }
-
-        // A slider pressed where it stands for the value.
-        private static void Slide(Slider slider, float value)
-        {
-            var rect = (RectTransform)slider.transform;
-            Vector3 point = rect.position + new Vector3((Mathf.InverseLerp(slider.minValue, slider.maxValue, value) - 0.5f) * rect.rect.width, 0f);
-            Assert.Equal(slider.gameObject, EventSystem.PointerDown(point));
-            EventSystem.PointerUp(point);
         }
 
         // The pointer over a level row brings out its actions.

@@ -141,12 +141,17 @@ namespace Host
             editor.HoverPanel = AddUi<HoverPanel>("HoverPanel", ui);
             editor.BottomPanel = UiObject("BottomPanel", ui);
             editor.TimeSlider = AddUi<TimeSlider>("TimeSlider", editor.BottomPanel.transform);
+            editor.TimeSlider.Slider = AddUi<UnityEngine.UI.Slider>("Slider", editor.TimeSlider.transform);
+            editor.TimeSlider.Slider.maxValue = 59;
+            editor.TimeSlider.Slider.wholeNumbers = true;
             var buttons = AddUi<EditorGameButtons>("EditorGameButtons", ui);
             buttons.Enabled = true;
             // The research tree's content lies under the bar and the other panels.
             buttons.ResearchPanel = ResearchTree(buttons.transform);
             Children(buttons, "BuildButton", "StationsButton", "ResearchButton", "SettingsButton", "ShareButton",
                 "ModeConfigurationButton", "PlayMapButton");
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(PointerEvent(buttons.PlayMapButton.gameObject, EventTriggerType.PointerEnter), buttons.PlayMouseEntered);
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(PointerEvent(buttons.PlayMapButton.gameObject, EventTriggerType.PointerExit), buttons.PlayMouseExited);
             buttons.SecondaryButtonsPanel = AddUi<Game.Hud.Panels.VisibilityPanel>("SecondaryButtonsPanel", buttons.transform, false);
             buttons.StationsPanel = AddUi<Game.Hud.LeftPanel.StationsPanel>("StationsPanel", buttons.transform, false);
             buttons.StationsPanel.StationsPanelItemPrefab = StationsPanelItemPrefab();
@@ -208,7 +213,9 @@ namespace Host
 
         /// <summary>
         /// The editor's detail panel holds the timetable: the train list and one train's detail,
-        /// pointing at each other; the detail's composition and speed fields carry tooltips.
+        /// pointing at each other; the detail's composition and speed fields carry tooltips. The
+        /// list's column headers (the number, origin and destination ones of their own) each hold
+        /// the sorting icon that their click passes.
         /// </summary>
         private static void EditorDetail(DetailPanel detail)
         {
@@ -223,6 +230,19 @@ namespace Host
             train.Stops = UiObject("Stops", train.transform).transform;
             Add<UnityEngine.UI.VerticalLayoutGroup>(train.Stops.gameObject);
             train.StopPrefab = Row(StopPrefab(), 555f);
+            timetable.DepartureHeader = UiObject("DepartureHeader", timetable.transform);
+            timetable.ArrivalHeader = UiObject("ArrivalHeader", timetable.transform);
+            timetable.OccurrenceHeader = UiObject("OccurrenceHeader", timetable.transform);
+            foreach ((string sort, string header) in new[]
+            {
+                (nameof(timetable.SortByNumber), null), (nameof(timetable.SortByOrigin), null), (nameof(timetable.SortByDestination), null),
+                (nameof(timetable.SortByDeparture), nameof(timetable.DepartureHeader)), (nameof(timetable.SortByArrival), nameof(timetable.ArrivalHeader)),
+                (nameof(timetable.SortByOccurrence), nameof(timetable.OccurrenceHeader))
+            })
+            {
+                var icon = AddUi<SortingIcon>("SortingIcon", timetable.transform);
+                icon.transform.SetParent(Join(timetable, sort, header, icon).transform, false);
+            }
             timetable.Prefab = Row(WirePrefab(Prefab("TimetablePanelItem", typeof(RectTransform), typeof(Game.Hud.Detail.EditorTimetable.TimetablePanelItem))).GetComponent<Game.Hud.Detail.EditorTimetable.TimetablePanelItem>(), 375f);
         }
 
@@ -284,11 +304,12 @@ namespace Host
         }
 
         /// <summary>
-        /// Texts without a tooltip let a pointer click through to the elements under them.
+        /// Texts without a tooltip or a call of their own let a pointer click through to the
+        /// elements under them.
         /// </summary>
         private static void PassClicks(GameObject root)
         {
-            foreach (TMPro.TMP_Text text in root.GetComponentsInChildren<TMPro.TMP_Text>(true).Where(t => t.GetComponent<Tooltip>() == null))
+            foreach (TMPro.TMP_Text text in root.GetComponentsInChildren<TMPro.TMP_Text>(true).Where(t => t.GetComponent<Tooltip>() == null && t.GetComponent<UnityEngine.UI.Selectable>() == null))
             {
                 text.raycastTarget = false;
             }

@@ -20,11 +20,13 @@ namespace Host
         /// awake: the leaderboard's panel, and the options view, with a colour preview and a label
         /// for each station colour; the options' widgets call UpdateSettings when they change, the
         /// volume sliders run in decibels down to silence (-80), the interface scale in percent,
-        /// and the window-mode dropdown holds its two modes; the widgets stand in a row above the
-        /// centre, and the key bindings' headers let a click through. An offered contract's Accept
+        /// and the window-mode dropdown holds its two modes; a click on a colour's swatch picks the
+        /// colour; the widgets and swatches stand in a row above the centre, and the key bindings'
+        /// headers let a click through. An offered contract's Accept
         /// and Decline sit in its normal buttons, its Ok in its info buttons. The station
         /// timetable's timeline has its time axis. The options, the leaderboard, the upgrade's
-        /// information and the refused rejection close with Esc, as with their close buttons.
+        /// information and the refused rejection close with Esc, as with their close buttons. A
+        /// dialog's texts let a click through to its buttons.
         /// </summary>
         internal static AbstractModal ModalPrefab(Type type)
         {
@@ -43,6 +45,7 @@ namespace Host
                 options.ColorsStationSignsLabels = StationColors.Select(_ => PrefabChild(options.gameObject, "ColorStationSignLabel", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>()).ToArray();
             }
             WirePrefab(prefab);
+            PassClicks(prefab);
             if (modal is OfferedContractModal offered)
             {
                 foreach ((string handler, GameObject buttons) in new[] { (nameof(offered.AcceptClicked), offered.NormalButtons), (nameof(offered.DeclineClicked), offered.NormalButtons), (nameof(offered.OkClicked), offered.InfoButtons) })
@@ -57,6 +60,10 @@ namespace Host
             if (options != null)
             {
                 options.Fullscreen.AddOptions(new List<string> { nameof(FullScreenMode.FullScreenWindow), nameof(FullScreenMode.Windowed) });
+                foreach (ColorPickerPreview swatch in options.GetComponentsInChildren<ColorPickerPreview>(true))
+                {
+                    Join(swatch, nameof(swatch.PickColor), nameof(swatch.colorPreview));
+                }
                 int place = 0;
                 foreach (Selectable widget in options.GetComponentsInChildren<Selectable>(true))
                 {
@@ -69,6 +76,9 @@ namespace Host
                     if (changed != null)
                     {
                         UnityEventTools.AddVoidPersistentListener(changed, options.UpdateSettings);
+                    }
+                    if (changed != null || widget.transform.parent.GetComponent<ColorPickerPreview>() != null)
+                    {
                         Place(widget, -255f + place++ * 30f, 270f);
                     }
                 }
