@@ -21,6 +21,7 @@ using Game.LevelEditor;
 using Game.LevelEditor.RushHour;
 using Game.Score;
 using Game.Story;
+using Game.Tasks.Visuals;
 
 namespace Host
 {
@@ -184,6 +185,7 @@ namespace Host
             (typeof(TimeSlider), nameof(TimeSlider.TimeClicked), null),
             (typeof(TrainAlerts), nameof(TrainAlerts.AlertClicked), null),
             (typeof(BoardTunnelPortal), nameof(BoardTunnelPortal.TagClicked), nameof(BoardTunnelPortal.Tag)),
+            (typeof(TaskPanelItem), nameof(TaskPanelItem.SkipTutorialClicked), nameof(TaskPanelItem.SkipTaskButton)),
 
             // The level editor's panels.
             (typeof(EditorGameButtons), nameof(EditorGameButtons.BuildClicked), nameof(EditorGameButtons.BuildButton)),

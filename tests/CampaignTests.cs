@@ -8,6 +8,8 @@ using Game.Level;
 using Game.Railroad;
 using Game.Story.Tutorial;
 using Game.Tasks;
+using Game.Tasks.SubTasks;
+using Game.Tasks.Visuals;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -42,14 +44,24 @@ namespace Tests
             Assert.Equal(new[] { "hello1", "hello3" }, heard.Where(n => n.StartsWith("hello")));
             Assert.Contains("end:OfficeIntroIllustrationTimeline", heard);
 
+            // The task list shows the task and its sub-tasks; the campaign holds its first timetable map's chapter, so no skip.
+            EngineLoop.Run(20);
+            TaskPanelItem row = TaskRows().Single();
+            Assert.Equal("task_interface_introduction_text", row.Description.text);
+            Assert.Equal(new[] { "subtask_camera_move_desc", "subtask_camera_zoom_desc" }, SubTaskRows(row).Select(r => r.Description.text));
+            Assert.False(row.SkipTaskButton.activeSelf);
             var camera = Ctx.Deps.InputActions.CameraControls;
             Perform(camera.CameraMove, new Vector2(1f, 0f));
             EngineLoop.Run(10);
+            Assert.Equal(new[] { true, false }, SubTaskRows(row).Select(r => r.FulfilledIcon.activeSelf));
             Perform(camera.CameraZoom, 1f);
             EngineLoop.RunUntil(() => Ctx.Deps.StoryController.ActiveChapter is RoutingChapter, 600);
             Assert.IsType<RoutingChapter>(Ctx.Deps.StoryController.ActiveChapter);
 
             Await<SwitchIntroductionTask>();
+            EngineLoop.Run(20);
+            Vector3 tagged = Object.FindObjectsOfType<TaskBoardIcon>().Single(i => i.Task is SwitchIntroductionSubtask).transform.position;
+            Assert.Equal((Vector2)Node("Node:Switch:33:32").GetBoardNode().GetBounds().center + new Vector2(0f, 65f), (Vector2)tagged);
             SetSwitch("Node:Switch:33:32", sw => sw.Connected.Any(((Semaphore)Node("Node:Semaphore:31:33")).Connections.Contains));
             Await<SignalIntroductionTask>();
             ClickNode("Node:Semaphore:31:33");

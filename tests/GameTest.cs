@@ -232,6 +232,13 @@ namespace Tests
         protected static Transform Element(Component owner, string handler) =>
             owner.transform.Find(handler) ?? owner.GetComponentsInChildren<Transform>(true).First(t => t.name == handler);
 
+        // The task list's shown rows, and a task row's shown sub-task rows.
+        protected static Game.Tasks.Visuals.TaskPanelItem[] TaskRows() =>
+            UnityEngine.Object.FindObjectOfType<Game.Tasks.Visuals.TaskPanel>().ItemList.GetComponentsInChildren<Game.Tasks.Visuals.TaskPanelItem>();
+
+        protected static Game.Tasks.Visuals.SubTaskPanelItem[] SubTaskRows(Game.Tasks.Visuals.TaskPanelItem row) =>
+            row.Panel.ItemList.GetComponentsInChildren<Game.Tasks.Visuals.SubTaskPanelItem>();
+
         protected static void Escape()
         {
             Perform(Ctx.Deps.InputActions.UiControls.ClosePanel, 1f);

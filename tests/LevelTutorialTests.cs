@@ -1,15 +1,20 @@
 using System.Linq;
 using System.Threading.Tasks;
+using FMODUnity;
 using Game;
 using Game.Building;
 using Game.Context;
 using Game.Hud.Elements;
 using Game.Hud.Menu;
+using Game.Hud.Modals;
 using Game.Hud.NodePanel;
 using Game.Hud.Notification;
 using Game.Level;
 using Game.Railroad;
 using Game.Railroad.Sensor;
+using Game.Story.Tutorial.WavesOfChaosChapters;
+using Game.Tasks.SubTasks;
+using Game.Tasks.Visuals;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -133,6 +138,44 @@ namespace Tests
             Assert.Equal("Beta", sensor.Station.Name);
             Assert.NotSame(panel.SelectSemaphore, panel.SelectStation);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void TheRushHourTutorialListsItsTasksTagsTheBuildButtonAndIsSkippedFromItsRow()
+        {
+            RuntimeManager.StandInEventLength = System.TimeSpan.FromSeconds(0.5);
+            Boot();
+            Play(Storage.Main, "prague-waves");
+            EngineLoop.RunUntil(() => TaskRows().Length == 1, 3000);
+            EngineLoop.Run(3);
+            TaskPanelItem row = TaskRows().Single();
+            Assert.Equal("task_connect_stations", row.Description.text);
+            Assert.Equal(new[] { "subtask_open_build_menu_desc", "subtask_select_building_item_desc", "subtask_connect_stations_desc", "subtask_close_build_menu_desc" },
+                SubTaskRows(row).Select(r => r.Description.text));
+            var buttons = (GameButtons)Ctx.Deps.GameButtons;
+            Assert.Contains(buttons.BuildButton.GetComponentsInChildren<TaskUiIcon>(), i => i.SubTask is OpenBuildMenuSubTask);
+
+            PointerClick(buttons.BuildButton, 3);
+            Assert.True(SubTaskRows(row)[0].FulfilledIcon.activeSelf);
+
+            // A Rush Hour level's task is skipped from its row: No first keeps the tutorial, Yes ends its chapter.
+            SkipTask(row);
+            PointerClick(Element(row, nameof(TaskPanelItem.NoClicked)));
+            Assert.True(row.SkipTaskButton.activeSelf);
+            Assert.NotNull(Ctx.Deps.StoryController.GetChapter<WavesOfChaosChapter>());
+            SkipTask(row);
+            PointerClick(Element(row, nameof(TaskPanelItem.YesClicked)), 25);
+            Assert.Null(Ctx.Deps.StoryController.GetChapter<WavesOfChaosChapter>());
+            Assert.Empty(TaskRows());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        // The row's skip button, then the dialog's Yes, which offers the row's yes and no buttons.
+        private static void SkipTask(TaskPanelItem row)
+        {
+            PointerClick(row.SkipTaskButton.GetComponent<UnityEngine.UI.Button>());
+            PointerClick(Object.FindObjectOfType<GenericModal>().FirstButton);
+            Assert.True(row.yesNoButtons.activeSelf);
         }
 
         // From a timetable level, the research screen's tutorial button of the research's item, and the dialog's Yes.

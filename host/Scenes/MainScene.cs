@@ -28,6 +28,7 @@ using Game.Score;
 using Game.Steam;
 using Game.Story;
 using Game.Tasks;
+using Game.Tasks.Visuals;
 using Game.Time;
 using InputControl;
 using UIElements;
@@ -309,6 +310,75 @@ namespace Host
             TimeAxis(timeline, false);
             RegisterBuilders();
             RegisterCustomElements();
+            TaskList(canvas.transform);
+        }
+
+        /// <summary>
+        /// The tutorial's task list at the top left of the HUD, awake (no code shows it), on a canvas
+        /// of its own above the HUD, whose sorting order the list raises while the pointer is over it:
+        /// a row per displayed task with its description, its fulfilled icon, its sub-task panel and
+        /// its skip button, and beside it, in their holder, the yes and no buttons that confirm
+        /// skipping a Rush Hour level's task. A sub-task's row, a button (its background), holds its
+        /// description, its state icons, its explanation in its holder and the task icon that it puts
+        /// on a tagged UI element (its parts on its own canvas, hidden with the element's view); the
+        /// board's task icon is registered under the address that its placeable loads.
+        /// </summary>
+        private static void TaskList(Transform parent)
+        {
+            var taskCanvas = AddUi<Canvas>("TaskPanelCanvas", parent);
+            taskCanvas.overrideSorting = true;
+            taskCanvas.sortingOrder = 1;
+            Add<GraphicRaycaster>(taskCanvas.gameObject);
+            var panel = AddUi<TaskPanel>("TaskPanel", taskCanvas.transform);
+            ((RectTransform)panel.transform).anchoredPosition = new Vector2(-760f, 400f);
+            panel.TaskPanelCanvas = taskCanvas;
+
+            GameObject uiIcon = Prefab("TaskUiIcon", typeof(RectTransform), typeof(TaskBoardIcon), typeof(TaskUiIcon));
+            var ui = uiIcon.GetComponent<TaskUiIcon>();
+            ui.Holder = Add<Canvas>(Part("Holder", uiIcon.transform, true));
+            TaskIconParts(uiIcon.GetComponent<TaskBoardIcon>(), ui.Holder.transform);
+
+            GameObject subRow = Prefab("SubTaskPanelItem", typeof(RectTransform), typeof(Button), typeof(SubTaskPanelItem));
+            var sub = subRow.GetComponent<SubTaskPanelItem>();
+            sub.NotFulfilledIconProxy = sub.NotFulfilledIcon = Part("NotFulfilledIcon", subRow.transform, true);
+            sub.ExplanationHolder = Part("ExplanationHolder", subRow.transform, true);
+            sub.Explanation = Add<TMPro.TextMeshProUGUI>(Part("Explanation", sub.ExplanationHolder.transform, true));
+            sub.UiIconPrefab = WirePrefab(uiIcon).GetComponent<TaskUiIcon>();
+
+            GameObject row = Prefab("TaskPanelItem", typeof(RectTransform), typeof(TaskPanelItem));
+            ((RectTransform)row.transform).sizeDelta = new Vector2(300f, 90f);
+            var item = row.GetComponent<TaskPanelItem>();
+            item.Panel = Add<SubTaskPanel>(Child("Panel", row.transform, true, false, true));
+            item.Panel.SubTaskPanelItem = WirePrefab(subRow).GetComponent<SubTaskPanelItem>();
+            item.SkipTaskButton = Place(Add<Button>(Part("SkipTaskButton", row.transform, true)), 120f, 0f).gameObject;
+            item.yesNoButtons = Part("yesNoButtons", row.transform, true);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(Place(Add<Button>(Part("YesClicked", item.yesNoButtons.transform, true)), 150f, 0f).onClick, item.YesClicked);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(Place(Add<Button>(Part("NoClicked", item.yesNoButtons.transform, true)), 180f, 0f).onClick, item.NoClicked);
+            panel.TaskPanelItem = WirePrefab(row).GetComponent<TaskPanelItem>();
+            Wire(taskCanvas.gameObject);
+            PassClicks(row);
+            PassClicks(subRow);
+
+            GameObject boardIcon = Prefab("Task Icon", typeof(TaskBoardIcon));
+            TaskIconParts(boardIcon.GetComponent<TaskBoardIcon>(), boardIcon.transform);
+            UnityEngine.AddressableAssets.Addressables.StandInRegister("Placeables/Task Icon.prefab", WirePrefab(boardIcon));
+        }
+
+        /// <summary>
+        /// A task icon's state icons (the not-fulfilled one stands for the icon that a sub-task
+        /// needing action shows) and its mask holding the panel with its text, which lets a click
+        /// through.
+        /// </summary>
+        private static void TaskIconParts(TaskBoardIcon icon, Transform parts)
+        {
+            icon.Fulfilled = Part("Fulfilled", parts, true);
+            icon.NotFulfilledProxy = icon.NotFulfilled = Part("NotFulfilled", parts, true);
+            icon.Loading = Part("Loading", parts, true);
+            icon.Suspended = Part("Suspended", parts, true);
+            icon.MaskTransform = (RectTransform)Part("MaskTransform", parts, true).transform;
+            icon.PanelTransform = (RectTransform)Part("PanelTransform", icon.MaskTransform, true).transform;
+            icon.Text = Add<TMPro.TextMeshProUGUI>(Part("Text", icon.PanelTransform, true));
+            icon.Text.raycastTarget = false;
         }
 
         /// <summary>
