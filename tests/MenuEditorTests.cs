@@ -3,6 +3,7 @@ using System.Linq;
 using FMODUnity;
 using Game;
 using Game.Context;
+using Game.Hud;
 using Game.Hud.Detail.EditorTimetable;
 using Game.Hud.LeftPanel;
 using Game.Hud.MainMenu;
@@ -72,6 +73,63 @@ namespace Tests
             LeaderboardPanelItem[] entries = Object.FindObjectOfType<LeaderboardModal>().LeaderboardPanel.GetComponentsInChildren<LeaderboardPanelItem>();
             Assert.Equal(new[] { ("1", "[unknown]", 1500.Score()), ("2", "Player", 0.Score()) },
                 entries.Select(e => (e.Position.text, e.PlayerName.text, e.Score.text)));
+        }
+
+        [Fact]
+        public void TheMenusListsFilterAndSortTheirRowsAndItsLinksOpenTheirAddresses()
+        {
+            Boot();
+            MainMenu menu = Object.FindObjectOfType<MainMenu>();
+            PointerClick(menu.SkipIntroButton);
+            PlayerSettings.SetPlayedWavesOfChaos(true);
+            // Two friends have played the Rush Hour level, and so has the player.
+            LevelDefinition level = Ctx.Deps.StorageController.GetLevelDefinition(Storage.Main, "prague-waves");
+            Steamworks.Data.Leaderboard board = Ctx.Deps.SteamController.GetLeaderboard(level, null).Result.Value;
+            SteamId player = SteamClient.StandInSteamId;
+            SteamFriends.StandInFriends.UnionWith(new ulong[] { 2, 3 });
+            foreach ((ulong id, int score, int seed) in new[] { (2ul, 1500, 7), (3ul, 900, 9), (player.Value, 1200, 5) })
+            {
+                SteamClient.StandInSteamId = id;
+                board.SubmitScoreAsync(score, new[] { 1, seed, 65000 }).Wait();
+            }
+            SteamClient.StandInSteamId = player;
+
+            // A name that no level starts with leaves no row, corrected it leaves the one that it names.
+            LevelList timetables = menu.TimetableLevelsPanel;
+            var filter = Element(timetables, nameof(LevelList.FilterByName)).GetComponent<TMPro.TMP_InputField>();
+            PointerClick(filter);
+            filter.TypeText("Tx");
+            EngineLoop.Run(3);
+            Assert.Empty(timetables.ItemList.GetComponentsInChildren<LevelListItem>());
+            filter.TypeText("\bw");
+            EngineLoop.Run(3);
+            Assert.Equal(new[] { "Two Stations" }, timetables.ItemList.GetComponentsInChildren<LevelListItem>().Select(r => r.Name.text));
+
+            PointerClick(menu, nameof(SocialLinks.OpenDiscord));
+            Assert.Equal("https://discord.gg/DISCORD_INVITE_CODE", Application.StandInOpenedUrl);
+            PointerClick(Object.FindObjectOfType<NewsList>(), nameof(NewsList.Tutorials));
+            Assert.Equal("https://links.example/RailRouteGameTutorials", Application.StandInOpenedUrl);
+
+            // The friends' leaderboard, ordered by score, then the other way.
+            LevelListItem row = Object.FindObjectsOfType<LevelListItem>().Single(r => r.Item?.Uuid == "prague-waves");
+            Hover(row);
+            PointerClick(row.LeaderboardButton, 30);
+            LeaderboardModal modal = Object.FindObjectOfType<LeaderboardModal>();
+            PointerClick(modal.SwitchBenchmarkFriendsButton, 30);
+            PointerClick(modal.LeaderboardPanel.SortScore.transform, 30);
+            LeaderboardPanelItem[] entries = modal.LeaderboardPanel.GetComponentsInChildren<LeaderboardPanelItem>();
+            Assert.Equal(new[] { 900.Score(), 1200.Score(), 1500.Score() }, entries.Select(e => e.Score.text));
+            PointerClick(modal.LeaderboardPanel.SortScore.transform, 30);
+            entries = modal.LeaderboardPanel.GetComponentsInChildren<LeaderboardPanelItem>();
+            Assert.Equal(new[] { 1500.Score(), 1200.Score(), 900.Score() }, entries.Select(e => e.Score.text));
+
+            // The first friend's profile, then a new game with the seed of the first friend's game.
+            PointerClick(entries[0].PlayerName);
+            Assert.Equal("https://steamcommunity.com/profiles/2", Application.StandInOpenedUrl);
+            PointerClick(entries[0].PlayWithSeedButton);
+            PointerClick(Object.FindObjectOfType<GenericModal>().FirstButton);
+            WaitForGame();
+            Assert.Equal(StringUtils.SeedToString(7), Ctx.Deps.LevelController.StartSettings.RandomGeneratorSeed);
         }
 
         [Fact]

@@ -57,7 +57,7 @@ namespace Host
                 localization.UiTable = UiTable;
                 localization.TutorialTable = "Tutorial";
                 Add<SteamController>("SteamController", root);
-                Add<SocialLinks>("SocialLinks", root);
+                var social = Add<SocialLinks>("SocialLinks", root);
                 GameObject input = Object("InputController", root);
                 Add<EmptyInputController>(input);
                 Add<InputController>(input);
@@ -68,7 +68,7 @@ namespace Host
                 GameObject canvas = MenuCanvas(root, out CanvasScaler scaler);
                 menu.UICanvasScaler = scaler;
                 Stretch(Add<Image>(Node("Background", canvas.transform)).gameObject);
-                MainMenuView(canvas.transform, storage);
+                MainMenuView(canvas.transform, storage, social);
                 var modals = Comp<ModalDialogUiController>("ModalDialog", canvas.transform);
                 modals.ModalPrefabs = Modals();
                 menu.PreviewText = Label("Version", canvas.transform);
@@ -80,7 +80,7 @@ namespace Host
                 Add<EventSystem>("EventSystem");
             }
 
-            private static void MainMenuView(Transform canvas, StorageController storage)
+            private static void MainMenuView(Transform canvas, StorageController storage, SocialLinks social)
             {
                 var mainMenu = Comp<MainMenu>("MainMenu", canvas);
                 Stretch(mainMenu.gameObject);
@@ -100,7 +100,7 @@ namespace Host
                 ContestView(playNow, rowPrefab);
 
                 mainMenu.AddLevelPanel = RightPanel("AddLevelPanel", view);
-                AddLevelView(mainMenu.AddLevelPanel.transform, storage);
+                AddLevelView(mainMenu.AddLevelPanel.transform, storage, social);
                 mainMenu.CreditsPanel = RightPanel("CreditsPanel", view);
                 saves.transform.SetAsLastSibling();
 
@@ -130,7 +130,15 @@ namespace Host
                 Area(discount.gameObject, 0, 0.85f, 0.3f, 1);
                 Wire(discount.gameObject);
 
-                mainMenu.StoryBanner = Node("StoryBanner", view);
+                // Above the menu buttons: the social links, side by side; at the top, the story
+                // banner, which links to the story's store page.
+                GameObject links = Node("SocialLinks", view);
+                Area(links, 0, 0.75f, 0.3f, 0.8f);
+                Slots(Btn("OpenDiscord", links.transform, -1, social.OpenDiscord), Btn("OpenTwitter", links.transform, -1, social.OpenTwitter),
+                    Btn("OpenTranslations", links.transform, -1, social.OpenTranslations), Btn("OpenRailRoute", links.transform, -1, social.OpenRailRoute));
+
+                mainMenu.StoryBanner = Btn("StoryBanner", view, -1, social.OpenRailRouteJozic).gameObject;
+                Area(mainMenu.StoryBanner, 0.3f, 0.85f, 0.6f, 1);
                 mainMenu.RailRouteBanner = Node("RailRouteBanner", view);
                 mainMenu.StoryWakefieldLevelItem = Node("StoryWakefieldLevelItem", view);
                 mainMenu.StoryRushHourLevelItem = Node("StoryRushHourLevelItem", view);
@@ -170,7 +178,8 @@ namespace Host
 
             /// <summary>
             /// A sorted list's header above its rows: a button per column, which passes the column's
-            /// sorting icon, then the buttons that reset the order and close the list.
+            /// sorting icon, then the buttons that reset the order and close the list, and the name
+            /// filter, which passes itself as its text changes.
             /// </summary>
             private static void ListHeader(LevelList list)
             {
@@ -193,9 +202,13 @@ namespace Host
                     }
                     GameObject column = Join(list, columns[i], null, icon).gameObject;
                     column.transform.SetParent(header.transform, false);
-                    Area(column, (float)i / columns.Length, 0, (i + 1f) / columns.Length, 1);
+                    Area(column, (float)i / (columns.Length + 1), 0, (i + 1f) / (columns.Length + 1), 1);
                     icon?.transform.SetParent(column.transform, false);
                 }
+                var filter = (TMP_InputField)Join(list, nameof(LevelList.FilterByName));
+                filter.textComponent = Label("Text", filter.transform);
+                filter.transform.SetParent(header.transform, false);
+                Area(filter.gameObject, (float)columns.Length / (columns.Length + 1), 0, 1, 1);
             }
 
             /// <summary>
@@ -322,7 +335,7 @@ namespace Host
                 return saves;
             }
 
-            private static void AddLevelView(Transform parent, StorageController storage)
+            private static void AddLevelView(Transform parent, StorageController storage, SocialLinks social)
             {
                 var panel = Comp<AddCommunityLevelPanel>("AddCommunityLevelPanel", parent);
                 Transform t = panel.transform;
@@ -336,7 +349,9 @@ namespace Host
                 Btn("OverwriteButton", panel.DuplicitySection.transform, 1, panel.OverwriteExistingClicked);
                 Btn("CancelButton", panel.DuplicitySection.transform, 2, panel.CancelClicked);
                 panel.SteamSection = Node("SteamSection", t);
+                Btn("OpenSteamWorkshop", panel.SteamSection.transform, 3, social.OpenSteamWorkshop);
                 panel.DiscordSection = Node("DiscordSection", t);
+                Btn("OpenDiscordMapsShare", panel.DiscordSection.transform, 4, social.OpenDiscordMapsShare);
                 panel.DisabledSection = Node("DisabledSection", t);
             }
 

@@ -24,7 +24,10 @@ namespace Host
         /// centre, and the key bindings' headers let a click through. An offered contract's Accept
         /// and Decline sit in its normal buttons, its Ok in its info buttons. The station
         /// timetable's timeline has its time axis. The options, the leaderboard, the upgrade's
-        /// information and the refused rejection close with Esc, as with their close buttons.
+        /// information and the refused rejection close with Esc, as with their close buttons. The
+        /// leaderboard's sort headers hold their sorting icons, which they pass, and its texts let a
+        /// click through; a row's elements (its player name, which opens the player's profile, among
+        /// them) stand on the row's band, right of the dialog's own.
         /// </summary>
         internal static AbstractModal ModalPrefab(Type type)
         {
@@ -49,6 +52,26 @@ namespace Host
                 {
                     Join(offered, handler).transform.SetParent(buttons.transform, false);
                 }
+            }
+            if (modal is LeaderboardModal board)
+            {
+                LeaderboardPanel panel = board.LeaderboardPanel;
+                foreach ((string handler, GameObject header) in new[]
+                {
+                    (nameof(panel.SortByPosition), panel.SortPosition), (nameof(panel.SortByPlayer), panel.SortPlayer), (nameof(panel.SortByWaveTime), panel.SortWaveTime),
+                    (nameof(panel.SortByTotalTime), panel.SortTotalTime), (nameof(panel.SortByScore), panel.SortScore), (nameof(panel.SortBySeed), panel.SortSeed)
+                })
+                {
+                    var icon = PrefabChild(header, "SortingIcon", typeof(RectTransform), typeof(SortingIcon)).GetComponent<SortingIcon>();
+                    icon.Icon = PrefabChild(icon.gameObject, "Icon", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+                    Join(panel, handler, header.name, icon);
+                }
+                PassClicks(prefab);
+                LeaderboardPanelItem row = panel.LeaderboardItemPrefab;
+                row.PlayerName.GetComponent<Button>().targetGraphic = row.PlayerName;
+                row.PlayerName.rectTransform.sizeDelta = new Vector2(26f, 26f);
+                Row(row, 375f);
+                row.PlayerName.raycastTarget = true;
             }
             if (modal is Game.Hud.Detail.StationPanel.StationTimetable timetable)
             {

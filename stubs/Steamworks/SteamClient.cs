@@ -1,4 +1,4 @@
-// Stand-in for Facepunch.Steamworks: SteamClient (not owned unless a test says so), ids, Result, Friend, SteamFriends, SteamUtils, SteamRemoteStorage.
+// Stand-in for Facepunch.Steamworks: SteamClient (not owned unless a test says so), ids, Result, Friend, SteamFriends (the friends a test names), SteamUtils, SteamRemoteStorage.
 using System;
 using System.Collections.Concurrent;
 
@@ -179,6 +179,7 @@ namespace Steamworks
             StandInOwned = false;
             SteamUserStats.StandInReset();
             SteamUGC.StandInReset();
+            SteamFriends.StandInFriends.Clear();
         }
 
         internal static void Post(Action callback)
@@ -193,6 +194,11 @@ namespace Steamworks
     public static partial class SteamFriends
     {
         public static event Action<bool> OnGameOverlayActivated;
+
+        /// <summary>
+        /// The players whose leaderboard entries a friends' board holds besides the player's own.
+        /// </summary>
+        public static System.Collections.Generic.HashSet<ulong> StandInFriends { get; } = new System.Collections.Generic.HashSet<ulong>();
 
         public static void OpenUserOverlay(SteamId id, string type)
         {

@@ -228,7 +228,7 @@ namespace Steamworks
                     ulong user = SteamClient.SteamId.Value;
                     for (int i = 0; i < ranked.Count; i++)
                     {
-                        if (ranked[i].User == user)
+                        if (ranked[i].User == user || SteamFriends.StandInFriends.Contains(ranked[i].User))
                         {
                             result.Add(ToEntry(ranked[i], i + 1));
                         }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Application (paths, version, quitting, log callbacks).
+// Stand-in for the Unity engine: Application (paths, version, opened addresses, quitting, log callbacks).
 using System;
 using System.IO;
 using System.Linq;
@@ -47,7 +47,16 @@ namespace UnityEngine
             }
         }
 
-        public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
+        /// <summary>
+        /// The address that OpenURL opened last (no browser is started).
+        /// </summary>
+        public static string StandInOpenedUrl { get; private set; }
+
+        public static void OpenURL(string url)
+        {
+            StandInOpenedUrl = url;
+            Debug.Log("OpenURL: " + url);
+        }
 
         public static void Quit() => Quit(0);
 
