@@ -26,7 +26,9 @@ namespace Host
         /// and Decline sit in its normal buttons, its Ok in its info buttons. The station
         /// timetable's timeline has its time axis. The options, the leaderboard, the upgrade's
         /// information and the refused rejection close with Esc, as with their close buttons. A
-        /// dialog's texts let a click through to its buttons.
+        /// dialog's texts let a click through to its buttons. The leaderboard's sort headers hold
+        /// their sorting icons, which they pass; a row's elements (its player name, which opens the
+        /// player's profile, among them) stand on the row's band, right of the dialog's own.
         /// </summary>
         internal static AbstractModal ModalPrefab(Type type)
         {
@@ -45,13 +47,30 @@ namespace Host
                 options.ColorsStationSignsLabels = StationColors.Select(_ => PrefabChild(options.gameObject, "ColorStationSignLabel", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>()).ToArray();
             }
             WirePrefab(prefab);
-            PassClicks(prefab);
             if (modal is OfferedContractModal offered)
             {
                 foreach ((string handler, GameObject buttons) in new[] { (nameof(offered.AcceptClicked), offered.NormalButtons), (nameof(offered.DeclineClicked), offered.NormalButtons), (nameof(offered.OkClicked), offered.InfoButtons) })
                 {
                     Join(offered, handler).transform.SetParent(buttons.transform, false);
                 }
+            }
+            if (modal is LeaderboardModal board)
+            {
+                LeaderboardPanel panel = board.LeaderboardPanel;
+                foreach ((string handler, GameObject header) in new[]
+                {
+                    (nameof(panel.SortByPosition), panel.SortPosition), (nameof(panel.SortByPlayer), panel.SortPlayer), (nameof(panel.SortByWaveTime), panel.SortWaveTime),
+                    (nameof(panel.SortByTotalTime), panel.SortTotalTime), (nameof(panel.SortByScore), panel.SortScore), (nameof(panel.SortBySeed), panel.SortSeed)
+                })
+                {
+                    var icon = PrefabChild(header, "SortingIcon", typeof(RectTransform), typeof(SortingIcon)).GetComponent<SortingIcon>();
+                    icon.Icon = PrefabChild(icon.gameObject, "Icon", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+                    Join(panel, handler, header.name, icon);
+                }
+                LeaderboardPanelItem row = panel.LeaderboardItemPrefab;
+                row.PlayerName.GetComponent<Button>().targetGraphic = row.PlayerName;
+                row.PlayerName.rectTransform.sizeDelta = new Vector2(26f, 26f);
+                Row(row, 375f);
             }
             if (modal is Game.Hud.Detail.StationPanel.StationTimetable timetable)
             {
@@ -84,6 +103,7 @@ namespace Host
                 }
                 PassClicks(options.OptionsHeaderPrefab.gameObject);
             }
+            PassClicks(prefab);
             return modal;
         }
     }
