@@ -227,7 +227,7 @@ namespace Host
         /// a field of one of the game's types, or a camera, canvas or scaler, gets the one object
         /// of that type in the scene; any other component, object or prefab field gets a blank one
         /// of its own (art is blank), so that the code that reads it runs. A picker is a widget of
-        /// its panel: it gets its own.
+        /// its panel: it gets its own. A scroll text field gets a scroll text prefab of its own.
         /// </summary>
         public static void Wire(GameObject root)
         {
@@ -356,6 +356,10 @@ namespace Host
 
         private static object Blank(string name, Type type, Transform owner, System.Collections.Generic.List<Component> scene, bool inPrefab, int depth)
         {
+            if (type == typeof(Game.Board.ScrollText))
+            {
+                return GameScenes.ScrollTextPrefab();
+            }
             if (type == typeof(GameObject))
             {
                 GameObject child = Child(name, owner, false, true, inPrefab);

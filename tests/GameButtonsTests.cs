@@ -236,6 +236,25 @@ namespace Tests
             Assert.Equal(48f, sprite.size.x, 1);
         }
 
+        [Fact]
+        public void ATextShownOverTheBoardWhenATrackIsBoughtGoesBackToItsPoolAfterItsScroll()
+        {
+            IControllers deps = Start(EconomyLevel);
+            var wallet = (CryptoCurrencyWallet)deps.GameControllers.Wallet;
+            int money = wallet.MoneyAmount;
+            PointerClick(((GameButtons)deps.GameButtons).BuildButton);
+            Click(Cell(7, 0), 1);
+            Click(Cell(8, 1), 1);
+
+            ScrollText shown = Object.FindObjectsOfType<ScrollText>().Single();
+            Assert.Equal("-" + (money - wallet.MoneyAmount), shown.Text.text);
+            EngineLoop.Run(60);
+            Assert.True(shown.gameObject.activeInHierarchy);
+            EngineLoop.Run(70);
+            Assert.False(shown.gameObject.activeInHierarchy);
+            Assert.NotNull(shown.transform.parent.GetComponent<Pool.ObjectPool>());
+        }
+
         private static IControllers Start(string level)
         {
             Boot();

@@ -3,6 +3,7 @@ using System.Linq;
 using FMODUnity;
 using Game;
 using Game.Context;
+using Game.Hud;
 using Game.Hud.Detail.EditorTimetable;
 using Game.Hud.LeftPanel;
 using Game.Hud.MainMenu;
@@ -18,6 +19,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.Localization.Settings;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -118,6 +120,28 @@ namespace Tests
             keyboard = InputSystem.AddDevice<Keyboard>();
             Press(keyboard[Key.F5]);
             Assert.Equal(1, performed);
+        }
+
+        [Fact]
+        public void TheOptionsOpenedFromThePauseMenuSwitchTheChromaticAberrationAndTheVignetteOffAndOn()
+        {
+            Boot();
+            PlayText(MainLevelText("two-stations"));
+            UnityEngine.Rendering.VolumeProfile profile = Object.FindObjectOfType<PostProcessingControl>().Volume.profile;
+            profile.TryGet(out ChromaticAberration aberration);
+            profile.TryGet(out Vignette vignette);
+            Assert.True(aberration.active && vignette.active);
+
+            Escape();
+            PointerClick(Object.FindObjectOfType<PauseController>(), nameof(PauseController.OptionsClicked));
+            Options options = Object.FindObjectOfType<Options>();
+            PointerClick(options.ChromaticAberration);
+            PointerClick(options.Vignette);
+            Assert.False(aberration.active);
+            Assert.False(vignette.active);
+            PointerClick(options.Vignette);
+            Assert.False(aberration.active);
+            Assert.True(vignette.active);
         }
 
         [Fact]

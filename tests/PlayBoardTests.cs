@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Game;
+using Game.Board;
 using Game.Context;
 using Game.Hud;
 using Game.Hud.Detail.StationPanel;
@@ -72,6 +73,36 @@ namespace Tests
             Assert.Equal("Alpha", timetable.Title.text);
             Assert.Equal(new[] { "08:00", "08:10", "08:20", "08:30", "08:40", "08:50" },
                 timetable.Timeline.TimeLabels.Where(l => l.gameObject.activeInHierarchy).Select(l => l.text).OrderBy(t => t));
+        }
+
+        [Fact]
+        public void TheStationDetailsLegendShowsTheTimelinesColoursAndOneChangedInTheOptions()
+        {
+            Sign("Alpha", 3);
+            Transform icon = Ctx.Deps.DetailPanel.StationDetail.TimelineLegendTooltip.transform;
+            Colors colors = Ctx.Deps.Colors;
+            Assert.Equal(new[] { colors.TimelineBlinkingColor, colors.TimelineStoppingColor, colors.TimelinePassingColor, colors.TimelinePastColor }, LegendColors(icon));
+
+            var stopping = new Color(0.2f, 0.4f, 0.6f, 1f);
+            Escape();
+            PointerClick(Object.FindObjectOfType<PauseController>(), nameof(PauseController.OptionsClicked));
+            PointerClick(Object.FindObjectOfType<Options>().ColorTimelineStopping.colorPreview);
+            ColorPickerModal picker = Object.FindObjectOfType<ColorPickerModal>();
+            picker.colorPicker.Color = stopping;
+            PointerClick(Element(picker, nameof(picker.AcceptClicked)));
+            PointerClick(Object.FindObjectOfType<ModalOptions>(), nameof(ModalOptions.Hide));
+            Escape();
+            Assert.Equal(stopping, LegendColors(icon)[1]);
+        }
+
+        // The legend's swatches, as its tooltip shows them while the pointer rests on its icon.
+        private static Color[] LegendColors(Transform icon)
+        {
+            EventSystem.PointerMove(Vector2.zero);
+            Assert.Equal(icon.gameObject, EventSystem.PointerMove(icon.position));
+            EngineLoop.Run(30);
+            TimelineLegend legend = Object.FindObjectOfType<GameController>().HoverPanel.CustomContentHolder.GetComponentInChildren<TimelineLegend>();
+            return new[] { legend.BlinkingColor, legend.StoppingColor, legend.PassingColor, legend.PastColor }.Select(s => s.colorPreview.color).ToArray();
         }
 
         [Fact]

@@ -119,7 +119,9 @@ namespace Host
         /// <summary>
         /// The HUD's pickers report their picks to their panels (a station's picker picks a
         /// station, the visit editor's picks a platform itself); the station's colour list
-        /// reports its choice, and the tunnel's length field shows what is typed in it.
+        /// reports its choice, and the tunnel's length field shows what is typed in it. The station
+        /// detail's timeline legend is a prefab with its four colour swatches, which the legend's
+        /// tooltip, an icon of its own over the timetable button, shows on hover.
         /// </summary>
         private static void HudParts(GameObject root)
         {
@@ -141,6 +143,11 @@ namespace Host
             }
             foreach (Game.Hud.Detail.StationPanel.StationDetail station in root.GetComponentsInChildren<Game.Hud.Detail.StationPanel.StationDetail>(true))
             {
+                UnityEngine.Object.DestroyImmediate(station.TimelineLegendPrefab);
+                station.TimelineLegendPrefab = WirePrefab(Prefab("TimelineLegendPrefab", typeof(RectTransform), typeof(Game.Hud.TimelineLegend)));
+                var legendIcon = Add<Image>(Part("TimelineLegendTooltip", station.TimelineLegendButton.transform, false));
+                legendIcon.rectTransform.sizeDelta = ((RectTransform)station.TimelineLegendButton.transform).sizeDelta;
+                station.TimelineLegendTooltip = Add<Game.Hud.Tooltip>(legendIcon.gameObject);
                 UnityEventTools.AddVoidPersistentListener(station.StationColorDropdown.GetComponentInChildren<TMP_Dropdown>(true).onValueChanged, station.StationColorSelected);
             }
             foreach (TunnelDetail tunnel in root.GetComponentsInChildren<TunnelDetail>(true))

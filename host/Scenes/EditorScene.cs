@@ -84,6 +84,7 @@ namespace Host
                 Add(type, root.transform);
             }
             EditorBoard(root.transform);
+            PostProcessing(root.transform);
             // The editor builds for free: the grid and the board pay from the unlimited wallet
             // (no code names UnlimitedWallet; the scene does).
             var unlimited = root.GetComponentInChildren<UnlimitedWallet>();

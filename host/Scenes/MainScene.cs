@@ -77,6 +77,32 @@ namespace Host
         }
 
         /// <summary>
+        /// The length of the scroll text's slower upward scroll: its clip's real length is not
+        /// known.
+        /// </summary>
+        private const float ScrollTextUpSlowerLength = 2f;
+
+        /// <summary>
+        /// A text shown over the board: its animated child carries the text, its animator and
+        /// the animation that clears it; the animator's state "ScrollTextUpSlower" plays a clip
+        /// whose end event calls <see cref="ScrollTextAnimation.Clear"/>, which returns the text
+        /// to its pool.
+        /// </summary>
+        internal static ScrollText ScrollTextPrefab()
+        {
+            GameObject prefab = Prefab("ScrollTextPrefab", typeof(ScrollText));
+            GameObject animated = PrefabChild(prefab, "Animation", typeof(RectTransform), typeof(TMPro.TextMeshPro), typeof(Animator), typeof(ScrollTextAnimation));
+            var scrollText = prefab.GetComponent<ScrollText>();
+            scrollText.Text = animated.GetComponent<TMPro.TextMeshPro>();
+            scrollText.Animator = animated.GetComponent<Animator>();
+            var clip = new AnimationClip { name = "ScrollTextUpSlower", length = ScrollTextUpSlowerLength };
+            clip.AddEvent(new AnimationEvent { time = clip.length, functionName = nameof(ScrollTextAnimation.Clear) });
+            scrollText.Animator.runtimeAnimatorController = new RuntimeAnimatorController();
+            scrollText.Animator.runtimeAnimatorController.StandInAddState(clip.name, clip);
+            return WirePrefab(prefab).GetComponent<ScrollText>();
+        }
+
+        /// <summary>
         /// A coach yard's panel: a row of stabled trains and a row of dispatch settings per train
         /// kind, each in its view's holder. A row shows up to three waiting trains, each a button
         /// with its label and tooltip; the balance icons carry their tooltips.
@@ -228,8 +254,10 @@ namespace Host
             grid.gameObject.layer = LayerMask.NameToLayer("BuildGrid");
             grid.transform.localPosition = new Vector3(0f, 0f, 1f);
             Add<GameBoard>("GameBoard", controllers.transform).StationSignPrefab = StationSignPrefab();
+            PostProcessing(controllers.transform);
 
             Canvas canvas = UiCanvas("Canvas", controllers.transform);
+            controllers.GetComponentInChildren<GameController>().HoverPanel = AddUi<HoverPanel>("HoverPanel", canvas.transform);
             var detailPanel = AddUi<DetailPanel>("DetailPanel", canvas.transform);
             detailPanel.TrainDetail = TrainDetailPanel(detailPanel.transform);
             ((RectTransform)detailPanel.transform).anchoredPosition = new Vector2(560f, 0f);
@@ -275,7 +303,8 @@ namespace Host
             controllers.GetComponentInChildren<TrainSpawnController>().TrainPrefab = train;
             controllers.GetComponentInChildren<TrainRepository>().TrainPrefab = train;
             Illustrations(controllers.GetComponentInChildren<IllustrationController>());
-            Wire(controllers);
+            // The options dialog is not in the scene: the pause menu opens it from the modals' prefab.
+            WireWithout(controllers, typeof(Game.Hud.Modals.ModalOptions));
             pause.SaveList.transform.SetAsLastSibling();
             BoardPrefabParts(controllers);
             HudParts(controllers);
@@ -309,6 +338,19 @@ namespace Host
             TimeAxis(timeline, false);
             RegisterBuilders();
             RegisterCustomElements();
+        }
+
+        /// <summary>
+        /// The post-processing: a volume whose profile holds a chromatic aberration and a
+        /// vignette, and the control that switches them as the options say.
+        /// </summary>
+        private static void PostProcessing(Transform hub)
+        {
+            var control = Add<PostProcessingControl>("PostProcessing", hub);
+            control.Volume = Add<UnityEngine.Rendering.Volume>(control.gameObject);
+            control.Volume.sharedProfile = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
+            control.Volume.sharedProfile.components.Add(ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.ChromaticAberration>());
+            control.Volume.sharedProfile.components.Add(ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.Vignette>());
         }
 
         /// <summary>

@@ -21,7 +21,8 @@ namespace Host
         /// for each station colour; the options' widgets call UpdateSettings when they change, the
         /// volume sliders run in decibels down to silence (-80), the interface scale in percent,
         /// and the window-mode dropdown holds its two modes; the widgets stand in a row above the
-        /// centre, and the key bindings' headers let a click through. An offered contract's Accept
+        /// centre, the colour previews in a row above them open the colour picker with a click,
+        /// and the key bindings' headers let a click through. An offered contract's Accept
         /// and Decline sit in its normal buttons, its Ok in its info buttons. The station
         /// timetable's timeline has its time axis. The options, the leaderboard, the upgrade's
         /// information and the refused rejection close with Esc, as with their close buttons.
@@ -71,6 +72,11 @@ namespace Host
                         UnityEventTools.AddVoidPersistentListener(changed, options.UpdateSettings);
                         Place(widget, -255f + place++ * 30f, 270f);
                     }
+                }
+                int swatch = 0;
+                foreach (ColorPickerPreview preview in options.GetComponentsInChildren<ColorPickerPreview>(true))
+                {
+                    Place(Join(preview, nameof(ColorPickerPreview.PickColor), nameof(ColorPickerPreview.colorPreview)), -255f + swatch++ * 30f, 300f);
                 }
                 PassClicks(options.OptionsHeaderPrefab.gameObject);
             }

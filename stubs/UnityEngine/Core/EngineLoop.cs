@@ -64,6 +64,7 @@ namespace UnityEngine
             SceneManager.StandInReset();
             DG.Tweening.DOTween.KillAll();
             Playables.PlayableDirector.StandInReset();
+            Animator.StandInReset();
             FMODUnity.RuntimeManager.StandInReset();
             Time.Reset();
             QuitRequested = false;
@@ -134,6 +135,7 @@ namespace UnityEngine
             mainThreadContext.Run();
             DG.Tweening.DOTween.StandInUpdate(Time.deltaTime, Time.unscaledDeltaTime);
             Playables.PlayableDirector.StandInUpdate(Time.deltaTime);
+            Animator.StandInUpdate(Time.deltaTime);
             foreach (Entry e in Active(e => e.LateUpdate))
             {
                 Guard(e.LateUpdate);

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: AudioSource, AudioClip and Animator (keep their state; play nothing).
+// Stand-in for the Unity engine: AudioSource and AudioClip (keep their state; play nothing); Animator, RuntimeAnimatorController, AnimationClip and AnimationEvent (a state plays its clip for the clip's length with the frame loop's time and sends the clip's events).
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -31,8 +32,53 @@ namespace UnityEngine
         }
     }
 
+    public sealed partial class AnimationEvent
+    {
+        public float time { get; set; }
+
+        public string functionName { get; set; }
+    }
+
+    /// <summary>
+    /// A clip of a length, with events at times (no curves: nothing is animated).
+    /// </summary>
+    public sealed partial class AnimationClip : Object
+    {
+        private readonly List<AnimationEvent> clipEvents = new List<AnimationEvent>();
+
+        public float length { get; set; }
+
+        public AnimationEvent[] events => clipEvents.ToArray();
+
+        public void AddEvent(AnimationEvent evt) => clipEvents.Add(evt);
+    }
+
+    /// <summary>
+    /// An animator's states, each a clip played under the state's name.
+    /// </summary>
+    public partial class RuntimeAnimatorController : Object
+    {
+        private readonly Dictionary<string, AnimationClip> states = new Dictionary<string, AnimationClip>();
+
+        public void StandInAddState(string name, AnimationClip clip) => states[name] = clip;
+
+        internal AnimationClip StandInClip(string state) => state != null && states.TryGetValue(state, out AnimationClip clip) ? clip : null;
+    }
+
     public partial class Animator : Behaviour
     {
+        private static readonly List<Animator> Playing = new List<Animator>();
+
+        [SerializeField] private RuntimeAnimatorController m_Controller;
+        private AnimationClip clip;
+        private float clipTime;
+
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get => m_Controller;
+            set => m_Controller = value;
+        }
+
         private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         private readonly Dictionary<int, int> integers = new Dictionary<int, int>();
         private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
@@ -64,6 +110,67 @@ namespace UnityEngine
         {
             currentStateName = stateName;
             currentStateHash = StringToHash(stateName);
+            clip = m_Controller != null ? m_Controller.StandInClip(stateName) : null;
+            clipTime = clip != null && !float.IsNegativeInfinity(normalizedTime) ? normalizedTime * clip.length : 0f;
+            Playing.Remove(this);
+            if (clip != null)
+            {
+                Playing.Add(this);
+            }
+        }
+
+        /// <summary>
+        /// Disabled, an animator goes back to no state, as the engine's does (it does not keep
+        /// its state on disable).
+        /// </summary>
+        internal override void Deactivated()
+        {
+            base.Deactivated();
+            Stop();
+        }
+
+        private void Stop()
+        {
+            clip = null;
+            Playing.Remove(this);
+        }
+
+        internal static void StandInUpdate(float deltaTime)
+        {
+            Playing.RemoveAll(a => !a);
+            foreach (Animator animator in Playing.ToList())
+            {
+                if (animator.clip != null && animator.isActiveAndEnabled)
+                {
+                    animator.Advance(deltaTime * animator.speed);
+                }
+            }
+        }
+
+        internal static void StandInReset() => Playing.Clear();
+
+        /// <summary>
+        /// Sends each event that the clip's time passes to the animator's object; at its end the
+        /// clip stops there.
+        /// </summary>
+        private void Advance(float deltaTime)
+        {
+            AnimationClip playing = clip;
+            float from = clipTime;
+            bool end = from + deltaTime >= playing.length;
+            clipTime = end ? playing.length : from + deltaTime;
+            foreach (AnimationEvent evt in playing.events.Where(e => e.time >= from && (e.time < clipTime || (end && e.time <= clipTime))).OrderBy(e => e.time))
+            {
+                SendMessage(evt.functionName, null, SendMessageOptions.RequireReceiver);
+                if (clip != playing)
+                {
+                    return;
+                }
+            }
+            if (end)
+            {
+                Stop();
+            }
         }
     }
 }
