@@ -19,6 +19,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.Localization.Settings;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -204,6 +205,28 @@ namespace Tests
             PointerClick(Object.FindObjectOfType<GenericModal>().FirstButton);
             Assert.Equal(standard, options.MusicVolumeSlider.value);
             Assert.True(options.MusicVolumeSlider.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void TheOptionsOpenedFromThePauseMenuSwitchTheChromaticAberrationAndTheVignetteOffAndOn()
+        {
+            Boot();
+            PlayText(MainLevelText("two-stations"));
+            UnityEngine.Rendering.VolumeProfile profile = Object.FindObjectOfType<PostProcessingControl>().Volume.profile;
+            profile.TryGet(out ChromaticAberration aberration);
+            profile.TryGet(out Vignette vignette);
+            Assert.True(aberration.active && vignette.active);
+
+            Escape();
+            PointerClick(Object.FindObjectOfType<PauseController>(), nameof(PauseController.OptionsClicked));
+            Options options = Object.FindObjectOfType<Options>();
+            PointerClick(options.ChromaticAberration);
+            PointerClick(options.Vignette);
+            Assert.False(aberration.active);
+            Assert.False(vignette.active);
+            PointerClick(options.Vignette);
+            Assert.False(aberration.active);
+            Assert.True(vignette.active);
         }
 
         [Fact]
