@@ -122,6 +122,7 @@ namespace Host
             (typeof(OverviewTrainItem), nameof(OverviewTrainItem.ItemClicked), nameof(OverviewTrainItem.ItemButton)),
             (typeof(OverviewTrainItem), nameof(OverviewTrainItem.AllowEnterClicked), null),
             (typeof(DetailPanel), nameof(DetailPanel.ShowContractForDisplayedTrain), null),
+            (typeof(ScoreMessagePanel), nameof(ScoreMessagePanel.OpenTrainDetail), nameof(ScoreMessagePanel.ScoreMessage)),
             (typeof(NodeDetailPanel), nameof(NodeDetailPanel.EditNameClicked), null),
             (typeof(NodeDetailPanel), nameof(NodeDetailPanel.TitleClicked), null),
             (typeof(NodeDetailPanel), nameof(NodeDetailPanel.PasteAllClicked), nameof(NodeDetailPanel.PasteAllButton)),

@@ -22,7 +22,7 @@ namespace Tests
     public class GameButtonsTests : GameTest
     {
         // Two-stations as an endless Economy level with contracts and money to build with.
-        private static readonly string EconomyLevel = MainLevelText("two-stations")
+        internal static readonly string EconomyLevel = MainLevelText("two-stations")
             .Replace("\"ContractsEnabled\":false", "\"ContractsEnabled\":true")
             .Replace("\"Endless\":false", "\"Endless\":true")
             .Replace("\"ScoringModel\":0", "\"ScoringModel\":1")

@@ -267,6 +267,9 @@ namespace Host
             pause.SaveList = MenuUi.SaveListView(pause.transform, controllers.GetComponentInChildren<StorageController>());
             NotificationPanels(canvas.transform);
             SensorPanel(canvas.transform);
+            ScoreHud(canvas.transform);
+            PointsHud(canvas.transform);
+            controllers.GetComponentInChildren<GameController>().HoverPanel = MenuUi.HoverPanelView(canvas.transform);
             Add<EventSystem>("EventSystem", controllers.transform);
             var colors = controllers.GetComponentInChildren<Colors>();
             colors.StationColorPool = StationColors;

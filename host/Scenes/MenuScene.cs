@@ -362,13 +362,18 @@ namespace Host
                 return overlay.FadeOverlay;
             }
 
-            private static void HoverPanelView(Transform canvas)
+            /// <summary>
+            /// The tooltips' hover panel: its panel holds its text, which lets the pointer through,
+            /// and the holder of a tooltip's own content.
+            /// </summary>
+            internal static HoverPanel HoverPanelView(Transform canvas)
             {
                 var hover = Comp<HoverPanel>("HoverPanel", canvas);
                 hover.Panel = Node("Panel", hover.transform);
                 hover.Text = Label("Text", hover.Panel.transform);
                 hover.Text.raycastTarget = false;
                 hover.CustomContentHolder = Node("CustomContent", hover.Panel.transform);
+                return hover;
             }
 
             private static GameObject Node(string name, Transform parent, bool active = true)
