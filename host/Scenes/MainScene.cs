@@ -258,7 +258,6 @@ namespace Host
             PostProcessing(controllers.transform);
 
             Canvas canvas = UiCanvas("Canvas", controllers.transform);
-            controllers.GetComponentInChildren<GameController>().HoverPanel = AddUi<HoverPanel>("HoverPanel", canvas.transform);
             var detailPanel = AddUi<DetailPanel>("DetailPanel", canvas.transform);
             detailPanel.TrainDetail = TrainDetailPanel(detailPanel.transform);
             ((RectTransform)detailPanel.transform).anchoredPosition = new Vector2(560f, 0f);
