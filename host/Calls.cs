@@ -108,6 +108,8 @@ namespace Host
             (typeof(TrainInstancesNavigator), nameof(TrainInstancesNavigator.NextInstanceClicked), nameof(TrainInstancesNavigator.NextInstance)),
             (typeof(VisitEditorPanel), nameof(VisitEditorPanel.OnAnyPlatformToggled), nameof(VisitEditorPanel.AnyPlatform)),
             (typeof(VisitEditorPanel), nameof(VisitEditorPanel.ShowPerformance), null),
+            (typeof(ShiftScheduleButton), nameof(ShiftScheduleButton.AdjustTime), nameof(ShiftScheduleButton.Button)),
+            (typeof(Destination), nameof(Destination.OnClick), nameof(Destination.ClickButton)),
             (typeof(TrainEnterPanel), nameof(TrainEnterPanel.DispatchTrainFromCoachYardClicked), nameof(TrainEnterPanel.DispatchFromCoachYardButton)),
             (typeof(TrainEnterPanel), nameof(TrainEnterPanel.DispatchFromCoachYardReversedToggled), nameof(TrainEnterPanel.DispatchFromCoachYardReversedToggle)),
             (typeof(TrainEnterPanel), nameof(TrainEnterPanel.ShowOriginCoachYardDetailClicked), nameof(TrainEnterPanel.ShowCoachYardButton)),

@@ -1,12 +1,19 @@
+using System;
 using System.Linq;
 using System.Threading;
 using Game;
 using Game.Context;
 using Game.Contract;
+using Game.Hud;
+using Game.Hud.Detail;
+using Game.Hud.Detail.Overview;
+using Game.Hud.Detail.TrainPanel;
 using Game.Hud.LeftPanel;
 using Game.Hud.Menu;
+using Game.Schedule;
 using Game.Time;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using Research = Game.ResearchController.Research;
 
@@ -75,6 +82,105 @@ namespace Tests
             EngineLoop.RunUntil(() => contracts.OfferedContracts.Count() > 3, 30000);
             Assert.True(contracts.OfferedContracts.Count() > 3);
         }
+
+        [Fact]
+        public void TheOverviewShowsAContractsNextRunsBeforeTheyEnterAndASlotOpensItsRunsDetail()
+        {
+            IControllers deps = StartEconomyTwoStations();
+            EngineLoop.Run(5);
+            DetailPanel detail = deps.GameControllers.DetailPanel;
+            var upcoming = detail.OverviewPanel.GetComponentInChildren<OverviewUpcomingTrain>();
+            Game.Train.Train[] runs = deps.Timetable.GetNextTrainToPrepare().ToArray();
+            Assert.Equal(2, runs.Length);
+            Assert.Equal(runs[0].ReportingNumber, upcoming.NextTrain.Number.text);
+            Assert.Equal(runs[1].ReportingNumber, upcoming.NextTrain2.Number.text);
+            Assert.False(upcoming.NextTrain3.gameObject.activeSelf);
+
+            PointerClick(upcoming.NextTrain2.ItemButton);
+            Assert.True(detail.TrainDetail.IsShown());
+            Assert.Equal(runs[1], detail.TrainDetail.Train);
+        }
+
+        [Fact]
+        public void TheOverviewListsAWaitingRunThenOnTheBoardAndItsDetailMovesToTheContractsNextRun()
+        {
+            IControllers deps = StartEconomyTwoStations();
+            DetailPanel detail = deps.GameControllers.DetailPanel;
+            Game.Train.Train run = WaitingTrain();
+            EngineLoop.Run(20);
+            OverviewTrainItem row = Row(detail, run);
+            Assert.Equal(row.LsTrainWaitingToEnter.GetLocalizedString(), row.State.text);
+
+            PointerClick(row.ItemButton);
+            Assert.Equal(run, detail.TrainDetail.Train);
+            var navigator = detail.TrainDetail.TrainInstancesNavigator;
+            Assert.True(navigator.PreviousInstance.gameObject.activeSelf);
+            PointerClick(navigator.NextInstance);
+            Game.Train.Train next = detail.TrainDetail.Train;
+            Assert.Equal(run.Contract, next.Contract);
+            Assert.Equal(run.OrdinalInContract + 1, next.OrdinalInContract);
+            // The contract has no later run yet: the next button refuses and says so.
+            Assert.False(navigator.NextInstance.interactable);
+            Assert.True(navigator.HasNotNextInstance.enabled);
+            PointerClick(navigator.NextInstance);
+            Assert.Equal(next, detail.TrainDetail.Train);
+
+            // Back on the waiting run, taken in by the detail's platform button; the overview lists it on the board.
+            PointerClick(navigator.PreviousInstance);
+            PointerClick(detail.TrainDetail.TrainEnterPanel.TrackSelector.TrackButtons[0]);
+            Assert.True(run.OnBoard);
+            // A click on the empty board goes back to the overview.
+            Click(Cell(8, 3), 20);
+            Assert.True(detail.OverviewPanel.IsShown());
+            Assert.NotEqual(row.LsTrainWaitingToEnter.GetLocalizedString(), Row(detail, run).State.text);
+        }
+
+        [Fact]
+        public void AContractRunsTimesShiftAMinuteEitherWayAndAShiftIntoThePastOrTheNextVisitIsRefusedWithItsReason()
+        {
+            IControllers deps = StartEconomyTwoStations();
+            deps.ResearchController.CompleteResearch(Research.BasicContractMgmt);
+            // The first run waits to enter at 08:00, a minute before its first arrival; the clock stands there.
+            Game.Train.Train run = WaitingTrain();
+            ((TimeController)deps.GameControllers.TimeController).TimeZero();
+            DetailPanel detail = deps.GameControllers.DetailPanel;
+            EngineLoop.Run(20);
+            PointerClick(Row(detail, run).ItemButton);
+            StationVisit alpha = run.ScheduledVisits[0], beta = run.ScheduledVisits[1];
+            Assert.Equal(TimeSpan.Parse("08:01"), alpha.From);
+            PointerClick(detail.TrainDetail.AdjustTimetable);
+
+            // The whole schedule: a minute earlier would put the first arrival before the clock.
+            ShiftScheduleButton earlier = Shift<ShiftAllEarlierButton>(detail);
+            Assert.False(earlier.Button.interactable);
+            EventSystem.PointerMove(earlier.Button.transform.position);
+            EngineLoop.Run(60);
+            Assert.Equal(nameof(ShiftScheduleButton.PastProtectionActiveTooltip), MainControllerHolder.Current.GetHoverPanel().Text.text);
+            PointerClick(earlier.Button);
+            Assert.Equal(TimeSpan.Parse("08:01"), alpha.From);
+            PointerClick(Shift<ShiftAllLaterButton>(detail).Button);
+            Assert.Equal((TimeSpan.Parse("08:02"), TimeSpan.Parse("08:03"), TimeSpan.Parse("08:11"), TimeSpan.Parse("08:12")), (alpha.From, alpha.To, beta.From, beta.To));
+
+            // Beta's stop, picked in the train's stops: a minute's stop can't arrive later.
+            PointerClick(detail.TrainDetail.Destinations.DestinationHolder.GetComponentsInChildren<Destination>()[1].ClickButton);
+            Assert.Equal(beta, detail.TrainDetail.VisitEditorPanel.StationVisit);
+            ShiftScheduleButton arriveLater = Shift<ArriveLaterButton>(detail);
+            Assert.False(arriveLater.Button.interactable);
+            Assert.True(arriveLater.OtherVisitConflictTooltip.enabled);
+            PointerClick(Shift<ArriveEarlierButton>(detail).Button);
+            PointerClick(Shift<DepartLaterButton>(detail).Button);
+            Assert.Equal((TimeSpan.Parse("08:10"), TimeSpan.Parse("08:13")), (beta.From, beta.To));
+            PointerClick(arriveLater.Button);
+            PointerClick(Shift<DepartEarlierButton>(detail).Button);
+            Assert.Equal((TimeSpan.Parse("08:11"), TimeSpan.Parse("08:12")), (beta.From, beta.To));
+        }
+
+        private static ShiftScheduleButton Shift<T>(DetailPanel detail) where T : ShiftScheduleButton =>
+            detail.TrainDetail.VisitEditorPanel.GetComponentInChildren<T>();
+
+        // The overview's row that shows a train.
+        private static OverviewTrainItem Row(DetailPanel detail, Game.Train.Train train) =>
+            detail.OverviewPanel.OverviewTrainList.ItemList.GetComponentsInChildren<OverviewTrainItem>().Single(r => r.Item == train);
 
         private static IControllers StartEconomyTwoStations()
         {

@@ -11,6 +11,7 @@ using Game.Decoration;
 using Game.Hud;
 using Game.Hud.Detail;
 using Game.Hud.Detail.NodePanel;
+using Game.Hud.Detail.Overview;
 using Game.Hud.Detail.StationPanel;
 using Game.Hud.Detail.TrainPanel;
 using Game.Hud.LeftPanel;
@@ -181,6 +182,12 @@ namespace Host
         /// <summary>
         /// The train detail, awake so that its first show shows it, with its own enter panel: its
         /// track selector's eleven platform buttons, each with its tooltip, choose their platform.
+        /// Its stops lie side by side below its buttons (a click on one edits it while the visit
+        /// editor is open). Its run navigator, shown (no code shows it), holds the previous and
+        /// next run buttons, each with its two tooltips. Its visit editor has a text for each
+        /// section that research unlocks, naming the research; its time sections, hidden until the
+        /// editor shows the one it edits with, hold the stop's four time shift buttons and the
+        /// whole schedule's two.
         /// </summary>
         private static TrainDetail TrainDetailPanel(Transform parent)
         {
@@ -198,7 +205,100 @@ namespace Host
                 Add<Tooltip>(button.gameObject);
                 UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(button.onClick, selector.ChooseTrack, button);
             }
+            detail.Destinations = AddUi<Destinations>("Destinations", detail.transform);
+            detail.Destinations.DestinationHolder = (RectTransform)UiObject("DestinationHolder", detail.Destinations.transform).transform;
+            Add<HorizontalLayoutGroup>(detail.Destinations.DestinationHolder.gameObject);
+            detail.Destinations.DestinationHolder.anchoredPosition = new Vector2(0f, -60f);
+            var navigator = detail.TrainInstancesNavigator = AddUi<TrainInstancesNavigator>("TrainInstancesNavigator", detail.transform);
+            navigator.PreviousInstance = AddUi<MultiTargetButton>("PreviousInstance", navigator.transform);
+            navigator.HasPreviousInstance = Tip(navigator.PreviousInstance.gameObject, nameof(navigator.HasPreviousInstance));
+            navigator.HasNotPreviousInstance = Tip(navigator.PreviousInstance.gameObject, nameof(navigator.HasNotPreviousInstance));
+            navigator.NextInstance = AddUi<MultiTargetButton>("NextInstance", navigator.transform);
+            navigator.HasNextInstance = Tip(navigator.NextInstance.gameObject, nameof(navigator.HasNextInstance));
+            navigator.HasNotNextInstance = Tip(navigator.NextInstance.gameObject, nameof(navigator.HasNotNextInstance));
+            var visit = detail.VisitEditorPanel = AddUi<VisitEditorPanel>("VisitEditorPanel", detail.transform, false);
+            visit.PlatformsNotUnlockedText = UnlockedText("PlatformsNotUnlockedText", visit.transform, ResearchController.Research.PlatformMgmt);
+            visit.TimeNotUnlockedText = UnlockedText("TimeNotUnlockedText", visit.transform, ResearchController.Research.BasicContractMgmt);
+            visit.TimeSection = UiObject("TimeSection", visit.transform, false);
+            visit.TimeSectionAllStations = UiObject("TimeSectionAllStations", visit.transform, false);
+            foreach (Type kind in new[] { typeof(ArriveEarlierButton), typeof(ArriveLaterButton), typeof(DepartEarlierButton), typeof(DepartLaterButton) })
+            {
+                ShiftButton(kind, visit.TimeSection.transform);
+            }
+            ShiftButton(typeof(ShiftAllEarlierButton), visit.TimeSectionAllStations.transform);
+            ShiftButton(typeof(ShiftAllLaterButton), visit.TimeSectionAllStations.transform);
             return detail;
+        }
+
+        /// <summary>
+        /// A text naming the research that unlocks a section, which lets a click through.
+        /// </summary>
+        private static UnlockedByText UnlockedText(string name, Transform parent, ResearchController.Research research)
+        {
+            var text = AddUi<TMPro.TextMeshProUGUI>(name, parent);
+            text.raycastTarget = false;
+            var unlocked = Add<UnlockedByText>(text.gameObject);
+            unlocked.Research = research;
+            return unlocked;
+        }
+
+        /// <summary>
+        /// A time shift button, shown (no code shows it): its button carries its three tooltips
+        /// (the shift allowed, refused as it reaches into the past, refused as it runs into
+        /// another visit), of which the code enables one.
+        /// </summary>
+        private static void ShiftButton(Type kind, Transform section)
+        {
+            var shift = (ShiftScheduleButton)AddUi(kind, section);
+            shift.Button = AddUi<MultiTargetButton>("Button", shift.transform);
+            shift.InteractableTooltip = Tip(shift.Button.gameObject, nameof(shift.InteractableTooltip));
+            shift.PastProtectionActiveTooltip = Tip(shift.Button.gameObject, nameof(shift.PastProtectionActiveTooltip));
+            shift.OtherVisitConflictTooltip = Tip(shift.Button.gameObject, nameof(shift.OtherVisitConflictTooltip));
+        }
+
+        /// <summary>
+        /// A tooltip whose text its prefab gives it: the entry keyed by the field that holds it
+        /// (its dynamic text, which the code doesn't set, stays empty).
+        /// </summary>
+        private static Tooltip Tip(GameObject go, string key)
+        {
+            var tip = Add<Tooltip>(go);
+            tip.LocalizedText = new UnityEngine.Localization.LocalizedString(UiTable, key);
+            tip.DynamicLocalizedText = new Utils.CachedLocalizedString();
+            return tip;
+        }
+
+        /// <summary>
+        /// The overview, hidden until shown, with its train list, shown (no code shows it), whose
+        /// rows are copies of a row prefab (its texts let a click through).
+        /// </summary>
+        private static OverviewPanel Overview(Transform parent)
+        {
+            var overview = AddUi<OverviewPanel>("OverviewPanel", parent, false);
+            var list = overview.OverviewTrainList = AddUi<OverviewTrainList>("OverviewTrainList", overview.transform);
+            list.TrainItem = WirePrefab(Prefab("TrainItem", typeof(RectTransform), typeof(OverviewTrainItem))).GetComponent<OverviewTrainItem>();
+            PassClicks(list.TrainItem.gameObject);
+            return overview;
+        }
+
+        /// <summary>
+        /// The overview's upcoming trains, beside its list (left of the list's rows): their three
+        /// slots are copies of the list's row prefab, one below another.
+        /// </summary>
+        private static void UpcomingTrains(OverviewPanel overview)
+        {
+            var upcoming = AddUi<OverviewUpcomingTrain>("OverviewUpcomingTrain", overview.transform);
+            ((RectTransform)upcoming.transform).anchoredPosition = new Vector2(-180f, 0f);
+            var slots = new OverviewTrainItem[3];
+            for (int i = 0; i < slots.Length; i++)
+            {
+                slots[i] = UnityEngine.Object.Instantiate(overview.OverviewTrainList.TrainItem, upcoming.transform);
+                slots[i].name = "NextTrain" + (i == 0 ? "" : (i + 1).ToString());
+                ((RectTransform)slots[i].transform).anchoredPosition = new Vector2(0f, -100f * i);
+            }
+            upcoming.NextTrain = slots[0];
+            upcoming.NextTrain2 = slots[1];
+            upcoming.NextTrain3 = slots[2];
         }
 
         private static void BuildMain()
@@ -232,6 +332,7 @@ namespace Host
             Canvas canvas = UiCanvas("Canvas", controllers.transform);
             var detailPanel = AddUi<DetailPanel>("DetailPanel", canvas.transform);
             detailPanel.TrainDetail = TrainDetailPanel(detailPanel.transform);
+            detailPanel.OverviewPanel = Overview(detailPanel.transform);
             ((RectTransform)detailPanel.transform).anchoredPosition = new Vector2(560f, 0f);
             detailPanel.NodeDetailPanel = AddUi<NodeDetailPanel>("NodeDetailPanel", detailPanel.transform, false);
             detailPanel.NodeDetailPanel.CoachYardDetailPanel = CoachYardPanel(detailPanel.NodeDetailPanel.transform);
@@ -260,6 +361,7 @@ namespace Host
             detailPanel.UIConfigurationPanelGo = configuration.gameObject;
             var subtitles = AddUi<Subtitles>("Subtitles", canvas.transform);
             subtitles.Canvas = Add<Canvas>(subtitles.gameObject);
+            MenuUi.HoverPanelView(canvas.transform);
             var hints = controllers.GetComponentInChildren<HintsController>();
             hints.HintsMainButton = AddUi<Button>("HintsMainButton", canvas.transform).gameObject;
             hints.HintsMainButton.GetComponent<Button>().onClick.AddListener(hints.ToggleHints);
@@ -279,6 +381,7 @@ namespace Host
             pause.SaveList.transform.SetAsLastSibling();
             BoardPrefabParts(controllers);
             HudParts(controllers);
+            UpcomingTrains(detailPanel.OverviewPanel);
             Row(-480, gameButtons.BuildButtonHolder.gameObject, gameButtons.BuyButtonHolder.gameObject, gameButtons.ContractsButtonHolder.gameObject, gameButtons.ResearchButtonHolder.gameObject,
                 gameButtons.transform.Find(nameof(GameButtons.ShowContracts)).gameObject, gameButtons.transform.Find(nameof(GameButtons.ShowBuild)).gameObject);
             foreach (GameButton holder in new[] { gameButtons.BuildButtonHolder, gameButtons.BuyButtonHolder, gameButtons.ContractsButtonHolder, gameButtons.ResearchButtonHolder })

@@ -362,7 +362,11 @@ namespace Host
                 return overlay.FadeOverlay;
             }
 
-            private static void HoverPanelView(Transform canvas)
+            /// <summary>
+            /// The hover panel on a canvas, where tooltips show their text (which lets a click
+            /// through).
+            /// </summary>
+            internal static void HoverPanelView(Transform canvas)
             {
                 var hover = Comp<HoverPanel>("HoverPanel", canvas);
                 hover.Panel = Node("Panel", hover.transform);

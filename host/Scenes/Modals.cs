@@ -24,7 +24,8 @@ namespace Host
         /// centre, and the key bindings' headers let a click through. An offered contract's Accept
         /// and Decline sit in its normal buttons, its Ok in its info buttons. The station
         /// timetable's timeline has its time axis. The options, the leaderboard, the upgrade's
-        /// information and the refused rejection close with Esc, as with their close buttons.
+        /// information and the refused rejection close with Esc, as with their close buttons. Its
+        /// texts without a tooltip let a click through to the buttons under them.
         /// </summary>
         internal static AbstractModal ModalPrefab(Type type)
         {
@@ -43,6 +44,7 @@ namespace Host
                 options.ColorsStationSignsLabels = StationColors.Select(_ => PrefabChild(options.gameObject, "ColorStationSignLabel", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>()).ToArray();
             }
             WirePrefab(prefab);
+            PassClicks(prefab);
             if (modal is OfferedContractModal offered)
             {
                 foreach ((string handler, GameObject buttons) in new[] { (nameof(offered.AcceptClicked), offered.NormalButtons), (nameof(offered.DeclineClicked), offered.NormalButtons), (nameof(offered.OkClicked), offered.InfoButtons) })
