@@ -504,9 +504,10 @@ namespace Host
         /// <summary>
         /// Joins owner's handler to its element as the game's prefab holds the call: the element
         /// that field names (a bare object gets its button), else a button of its own named after
-        /// the handler (a toggle, where the handler takes a flag). A button's click passes argument
-        /// (a number, a text or an object), or itself where the handler takes its element; a toggle,
-        /// slider, dropdown or input field passes its value when it changes (an input field's
+        /// the handler (a toggle, where the handler takes a flag; an input field, where it takes
+        /// one). A button's click passes argument (a number, a text or an object), or itself where
+        /// the handler takes its element; a toggle, slider, dropdown or input field passes its value
+        /// when it changes, an input field itself where the handler takes it (an input field's
         /// handler that ends an edit, when the edit ends). An element without a graphic gets a place
         /// of its own.
         /// </summary>
@@ -522,7 +523,7 @@ namespace Host
                 Child(handler, owner.transform, true, true, !owner.gameObject.scene.IsValid());
             Type parameter = method.GetParameters().FirstOrDefault()?.ParameterType;
             Selectable element = value as Selectable ?? go.GetComponent<Selectable>() ??
-                (parameter == typeof(bool) ? go.AddComponent<Toggle>() : go.AddComponent<Button>());
+                (parameter == typeof(bool) ? go.AddComponent<Toggle>() : parameter == typeof(TMPro.TMP_InputField) ? InputField(go) : go.AddComponent<Button>());
             if (go.GetComponent<Graphic>() == null)
             {
                 int slot = joined++ % 384;
@@ -563,9 +564,28 @@ namespace Host
             }
             else if (element is TMPro.TMP_InputField input)
             {
-                Listen(handler.Contains("End") || handler.Contains("Finished") ? input.onEndEdit : (UnityEvent<string>)input.onValueChanged, owner, method);
+                UnityEvent<string> changed = handler.Contains("End") || handler.Contains("Finished") ? input.onEndEdit : input.onValueChanged;
+                if (parameter == typeof(TMPro.TMP_InputField))
+                {
+                    UnityEventTools.AddObjectPersistentListener(changed, (UnityAction<TMPro.TMP_InputField>)method.CreateDelegate(typeof(UnityAction<TMPro.TMP_InputField>), owner), input);
+                }
+                else
+                {
+                    Listen(changed, owner, method);
+                }
             }
             return element;
+        }
+
+        /// <summary>
+        /// An input field with its text, which lets a click through to the field.
+        /// </summary>
+        private static TMPro.TMP_InputField InputField(GameObject go)
+        {
+            var field = go.AddComponent<TMPro.TMP_InputField>();
+            field.textComponent = Child("Text", go.transform, true, true, !go.scene.IsValid()).AddComponent<TMPro.TextMeshProUGUI>();
+            field.textComponent.raycastTarget = false;
+            return field;
         }
 
         /// <summary>

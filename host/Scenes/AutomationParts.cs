@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using Game.Automation;
 using Game.Hud.Detail;
@@ -50,17 +51,26 @@ namespace Host
         }
 
         /// <summary>
-        /// The sensor settings: a signal picker and a station picker, and the routing table
+        /// The sensor settings: a signal picker and a station picker, the advanced arrival
+        /// settings' platform list (its rows' priorities), and the routing table
         /// (its rows, each with a station and a route picker; the rows for a new route, for
         /// the others route and for trains that finished their schedule). The route pickers of
-        /// the last two are the panel's own.
+        /// the last two are the panel's own. The node detail's copy, paste and paste-all buttons
+        /// are the ones that the sensor settings and the coach yard's panel show.
         /// </summary>
         private static void SensorPanel(Transform canvas)
         {
-            var panel = AddUi<AutoSignalSensorDetailPanel>("AutoSignalSensorDetailPanel", canvas.GetComponentInChildren<DetailPanel>(true).transform, false);
+            DetailPanel detail = canvas.GetComponentInChildren<DetailPanel>(true);
+            var panel = AddUi<AutoSignalSensorDetailPanel>("AutoSignalSensorDetailPanel", detail.transform, false);
             Transform t = panel.transform;
+            Game.Hud.Detail.NodePanel.NodeDetailPanel node = detail.NodeDetailPanel;
+            node.CopyButton = panel.CopyButton = node.CoachYardDetailPanel.CopyButton = AddUi<MultiTargetButton>("CopyButton", node.transform);
+            node.PasteButton = panel.PasteButton = node.CoachYardDetailPanel.PasteButton = AddUi<MultiTargetButton>("PasteButton", node.transform);
+            node.PasteAllButton = panel.PasteAllButton = node.CoachYardDetailPanel.PasteAllButton = AddUi<MultiTargetButton>("PasteAllButton", node.transform);
             panel.SelectSemaphore = Picker("SelectSemaphore", t, SelectObject.SelectType.Semaphore, false, panel.SemaphoreSelected);
             panel.SelectStation = Picker("SelectStation", t, SelectObject.SelectType.Station, false, panel.StationSelected);
+            panel.AdvancedArrivalSensorConfigPanel = UiObject("AdvancedArrivalSensorConfigPanel", t, false);
+            panel.sensorPlatformConfigurationItemList = AddUi<SensorPlatformConfigurationItemList>("SensorPlatformConfigurationItemList", panel.AdvancedArrivalSensorConfigPanel.transform);
             panel.RoutingSensorDetail = UiObject("RoutingSensorDetail", t, false);
             Transform routing = panel.RoutingSensorDetail.transform;
             panel.AddRoutingItemButton = AddUi<MultiTargetButton>("AddRoutingItemButton", routing);
@@ -102,13 +112,15 @@ namespace Host
 
         /// <summary>
         /// A signal on the board carries its bulldozer, which a builder of the other signal type
-        /// asks for the refund when it changes the signal's type. An arrival sensor, drawn below
-        /// its track, is found on its track's cell.
+        /// asks for the refund when it changes the signal's type, and the automatic signal's
+        /// builder, with which its detail upgrades a manual signal in place. An arrival sensor,
+        /// drawn below its track, is found on its track's cell.
         /// </summary>
         private static void BoardPrefabParts(GameObject controllers)
         {
             var board = controllers.GetComponentInChildren<Game.Board.GameBoard>();
             Add<Game.Building.Signal.SignalBulldozer>(board.SemaphorePrefab.gameObject);
+            Add<Game.Building.Signal.AutoSignalBuilder>(board.SemaphorePrefab.gameObject);
             WirePrefab(board.SemaphorePrefab.gameObject);
             var arrival = (Component)typeof(Game.Board.GameBoard).GetField("ArrivalSensorPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(board);
             var click = arrival.transform.Find("Click").GetComponent<BoxCollider2D>();
@@ -119,7 +131,13 @@ namespace Host
         /// <summary>
         /// The HUD's pickers report their picks to their panels (a station's picker picks a
         /// station, the visit editor's picks a platform itself); the station's colour list
-        /// reports its choice, and the tunnel's length field shows what is typed in it.
+        /// reports its choice, and the tunnel's length field shows what is typed in it. A node's
+        /// detail shows one of its node kinds' panels at a time; its title, a line at the top above
+        /// the elements, highlights its node while the pointer is over it, as a route's row its
+        /// route; its state lets a click through, and its name box shows what is typed in it. The
+        /// train detail's stops stand in a column left of its elements, each stop's button on its
+        /// line (its texts and lines let a click through). A left panel's close button sits at its
+        /// top right, above its elements and rows.
         /// </summary>
         private static void HudParts(GameObject root)
         {
@@ -147,6 +165,47 @@ namespace Host
             {
                 tunnel.LengthField.textComponent = Add<TextMeshProUGUI>(Part("Text", tunnel.LengthField.transform, false));
             }
+            foreach (Game.Hud.Detail.NodePanel.NodeDetailPanel node in root.GetComponentsInChildren<Game.Hud.Detail.NodePanel.NodeDetailPanel>(true))
+            {
+                node.EditBox.textComponent = Add<TextMeshProUGUI>(Part("Text", node.EditBox.transform, false));
+                node.EditBox.textComponent.raycastTarget = false;
+                node.Panels = new Component[] { node.AutoSemaphorePanel, node.TunnelPanel, node.TrackPanel, node.SwitchPanel, node.ManualSemaphorePanel,
+                    node.AutoSignalSensorDetailPanel, node.FreightPlatformDetailPanel, node.CoachYardDetailPanel }.Select(p => p.gameObject).ToArray();
+                node.State.raycastTarget = false;
+                node.Title.rectTransform.anchoredPosition = new Vector2(0f, 270f);
+                node.Title.rectTransform.sizeDelta = new Vector2(200f, 30f);
+                Hover(node.Title.gameObject, node.TitleHoverEnter, node.TitleHoverExit);
+            }
+            foreach (Game.Hud.Menu.LeftPanel left in root.GetComponentsInChildren<Game.Hud.Menu.LeftPanel>(true))
+            {
+                ((RectTransform)left.transform.Find(nameof(left.Close))).anchoredPosition = new Vector2(330f, 270f);
+            }
+            foreach (Game.Hud.Detail.TrainPanel.TrainDetail train in root.GetComponentsInChildren<Game.Hud.Detail.TrainPanel.TrainDetail>(true))
+            {
+                ((RectTransform)train.Destinations.transform).anchoredPosition = new Vector2(-375f, 100f);
+                Add<VerticalLayoutGroup>(train.Destinations.DestinationHolder.gameObject);
+                Game.Hud.Destination line = train.Destinations.DestinationLinePrefab;
+                ((RectTransform)line.transform).sizeDelta = new Vector2(100f, 30f);
+                ((RectTransform)line.ClickButton.transform).anchoredPosition = Vector2.zero;
+                line.LeftLine.raycastTarget = line.RightLine.raycastTarget = false;
+                PassClicks(line.gameObject);
+            }
+            foreach (AutoSemaphoreDetail semaphore in root.GetComponentsInChildren<AutoSemaphoreDetail>(true))
+            {
+                foreach (RouteItem route in new[] { semaphore.CurrentRoute, semaphore.RouteItemPrefab })
+                {
+                    Hover(route.gameObject, route.FocusTrack, route.ClearFocus);
+                }
+            }
+        }
+
+        /// <summary>
+        /// An element's trigger calls enter when the pointer enters it, exit when it leaves.
+        /// </summary>
+        private static void Hover(GameObject element, UnityAction enter, UnityAction exit)
+        {
+            UnityEventTools.AddVoidPersistentListener(PointerEvent(element, UnityEngine.EventSystems.EventTriggerType.PointerEnter), enter);
+            UnityEventTools.AddVoidPersistentListener(PointerEvent(element, UnityEngine.EventSystems.EventTriggerType.PointerExit), exit);
         }
 
         /// <summary>

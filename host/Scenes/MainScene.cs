@@ -345,7 +345,8 @@ namespace Host
         /// <summary>
         /// The clock at the top of the screen and its speed buttons in a row right of it, each with
         /// the call its click makes (its border lets the pointer through), and the benchmark panel,
-        /// awake so that it hears the level start.
+        /// awake so that it hears the level start, with its domain's switch (one shown at a time)
+        /// left of the clock.
         /// </summary>
         private static TimeInfo TimeHud(Transform parent)
         {
@@ -353,6 +354,10 @@ namespace Host
             ((RectTransform)info.transform).anchoredPosition = new Vector2(0f, 480f);
             info.BenchmarkTimePanel = AddUi<BenchmarkTimePanel>("BenchmarkTimePanel", info.transform);
             Children(info.BenchmarkTimePanel, "SwitchBenchmarkGlobal", "SwitchBenchmarkFriends", "SwitchBenchmarkPersonal");
+            foreach (Tooltip domain in new[] { info.BenchmarkTimePanel.SwitchBenchmarkGlobal, info.BenchmarkTimePanel.SwitchBenchmarkFriends, info.BenchmarkTimePanel.SwitchBenchmarkPersonal })
+            {
+                Place(Add<Button>(domain.gameObject), -80f, 0f);
+            }
             info.PauseButton = SpeedButton("PauseButton", info.transform, 0, info.TimePauseSet);
             info.NormalButton = SpeedButton("NormalButton", info.transform, 1, info.TimeNormalSet);
             info.Fast5Button = SpeedButton("Fast5Button", info.transform, 5, info.Time5Set);

@@ -24,7 +24,10 @@ namespace Host
         /// centre, and the key bindings' headers let a click through. An offered contract's Accept
         /// and Decline sit in its normal buttons, its Ok in its info buttons. The station
         /// timetable's timeline has its time axis. The options, the leaderboard, the upgrade's
-        /// information and the refused rejection close with Esc, as with their close buttons.
+        /// information and the refused rejection close with Esc, as with their close buttons. The
+        /// wave benchmarks' graph (the Rush Hour pause's and the wave screen's) lies below the
+        /// dialog's buttons, so that its labels and points leave them free; the wave screen's
+        /// button that resets its benchmark override lies above its texts.
         /// </summary>
         internal static AbstractModal ModalPrefab(Type type)
         {
@@ -49,6 +52,17 @@ namespace Host
                 {
                     Join(offered, handler).transform.SetParent(buttons.transform, false);
                 }
+            }
+            foreach (GraphIntTimeSpan graph in new[] { (modal as RushHourPauseModal)?.WaveBenchmarksGraph, (modal as Game.Score.WavesScreen)?.WaveBenchmarksGraph })
+            {
+                if (graph != null)
+                {
+                    ((RectTransform)graph.transform).anchoredPosition = new Vector2(0f, -300f);
+                }
+            }
+            if (modal is Game.Score.WavesScreen waves)
+            {
+                waves.ResetBenchmarkOverrideButton.transform.SetAsLastSibling();
             }
             if (modal is Game.Hud.Detail.StationPanel.StationTimetable timetable)
             {
