@@ -209,8 +209,7 @@ namespace Host
         /// <summary>
         /// The train detail, awake so that its first show shows it, with its own enter panel: its
         /// track selector's eleven platform buttons, each with its tooltip, choose their platform.
-        /// Its stops lie side by side below its buttons (a click on one edits it while the visit
-        /// editor is open). Its run navigator, shown (no code shows it), holds the previous and
+        /// A click on one of its stops edits it while the visit editor is open. Its run navigator, shown (no code shows it), holds the previous and
         /// next run buttons, each with its two tooltips. Its visit editor has a text for each
         /// section that research unlocks, naming the research; its time sections, hidden until the
         /// editor shows the one it edits with, hold the stop's four time shift buttons and the
@@ -234,8 +233,6 @@ namespace Host
             }
             detail.Destinations = AddUi<Destinations>("Destinations", detail.transform);
             detail.Destinations.DestinationHolder = (RectTransform)UiObject("DestinationHolder", detail.Destinations.transform).transform;
-            Add<HorizontalLayoutGroup>(detail.Destinations.DestinationHolder.gameObject);
-            detail.Destinations.DestinationHolder.anchoredPosition = new Vector2(0f, -60f);
             var navigator = detail.TrainInstancesNavigator = AddUi<TrainInstancesNavigator>("TrainInstancesNavigator", detail.transform);
             navigator.PreviousInstance = AddUi<MultiTargetButton>("PreviousInstance", navigator.transform);
             navigator.HasPreviousInstance = Tip(navigator.PreviousInstance.gameObject, nameof(navigator.HasPreviousInstance));
@@ -423,6 +420,7 @@ namespace Host
             }
             PassClicks(gameButtons.ResearchPanel.gameObject);
             PassClicks(subtitles.gameObject);
+            PassClicks(activeContracts.ActiveContractItem.gameObject);
             foreach (TrainDetail detail in controllers.GetComponentsInChildren<TrainDetail>(true))
             {
                 detail.ControlVisibilityByCanvas = true;
@@ -563,7 +561,8 @@ namespace Host
         /// <summary>
         /// The clock at the top of the screen and its speed buttons in a row right of it, each with
         /// the call its click makes (its border lets the pointer through), and the benchmark panel,
-        /// awake so that it hears the level start.
+        /// awake so that it hears the level start, with its domain's switch (one shown at a time)
+        /// left of the clock.
         /// </summary>
         private static TimeInfo TimeHud(Transform parent)
         {
@@ -571,6 +570,10 @@ namespace Host
             ((RectTransform)info.transform).anchoredPosition = new Vector2(0f, 480f);
             info.BenchmarkTimePanel = AddUi<BenchmarkTimePanel>("BenchmarkTimePanel", info.transform);
             Children(info.BenchmarkTimePanel, "SwitchBenchmarkGlobal", "SwitchBenchmarkFriends", "SwitchBenchmarkPersonal");
+            foreach (Tooltip domain in new[] { info.BenchmarkTimePanel.SwitchBenchmarkGlobal, info.BenchmarkTimePanel.SwitchBenchmarkFriends, info.BenchmarkTimePanel.SwitchBenchmarkPersonal })
+            {
+                Place(Add<Button>(domain.gameObject), -80f, 0f);
+            }
             info.PauseButton = SpeedButton("PauseButton", info.transform, 0, info.TimePauseSet);
             info.NormalButton = SpeedButton("NormalButton", info.transform, 1, info.TimeNormalSet);
             info.Fast5Button = SpeedButton("Fast5Button", info.transform, 5, info.Time5Set);

@@ -29,6 +29,9 @@ namespace Host
         /// dialog's texts let a click through to its buttons. The leaderboard's sort headers hold
         /// their sorting icons, which they pass; a row's elements (its player name, which opens the
         /// player's profile, among them) stand on the row's band, right of the dialog's own.
+        /// The wave benchmarks' graph (the Rush Hour pause's and the wave screen's) lies below the
+        /// dialog's buttons, so that its labels and points leave them free; the wave screen's
+        /// button that resets its benchmark override lies above its texts.
         /// </summary>
         internal static AbstractModal ModalPrefab(Type type)
         {
@@ -71,6 +74,17 @@ namespace Host
                 row.PlayerName.GetComponent<Button>().targetGraphic = row.PlayerName;
                 row.PlayerName.rectTransform.sizeDelta = new Vector2(26f, 26f);
                 Row(row, 375f);
+            }
+            foreach (GraphIntTimeSpan graph in new[] { (modal as RushHourPauseModal)?.WaveBenchmarksGraph, (modal as Game.Score.WavesScreen)?.WaveBenchmarksGraph })
+            {
+                if (graph != null)
+                {
+                    ((RectTransform)graph.transform).anchoredPosition = new Vector2(0f, -300f);
+                }
+            }
+            if (modal is Game.Score.WavesScreen waves)
+            {
+                waves.ResetBenchmarkOverrideButton.transform.SetAsLastSibling();
             }
             if (modal is Game.Hud.Detail.StationPanel.StationTimetable timetable)
             {
