@@ -130,6 +130,14 @@ namespace Tests
             Type(node.EditBox, "Home signal");
             Assert.Equal("Home signal", node.Title.text);
             Assert.Equal("Home signal", signal.FriendlyName);
+
+            // The debug panel's key brings it out; its time jump moves the clock on a quarter of an hour.
+            Perform(deps.InputActions.UiControls.ShowDebugPanel, 1f);
+            var time = (TimeController)deps.GameControllers.TimeController;
+            time.TimeZero();
+            System.TimeSpan now = time.CurrentTime;
+            PointerClick(((GameButtons)deps.GameButtons).DebugPanel, nameof(DebugPanel.TimeJump));
+            Assert.Equal(now.Add(System.TimeSpan.FromMinutes(15)), time.CurrentTime);
         }
     }
 }

@@ -370,6 +370,8 @@ namespace Host
             gameButtons.ContractsButton = (gameButtons.ContractsButtonHolder = EditorGameButton("ContractsButtonHolder", gameButtons.transform, gameButtons.ContractsClicked)).Button;
             gameButtons.ResearchButton = (gameButtons.ResearchButtonHolder = EditorGameButton("ResearchButtonHolder", gameButtons.transform, gameButtons.ResearchClicked)).Button;
             Children(gameButtons, "BuyButtonsPanel", "SecondaryButtonsPanel");
+            gameButtons.DebugPanel = AddUi<DebugPanel>("DebugPanel", canvas.transform);
+            gameButtons.DebugPanel.ControlVisibilityByCanvas = true;
             gameButtons.ActiveContractsPanel = AddUi<LeftPanel>("ActiveContractsPanel", canvas.transform, false);
             var activeContracts = Add<ActiveContractsPanel>(gameButtons.ActiveContractsPanel.gameObject);
             activeContracts.ReportingNumberFilterField = AddUi<TMPro.TMP_InputField>("ReportingNumberFilterField", activeContracts.transform);

@@ -26,8 +26,8 @@ namespace Host
         /// and Decline sit in its normal buttons, its Ok in its info buttons. The station
         /// timetable's timeline has its time axis. The options, the leaderboard, the upgrade's
         /// information and the refused rejection close with Esc, as with their close buttons. A
-        /// dialog's texts let a click through to its buttons. The leaderboard's sort headers hold
-        /// their sorting icons, which they pass; a row's elements (its player name, which opens the
+        /// dialog's texts let a click through to its buttons. A leaderboard's sort headers (the
+        /// leaderboard dialog's and the wave screen's) hold their sorting icons, which they pass; a row's elements (its player name, which opens the
         /// player's profile, among them) stand on the row's band, right of the dialog's own.
         /// The wave benchmarks' graph (the Rush Hour pause's and the wave screen's) lies below the
         /// dialog's buttons, so that its labels and points leave them free; the wave screen's
@@ -57,9 +57,8 @@ namespace Host
                     Join(offered, handler).transform.SetParent(buttons.transform, false);
                 }
             }
-            if (modal is LeaderboardModal board)
+            foreach (LeaderboardPanel panel in prefab.GetComponentsInChildren<LeaderboardPanel>(true))
             {
-                LeaderboardPanel panel = board.LeaderboardPanel;
                 foreach ((string handler, GameObject header) in new[]
                 {
                     (nameof(panel.SortByPosition), panel.SortPosition), (nameof(panel.SortByPlayer), panel.SortPlayer), (nameof(panel.SortByWaveTime), panel.SortWaveTime),
