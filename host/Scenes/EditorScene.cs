@@ -151,8 +151,7 @@ namespace Host
             buttons.ResearchPanel = ResearchTree(buttons.transform);
             Children(buttons, "BuildButton", "StationsButton", "ResearchButton", "SettingsButton", "ShareButton",
                 "ModeConfigurationButton", "PlayMapButton");
-            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(PointerEvent(buttons.PlayMapButton.gameObject, EventTriggerType.PointerEnter), buttons.PlayMouseEntered);
-            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(PointerEvent(buttons.PlayMapButton.gameObject, EventTriggerType.PointerExit), buttons.PlayMouseExited);
+            Hover(buttons.PlayMapButton.gameObject, buttons.PlayMouseEntered, buttons.PlayMouseExited);
             buttons.SecondaryButtonsPanel = AddUi<Game.Hud.Panels.VisibilityPanel>("SecondaryButtonsPanel", buttons.transform, false);
             buttons.StationsPanel = AddUi<Game.Hud.LeftPanel.StationsPanel>("StationsPanel", buttons.transform, false);
             buttons.StationsPanel.StationsPanelItemPrefab = StationsPanelItemPrefab();
