@@ -56,6 +56,10 @@ namespace Host
             {
                 go.transform.SetParent(parent, false);
             }
+            else
+            {
+                Roots.Add(go);
+            }
             return go;
         }
 
@@ -66,6 +70,10 @@ namespace Host
             if (parent != null)
             {
                 go.transform.SetParent(parent, false);
+            }
+            else
+            {
+                Roots.Add(go);
             }
             return go;
         }
@@ -117,7 +125,12 @@ namespace Host
             modals.ModalPrefabs = Modals();
         }
 
-        public static GameObject Prefab(string name, params Type[] components) => EngineLoop.CreatePrefab(name, components);
+        public static GameObject Prefab(string name, params Type[] components)
+        {
+            GameObject prefab = EngineLoop.CreatePrefab(name, components);
+            Roots.Add(prefab);
+            return prefab;
+        }
 
         /// <summary>
         /// A child of a prefab, with the given components.
@@ -541,7 +554,30 @@ namespace Host
         /// Starts a scene's elements at the first slot, so that they take the same places each
         /// time the scene is composed.
         /// </summary>
-        internal static void FirstSlot() => joined = 0;
+        internal static void FirstSlot()
+        {
+            joined = 0;
+            Roots.Clear();
+        }
+
+        /// <summary>
+        /// The roots made while a scene is composed: its own and its prefabs'.
+        /// </summary>
+        private static readonly System.Collections.Generic.List<GameObject> Roots = new System.Collections.Generic.List<GameObject>();
+
+        /// <summary>
+        /// Puts every UI object of the scene and of its prefabs (each object with a rectangle) on
+        /// the "UI" layer, as the engine's UI objects are made, where the game's pointer checks
+        /// count a hit on the UI.
+        /// </summary>
+        internal static void UiLayer()
+        {
+            int ui = LayerMask.NameToLayer("UI");
+            foreach (Transform t in Roots.Where(r => r != null).SelectMany(r => r.GetComponentsInChildren<Transform>(true)).OfType<RectTransform>())
+            {
+                t.gameObject.layer = ui;
+            }
+        }
 
         /// <summary>
         /// Joins owner's handler to its element as the game's prefab holds the call: the element

@@ -136,8 +136,12 @@ namespace Tests
             var time = (TimeController)deps.GameControllers.TimeController;
             time.TimeZero();
             System.TimeSpan now = time.CurrentTime;
-            PointerClick(((GameButtons)deps.GameButtons).DebugPanel, nameof(DebugPanel.TimeJump));
+            DebugPanel debug = ((GameButtons)deps.GameButtons).DebugPanel;
+            PointerClick(debug, nameof(DebugPanel.TimeJump));
             Assert.Equal(now.Add(System.TimeSpan.FromMinutes(15)), time.CurrentTime);
+            // Pressed again, the key puts the panel away.
+            Perform(deps.InputActions.UiControls.ShowDebugPanel, 1f);
+            Assert.False(debug.IsShown());
         }
     }
 }

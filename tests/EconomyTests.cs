@@ -112,6 +112,7 @@ namespace Tests
             Assert.Equal(row.LsTrainWaitingToEnter.GetLocalizedString(), row.State.text);
 
             PointerClick(row.ItemButton);
+            Assert.True(detail.TrainDetail.IsShown());
             Assert.Equal(run, detail.TrainDetail.Train);
             var navigator = detail.TrainDetail.TrainInstancesNavigator;
             Assert.True(navigator.PreviousInstance.gameObject.activeSelf);

@@ -67,7 +67,9 @@ namespace Tests
             BuyStationTracks();
             Game.Train.Train train = WaitingTrain();
 
+            // The train's schedule popup, which the pointer over its button brings out, leaves the click to the button.
             SelectWaitingTrain(train);
+            Assert.True(train.FirstScheduled.Station.StationSign.AcceptButtons.TrainSchedulePopup.activeSelf);
             var detail = UnityEngine.Object.FindObjectOfType<Game.Hud.Detail.TrainPanel.TrainDetail>();
             Assert.True(detail.IsShown());
             Assert.Equal(train, detail.Train);
@@ -78,8 +80,7 @@ namespace Tests
             // On another try, the detail's button for platform 1.
             SelectWaitingTrain(train);
             UIElements.MultiTargetButton platform = detail.TrainEnterPanel.TrackSelector.TrackButtons[0];
-            Assert.Equal(platform.gameObject, UnityEngine.EventSystems.EventSystem.PointerClick(platform.transform.position));
-            EngineLoop.Run(3);
+            PointerClick(platform, 3);
             Assert.True(train.OnBoard);
         }
     }

@@ -160,8 +160,7 @@ namespace Tests
             Station station = train.FirstScheduled.Station;
             UIElements.WaitingTrainButton button = station.StationSign.AcceptButtons.AcceptTrainButtons[station.WaitingTrains.IndexOf(train)];
             EngineLoop.Run(1);
-            Assert.Equal(button.gameObject, EventSystem.PointerClick(Camera.main.WorldToScreenPoint(button.transform.position)));
-            EngineLoop.Run(1);
+            UiClick(Camera.main.WorldToScreenPoint(button.transform.position), button.gameObject);
         }
 
         // The middle of a platform on the board.
@@ -169,7 +168,38 @@ namespace Tests
 
         protected static Vector3 Cell(int column, int row) => new Vector3(column * 96f, row * 96f, 0f);
 
-        protected static void Click(Vector3 world, int frames = 0) => Press(Ctx.Deps.InputActions.GameControls.PrimaryAction, world, frames);
+        protected static void Click(Vector3 world, int frames = 0)
+        {
+            MouseClick(Camera.main.WorldToScreenPoint(world));
+            EngineLoop.Run(frames);
+        }
+
+        // A mouse click at a screen point: the pointer moved there for a frame, then the press
+        // and, in the same frame, the release, which the game takes as its primary action before
+        // the event system clicks. Returns what the click reached.
+        protected static GameObject MouseClick(Vector2 screen)
+        {
+            InputAction primary = Ctx.Deps.InputActions.GameControls.PrimaryAction;
+            Ctx.Deps.InputActions.GameControls.CurrentInteractionPosition.StandInSetValue(screen);
+            EventSystem.PointerMove(screen);
+            EngineLoop.Frame();
+            primary.StandInSetValue(1f);
+            EventSystem.PointerDown(screen);
+            primary.StandInSetValue(0f);
+            GameObject clicked = EventSystem.PointerUp(screen);
+            EngineLoop.Frame();
+            return clicked;
+        }
+
+        // A mouse click on a shown UI element, which takes it while the game counts the pointer as
+        // over the UI, so that the board takes no click.
+        protected static void UiClick(Vector2 screen, GameObject element)
+        {
+            Ctx.Deps.InputActions.GameControls.CurrentInteractionPosition.StandInSetValue(screen);
+            EventSystem.PointerMove(screen);
+            Assert.True(Ctx.Deps.InputController.IsMouseOverUI());
+            Assert.Equal(element, MouseClick(screen));
+        }
 
         protected static void Press(InputAction action, Vector3 world, int frames = 0)
         {
@@ -200,10 +230,10 @@ namespace Tests
             key.StandInSetValue(0f);
         }
 
-        // A pointer click on a shown element, which takes it, then the given frames.
+        // A mouse click on a shown element, which takes it, then the given frames.
         internal static void PointerClick(Component element, int frames = 5)
         {
-            Assert.Equal(element.gameObject, UnityEngine.EventSystems.EventSystem.PointerClick(element.transform.position));
+            UiClick(element.transform.position, element.gameObject);
             EngineLoop.Run(frames);
         }
 
@@ -226,15 +256,14 @@ namespace Tests
         // A click on a station's sign on the board, which opens its detail, then the given frames.
         protected static void Sign(string station, int frames)
         {
-            EventSystem.PointerClick(Camera.main.WorldToScreenPoint(Ctx.Deps.StationRepository.GetStationByName(station).StationSign.transform.position));
+            MouseClick(Camera.main.WorldToScreenPoint(Ctx.Deps.StationRepository.GetStationByName(station).StationSign.transform.position));
             EngineLoop.Run(frames);
         }
 
         // A level row's main button, clicked beside the row's name.
         protected static void ClickRow(LevelListItem row)
         {
-            Assert.Equal(row.MainButton.gameObject, UnityEngine.EventSystems.EventSystem.PointerClick(row.MainButton.transform.position - new Vector3(600f, 0f)));
-            EngineLoop.Frame();
+            UiClick(row.MainButton.transform.position - new Vector3(600f, 0f), row.MainButton.gameObject);
         }
 
         // The element of its own that carries owner's handler.

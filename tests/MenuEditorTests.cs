@@ -134,6 +134,30 @@ namespace Tests
         }
 
         [Fact]
+        public void ThePlayPanelIsDraggedUpToATimetableLevelBelowTheScreenWhichItsRowStarts()
+        {
+            Boot();
+            MainMenu menu = Object.FindObjectOfType<MainMenu>();
+            PointerClick(menu.SkipIntroButton);
+            PointerClick(menu.PlayNowButton);
+            LevelListItem row = menu.TimetableLevelsPanel.ItemList.GetComponentsInChildren<LevelListItem>().Single(r => r.Item.Uuid == "two-stations");
+            float below = row.MainButton.transform.position.y;
+            Assert.True(below < 0f);
+
+            // Half a screen's drag up from the panel's first row, once past the event system's threshold, brings the list's end into view.
+            Vector2 from = menu.PlayNowLevelsPanel.ItemList.GetComponentInChildren<LevelListItem>().MainButton.transform.position;
+            EventSystem.PointerDown(from);
+            EventSystem.PointerMove(from + new Vector2(0f, 20f));
+            EventSystem.PointerMove(from + new Vector2(0f, 560f));
+            EventSystem.PointerUp(from + new Vector2(0f, 560f));
+            EngineLoop.Run(30);
+            Assert.InRange(row.MainButton.transform.position.y, 0f, Screen.height);
+            ClickRow(row);
+            WaitForGame();
+            Assert.Equal("two-stations", Ctx.Deps.LevelController.CurrentLevel.LevelDefinition.Uuid);
+        }
+
+        [Fact]
         public void OptionsChangedInTheMenuAreInForceAfterTheGameIsStartedAgain()
         {
             Boot();

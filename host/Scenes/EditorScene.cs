@@ -171,7 +171,8 @@ namespace Host
         /// from the prefab, which the section's layout group sets in a row at the foot of the
         /// screen. It stays active (hidden by its own canvas): the editor calls it before it is
         /// first shown. Its category, bulldoze and wall buttons call their handlers; a
-        /// decoration's button is made from a button prefab of its own.
+        /// decoration's button is made from a button prefab of its own (its text lets a click
+        /// through), in the decorations' row above the categories' contents.
         /// </summary>
         private static BuildButtons BuildBar(Transform parent)
         {
@@ -183,11 +184,13 @@ namespace Host
             build.SignalsSection = UiObject("SignalsSection", build.ControlsCategory.transform);
             build.SensorsSection = UiObject("SensorsSection", build.ControlsCategory.transform);
             build.WallsCategory = UiObject("WallsCategory", build.transform);
+            build.DecorationsCategory = UiObject("DecorationsCategory", build.transform);
+            build.DecorationsContent = UiObject("DecorationsContent", build.DecorationsCategory.transform);
             build.BuildWallButton = EditorGameButton("BuildWallButton", build.WallsCategory.transform, build.BuildWall);
             build.RemoveWallButton = EditorGameButton("RemoveWallButton", build.WallsCategory.transform, build.RemoveWall);
             Children(build, "Tracks", "Controls", "Walls", "Bulldoze");
             Row(-360, build.Tracks.gameObject, build.Controls.gameObject, build.Walls.gameObject, build.Bulldoze.gameObject);
-            foreach (GameObject content in new[] { build.ConnectionsCategory, build.ConnectionsSection, build.ControlsCategory, build.SignalsSection, build.SensorsSection, build.WallsCategory })
+            foreach (GameObject content in new[] { build.ConnectionsCategory, build.ConnectionsSection, build.ControlsCategory, build.SignalsSection, build.SensorsSection, build.WallsCategory, build.DecorationsContent })
             {
                 Add<UnityEngine.UI.HorizontalLayoutGroup>(content);
             }
@@ -195,6 +198,7 @@ namespace Host
             {
                 Row(-240, category);
             }
+            Row(-120, build.DecorationsCategory);
             foreach (UIElements.MultiTargetButton header in new[] { build.Tracks, build.Controls, build.Walls, build.Bulldoze })
             {
                 Pressable(header);
@@ -206,8 +210,9 @@ namespace Host
             build.Bulldoze.onClick.AddListener(build.BulldozeClicked);
             build.BuildingButtonPrefab = BuildingButtonPrefab();
             GameObject decoration = Prefab("ButtonPrefab", typeof(RectTransform), typeof(UIElements.MultiTargetButton), typeof(GameButton));
-            decoration.GetComponent<GameButton>().Button = decoration.GetComponent<UIElements.MultiTargetButton>();
+            decoration.GetComponent<GameButton>().Button = Pressable(decoration.GetComponent<UIElements.MultiTargetButton>());
             build.ButtonPrefab = WirePrefab(decoration).GetComponent<GameButton>();
+            PassClicks(decoration);
             return build;
         }
 

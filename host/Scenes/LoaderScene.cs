@@ -31,7 +31,6 @@ namespace Host
                 Btn("BackButton", loader.ErrorLabel.transform, 1, loader.BackButtonClicked);
                 loader.EAText = Label("EAText", canvas.transform);
                 loader.EAText.gameObject.SetActive(false);
-                SetLayer(canvas, LayerMask.NameToLayer("UI"));
             }
         }
     }

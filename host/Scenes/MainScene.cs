@@ -156,7 +156,7 @@ namespace Host
         /// A station sign, with its train buttons' canvas in the world above it: the accept
         /// buttons, awake, each a button whose click accepts its waiting train and whose pointer
         /// enter and exit show and hide the train's schedule popup; the overflow button; the
-        /// schedule popup with its destinations.
+        /// schedule popup with its destinations, which takes no clicks.
         /// </summary>
         private static StationSign StationSignPrefab()
         {
@@ -178,7 +178,8 @@ namespace Host
                 accept.AcceptTrainButtons.Add(button);
             }
             accept.MoreTrainsButton = WaitingButton(accept, "MoreTrainsButton", 3);
-            accept.TrainSchedulePopup = PrefabChild(accept.gameObject, "TrainSchedulePopup", typeof(RectTransform));
+            accept.TrainSchedulePopup = PrefabChild(accept.gameObject, "TrainSchedulePopup", typeof(RectTransform), typeof(CanvasGroup));
+            accept.TrainSchedulePopup.GetComponent<CanvasGroup>().blocksRaycasts = false;
             accept.TrainSchedulePopup.SetActive(false);
             accept.SimpleDestinations = PrefabChild(accept.TrainSchedulePopup, "SimpleDestinations", typeof(RectTransform), typeof(SimpleDestinations)).GetComponent<SimpleDestinations>();
             return WirePrefab(prefab).GetComponent<StationSign>();
@@ -372,6 +373,7 @@ namespace Host
             Children(gameButtons, "BuyButtonsPanel", "SecondaryButtonsPanel");
             gameButtons.DebugPanel = AddUi<DebugPanel>("DebugPanel", canvas.transform);
             gameButtons.DebugPanel.ControlVisibilityByCanvas = true;
+            Add<LeftPanel>(gameButtons.DebugPanel.gameObject).ControlVisibilityByCanvas = true;
             gameButtons.ActiveContractsPanel = AddUi<LeftPanel>("ActiveContractsPanel", canvas.transform, false);
             var activeContracts = Add<ActiveContractsPanel>(gameButtons.ActiveContractsPanel.gameObject);
             activeContracts.ReportingNumberFilterField = AddUi<TMPro.TMP_InputField>("ReportingNumberFilterField", activeContracts.transform);

@@ -74,7 +74,6 @@ namespace Host
                 menu.PreviewText = Label("Version", canvas.transform);
                 menu.Overlay = Overlays(canvas.transform, overlay);
                 HoverPanelView(canvas.transform);
-                SetLayer(canvas, LayerMask.NameToLayer("UI"));
 
                 Add<SteamUGCStorageController>("SteamUGCStorageController");
                 Add<EventSystem>("EventSystem");
@@ -91,8 +90,7 @@ namespace Host
                 SaveList saves = SaveListView(view, storage);
                 LevelListItem rowPrefab = LevelListItemPrefab();
                 mainMenu.PlayNowPanel = RightPanel("PlayNowPanel", view);
-                Add<VerticalLayoutGroup>(mainMenu.PlayNowPanel);
-                Transform playNow = mainMenu.PlayNowPanel.transform;
+                Transform playNow = ScrollView(mainMenu.PlayNowPanel);
                 mainMenu.PlayNowLevelsPanel = LevelListView("PlayNowLevels", playNow, 0, storage, saves, rowPrefab);
                 mainMenu.WavesLevelsPanel = LevelListView("WavesLevels", playNow, 1, storage, saves, rowPrefab);
                 mainMenu.EndlessLevelsPanel = LevelListView("EndlessLevels", playNow, 2, storage, saves, rowPrefab);
@@ -142,6 +140,28 @@ namespace Host
                 mainMenu.RailRouteBanner = Node("RailRouteBanner", view);
                 mainMenu.StoryWakefieldLevelItem = Node("StoryWakefieldLevelItem", view);
                 mainMenu.StoryRushHourLevelItem = Node("StoryRushHourLevelItem", view);
+            }
+
+            /// <summary>
+            /// A scroll view over the panel, which is its viewport: its content, as wide as the
+            /// panel and as tall as what its layout group stacks, scrolls by wheel and drag.
+            /// </summary>
+            private static Transform ScrollView(GameObject panel)
+            {
+                Add<RectMask2D>(panel);
+                var scroll = Add<ScrollRect>(panel);
+                scroll.horizontal = false;
+                GameObject content = Node("Content", panel.transform);
+                var rect = (RectTransform)content.transform;
+                rect.anchorMin = new Vector2(0, 1);
+                rect.anchorMax = Vector2.one;
+                rect.pivot = new Vector2(0.5f, 1);
+                rect.sizeDelta = Vector2.zero;
+                rect.anchoredPosition = Vector2.zero;
+                Add<VerticalLayoutGroup>(content);
+                Add<ContentSizeFitter>(content).verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+                scroll.content = rect;
+                return content.transform;
             }
 
             private static GameObject RightPanel(string name, Transform view)
@@ -523,15 +543,6 @@ namespace Host
 
             private static void Size(GameObject go, float width, float height) =>
                 ((RectTransform)go.transform).sizeDelta = new Vector2(width, height);
-
-            private static void SetLayer(GameObject go, int layer)
-            {
-                go.layer = layer;
-                foreach (Transform child in go.transform)
-                {
-                    SetLayer(child.gameObject, layer);
-                }
-            }
         }
     }
 }

@@ -130,6 +130,7 @@ namespace TMPro
             m_Expanded = true;
             m_Dropdown = new GameObject("Dropdown List", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
             m_Dropdown.transform.SetParent(transform, false);
+            m_Dropdown.layer = gameObject.layer;
             var canvas = m_Dropdown.GetComponent<Canvas>();
             canvas.overrideSorting = true;
             canvas.sortingOrder = 30000;
@@ -138,6 +139,7 @@ namespace TMPro
             {
                 var item = new GameObject("Item " + i + ": " + options[i].text, typeof(RectTransform), typeof(Image), typeof(Toggle));
                 item.transform.SetParent(m_Dropdown.transform, false);
+                item.layer = gameObject.layer;
                 var rect = (RectTransform)item.transform;
                 rect.sizeDelta = size;
                 rect.anchoredPosition = new Vector2(0f, -(i + 1) * size.y);

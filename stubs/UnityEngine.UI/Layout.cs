@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI: layout interfaces, LayoutGroup family, LayoutElement and AspectRatioFitter; vertical and horizontal groups stack their children once a frame (no flexible sizes).
+// Stand-in for UnityEngine.UI: layout interfaces, LayoutGroup family, LayoutElement, AspectRatioFitter and ContentSizeFitter; vertical and horizontal groups stack their children once a frame (no flexible sizes), and a content size fitter sizes its group's rectangle to the group's preferred size.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.EventSystems;
@@ -228,6 +228,30 @@ namespace UnityEngine.UI
         }
     }
 
+    public partial class ContentSizeFitter : UIBehaviour, ILayoutSelfController
+    {
+        public enum FitMode
+        {
+            Unconstrained,
+            MinSize,
+            PreferredSize
+        }
+
+        [SerializeField] protected FitMode m_HorizontalFit = FitMode.Unconstrained;
+        [SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
+
+        public FitMode horizontalFit { get { return m_HorizontalFit; } set { m_HorizontalFit = value; } }
+        public FitMode verticalFit { get { return m_VerticalFit; } set { m_VerticalFit = value; } }
+
+        internal void Fit(LayoutGroup group, int axis)
+        {
+            if (isActiveAndEnabled && (axis == 0 ? m_HorizontalFit : m_VerticalFit) == FitMode.PreferredSize)
+            {
+                ((RectTransform)transform).SetSizeWithCurrentAnchors((RectTransform.Axis)axis, axis == 0 ? group.preferredWidth : group.preferredHeight);
+            }
+        }
+    }
+
     public partial class LayoutRebuilder
     {
         public static void MarkLayoutForRebuild(RectTransform rect) { }
@@ -237,8 +261,10 @@ namespace UnityEngine.UI
             var active = groups.Where(g => g.IsActive()).OrderByDescending(g => Depth(g.transform)).ToList();
             var topDown = Enumerable.Reverse(active).ToList();
             active.ForEach(g => g.CalculateLayoutInputHorizontal());
+            active.ForEach(g => g.GetComponent<ContentSizeFitter>()?.Fit(g, 0));
             topDown.ForEach(g => g.SetLayoutHorizontal());
             active.ForEach(g => g.CalculateLayoutInputVertical());
+            active.ForEach(g => g.GetComponent<ContentSizeFitter>()?.Fit(g, 1));
             topDown.ForEach(g => g.SetLayoutVertical());
         }
 

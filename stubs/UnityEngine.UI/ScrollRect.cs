@@ -53,6 +53,7 @@ namespace UnityEngine.UI
         private Bounds m_PrevViewBounds;
         private RectTransform m_Rect;
         private readonly Vector3[] m_Corners = new Vector3[4];
+        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
         public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
         public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
