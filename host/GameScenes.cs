@@ -45,6 +45,7 @@ namespace Host
                 {
                     FirstSlot();
                     build();
+                    InputFields();
                     UiLayer();
                 });
             }

@@ -586,8 +586,8 @@ namespace Host
         /// A button's click passes argument (a number, a text or an object), or itself where the
         /// handler takes its element; a toggle, slider, dropdown or input field passes its value when
         /// it changes (an input field's handler that ends an edit or validates it, when the edit
-        /// ends), an input field itself where the handler takes it; an input field takes a text of
-        /// its own where it has none. An element without a graphic gets a place of its own.
+        /// ends), an input field itself where the handler takes it. An element without a graphic
+        /// gets a place of its own.
         /// </summary>
         public static Selectable Join(Component owner, string handler, string field = null, object argument = null)
         {
@@ -601,8 +601,7 @@ namespace Host
                 (parameter == typeof(bool) ? go.AddComponent<Toggle>() : parameter == typeof(TMPro.TMP_InputField) ? go.AddComponent<TMPro.TMP_InputField>() : go.AddComponent<Button>());
             if (go.GetComponent<Graphic>() == null)
             {
-                int slot = joined++ % 384;
-                Place(element, -345f + slot % 24 * 30f, 225f - slot / 24 * 30f);
+                Slot(element);
             }
             if (element is Button button)
             {
@@ -639,11 +638,6 @@ namespace Host
             }
             else if (element is TMPro.TMP_InputField input)
             {
-                if (input.textComponent == null)
-                {
-                    input.textComponent = Child("Text", go.transform, true, true, inPrefab).AddComponent<TMPro.TextMeshProUGUI>();
-                    input.textComponent.raycastTarget = false;
-                }
                 UnityEvent<string> edited = handler.Contains("End") || handler.Contains("Finished") || handler.StartsWith("Validate") ? input.onEndEdit : input.onValueChanged;
                 if (parameter == typeof(TMPro.TMP_InputField))
                 {
@@ -655,6 +649,49 @@ namespace Host
                 }
             }
             return element;
+        }
+
+        /// <summary>
+        /// How far beyond the screen's edge the start settings rest: a chosen distance.
+        /// </summary>
+        internal const float StartSettingsOutOfView = 400f;
+
+        /// <summary>
+        /// Start settings, which slide by their movement from where they rest, rest the given
+        /// distance from their parent's centre, out of view, and come out to the centre.
+        /// </summary>
+        internal static void PullOut(Game.Hud.Elements.MapStartSettingsPanel panel, float rest)
+        {
+            ((RectTransform)panel.transform).anchoredPosition = new Vector2(rest, 0f);
+            panel.PullOutMovement = -(int)rest;
+        }
+
+        /// <summary>
+        /// The next of the scene's places for an element without a graphic of its own: 24 a line,
+        /// 30 units apart, around its parent's centre.
+        /// </summary>
+        private static void Slot(Selectable element)
+        {
+            int slot = joined++ % 384;
+            Place(element, -345f + slot % 24 * 30f, 225f - slot / 24 * 30f);
+        }
+
+        /// <summary>
+        /// Every input field of the scene and of its prefabs has a text of its own, as the engine's
+        /// input fields are made, which takes focus and typed keys; one without a graphic gets a
+        /// place of its own.
+        /// </summary>
+        internal static void InputFields()
+        {
+            foreach (TMPro.TMP_InputField input in Roots.Where(r => r != null).SelectMany(r => r.GetComponentsInChildren<TMPro.TMP_InputField>(true)).Where(f => f.textComponent == null))
+            {
+                if (input.GetComponent<Graphic>() == null)
+                {
+                    Slot(input);
+                }
+                input.textComponent = Child("Text", input.transform, true, true, !input.gameObject.scene.IsValid()).AddComponent<TMPro.TextMeshProUGUI>();
+                input.textComponent.raycastTarget = false;
+            }
         }
 
         /// <summary>

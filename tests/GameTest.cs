@@ -119,12 +119,13 @@ namespace Tests
         // A click on the element of the owner's own that carries its handler.
         protected static void PointerClick(Component owner, string handler, int frames = 5) => PointerClick(Element(owner, handler), frames);
 
-        // Typed into a field: it takes the input, and reports the end of editing when left.
+        // Typed into a field as a player does: a click on it selects what it holds, which a
+        // backspace deletes, then the text and Enter, which ends the edit.
         protected static void Type(TMP_InputField field, string text)
         {
-            field.ActivateInputField();
-            field.text = text;
-            field.DeactivateInputField();
+            PointerClick(field, 0);
+            field.TypeText("\b" + text + "\n");
+            EngineLoop.Frame();
         }
 
         protected static void BuyStationTracks()

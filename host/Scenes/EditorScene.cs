@@ -152,6 +152,8 @@ namespace Host
             Children(buttons, "BuildButton", "StationsButton", "ResearchButton", "SettingsButton", "ShareButton",
                 "ModeConfigurationButton", "PlayMapButton");
             Hover(buttons.PlayMapButton.gameObject, buttons.PlayMouseEntered, buttons.PlayMouseExited);
+            buttons.MapStartSettingsPanel = AddUi<Game.Hud.Elements.MapStartSettingsPanel>("MapStartSettingsPanel", buttons.transform, false);
+            PullOut(buttons.MapStartSettingsPanel, -Screen.width / 2f - StartSettingsOutOfView);
             buttons.SecondaryButtonsPanel = AddUi<Game.Hud.Panels.VisibilityPanel>("SecondaryButtonsPanel", buttons.transform, false);
             buttons.StationsPanel = AddUi<Game.Hud.LeftPanel.StationsPanel>("StationsPanel", buttons.transform, false);
             buttons.StationsPanel.StationsPanelItemPrefab = StationsPanelItemPrefab();
@@ -249,13 +251,21 @@ namespace Host
                 icon.transform.SetParent(Join(timetable, sort, header, icon).transform, false);
             }
             timetable.Prefab = Row(WirePrefab(Prefab("TimetablePanelItem", typeof(RectTransform), typeof(Game.Hud.Detail.EditorTimetable.TimetablePanelItem))).GetComponent<Game.Hud.Detail.EditorTimetable.TimetablePanelItem>(), 375f);
+            timetable.Prefab.OccurrenceDropdown.AddOptions(Enumerable.Range(1, OccurrenceFactors).Select(f => f.ToString()).ToList());
         }
 
         /// <summary>
+        /// The Rush Hour occurrence factors that a timetable row's dropdown offers, from 1 (the
+        /// code reads an option's factor as its index plus one): a chosen count.
+        /// </summary>
+        private const int OccurrenceFactors = 10;
+
+        /// <summary>
         /// A train's stop in the timetable detail: its station is picked by a click on a track
-        /// (the station selector's own selection starts and ends that), the duration and
-        /// any-platform fields report their changes, and the time shift buttons report the
-        /// pointer's entry, exit and hovering.
+        /// (the station selector's own selection starts and ends that), the duration (with its
+        /// background) and any-platform fields report their changes, and the time shift buttons
+        /// report the pointer's entry, exit and hovering. Its time picker stays empty: the detail
+        /// hands each row the editor's.
         /// </summary>
         private static Game.Hud.Detail.EditorTimetable.TimetablePanelItemStop StopPrefab()
         {
@@ -263,11 +273,14 @@ namespace Host
             var stop = prefab.GetComponent<Game.Hud.Detail.EditorTimetable.TimetablePanelItemStop>();
             stop.StationSelect = PrefabChild(prefab, "StationSelect", typeof(RectTransform), typeof(Game.Automation.SelectObject)).GetComponent<Game.Automation.SelectObject>();
             stop.StationSelect.Type = Game.Automation.SelectObject.SelectType.Custom;
-            stop.Duration = PrefabChild(prefab, "Duration", typeof(RectTransform), typeof(TMPro.TMP_InputField)).GetComponent<TMPro.TMP_InputField>();
+            stop.Duration = PrefabChild(prefab, "Duration", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(TMPro.TMP_InputField)).GetComponent<TMPro.TMP_InputField>();
+            stop.Duration.targetGraphic = stop.Duration.GetComponent<UnityEngine.UI.Image>();
             stop.Duration.textComponent = PrefabChild(stop.Duration.gameObject, "Text", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();
             stop.ButtonPlus = PrefabChild(prefab, "ButtonPlus", typeof(RectTransform), typeof(UIElements.MultiTargetButton), typeof(UIElements.HoverAction)).GetComponent<UIElements.MultiTargetButton>();
             stop.ButtonMinus = PrefabChild(prefab, "ButtonMinus", typeof(RectTransform), typeof(UIElements.MultiTargetButton), typeof(UIElements.HoverAction)).GetComponent<UIElements.MultiTargetButton>();
             WirePrefab(prefab);
+            UnityEngine.Object.DestroyImmediate(stop.TimeSlider.gameObject);
+            stop.TimeSlider = null;
             Hover(stop.ButtonPlus.GetComponent<UIElements.HoverAction>(), stop.OnPointerEnterShiftPlusButton, stop.OnPointerExitShiftButton, stop.OnPointerHoveringPlus);
             Hover(stop.ButtonMinus.GetComponent<UIElements.HoverAction>(), stop.OnPointerEnterShiftMinusButton, stop.OnPointerExitShiftButton, stop.OnPointerHoveringMinus);
             UnityEditor.Events.UnityEventTools.AddPersistentListener(stop.StationSelect.OnCustomSelect, stop.OnPlatformSelect);
