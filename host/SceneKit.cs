@@ -657,13 +657,13 @@ namespace Host
         internal const float StartSettingsOutOfView = 400f;
 
         /// <summary>
-        /// Start settings, which slide by their movement from where they rest, rest the given
-        /// distance from their parent's centre, out of view, and come out to the centre.
+        /// Start settings, which slide by their movement from where they rest: they rest at x from
+        /// their parent's centre, out of view, and come out to x out.
         /// </summary>
-        internal static void PullOut(Game.Hud.Elements.MapStartSettingsPanel panel, float rest)
+        internal static void PullOut(Game.Hud.Elements.MapStartSettingsPanel panel, float rest, float x)
         {
             ((RectTransform)panel.transform).anchoredPosition = new Vector2(rest, 0f);
-            panel.PullOutMovement = -(int)rest;
+            panel.PullOutMovement = (int)(x - rest);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Game;
 using Game.Board;
 using Game.Context;
 using Game.Hud;
@@ -121,12 +122,16 @@ namespace Tests
             PointerClick(last.ButtonPlus);
             PointerClick(last.ButtonMinus);
             Type(last.Duration, "3");
+            // The stop shows no picker of its own: its set-time takes the editor's.
+            Assert.Null(last.GetComponentInChildren<Game.Hud.TimeSlider>());
+            Slide(editor.TimeSlider.Slider, 30);
+            PointerClick(last, nameof(TimetablePanelItemStop.SetTimeClicked));
             Type(detail.MaxSpeed, "abc");
             Game.Train.Train train = Ctx.Deps.Timetable.GetScheduledTrains().Single();
             Assert.Equal(train.MaxSpeedKmph.ToString(), detail.MaxSpeed.text);
             PointerClick(detail, nameof(TimetableDetailPanel.BackClicked));
             Assert.False(detail.IsShown());
-            Assert.Equal(new[] { "1 08:00:00-08:00:00", "2 08:02:00-08:05:00" },
+            Assert.Equal(new[] { "1 08:00:00-08:00:00", "2 08:30:00-08:33:00" },
                 train.ScheduledVisits.Select(v => $"{v.Platform.StationNumber} {v.From}-{v.To}"));
 
             for (int i = 0; i < 3 && !editor.EditorPauseController.IsShown(); i++)
@@ -216,12 +221,78 @@ namespace Tests
             EngineLoop.Run(3);
             Assert.Equal(new[] { numbers[1] }, Rows());
 
-            // In Rush Hour, the pointer over Play brings out the start settings.
+            // In Rush Hour, the pointer over Play brings the start settings into view, and away from it puts them
+            // out of view, unless their seed is being typed; a seed typed there starts the level.
             ChangeMode(settings, ScoringModel.RushHour);
-            EventSystem.PointerMove(editor.EditorGameButtons.PlayMapButton.transform.position);
-            EngineLoop.Run(30);
-            Assert.True(editor.EditorGameButtons.MapStartSettingsPanel.IsShown());
+            EditorGameButtons buttons = editor.EditorGameButtons;
+            TMPro.TMP_InputField seed = buttons.MapStartSettingsPanel.RandomGeneratorSeed;
+            Vector3 play = buttons.PlayMapButton.transform.position;
+            Assert.False(InView(seed));
+            EventSystem.PointerMove(play);
+            EngineLoop.Run(40);
+            Assert.True(InView(seed));
+            EventSystem.PointerMove(buttons.BuildButton.transform.position);
+            EngineLoop.Run(40);
+            Assert.False(InView(seed));
+            EventSystem.PointerMove(play);
+            EngineLoop.Run(40);
+            PointerClick(seed);
+            seed.TypeText("2");
+            EventSystem.PointerMove(buttons.BuildButton.transform.position);
+            EngineLoop.Run(40);
+            Assert.True(InView(seed));
+            PointerClick(buttons.PlayMapButton);
+            WaitForGame();
+            Assert.Equal("2", Ctx.Deps.LevelController.StartSettings.RandomGeneratorSeed);
         }
+
+        [Fact]
+        public void ALevelsNameMoneyAndPerfectTimeAreTypedIntoItsSettingsWhichRefuseLettersInThePerfectTime()
+        {
+            Boot();
+            PointerClick(Object.FindObjectOfType<MainMenu>().SkipIntroButton);
+            EditorController editor = OpenEditor();
+            CreateLevel(editor, "Typed level");
+            SettingsPanel settings = editor.EditorGameButtons.SettingsPanel;
+            LevelDefinition level = editor.LevelController.CurrentLevel.LevelDefinition;
+            Type(settings.StartingMoneyField, "25000");
+            Assert.Equal(25000, level.InitialScore);
+            ChangeMode(settings, ScoringModel.Score);
+            Type(settings.PerfectTimeField, "9O");
+            Assert.True(settings.ErrorMessage.activeSelf);
+            Type(settings.PerfectTimeField, "90");
+            Assert.False(settings.ErrorMessage.activeSelf);
+
+            PointerClick(settings.SaveButton);
+            EngineLoop.RunUntil(() => !editor.savingInProgress && settings.SaveButton.interactable, 600);
+            Level saved = Codec.ParseLevel(File.ReadAllText(Path.Combine(DataPath, "community levels", level.Uuid, "level.txt")));
+            Assert.Equal(("Typed level", 90), (saved.LevelDefinition.Name, saved.LevelDefinition.PerfectScore));
+        }
+
+        [Fact]
+        public void ARushHourTimetableRowShowsItsTrainsOccurrenceAndOnePickedFromItsListIsSaved()
+        {
+            Boot();
+            PointerClick(Object.FindObjectOfType<MainMenu>().SkipIntroButton);
+            SceneController.Instance.EditLevel(Ctx.Deps.StorageController.GetLevelDefinition(Storage.Main, "prague-waves"));
+            EditorController editor = null;
+            EngineLoop.RunUntil(() => (editor = Object.FindObjectOfType<EditorController>()) != null && editor.Loaded && UnityEngine.SceneManagement.SceneManager.sceneCount == 1, 600);
+            Transform list = Ctx.Deps.DetailPanel.TimetablePanel.ItemList;
+            EngineLoop.RunUntil(() => list.GetComponentsInChildren<TimetablePanelItem>().Length > 0, 300);
+            TimetablePanelItem[] rows = list.GetComponentsInChildren<TimetablePanelItem>();
+            Assert.All(rows, r => Assert.Equal("5", r.OccurrenceDropdown.options[r.OccurrenceDropdown.value].text));
+
+            Choose(rows[0].OccurrenceDropdown, "3");
+            SettingsPanel settings = editor.EditorGameButtons.SettingsPanel;
+            Assert.True(settings.IsShown());
+            PointerClick(settings.SaveButton);
+            EngineLoop.RunUntil(() => !editor.savingInProgress && settings.SaveButton.interactable, 600);
+            string saved = File.ReadAllText(Path.Combine(DataPath, "community levels", "prague-waves", "level.txt"));
+            Assert.Contains($"\"trainReportingNumber\":\"{rows[0].Item.ReportingNumber}\",\"waveOccurrenceFactor\":3", saved);
+        }
+
+        private static bool InView(Component element) =>
+            element.transform.position.x > 0f && element.transform.position.x < Screen.width && element.transform.position.y > 0f && element.transform.position.y < Screen.height;
 
         [Fact]
         public void ARushHourLevelsWavePhasesAreAddedInTheModePanelWhichLeavesTheBarToThePointer()

@@ -46,13 +46,23 @@ namespace Tests
             StorageController.SubmitScore(level, null, 900);
 
             // With this seed wave 1 fails (see WavesTests), and the game's score goes to the board. The seed
-            // is typed in the settings that the row's Play button brings out; a character a seed can't hold is refused.
+            // is typed in the settings that the pointer over the row's Play button brings into view, which stay
+            // while it is typed; a character a seed can't hold is refused.
             LevelListItem row = Object.FindObjectsOfType<LevelListItem>().Single(r => r.Item?.Uuid == "prague-waves");
+            TMPro.TMP_InputField seed = row.MapStartSettings.RandomGeneratorSeed;
             Hover(row);
             EventSystem.PointerMove(row.PlayButton.transform.position);
-            EngineLoop.Run(30);
-            row.MapStartSettings.RandomGeneratorSeed.TypeText("2!");
-            Assert.Equal("2", row.MapStartSettings.RandomGeneratorSeed.text);
+            EngineLoop.Run(40);
+            Assert.InRange(seed.transform.position.x, 0f, Screen.width);
+            Hover(row);
+            Assert.False(seed.transform.position.x < Screen.width);
+            EventSystem.PointerMove(row.PlayButton.transform.position);
+            EngineLoop.Run(40);
+            PointerClick(seed);
+            seed.TypeText("2!");
+            Hover(row);
+            Assert.Equal("2", seed.text);
+            Assert.InRange(seed.transform.position.x, 0f, Screen.width);
             PointerClick(row.PlayButton);
             WaitForGame();
             Assert.Equal("2", Ctx.Deps.LevelController.StartSettings.RandomGeneratorSeed);

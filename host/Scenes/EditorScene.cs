@@ -153,7 +153,7 @@ namespace Host
                 "ModeConfigurationButton", "PlayMapButton");
             Hover(buttons.PlayMapButton.gameObject, buttons.PlayMouseEntered, buttons.PlayMouseExited);
             buttons.MapStartSettingsPanel = AddUi<Game.Hud.Elements.MapStartSettingsPanel>("MapStartSettingsPanel", buttons.transform, false);
-            PullOut(buttons.MapStartSettingsPanel, -Screen.width / 2f - StartSettingsOutOfView);
+            PullOut(buttons.MapStartSettingsPanel, -Screen.width / 2f - StartSettingsOutOfView, 0f);
             buttons.SecondaryButtonsPanel = AddUi<Game.Hud.Panels.VisibilityPanel>("SecondaryButtonsPanel", buttons.transform, false);
             buttons.StationsPanel = AddUi<Game.Hud.LeftPanel.StationsPanel>("StationsPanel", buttons.transform, false);
             buttons.StationsPanel.StationsPanelItemPrefab = StationsPanelItemPrefab();

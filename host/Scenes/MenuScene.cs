@@ -284,7 +284,7 @@ namespace Host
                     Btn("DeleteNoButton", item.DeleteConfirmationContent.transform, -1, item.DeleteNoClicked));
 
                 item.MapStartSettings = Comp<MapStartSettingsPanel>("MapStartSettings", t, false);
-                PullOut(item.MapStartSettings, Screen.width * 0.35f + StartSettingsOutOfView);
+                PullOut(item.MapStartSettings, Screen.width * 0.35f + StartSettingsOutOfView, 80f);
                 item.MapStartSettings.RandomGeneratorSeed = TextInput("RandomGeneratorSeed", item.MapStartSettings.transform);
                 UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(item.MapStartSettings.RandomGeneratorSeed.onValueChanged, item.MapStartSettings.OnRandomGeneratorSeedChanged);
                 UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(PointerEvent(item.PlayButton.gameObject, EventTriggerType.PointerEnter), item.OnPointerEnterPlay);
