@@ -566,6 +566,12 @@ namespace Host
         private static readonly System.Collections.Generic.List<GameObject> Roots = new System.Collections.Generic.List<GameObject>();
 
         /// <summary>
+        /// The components of a type that the scene being composed and its prefabs hold.
+        /// </summary>
+        private static System.Collections.Generic.IEnumerable<T> Composed<T>() =>
+            Roots.Where(r => r != null).SelectMany(r => r.GetComponentsInChildren<T>(true));
+
+        /// <summary>
         /// Puts every UI object of the scene and of its prefabs (each object with a rectangle) on
         /// the "UI" layer, as the engine's UI objects are made, where the game's pointer checks
         /// count a hit on the UI.
@@ -573,7 +579,7 @@ namespace Host
         internal static void UiLayer()
         {
             int ui = LayerMask.NameToLayer("UI");
-            foreach (Transform t in Roots.Where(r => r != null).SelectMany(r => r.GetComponentsInChildren<Transform>(true)).OfType<RectTransform>())
+            foreach (RectTransform t in Composed<RectTransform>())
             {
                 t.gameObject.layer = ui;
             }
@@ -657,8 +663,8 @@ namespace Host
         internal const float StartSettingsOutOfView = 400f;
 
         /// <summary>
-        /// Start settings, which slide by their movement from where they rest: they rest at x from
-        /// their parent's centre, out of view, and come out to x out.
+        /// Start settings, which slide by their movement from where they rest: they rest at rest
+        /// from their parent's centre, out of view, and come out to x.
         /// </summary>
         internal static void PullOut(Game.Hud.Elements.MapStartSettingsPanel panel, float rest, float x)
         {
@@ -683,7 +689,7 @@ namespace Host
         /// </summary>
         internal static void InputFields()
         {
-            foreach (TMPro.TMP_InputField input in Roots.Where(r => r != null).SelectMany(r => r.GetComponentsInChildren<TMPro.TMP_InputField>(true)).Where(f => f.textComponent == null))
+            foreach (TMPro.TMP_InputField input in Composed<TMPro.TMP_InputField>().Where(f => f.textComponent == null))
             {
                 if (input.GetComponent<Graphic>() == null)
                 {
