@@ -188,8 +188,8 @@ namespace Host
             (typeof(NewContractsPanel), nameof(NewContractsPanel.AutoContractsManagerClicked), null),
             (typeof(NewContractItem), nameof(NewContractItem.AcceptClicked), nameof(NewContractItem.AcceptButton)),
             (typeof(NewContractItem), nameof(NewContractItem.Reject), nameof(NewContractItem.RejectButton)),
-            (typeof(NewContractUI), nameof(NewContractUI.Expand), null),
-            (typeof(NewContractUI), nameof(NewContractUI.NewContract), nameof(NewContractUI.NewContractButton)),
+            (typeof(NewContractUI), nameof(NewContractUI.Expand), nameof(NewContractUI.NewContractButton)),
+            (typeof(NewContractUI), nameof(NewContractUI.NewContract), null),
             (typeof(NewContractUI), nameof(NewContractUI.Cancel), null),
             (typeof(AutoContractsManagerPanel), nameof(AutoContractsManagerPanel.OnTogglesToggled), nameof(AutoContractsManagerPanel.ToggleDirectionThrough)),
             (typeof(AutoContractsManagerPanel), nameof(AutoContractsManagerPanel.OnTogglesToggled), nameof(AutoContractsManagerPanel.ToggleDirectionIn)),
@@ -365,6 +365,11 @@ namespace Host
             {
                 nameof(SettingsPanel.ModeChecklistTrainsContent), nameof(SettingsPanel.ModeChecklistStationsContent), nameof(SettingsPanel.ModeChecklistTwoStopsContent),
                 nameof(SettingsPanel.ModeChecklistStationSignsContent), nameof(SettingsPanel.ModeChecklistInitialStationsContent)
+            }),
+            (typeof(NewContractUI), nameof(NewContractUI.NewContractPanel), new[]
+            {
+                nameof(NewContractUI.SelectOrigin), nameof(NewContractUI.SelectDestination), nameof(NewContractUI.TypeDropdown), nameof(NewContractUI.ContractNumber),
+                nameof(NewContractUI.ErrorMessage), nameof(NewContractUI.NewContract), nameof(NewContractUI.Cancel)
             }),
             (typeof(TimetablePanelItem), nameof(TimetablePanelItem.OccurrenceDropdownContent), new[] { nameof(TimetablePanelItem.OccurrenceDropdown) }),
             (typeof(Options), nameof(Options.GameplayContent), new[] { nameof(Options.LeaderboardSubmissions), nameof(Options.ResetGameplaySettings) }),

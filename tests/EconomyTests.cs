@@ -176,6 +176,59 @@ namespace Tests
             Assert.Equal((TimeSpan.Parse("08:11"), TimeSpan.Parse("08:12")), (beta.From, beta.To));
         }
 
+        [Fact]
+        public void AContractNumberTypedIntoTheFilterNarrowsTheActiveContractsAndOneTypedForANewContractMakesIt()
+        {
+            IControllers deps = StartEconomyTwoStations();
+            var contracts = (ContractController)deps.GameControllers.ContractController;
+            var buttons = (GameButtons)deps.GameButtons;
+            var time = (TimeController)deps.GameControllers.TimeController;
+            Contract level = contracts.ActiveContracts.Single();
+            time.Time25();
+            EngineLoop.RunUntil(() => contracts.OfferedContracts.Any(), 60000);
+            time.TimeZero();
+            Contract offered = contracts.OfferedContracts.First();
+            PointerClick(buttons.ContractsButton);
+            NewContractItem offer = null;
+            EngineLoop.RunUntil(() => (offer = UnityEngine.Object.FindObjectsOfType<NewContractItem>().FirstOrDefault(r => r.Item == offered)) != null, 40);
+            PointerClick(offer.AcceptButton);
+
+            // The level's contract and the accepted offer, narrowed by their numbers typed into the filter.
+            PointerClick(buttons.ContractsButton);
+            PointerClick(Element(buttons.ContractsPanel, nameof(NewContractsPanel.ActiveContractsClicked)));
+            var panel = buttons.ActiveContractsPanel.GetComponent<ActiveContractsPanel>();
+            // The list refreshes its rows every 20 frames.
+            Contract[] Listed(string number)
+            {
+                Type(panel.ReportingNumberFilterField, number);
+                EngineLoop.Run(20);
+                return panel.ItemList.GetComponentsInChildren<ActiveContractItem>().Select(r => r.Item).ToArray();
+            }
+            Assert.Equal(2, Listed("").Length);
+            Assert.Equal(new[] { offered }, Listed(offered.ContractNumber.ToString()));
+            Assert.Empty(Listed(level.ContractNumber + "0"));
+            Assert.Equal(new[] { level }, Listed(level.ContractNumber.ToString()));
+
+            // A custom commuter contract from Alpha to Beta: two digits are refused, three make it.
+            deps.ResearchController.CompleteResearch(Research.CommuterContractsMgmt);
+            PointerClick(buttons.ContractsButton);
+            NewContractUI custom = buttons.ContractsPanel.NewContractUI;
+            PointerClick(custom.NewContractButton);
+            Assert.True(custom.SelectOrigin.IsSelecting());
+            Sign("Alpha", 3);
+            Assert.True(custom.SelectDestination.IsSelecting());
+            Sign("Beta", 3);
+            Type(custom.ContractNumber, "12");
+            PointerClick(custom, nameof(NewContractUI.NewContract));
+            Assert.Equal(custom.LsContractNumberAtLeast.GetLocalizedString(), custom.ErrorMessage.text);
+            // Three digits that no drawn contract holds (they are drawn from 100 to 998).
+            int free = Enumerable.Range(123, 10).First(n => contracts.Contracts.All(c => c.ContractNumber != n));
+            Type(custom.ContractNumber, free.ToString());
+            PointerClick(custom, nameof(NewContractUI.NewContract));
+            Assert.Contains(contracts.Contracts, c => c.ContractNumber == free);
+            Assert.False(custom.NewContractPanel.activeSelf);
+        }
+
         private static ShiftScheduleButton Shift<T>(DetailPanel detail) where T : ShiftScheduleButton =>
             detail.TrainDetail.VisitEditorPanel.GetComponentInChildren<T>();
 
