@@ -59,7 +59,9 @@ namespace Tests
             Assert.IsType<RoutingChapter>(Ctx.Deps.StoryController.ActiveChapter);
 
             Await<SwitchIntroductionTask>();
-            EngineLoop.Run(20);
+            // The task list refreshes on its frame of every 20, which earlier panels' counts decide.
+            EngineLoop.RunUntil(() => Object.FindObjectsOfType<TaskBoardIcon>().Any(i => i.Task is SwitchIntroductionSubtask), 40);
+            EngineLoop.Run(5);
             Vector3 tagged = Object.FindObjectsOfType<TaskBoardIcon>().Single(i => i.Task is SwitchIntroductionSubtask).transform.position;
             Assert.Equal((Vector2)Node("Node:Switch:33:32").GetBoardNode().GetBounds().center + new Vector2(0f, 65f), (Vector2)tagged);
             SetSwitch("Node:Switch:33:32", sw => sw.Connected.Any(((Semaphore)Node("Node:Semaphore:31:33")).Connections.Contains));
