@@ -56,8 +56,7 @@ namespace Tests
 
             PointerClick(buttons.SettingsButton);
             Assert.True(settings.IsShown());
-            PointerClick(settings.SaveButton);
-            EngineLoop.RunUntil(() => !editor.savingInProgress && settings.SaveButton.interactable, 600);
+            Save(editor);
             Assert.False(editor.savingInProgress);
             string uuid = editor.LevelController.CurrentLevel.LevelDefinition.Uuid;
             Level saved = Codec.ParseLevel(File.ReadAllText(Path.Combine(DataPath, "community levels", uuid, "level.txt")));
@@ -263,8 +262,7 @@ namespace Tests
             Type(settings.PerfectTimeField, "90");
             Assert.False(settings.ErrorMessage.activeSelf);
 
-            PointerClick(settings.SaveButton);
-            EngineLoop.RunUntil(() => !editor.savingInProgress && settings.SaveButton.interactable, 600);
+            Save(editor);
             Level saved = Codec.ParseLevel(File.ReadAllText(Path.Combine(DataPath, "community levels", level.Uuid, "level.txt")));
             Assert.Equal(("Typed level", 90), (saved.LevelDefinition.Name, saved.LevelDefinition.PerfectScore));
         }
@@ -275,18 +273,15 @@ namespace Tests
             Boot();
             PointerClick(Object.FindObjectOfType<MainMenu>().SkipIntroButton);
             SceneController.Instance.EditLevel(Ctx.Deps.StorageController.GetLevelDefinition(Storage.Main, "prague-waves"));
-            EditorController editor = null;
-            EngineLoop.RunUntil(() => (editor = Object.FindObjectOfType<EditorController>()) != null && editor.Loaded && UnityEngine.SceneManagement.SceneManager.sceneCount == 1, 600);
+            EditorController editor = WaitForEditor();
             Transform list = Ctx.Deps.DetailPanel.TimetablePanel.ItemList;
             EngineLoop.RunUntil(() => list.GetComponentsInChildren<TimetablePanelItem>().Length > 0, 300);
             TimetablePanelItem[] rows = list.GetComponentsInChildren<TimetablePanelItem>();
             Assert.All(rows, r => Assert.Equal("5", r.OccurrenceDropdown.options[r.OccurrenceDropdown.value].text));
 
             Choose(rows[0].OccurrenceDropdown, "3");
-            SettingsPanel settings = editor.EditorGameButtons.SettingsPanel;
-            Assert.True(settings.IsShown());
-            PointerClick(settings.SaveButton);
-            EngineLoop.RunUntil(() => !editor.savingInProgress && settings.SaveButton.interactable, 600);
+            Assert.True(editor.EditorGameButtons.SettingsPanel.IsShown());
+            Save(editor);
             string saved = File.ReadAllText(Path.Combine(DataPath, "community levels", "prague-waves", "level.txt"));
             Assert.Contains($"\"trainReportingNumber\":\"{rows[0].Item.ReportingNumber}\",\"waveOccurrenceFactor\":3", saved);
         }

@@ -99,11 +99,26 @@ namespace Tests
         protected static EditorController OpenEditor()
         {
             PointerClick(UnityEngine.Object.FindObjectOfType<MainMenu>(), "EditorButton", 0);
-            EditorController editor = null;
-            EngineLoop.RunUntil(() => (editor = UnityEngine.Object.FindObjectOfType<EditorController>()) != null && editor.Loaded && SceneManager.sceneCount == 1, 600);
+            EditorController editor = WaitForEditor();
             // The panel refreshes its fields a frame after it is shown, before the player types in them.
             EngineLoop.Run(10);
             return editor;
+        }
+
+        // The editor, once its level is loaded and it is the only scene.
+        protected static EditorController WaitForEditor()
+        {
+            EditorController editor = null;
+            EngineLoop.RunUntil(() => (editor = UnityEngine.Object.FindObjectOfType<EditorController>()) != null && editor.Loaded && SceneManager.sceneCount == 1, 600);
+            return editor;
+        }
+
+        // The level saved by the settings' save button, once the save has ended.
+        protected static void Save(EditorController editor)
+        {
+            SettingsPanel settings = editor.EditorGameButtons.SettingsPanel;
+            PointerClick(settings.SaveButton);
+            EngineLoop.RunUntil(() => !editor.savingInProgress && settings.SaveButton.interactable, 600);
         }
 
         protected static void CreateLevel(EditorController editor, string name)

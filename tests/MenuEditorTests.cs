@@ -309,8 +309,7 @@ namespace Tests
             Assert.Equal(new[] { "LsNewStation 1 1 08:00:00-08:05:00", "LsNewStation 2 1 08:02:00-08:02:00" }, visits);
 
             PointerClick(buttons.SettingsButton);
-            PointerClick(buttons.SettingsPanel.SaveButton);
-            EngineLoop.RunUntil(() => !editor.savingInProgress && buttons.SettingsPanel.SaveButton.interactable, 600);
+            Save(editor);
             for (int i = 0; i < 3 && !editor.EditorPauseController.IsShown(); i++)
             {
                 Escape();
@@ -324,7 +323,7 @@ namespace Tests
             Assert.NotSame(listed.Last(), row);
             Hover(row);
             PointerClick(row.EditButton);
-            EngineLoop.RunUntil(() => (editor = Object.FindObjectOfType<EditorController>()) != null && editor.Loaded && SceneManager.sceneCount == 1, 600);
+            editor = WaitForEditor();
             EngineLoop.Run(10);
 
             Game.Train.Train loaded = Ctx.Deps.Timetable.GetScheduledTrains().Single();
