@@ -10,6 +10,7 @@ using Game.Hud.Detail.Overview;
 using Game.Hud.Detail.TrainPanel;
 using Game.Hud.LeftPanel;
 using Game.Hud.Menu;
+using Game.Railroad;
 using Game.Schedule;
 using Game.Time;
 using UnityEngine;
@@ -22,7 +23,7 @@ namespace Tests
     public class EconomyTests : GameTest
     {
         [Fact]
-        public void AnOfferedContractIsAcceptedAndItsTrialTrainComes()
+        public void AnOfferedContractsTrialRunEndsInItsAutoAcceptedNotificationBesideTheBoardWhichOpensTheContractAndIsDismissed()
         {
             IControllers deps = StartEconomyTwoStations();
             var contracts = (ContractController)deps.GameControllers.ContractController;
@@ -41,8 +42,29 @@ namespace Tests
             EngineLoop.RunUntil(() => spawn.WaitingTrains.Any(t => t.Contract == offered), 2000);
             Game.Train.Train train = spawn.WaitingTrains.First(t => t.Contract == offered);
             SelectWaitingTrain(train);
-            Click(PlatformMiddle(train.FirstScheduled.Station.Tracks[train.FirstScheduled.PlatformNumber ?? 1]), 10);
+            Vector3 origin = PlatformMiddle(train.FirstScheduled.Station.Tracks[train.FirstScheduled.PlatformNumber ?? 1]);
+            Click(origin, 10);
             Assert.True(train.OnBoard);
+
+            // Its exit signal clicked, the trial runs to the other station and leaves; the level confirms no contract, so it is accepted with a side notification.
+            float ahead = Math.Sign(PlatformMiddle(train.ScheduledVisits.Last().Station.Tracks[1]).x - origin.x);
+            var exit = deps.NodeRepository.GetSemaphores().Where(s => (s.GetBoardNode().transform.position.x - origin.x) * ahead > 0)
+                .OrderBy(s => Math.Abs(s.GetBoardNode().transform.position.x - origin.x)).First();
+            Click(exit.GetBoardNode().transform.position);
+            Game.Hud.Notification.NotificationItem note = null;
+            EngineLoop.RunUntil(() => (note = UnityEngine.Object.FindObjectOfType<Game.Hud.Notification.NotificationItem>()) != null, 20000);
+            Assert.Equal(ContractStatus.ACCEPTED, offered.Status);
+
+            // The notification lies beside the board: the exit signal in the screen's middle takes a click.
+            Click(exit.GetBoardNode().transform.position);
+            Assert.Equal(Node.State.Allocated, exit.AllocationState);
+            // A click on its text opens the contract; its dismiss button removes it.
+            UiClick(note.MainText.transform.position, note.ClickButton.gameObject);
+            var buttons = (GameButtons)deps.GameButtons;
+            Assert.True(buttons.ActiveContractsPanel.IsShown());
+            Assert.Equal(offered.ContractNumber.ToString(), buttons.ActiveContractsPanel.GetComponent<ActiveContractsPanel>().ReportingNumberFilterField.text);
+            PointerClick(note.DismissButton.GetComponent<UnityEngine.UI.Button>());
+            Assert.True(note == null);
         }
 
         [Fact]

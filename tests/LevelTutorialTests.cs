@@ -78,7 +78,7 @@ namespace Tests
             Click(Signal("8:11").GetBoardNode().transform.position, 3);
             Click(Cell(5, 11), 3);
             Step("end", 20000);
-            Tap(Object.FindObjectsOfType<NotificationItem>().Single().ClickButton);
+            PointerClick(Object.FindObjectsOfType<NotificationItem>().Single().ClickButton);
             WaitForGame();
             EngineLoop.RunUntil(() => Ctx.Deps.LevelController.CurrentLevel?.LevelDefinition.Uuid == "two-stations", 2000);
             Assert.Equal("two-stations", Ctx.Deps.LevelController.CurrentLevel.LevelDefinition.Uuid);

@@ -31,23 +31,53 @@ namespace Host
         }
 
         /// <summary>
-        /// The two notification panels, each with its item prefab: a click on the item calls its
-        /// click handler, its dismiss button dismisses it. A notification's focus is drawn by the
-        /// highlight controller's prefab.
+        /// The two notification panels, each with its item prefab. The side panel lies along the
+        /// screen's left edge below the points, its items one under another; the central panel's
+        /// single item at the top centre, below the clock's line. An item (400 by 80 units, a chosen
+        /// size) is a button over its whole rectangle, whose click calls its click handler, with its
+        /// main text above its status text, both letting the click through; its dismiss button, at
+        /// its top right corner, dismisses it. A panel's alert sound takes no place in its list. A
+        /// notification's focus is drawn by the highlight controller's prefab.
         /// </summary>
+        private static readonly Vector2 NotificationSize = new Vector2(400f, 80f);
+
         private static void NotificationPanels(Transform canvas)
         {
             canvas.parent.GetComponentInChildren<Game.HighlightController>().HighlighterPrefab =
                 WirePrefab(Prefab("Highlighter", typeof(Game.Hud.Highlighter))).GetComponent<Game.Hud.Highlighter>();
             GameObject prefab = Prefab("NotificationItem", typeof(RectTransform), typeof(NotificationItem));
+            ((RectTransform)prefab.transform).sizeDelta = NotificationSize;
             var item = prefab.GetComponent<NotificationItem>();
             item.ClickButton = Add<Button>(PrefabChild(prefab, "ClickButton", typeof(RectTransform)));
+            item.ClickButton.targetGraphic = Add<Image>(item.ClickButton.gameObject);
+            item.ClickButton.image.rectTransform.sizeDelta = NotificationSize;
             UnityEventTools.AddPersistentListener(item.ClickButton.onClick, item.ItemClicked);
-            item.DismissButton = PrefabChild(prefab, "DismissButton", typeof(RectTransform));
-            UnityEventTools.AddPersistentListener(Add<Button>(item.DismissButton).onClick, item.Dismiss);
+            item.MainText = NotificationText(prefab, "MainText", 15f);
+            item.StatusText = NotificationText(prefab, "StatusText", -25f);
+            item.DismissButton = Place(Add<Button>(PrefabChild(prefab, "DismissButton", typeof(RectTransform))), 180f, 25f).gameObject;
+            UnityEventTools.AddPersistentListener(item.DismissButton.GetComponent<Button>().onClick, item.Dismiss);
             WirePrefab(prefab);
-            AddUi<NotificationSidePanel>("NotificationSidePanel", canvas).NotificationItemPrefab = item;
-            AddUi<NotificationCentralPanel>("NotificationCentralPanel", canvas).NotificationItemPrefab = item;
+            NotificationPanel(AddUi<NotificationSidePanel>("NotificationSidePanel", canvas), item, new Vector2(-740f, -130f), 550f);
+            NotificationPanel(AddUi<NotificationCentralPanel>("NotificationCentralPanel", canvas), item, new Vector2(0f, 380f), NotificationSize.y);
+        }
+
+        private static TextMeshProUGUI NotificationText(GameObject prefab, string name, float y)
+        {
+            var text = PrefabChild(prefab, name, typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            text.rectTransform.anchoredPosition = new Vector2(-15f, y);
+            text.rectTransform.sizeDelta = new Vector2(340f, 30f);
+            text.raycastTarget = false;
+            return text;
+        }
+
+        private static void NotificationPanel(NotificationPanel panel, NotificationItem item, Vector2 place, float height)
+        {
+            panel.NotificationItemPrefab = item;
+            panel.AlertAudio = Add<AudioSource>("AlertAudio", panel.transform);
+            var rect = (RectTransform)panel.transform;
+            rect.anchoredPosition = place;
+            rect.sizeDelta = new Vector2(NotificationSize.x, height);
+            Add<VerticalLayoutGroup>(panel.gameObject).spacing = 10f;
         }
 
         /// <summary>
