@@ -42,14 +42,11 @@ namespace Tests
             EngineLoop.RunUntil(() => spawn.WaitingTrains.Any(t => t.Contract == offered), 2000);
             Game.Train.Train train = spawn.WaitingTrains.First(t => t.Contract == offered);
             SelectWaitingTrain(train);
-            Vector3 origin = PlatformMiddle(train.FirstScheduled.Station.Tracks[train.FirstScheduled.PlatformNumber ?? 1]);
-            Click(origin, 10);
+            Click(PlatformMiddle(train.FirstScheduled.Station.Tracks[train.FirstScheduled.PlatformNumber ?? 1]), 10);
             Assert.True(train.OnBoard);
 
             // Its exit signal clicked, the trial runs to the other station and leaves; the level confirms no contract, so it is accepted with a side notification.
-            float ahead = Math.Sign(PlatformMiddle(train.ScheduledVisits.Last().Station.Tracks[1]).x - origin.x);
-            var exit = deps.NodeRepository.GetSemaphores().Where(s => (s.GetBoardNode().transform.position.x - origin.x) * ahead > 0)
-                .OrderBy(s => Math.Abs(s.GetBoardNode().transform.position.x - origin.x)).First();
+            var exit = ExitSignal(train);
             Click(exit.GetBoardNode().transform.position);
             Game.Hud.Notification.NotificationItem note = null;
             EngineLoop.RunUntil(() => (note = UnityEngine.Object.FindObjectOfType<Game.Hud.Notification.NotificationItem>()) != null, 20000);

@@ -39,7 +39,7 @@ namespace Tests
             Game.Train.Train train = AcceptTrain(200);
             float waiting = train.BoardTrain.transform.position.x;
 
-            var exit = deps.NodeRepository.GetSemaphores().Where(s => s.GetBoardNode().transform.position.x > waiting).OrderBy(s => s.GridPoint.x).First();
+            Semaphore exit = ExitSignal(train);
             Click(exit.GetBoardNode().transform.position);
             Assert.Equal(Node.State.Allocated, exit.AllocationState);
             EngineLoop.RunUntil(() => train.BoardTrain.transform.position.x > waiting + 300f, 600);

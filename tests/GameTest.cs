@@ -170,6 +170,15 @@ namespace Tests
             return train;
         }
 
+        // The first signal ahead of a train on its platform, towards its last stop.
+        protected static Semaphore ExitSignal(Game.Train.Train train)
+        {
+            float from = train.BoardTrain.transform.position.x;
+            float ahead = Math.Sign(PlatformMiddle(train.ScheduledVisits.Last().Station.Tracks[1]).x - from);
+            return Ctx.Deps.NodeRepository.GetSemaphores().Where(s => (s.GetBoardNode().transform.position.x - from) * ahead > 0)
+                .OrderBy(s => Math.Abs(s.GetBoardNode().transform.position.x - from)).First();
+        }
+
         // A pointer click on the waiting train's button on its station's sign.
         protected static void SelectWaitingTrain(Game.Train.Train train)
         {

@@ -56,7 +56,7 @@ namespace Host
             item.StatusText = NotificationText(prefab, "StatusText", -25f);
             item.DismissButton = Place(Add<Button>(PrefabChild(prefab, "DismissButton", typeof(RectTransform))), 180f, 25f).gameObject;
             UnityEventTools.AddPersistentListener(item.DismissButton.GetComponent<Button>().onClick, item.Dismiss);
-            WirePrefab(prefab);
+            PassClicks(WirePrefab(prefab));
             NotificationPanel(AddUi<NotificationSidePanel>("NotificationSidePanel", canvas), item, new Vector2(-740f, -130f), 550f);
             NotificationPanel(AddUi<NotificationCentralPanel>("NotificationCentralPanel", canvas), item, new Vector2(0f, 380f), NotificationSize.y);
         }
@@ -66,7 +66,6 @@ namespace Host
             var text = PrefabChild(prefab, name, typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
             text.rectTransform.anchoredPosition = new Vector2(-15f, y);
             text.rectTransform.sizeDelta = new Vector2(340f, 30f);
-            text.raycastTarget = false;
             return text;
         }
 
