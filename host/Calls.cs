@@ -63,6 +63,7 @@ namespace Host
             (typeof(EndOfStoryScreen), nameof(EndOfStoryScreen.MainMenuClicked), null),
             (typeof(EndOfStoryScreen), nameof(EndOfStoryScreen.RestartClicked), null),
             (typeof(HintsModal), nameof(HintsModal.DoNotShowClicked), null),
+            (typeof(HintsModal), nameof(HintsModal.DoNotShowToggleUpdated), nameof(HintsModal.DoNotShow)),
             (typeof(MainWelcome), nameof(MainWelcome.DoNotShowClicked), null),
             (typeof(MainWelcome), nameof(MainWelcome.ClickRelease), null),
             (typeof(MainWelcome), nameof(MainWelcome.ClickDiscord), null),
@@ -371,6 +372,7 @@ namespace Host
                 nameof(NewContractUI.SelectOrigin), nameof(NewContractUI.SelectDestination), nameof(NewContractUI.TypeDropdown), nameof(NewContractUI.ContractNumber),
                 nameof(NewContractUI.ErrorMessage), nameof(NewContractUI.NewContract), nameof(NewContractUI.Cancel)
             }),
+            (typeof(HintsModal), nameof(HintsModal.Content), new[] { nameof(HintsModal.CategoryMenu), nameof(HintsModal.HintsContent), nameof(HintsModal.DoNotShow), nameof(HintsModal.DoNotShowClicked) }),
             (typeof(TimetablePanelItem), nameof(TimetablePanelItem.OccurrenceDropdownContent), new[] { nameof(TimetablePanelItem.OccurrenceDropdown) }),
             (typeof(Options), nameof(Options.GameplayContent), new[] { nameof(Options.LeaderboardSubmissions), nameof(Options.ResetGameplaySettings) }),
             (typeof(Options), nameof(Options.VideoContent), new[]

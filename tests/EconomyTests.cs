@@ -4,6 +4,7 @@ using System.Threading;
 using Game;
 using Game.Context;
 using Game.Contract;
+using Game.Hints;
 using Game.Hud;
 using Game.Hud.Detail;
 using Game.Hud.Detail.Overview;
@@ -247,6 +248,64 @@ namespace Tests
             Assert.Contains(contracts.Contracts, c => c.ContractNumber == free);
             Assert.False(custom.NewContractPanel.activeSelf);
         }
+
+        [Fact]
+        public void AModsEventHintsShowInTheHintsDialogWhichTheHudsButtonClosesAndOpensWithItsMenuOfSeenHints()
+        {
+            IControllers deps = StartEconomyTwoStations();
+            HintsController hints = deps.GameControllers.HintsController;
+            foreach (string id in new[] { "Spawned", "Stopped" })
+            {
+                UnityEngine.AddressableAssets.Addressables.StandInRegister("Hints/" + id, EngineLoop.CreatePrefab(id, typeof(RectTransform)));
+            }
+            hints.RegisterHint(new EventHint(hints, "Spawned", deps.EventManager.TrainSpawned));
+            hints.RegisterHint(new EventHint(hints, "Stopped", deps.EventManager.TrainStoppedAtSemaphore));
+
+            // A train taken in shows the first hint; stopped at its exit signal, the second.
+            AcceptTrain(10);
+            var modal = UnityEngine.Object.FindObjectOfType<HintsModal>();
+            Assert.Equal(new[] { "Spawned(Clone)" }, ShownContent(modal));
+            Assert.False(modal.CategoryMenu.activeSelf);
+            EngineLoop.RunUntil(() => hints.HasSeen("Stopped"), 5000);
+            Assert.Equal(new[] { "Stopped(Clone)" }, ShownContent(modal));
+
+            // The HUD's button closes the dialog, then opens it on the first hint with the menu of seen hints.
+            var button = hints.HintsMainButton.GetComponent<UnityEngine.UI.Button>();
+            PointerClick(button);
+            Assert.True(modal == null);
+            PointerClick(button);
+            modal = UnityEngine.Object.FindObjectOfType<HintsModal>();
+            Assert.Equal(new[] { "Spawned(Clone)" }, ShownContent(modal));
+            HintMenuItem[] rows = modal.CategoryMenu.GetComponentsInChildren<HintMenuItem>();
+            Assert.Equal(new[] { "Spawned", "Stopped" }, rows.Select(r => r.HintId));
+            UiClick(rows[1].Text.transform.position, rows[1].Button.gameObject);
+            Assert.Equal(new[] { "Stopped(Clone)" }, ShownContent(modal));
+            PointerClick(modal.DoNotShow);
+            Assert.True(hints.DoNotShowAgain);
+        }
+
+        // A hint as a mod registers it: its event shows it, with its content at its address.
+        private class EventHint : AbstractEventHint
+        {
+            private readonly string id, eventName;
+
+            public EventHint(HintsController controller, string id, string eventName) : base(controller)
+            {
+                this.id = id;
+                this.eventName = eventName;
+            }
+
+            public override string Id => id;
+            public override string Title => id;
+            public override string Icon => id;
+            public override string MessageAddress => "Hints/" + id;
+            protected override string Event => eventName;
+
+            protected override void OnEvent(object[] args) => HintsController.ShowHint(Id);
+        }
+
+        private static string[] ShownContent(HintsModal modal) =>
+            modal.HintsContent.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToArray();
 
         private static ShiftScheduleButton Shift<T>(DetailPanel detail) where T : ShiftScheduleButton =>
             detail.TrainDetail.VisitEditorPanel.GetComponentInChildren<T>();

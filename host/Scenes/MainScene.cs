@@ -392,7 +392,7 @@ namespace Host
             var subtitles = AddUi<Subtitles>("Subtitles", canvas.transform);
             subtitles.Canvas = Add<Canvas>(subtitles.gameObject);
             var hints = controllers.GetComponentInChildren<HintsController>();
-            hints.HintsMainButton = AddUi<Button>("HintsMainButton", canvas.transform).gameObject;
+            hints.HintsMainButton = Place(AddUi<Button>("HintsMainButton", canvas.transform), 880f, -480f).gameObject;
             hints.HintsMainButton.GetComponent<Button>().onClick.AddListener(hints.ToggleHints);
             var pause = PauseMenu<PauseController>(controllers.transform);
             pause.SaveList = MenuUi.SaveListView(pause.transform, controllers.GetComponentInChildren<StorageController>());

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Game.Hints;
 using Game.Hud;
 using Game.Hud.Modals;
 using Game.Hud.Score;
@@ -15,6 +16,11 @@ namespace Host
 {
     public static partial class GameScenes
     {
+        /// <summary>
+        /// A row of the hints dialog's menu: a chosen size.
+        /// </summary>
+        private static readonly Vector2 HintRowSize = new Vector2(300f, 40f);
+
         /// <summary>
         /// A modal dialog's prefab. The views in it that its code reads but never shows start
         /// awake: the leaderboard's panel, and the options view, with a colour preview and a label
@@ -31,7 +37,10 @@ namespace Host
         /// player's profile, among them) stand on the row's band, right of the dialog's own.
         /// The wave benchmarks' graph (the Rush Hour pause's and the wave screen's) lies below the
         /// dialog's buttons, so that its labels and points leave them free; the wave screen's
-        /// button that resets its benchmark override lies above its texts.
+        /// button that resets its benchmark override lies above its texts. The hints dialog's menu
+        /// lies left of its content, its rows one under another, each a button over its whole
+        /// rectangle whose icon and text let the click through; its do-not-show toggle hands its
+        /// change to the hints controller.
         /// </summary>
         internal static AbstractModal ModalPrefab(Type type)
         {
@@ -49,7 +58,26 @@ namespace Host
                 options.ColorsStationSigns = StationColors.Select(_ => PrefabChild(options.gameObject, "ColorStationSign", typeof(RectTransform), typeof(ColorPickerPreview)).GetComponent<ColorPickerPreview>()).ToArray();
                 options.ColorsStationSignsLabels = StationColors.Select(_ => PrefabChild(options.gameObject, "ColorStationSignLabel", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>()).ToArray();
             }
+            if (modal is HintsModal hints)
+            {
+                hints.CategoryMenu = PrefabChild(prefab, "CategoryMenu", typeof(RectTransform), typeof(VerticalLayoutGroup));
+                var menu = (RectTransform)hints.CategoryMenu.transform;
+                menu.anchoredPosition = new Vector2(-560f, 0f);
+                menu.sizeDelta = new Vector2(HintRowSize.x, 400f);
+                hints.CategoryMenu.GetComponent<VerticalLayoutGroup>().spacing = 10f;
+            }
             WirePrefab(prefab);
+            if (modal is HintsModal hintsModal)
+            {
+                HintMenuItem row = hintsModal.HintMenuItem;
+                ((RectTransform)row.transform).sizeDelta = HintRowSize;
+                var band = (RectTransform)row.Button.transform;
+                band.anchorMin = Vector2.zero;
+                band.anchorMax = Vector2.one;
+                band.sizeDelta = Vector2.zero;
+                row.Button.targetGraphic = Add<Image>(row.Button.gameObject);
+                PassClicks(row.gameObject);
+            }
             if (modal is OfferedContractModal offered)
             {
                 foreach ((string handler, GameObject buttons) in new[] { (nameof(offered.AcceptClicked), offered.NormalButtons), (nameof(offered.DeclineClicked), offered.NormalButtons), (nameof(offered.OkClicked), offered.InfoButtons) })
