@@ -91,7 +91,7 @@ namespace Game
             {
                 var ts = TimeController.CurrentTime;
                 // Drops seconds and below. For example, 2d 5h 13m 40s is sent as 2.05:13:00.
-                var timeSpan = new TimeSpan(ts.Days, ts.Hours, ts.Minutes);
+                var timeSpan = new TimeSpan(ts.Days, ts.Hours, ts.Minutes, 0);
                 return new Dictionary<string, object>
                 {
                     {"gametime", timeSpan}
