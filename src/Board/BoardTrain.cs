@@ -414,7 +414,11 @@ namespace Game.Board
             }
             else
             {
-                // Assumes at least one car exists when the head is visible.
+                // With no cars drawn yet, the bounds collapse to the train's own position.
+                if (boardVehicles.Count == 0)
+                {
+                    return new Bounds(transform.position, Vector3.zero);
+                }
                 Bounds bounds = boardVehicles[0].SpriteRenderer.bounds;
                 foreach (BoardVehicle boardVehicle in boardVehicles)
                 {
