@@ -234,11 +234,14 @@ namespace Game.Board
             isBuildModeOn = true;
                 
             base.BuildModeOn();
-            // Assumes a portal with a TunnelPortal always has a Tunnel; no null check is made
-            // here.
+            // The connector is shown only when the portal has a Tunnel; the collider is resized
+            // either way.
             if (TunnelPortal != null)
             {
-                TunnelPortal.Tunnel.BoardTunnel.PortalsConnectorVisible = true;
+                if (TunnelPortal.Tunnel != null)
+                {
+                    TunnelPortal.Tunnel.BoardTunnel.PortalsConnectorVisible = true;
+                }
                 SetColliderSize(isBuildModeOn);
             }
         }
@@ -250,7 +253,10 @@ namespace Game.Board
             base.BuildModeOff();
             if (TunnelPortal != null)
             {
-                TunnelPortal.Tunnel.BoardTunnel.PortalsConnectorVisible = false;
+                if (TunnelPortal.Tunnel != null)
+                {
+                    TunnelPortal.Tunnel.BoardTunnel.PortalsConnectorVisible = false;
+                }
                 SetColliderSize(isBuildModeOn);
             }
         }
@@ -261,6 +267,12 @@ namespace Game.Board
         /// </summary>
         private void SetColliderSize(bool isBuildModeOn)
         {
+            // Before Start the collider is not cached yet; Start applies the current mode.
+            if (tunnelCollider == null)
+            {
+                return;
+            }
+
             if(isBuildModeOn)
             {
                 tunnelCollider.offset = Vector2.right * 20;
