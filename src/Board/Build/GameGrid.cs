@@ -1666,7 +1666,7 @@ public class GameGrid : AbstractController
             bulldozer.BulldozeWithoutChecks();
             if (inEditor)
             {
-                return;
+                continue;
             }
             var change = CurrencyWallet.Bulldoze(bulldozer);
             StartCoroutine(ShowMoneyAndInventoryChangeLater(gridCell, change, delay));
