@@ -1147,7 +1147,7 @@ namespace Game.Board
                             // The priority is the accumulated distance scaled to an int. For
                             // example, 2.3456 × 1000 becomes 2345, so sub-unit differences still
                             // order the queue.
-                            toDo.Add(newVisitedPath, (int) (visitedPath.DestinationDistance * 1000));
+                            toDo.Add(newVisitedPath, (int) (newVisitedPath.DestinationDistance * 1000));
                         });
                     }
                 }
