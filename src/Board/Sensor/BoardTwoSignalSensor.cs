@@ -26,11 +26,11 @@ namespace Game.Board.Sensor
             }
             // Only automatic semaphores get a link; each path runs from the signal's board node to
             // this sensor.
-            if (TwoSignalsSensor.SemaphoreWest != null && TwoSignalsSensor.SemaphoreWest.Type == SemaphoreType.Auto) {
+            if (TwoSignalsSensor.SemaphoreWest != null && TwoSignalsSensor.SemaphoreWest.Type == SemaphoreType.Auto && TwoSignalsSensor.SemaphoreWest.GetBoardNode() != null) {
                 var path = new Vector3[2] { TwoSignalsSensor.SemaphoreWest.GetBoardNode().GetPosition(), GetPosition() };
                 SignalWastConnector.UpdatePositions(path);
             }
-            if (TwoSignalsSensor.SemaphoreEast != null && TwoSignalsSensor.SemaphoreEast.Type == SemaphoreType.Auto) {
+            if (TwoSignalsSensor.SemaphoreEast != null && TwoSignalsSensor.SemaphoreEast.Type == SemaphoreType.Auto && TwoSignalsSensor.SemaphoreEast.GetBoardNode() != null) {
                 var path = new Vector3[2] { TwoSignalsSensor.SemaphoreEast.GetBoardNode().GetPosition(), GetPosition() };
                 SignalEastConnector.UpdatePositions(path);
             }
