@@ -238,6 +238,7 @@ namespace Game.Board {
                 this.currentDistance = 0f;
                 this.iterationFinished = false;
                 this.previousPoint = null;
+                this.discontinuity = false;
                 // Past a discontinuity it stays on point 0, so Previous equals Current and the
                 // first segment has zero length.
                 if (NextTrack() && !this.discontinuity) {
