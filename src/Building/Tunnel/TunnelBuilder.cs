@@ -188,8 +188,8 @@ namespace Game.Building.Tunnel
             if (tunnelOrigin == null)
                 return false;
 
-            // Runs while the origin is still set, so highlights reflect the pending state before
-            // it is cleared.
+            // Clears the origin first, so highlights reflect a fresh start.
+            OnClear();
             HighlightPossible();
             tunnelOrigin = null;
             return true;
