@@ -625,7 +625,7 @@ namespace Game
             Station newStation = Station.Load();
             // When the station is unchanged, the back-link is reasserted since the station may
             // have been loaded without it.
-            if (Equals(newStation, oldStation))
+            if (oldStation != null && Equals(newStation, oldStation))
             {
                 oldStation.CoachYard = coachYard;
             }
@@ -634,7 +634,7 @@ namespace Game
                 coachYard.Station = newStation;
                 // The old station is unlinked only if it still points at this yard, so another
                 // yard's link is left alone.
-                if (Equals(oldStation.CoachYard, coachYard))
+                if (Equals(oldStation?.CoachYard, coachYard))
                 {
                     oldStation.CoachYard = null;
                 }
