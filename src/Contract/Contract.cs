@@ -481,7 +481,7 @@ namespace Game.Contract {
             }
 
             distanceList.AddRange(result.Distances);
-            stationsList.AddRange(stationsList);
+            stationsList.AddRange(result.Route);
           }
           this.RoutingResult = new DistanceMatrix<Station, AutoBlock>.RoutingResult(
             initialDir, false, distanceList.Sum(), stationsList, distanceList);
