@@ -1036,10 +1036,10 @@ namespace Game.Contract
                 adjusted.Add(train);
             }
 
-            ApplyAdjustment(contract.Prototype, true);
+            ApplyAdjustment(contract.Prototype, false);
             foreach (Train.Train train in Deps.TrainRepository.GetTrainsByContract(contract))
             {
-                ApplyAdjustment(train, false);
+                ApplyAdjustment(train, true);
             }
         }
 
