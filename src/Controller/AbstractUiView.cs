@@ -22,6 +22,10 @@ namespace Game.Controller
         private AbstractUiView parent = null;
 
         private bool? hasOwnCanvas;
+        // Set when OnEnable/OnDisable ran OnShow/OnHide; views that declare their own
+        // OnEnable/OnDisable never set them.
+        private bool shownByEnable;
+        private bool hiddenByDisable;
 
         protected override void Awake()
         {
@@ -74,6 +78,7 @@ namespace Game.Controller
         {
             if (IsShown())
             {
+                shownByEnable = true;
                 OnShow();
             }
         }
@@ -81,6 +86,7 @@ namespace Game.Controller
         protected virtual void OnDisable()
         {
             // Runs on every disable, whatever the shown state.
+            hiddenByDisable = true;
             OnHide();
         }
 
@@ -114,7 +120,13 @@ namespace Game.Controller
             }
             else
             {
+                shownByEnable = false;
                 gameObject.SetActive(true);
+                if (shownByEnable)
+                {
+                    // OnEnable has already called OnShow.
+                    return;
+                }
             }
 
             // A coroutine cannot start on an inactive object, so OnShow is skipped with a warning.
@@ -152,7 +164,13 @@ namespace Game.Controller
             }
             else
             {
+                hiddenByDisable = false;
                 gameObject.SetActive(false);
+                if (hiddenByDisable)
+                {
+                    // OnDisable has already called OnHide.
+                    return;
+                }
             }
 
             OnHide();
