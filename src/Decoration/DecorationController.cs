@@ -91,7 +91,7 @@ namespace Game.Decoration
             {
                 Diamond diamond = collisions[Random.Range(0, collisions.Length)].GetComponentInParent<Diamond>();
                 int newSize = diamond.Size + 1 >= 7 ? 7 : diamond.Size + 1;
-                diamond.SetSize(newSize + 1);
+                diamond.SetSize(newSize);
                 diamond.gameObject.transform.SetAsFirstSibling();
                 return;
             }
