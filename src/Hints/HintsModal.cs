@@ -23,6 +23,7 @@ namespace Game.Hints
         public HintMenuItem HintMenuItem;
 
         private readonly Dictionary<string, UnityAction> actions = new Dictionary<string, UnityAction>();
+        private readonly HashSet<string> loadingIds = new HashSet<string>();
         private string hintIdToShow = null;
         private bool showMenu;
 
@@ -39,8 +40,8 @@ namespace Game.Hints
             foreach (var hint in HintsController.Hints)
             {
                 // Actions persist across enables, so content and menu rows are created only for
-                // hints without a registered action.
-                if (!actions.ContainsKey(hint.Id))
+                // hints without a registered action or a load in progress.
+                if (!actions.ContainsKey(hint.Id) && loadingIds.Add(hint.Id))
                 {
                     HintMenuItem hintMenuItem = null;
                     if (hint.VisibleInMenu)
@@ -53,6 +54,7 @@ namespace Game.Hints
                     // completes.
                     hint.ContentObject(HintsContent.transform).Completed += AsyncUtils.CompletedCallback<GameObject>((handle => {
                         UnityAction action = () => ShowContent(handle.Result);
+                        loadingIds.Remove(hint.Id);
                         actions.Add(hint.Id, action);
                         if (hintMenuItem != null)
                         {
