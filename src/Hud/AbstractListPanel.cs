@@ -140,9 +140,9 @@ namespace Game.Hud {
                         }
                     
                     if (scrollRect.horizontalScrollbarVisibility != ScrollRect.ScrollbarVisibility.Permanent &&
-                        scrollRect.horizontalScrollbar?.isActiveAndEnabled != horizontalScrollBarActive) {
+                        (scrollRect.horizontalScrollbar?.isActiveAndEnabled ?? false) != horizontalScrollBarActive) {
                             scrollBarStateChanged = true;
-                            horizontalScrollBarActive = scrollRect.horizontalScrollbar.isActiveAndEnabled;
+                            horizontalScrollBarActive = scrollRect.horizontalScrollbar?.isActiveAndEnabled ?? false;
                         }
                 }
                 
