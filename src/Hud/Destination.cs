@@ -390,9 +390,9 @@ namespace Game.Hud
                     }
                     else
                     {
-                        // TotalHours may be fractional, e.g. 2 h 30 min gives TotalHours 2.5
-                        // beside Minutes 30.
-                        Time.text = $"{LsStopsFor.GetLocalizedString()} {viewable.Duration.TotalHours} h {viewable.Duration.Minutes} min";
+                        // TotalHours may be fractional, e.g. 2 h 30 min gives TotalHours 2.5,
+                        // so it is truncated to whole hours beside Minutes 30.
+                        Time.text = $"{LsStopsFor.GetLocalizedString()} {(int)viewable.Duration.TotalHours} h {viewable.Duration.Minutes} min";
                     }
                 }
             }
