@@ -112,7 +112,7 @@ namespace Game.Hud.Detail.EditorTimetable
             }
             // ToList takes a snapshot first, so visits can be removed while the matching set is
             // being walked.
-            Item.ScheduledVisits.Where(visit => visit.Station.Equals(station))
+            Item.ScheduledVisits.Where(visit => station.Equals(visit.Station))
                                 .ToList()
                                 .ForEach(visit => Item.RemoveScheduledVisit(visit));
             RecreateStops();
@@ -125,7 +125,7 @@ namespace Game.Hud.Detail.EditorTimetable
             }
             // Also drops visits whose station is no longer active, besides visits on the removed
             // track. The track is taken from the second event argument.
-            Item.ScheduledVisits.Where(visit => (visit.Platform?.Equals(track) ?? false) || !visit.Station.Active)
+            Item.ScheduledVisits.Where(visit => (visit.Platform?.Equals(track) ?? false) || (visit.Station != null && !visit.Station.Active))
                                 .ToList()
                                 .ForEach(visit => Item.RemoveScheduledVisit(visit));
             RecreateStops();
