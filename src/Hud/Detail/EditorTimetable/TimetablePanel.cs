@@ -118,7 +118,7 @@ namespace Game.Hud.Detail.EditorTimetable
                 return; // can't happen, but just in case
             }
             foreach (Train train in Items) {
-                train.ScheduledVisits.Where(visit => visit.Station.Equals(station))
+                train.ScheduledVisits.Where(visit => station.Equals(visit.Station))
                                      .ToList()
                                      .ForEach(visit => train.RemoveScheduledVisit(visit));
             }
@@ -131,7 +131,7 @@ namespace Game.Hud.Detail.EditorTimetable
                 return; // can't happen, but just in case
             }
             foreach (Train train in Items) {
-                train.ScheduledVisits.Where(visit => (visit.Platform?.Equals(track) ?? false) || !visit.Station.Active)
+                train.ScheduledVisits.Where(visit => (visit.Platform?.Equals(track) ?? false) || !(visit.Station?.Active ?? true))
                                      .ToList()
                                      .ForEach(visit => train.RemoveScheduledVisit(visit));
             }
