@@ -253,6 +253,10 @@ namespace Game.Hud.Detail.EditorTimetable {
                 // Only the visit's platform is cleared; selectedTrack stays so the label and a
                 // later toggle-off still have it.
                 stationVisit.Platform = null;
+                if (stationVisit.Station == null)
+                {
+                    return;
+                }
                 LsAnyPlatform.FillLocalizedString(s =>
                 {
                     StationSelect.Text = $"{stationVisit.Station.Name} ({s})";
