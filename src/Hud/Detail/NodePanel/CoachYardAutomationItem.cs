@@ -17,7 +17,7 @@ namespace Game.Hud.Detail.NodePanel
         /// Cached last shown advance, so label and button states are refreshed only when the value
         /// changes; the start value only has to differ from the first real one.
         /// </summary>
-        private TimeSpan oldAdvance = TimeSpan.FromMinutes(20);
+        private TimeSpan oldAdvance = TimeSpan.MinValue;
 
         public MultiTargetToggle ToggleButton;
 
