@@ -397,12 +397,11 @@ namespace Game.Hud.Detail.Overview
         #region Mouse
 
         /// <summary>
-        /// Item is dereferenced without a null check, so this relies on a train always being
-        /// assigned to the row.
+        /// Rows without a train assigned do nothing on pointer enter or exit.
         /// </summary>
         public void OnPointerExit(PointerEventData eventData)
         {
-            if (Item.BoardTrain != null)
+            if (Item != null && Item.BoardTrain != null)
             {
                 Item.BoardTrain.IsHighlighted = false;
             }
@@ -410,7 +409,7 @@ namespace Game.Hud.Detail.Overview
 
         public void OnPointerEnter(PointerEventData eventData)
         {
-            if (Item.BoardTrain != null)
+            if (Item != null && Item.BoardTrain != null)
             {
                 Item.BoardTrain.IsHighlighted = true;
             }
