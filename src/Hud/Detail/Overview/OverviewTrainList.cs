@@ -129,10 +129,10 @@ namespace Game.Hud.Detail.Overview
                         {
                             // Within station stops, the earliest scheduled departure from the last
                             // visit comes first; a train with no last visit goes after, and if
-                            // both lack one the order is inconsistent.
+                            // both lack one they tie.
                             if (train1.LastVisited == null)
                             {
-                                return 1;
+                                return train2.LastVisited == null ? 0 : 1;
                             }
 
                             if (train2.LastVisited == null)
