@@ -159,8 +159,8 @@ namespace Game.Hud.Detail.StationPanel {
         }
 
         private void CreatePlatformsPages() {
-            PlatformsPagesHolder.gameObject.SetActive(station.Tracks.Count > platformsNumberInPage);
             int maxPlatformNum = station.Tracks.Max(track => track.Key);
+            PlatformsPagesHolder.gameObject.SetActive(maxPlatformNum > platformsNumberInPage);
             // Ceiling division. For example, a highest track of 23 gives 23 / 11 = 2, plus 1 for
             // the remainder, so 3 pages.
             int numPlatformsPages = maxPlatformNum / platformsNumberInPage +
@@ -174,8 +174,8 @@ namespace Game.Hud.Detail.StationPanel {
             }
 
 
-            // A single page needs no buttons; the holder was already hidden above when there are
-            // 11 tracks or fewer.
+            // A single page needs no buttons; the holder was already hidden above when the highest
+            // track number is 11 or lower.
             if (numPlatformsPages <= 1) {
                 return;
             }
