@@ -51,11 +51,19 @@ namespace Game.Hud.Elements
                 elements = new System.Collections.Generic.List<AbstractElement>();
             }
 
+            System.Collections.Generic.List<AbstractElement> target = elements;
+
             // Instantiation is asynchronous, so elements appear in completion order and may arrive
             // after the ones requested later.
             Addressables.InstantiateAsync(PrefabAddressBase + address, LayoutGroup.transform).Completed += AsyncUtils.CompletedCallback<GameObject>(
                 operationHandle =>
                 {
+                    if (target != elements)
+                    {
+                        Destroy(operationHandle.Result);
+                        return;
+                    }
+
                     AbstractElement component = operationHandle.Result.GetComponent<AbstractElement>();
                     // An instance without AbstractElement is left in the layout but not tracked,
                     // so ClearElements never destroys it.
