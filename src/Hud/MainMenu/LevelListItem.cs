@@ -265,8 +265,17 @@ namespace Game.Hud.MainMenu
         /// </summary>
         private IEnumerator RefreshRushHourScoreAsync()
         {
+            var requestedItem = Item;
+            var requestedDiscriminator = Discriminator;
             Task<ISteamController.RushHourLeaderboardEntry> fetchedRecord = Deps.WavesScore.FetchOwnScore(Item, Discriminator);
             yield return new WaitUntilWithTimeout(() => fetchedRecord.IsCompleted, 20f);
+
+            // The row may have been bound to another level meanwhile; its own refresh owns the
+            // score then.
+            if (!ReferenceEquals(Item, requestedItem) || Discriminator != requestedDiscriminator)
+            {
+                yield break;
+            }
 
             // On timeout, failure, cancellation or no entry, rank info is hidden and the local
             // score stays shown.
@@ -419,7 +428,12 @@ namespace Game.Hud.MainMenu
 
         private IEnumerator UpdateScreenshot(Level.StorageController.SaveFile lastSave = null)
         {
+            var requestedItem = Item;
             yield return FrameUtils.WaitForOwnFrame();
+            if (!ReferenceEquals(Item, requestedItem))
+            {
+                yield break;
+            }
             LoadScreenshot(Item, lastSave);
             RefreshScreenshot();
         }
