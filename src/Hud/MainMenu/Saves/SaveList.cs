@@ -127,6 +127,10 @@ namespace Game.Hud.MainMenu.Saves
         {
             if (saving)
             {
+                if (!Game.Context.Ctx.Deps.LevelController.CurrentLevel.LevelDefinition.SaveLoadPossible)
+                {
+                    return;
+                }
                 // Overwriting deletes the old file and saves under the same name instead of
                 // writing in place.
                 StorageController.DeleteSave(item);
