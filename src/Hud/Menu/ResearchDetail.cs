@@ -54,9 +54,9 @@ namespace Game.Hud.Menu
 
         void Start()
         {
-            HideDetail();
             inEditor = Deps.CurrentMode == GameMode.Editor;
-            DetailResearchCost.gameObject.SetActive(inEditor);
+            HideDetail();
+            DetailResearchCost.gameObject.SetActive(!inEditor);
         }
 
         protected override void OnHide()
