@@ -177,13 +177,15 @@ namespace Game.Hud.Menu
                     {
                         // The parent was skipped by the filter above, so this child has no visible
                         // holder to hang from.
-                        hideTreeLine = parentItem is { RelevantOutsideEndless: false };
+                        hideTreeLine = parentItem is { RelevantOutsideEndless: false } ||
+                                       (!inEditor && parentItem is { Locked: true } &&
+                                        parentItem.LockedReason != ResearchController.ResearchLockedReason.Demo);
                     }
                     else if (!inEditor)
                     {
                         // if parent is locked and not for demo, then this is a child that being displayed on a later necessary level for our level
                         hideTreeLine = parentItem is { Locked: true } &&
-                                       item.LockedReason != ResearchController.ResearchLockedReason.Demo;
+                                       parentItem.LockedReason != ResearchController.ResearchLockedReason.Demo;
                     }
                     
                     if (hideTreeLine)
