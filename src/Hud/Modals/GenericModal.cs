@@ -68,20 +68,20 @@ namespace Game.Hud.Modals
                 yield return builder.TextLocalized.WaitForString();
             }
 
-            // Localized button texts overwrite the empty placeholders in ButtonTexts. This assumes
-            // localized buttons were added at the same indexes as the text list; buttons added
-            // through the string overload shift those indexes.
+            // Localized button texts overwrite the empty placeholders in ButtonTexts, at the
+            // indexes recorded when each localized button was added.
             if (builder.ButtonLocalizedTexts.Count > 1)
             {
-                builder.ButtonLocalizedTexts[1].FillLocalizedString(s => builder.ButtonTexts[1] = s);        
-                // This yields the string object, not a wait, so it only pauses one frame. The text
-                // may still be empty when the buttons are built.
+                int secondIndex = builder.ButtonLocalizedIndexes[1];
+                builder.ButtonLocalizedTexts[1].FillLocalizedString(s => builder.ButtonTexts[secondIndex] = s);        
+                // FillLocalizedString sets the text at once; yielding the string only waits a frame.
                 yield return builder.ButtonLocalizedTexts[1];
             }
 
             if (builder.ButtonLocalizedTexts.Count > 0)
             {
-                builder.ButtonLocalizedTexts[0].FillLocalizedString(s => builder.ButtonTexts[0] = s);
+                int firstIndex = builder.ButtonLocalizedIndexes[0];
+                builder.ButtonLocalizedTexts[0].FillLocalizedString(s => builder.ButtonTexts[firstIndex] = s);
                 yield return builder.ButtonLocalizedTexts[0];
             }
             
@@ -170,6 +170,7 @@ namespace Game.Hud.Modals
 
             // NEW use instead
             public List<CachedLocalizedString> ButtonLocalizedTexts = new ();
+            public List<int> ButtonLocalizedIndexes = new ();
             public CachedLocalizedString TitleLocalized { get; private set; }
             public object[] TitleParams { get; private set; }
             public CachedLocalizedString TextLocalized { get; private set; }
@@ -267,6 +268,7 @@ namespace Game.Hud.Modals
             public ModalDialogBuilder WithButton(CachedLocalizedString text, Action action = null)
             {
                 ButtonLocalizedTexts.Add(text);
+                ButtonLocalizedIndexes.Add(ButtonTexts.Count);
                 // An empty placeholder keeps this index in step with ButtonActions until the
                 // dialog fills in the localized text.
                 ButtonTexts.Add("");
