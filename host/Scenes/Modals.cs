@@ -133,7 +133,7 @@ namespace Host
                         range.maxValue = range == options.UIScaleSlider ? 100 : 0;
                     }
                     UnityEventBase changed = widget is Slider slider ? slider.onValueChanged : widget is Toggle toggle ? toggle.onValueChanged : (widget as TMP_Dropdown)?.onValueChanged;
-                    if (changed != null)
+                    if (changed != null && widget != options.Resolutions)
                     {
                         UnityEventTools.AddVoidPersistentListener(changed, options.UpdateSettings);
                     }

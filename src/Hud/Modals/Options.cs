@@ -424,10 +424,10 @@ namespace Game.Hud.Modals
             Resolutions.ClearOptions();
             Resolutions.AddOptions(stringResolutions);
             Resolutions.SetValueWithoutNotify(currentIndex);
-            // OnEnable runs on every opening and on every RefreshSettings call, and each run adds
-            // one more listener. UpdateSettings then runs once per listener on each change; its
-            // initialized guard only stops calls during the refresh itself.
-            Resolutions.onValueChanged.AddListener(a => UpdateSettings());
+            // OnEnable runs on every opening and on every RefreshSettings call, so the listener is
+            // removed before it is added again and UpdateSettings runs once per change.
+            Resolutions.onValueChanged.RemoveListener(OnResolutionValueChanged);
+            Resolutions.onValueChanged.AddListener(OnResolutionValueChanged);
             
             Resolutions.interactable = true;
             Fullscreen.interactable = true;
@@ -649,10 +649,14 @@ namespace Game.Hud.Modals
             int index = Array.IndexOf(languages, locale);
             Languages.value = index;
         }
+
+        private void OnResolutionValueChanged(int a)
+        {
+            UpdateSettings();
+        }
         
         /// <summary>
-        /// Requires a main controller to exist. Callers outside the game scene would fail on the
-        /// null controller.
+        /// Rescales through MainControllerHolder.Current: the game, editor or menu controller.
         /// </summary>
         public static void ApplyUIScale(float scale)
         {
