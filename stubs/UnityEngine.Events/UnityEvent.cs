@@ -107,6 +107,12 @@ namespace UnityEngine.Events
             }
         }
 
+        public void RemoveAllListeners()
+        {
+            m_Calls.Clear();
+            m_Executing = null;
+        }
+
         protected Delegate[] PrepareInvoke()
         {
             return m_Executing ??= m_Calls.ToArray();

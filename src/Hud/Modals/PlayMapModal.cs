@@ -39,8 +39,9 @@ namespace Game.Hud.Modals
 
             LevelListItemHighlight.Uuid = levelUuid;
             
-            // Listeners are added on each Show and never removed here, so a second Show on the
-            // same instance fires both the old and the new actions.
+            // Listeners from any earlier Show are cleared before the new actions are added.
+            YesButton.onClick.RemoveAllListeners();
+            NoButton.onClick.RemoveAllListeners();
             YesButton.onClick.AddListener(() => yesClickedAction.Invoke());
             NoButton.onClick.AddListener(() => noClickedAction.Invoke());
 
