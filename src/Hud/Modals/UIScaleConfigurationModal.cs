@@ -22,8 +22,9 @@ namespace Game.Hud.Modals
         
         private Coroutine countDownCoroutine;
 
-        private void Awake()
+        protected override void Awake()
         {
+            base.Awake();
             // The reminder text includes the key currently bound to resetting the scale, read once
             // in Awake.
             LsKeybindReminder.FillLocalizedString(s => KeybindReminderText.text = StringUtils.ReplaceHighlight(s), Ctx.Deps.InputActions.UiControls.ResetUIScale.GetBindingDisplayString());
