@@ -539,9 +539,16 @@ namespace Game.Hud.NodePanel
                     if (Ctx.Deps.ResearchController.HasResearched(ResearchController.Research.AdvancedRoutingSensor))
                     {
                         RoutingSensorAdvancedDropdown.gameObject.SetActiveWithCheck(true);
-                        // Resets the dropdown to 0 without notifying, matching the stored route
-                        // values that were just shown.
-                        RoutingSensorAdvancedDropdown.SetValueWithoutNotify(0);
+                        // Sets the dropdown to the shown configuration without notifying, matching
+                        // the stored route values that were just shown.
+                        RoutingSensorAdvancedDropdown.SetValueWithoutNotify(this.RoutingSensorConfigList.ShownTrainTypeOverride switch
+                        {
+                            TrainType.COMMUTER => 1,
+                            TrainType.FREIGHT => 2,
+                            TrainType.IC => 3,
+                            TrainType.URBAN => 4,
+                            _ => 0
+                        });
                     }
                     else
                     {
