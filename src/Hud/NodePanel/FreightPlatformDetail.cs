@@ -92,6 +92,7 @@ namespace Game.Hud.NodePanel
         {
             // The cast throws for any node that is not a FreightPlatform.
             freightPlatform = (FreightPlatform)node;
+            trainsCount = -1;
         }
 
         /// <summary>
