@@ -59,9 +59,9 @@ namespace Game.Hud.NodePanel {
                 return;
             }
 
-            // Ignores the callback when the toggle already matches whether any perpetual route is
-            // set, such as when Update sets isOn.
-            if (Perpetual.isOn == (semaphore.PerpetualAutoRouteTo != null)) {
+            // Ignores the callback when the toggle already matches whether this row is the
+            // perpetual route, such as when Update sets isOn.
+            if (Perpetual.isOn == (currentRoute && semaphore.PerpetualAutoRouteTo == destination)) {
                 return;
             }
 
