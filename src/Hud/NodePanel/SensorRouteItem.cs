@@ -220,11 +220,12 @@ namespace Game.Hud.NodePanel {
         public void OnConnectionSelected(Connection connection) {
             SelectConnection.DeselectFromCallback();
             Deps.GameControllers.RoutingController.ClearSelection();
-            // The route is written both for the row's original station and for the station now
-            // selected, which may differ after a station change.
-            routingSensor.UpdateRoute(Item.Key, connection, shownTrainTypeOverride);
+            // The route is written for the station now selected, which may differ from the row's
+            // original station after a station change.
             if (SelectStation.SelectedStation != null) {
                 routingSensor.UpdateRoute(SelectStation.SelectedStation, connection, shownTrainTypeOverride);
+            } else {
+                routingSensor.UpdateRoute(Item.Key, connection, shownTrainTypeOverride);
             }
             SelectConnection.OnNodeSelected(connection, true);
         }
