@@ -13,11 +13,11 @@ namespace Utils
 		public float y;
 		public float z;
 		
-		public SerializableVector3(float rX, float rY, float rZ)
+		public SerializableVector3(float x, float y, float z)
 		{
-			x = rX;
-			y = rY;
-			z = rZ;
+			this.x = x;
+			this.y = y;
+			this.z = z;
 		}
 
 		public override string ToString()

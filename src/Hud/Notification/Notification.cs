@@ -170,7 +170,7 @@ namespace Game.Hud.Notification
 
         public virtual bool CanBeSaved()
         {
-            return Persistent && EventCallback == null && ClickCallback == null && InitCallback == null && UpdateCallback != null;
+            return Persistent && EventCallback == null && ClickCallback == null && InitCallback == null && UpdateCallback == null;
         }
 
         /// <summary>
