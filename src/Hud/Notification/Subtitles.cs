@@ -38,6 +38,8 @@ namespace Game.Hud.Notification
         private void OnDestroy()
         {
             Context.Ctx.Deps.EventManager.SettingsChanged -= UpdateSettings;
+            Context.Ctx.Deps.EventManager.IllustrationStarted -= IllustrationStarted;
+            Context.Ctx.Deps.EventManager.IllustrationEnded -= IllustrationEnded;
         }
 
         private void Update()
