@@ -90,10 +90,10 @@ namespace Game.Hud.Notification
             showAlertOnScreenSequence = DOTween.Sequence()
                 .PrependCallback(() =>
                 {
-                    // Each show sequence first jumps the matching hide sequence to its end with
-                    // callbacks, so the hide's final callback that disables both canvases runs now
-                    // rather than later over the new alert.
-                    hideAlertOnScreenSequence.Complete(true);
+                    // Each show sequence first jumps the matching hide sequence to its end without
+                    // callbacks, so the hide's final callback that disables both canvases never
+                    // runs over the new alert.
+                    hideAlertOnScreenSequence.Complete(false);
                 })
                 .Join(AlertOnScreenRing.transform.DOScale(new Vector3(1.6f, 1.6f, 1.6f), 0.4f).SetEase(Ease.InExpo))
                 .Append(AlertOnScreenRingShadow.transform.DOScale(new Vector3(8, 8, 8), 1.5f).SetEase(Ease.OutQuint))
@@ -130,7 +130,7 @@ namespace Game.Hud.Notification
             showAlertOffScreenSequence = DOTween.Sequence()
                 .PrependCallback(() =>
                 {
-                    hideAlertOffScreenSequence.Complete(true);
+                    hideAlertOffScreenSequence.Complete(false);
                 })
                 .Join(AlertOffScreenRing.transform.DOScale(new Vector3(1.6f, 1.6f, 1.6f), 0.4f).SetEase(Ease.InExpo))
                 .Append(AlertOffScreenRingShadow.transform.DOScale(new Vector3(8, 8, 8), 1.5f).SetEase(Ease.OutQuint))
