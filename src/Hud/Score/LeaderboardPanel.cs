@@ -69,9 +69,9 @@ namespace Game.Hud.Score {
                     },
                     {
                         LeaderboardColumns.WaveTime,
-                        leaderboardEntry => leaderboardEntry.WavesDuration[
-                                Mathf.Min(WavesLevel.CurrentScript.WaveOrdinal - 1,
-                                    leaderboardEntry.WavesDuration.Count) - 1]
+                        leaderboardEntry => leaderboardEntry.WavesDuration.Count == 0 ? 0d : leaderboardEntry.WavesDuration[
+                                Mathf.Max(Mathf.Min(WavesLevel.CurrentScript.WaveOrdinal - 1,
+                                    leaderboardEntry.WavesDuration.Count), 1) - 1]
                             .TotalSeconds
                     },
                     {
@@ -94,12 +94,14 @@ namespace Game.Hud.Score {
         private LevelDefinition leaderboardLevelDefinition;
         private string leaderboardLevelDiscriminator;
         private bool showingContestLeaderboard;
+        private int fetchVersion;
 
         /// <summary>
         /// async void, so callers never wait for it; ItemsLoaded reports false while loading is
-        /// set, and every early return clears it again.
+        /// set, and every early return of the latest fetch clears it again.
         /// </summary>
         private async void FetchRushHourLeaderBoard() {
+            int version = ++fetchVersion;
             loading = true;
             LeaderboardEntryCount.SetActiveWithCheck(false);
             if (leaderboardLevelDefinition == null || Deps == null) {
@@ -108,6 +110,9 @@ namespace Game.Hud.Score {
             }
 
             Leaderboard? leaderboard = await Deps.SteamController.GetLeaderboard(leaderboardLevelDefinition, leaderboardLevelDiscriminator);
+            if (version != fetchVersion) {
+                return;
+            }
             if (!leaderboard.HasValue) {
                 loading = false;
                 return;
@@ -147,7 +152,11 @@ namespace Game.Hud.Score {
                 return combined;
             }
 
-            leaderboardGlobal = await FetchGlobalLeaderboard(leaderboard.Value);
+            List<Steam.ISteamController.RushHourLeaderboardEntry> global = await FetchGlobalLeaderboard(leaderboard.Value);
+            if (version != fetchVersion) {
+                return;
+            }
+            leaderboardGlobal = global;
             if (!leaderboardGlobal.IsNullOrEmpty()) {
                 // If the list ends before the board's last entry, its final row is replaced by a
                 // spacer, showing that more entries follow.
@@ -158,7 +167,11 @@ namespace Game.Hud.Score {
             }
 
             LsLeaderboardEntryCount.FillLocalizedString(s => LeaderboardEntryCountText.text = s, leaderboard.Value.EntryCount);
-            leaderboardFriends = await Deps.SteamController.FetchRushHourFriendsLeaderboard(leaderboard.Value);
+            List<Steam.ISteamController.RushHourLeaderboardEntry> friends = await Deps.SteamController.FetchRushHourFriendsLeaderboard(leaderboard.Value);
+            if (version != fetchVersion) {
+                return;
+            }
+            leaderboardFriends = friends;
 
             loading = false;
         }
@@ -192,8 +205,8 @@ namespace Game.Hud.Score {
             leaderboardLevelDiscriminator = discriminator;
             showingContestLeaderboard = isContest;
             SeedHeader.SetActive(!isContest);
-            // Every level change starts a new fetch; an earlier one still running can finish later
-            // and overwrite its lists.
+            // Every level change starts a new fetch; an earlier one still running is discarded
+            // when it finishes.
             FetchRushHourLeaderBoard();
         }
 
