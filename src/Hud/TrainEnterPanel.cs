@@ -91,9 +91,9 @@ namespace Game.Hud
             // either direction already has a loco in front.
             var bothSidesLoco = Train.Vehicles.First() is Locomotive && Train.Vehicles.Last() is Locomotive;
             DispatchFromCoachYardReversedToggle.gameObject.SetActive(!bothSidesLoco);
-            // The toggle reflects Train.LocoPushing. Setting isOn here can fire its change event,
-            // and that event reverses the vehicles.
-            DispatchFromCoachYardReversedToggle.isOn = Train.LocoPushing;
+            // The toggle reflects Train.LocoPushing. It is set without notification, because its
+            // change event reverses the vehicles.
+            DispatchFromCoachYardReversedToggle.SetIsOnWithoutNotify(Train.LocoPushing);
 
             if (!displayForReuse)
             {
