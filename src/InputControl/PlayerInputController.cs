@@ -75,7 +75,7 @@ namespace InputControl
                     currentPosition = VirtualCursor.virtualMouse.position.ReadValue();
                 }
                 VirtualCursor.gameObject.SetActive(false);
-                if (currentPosition.HasValue)
+                if (currentPosition.HasValue && Mouse.current != null)
                 {
                     Mouse.current.WarpCursorPosition(currentPosition.Value);
                 }
