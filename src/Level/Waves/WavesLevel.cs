@@ -141,10 +141,13 @@ namespace Game.Level.Waves
                 }
 
                 IList<Station> unlockOrder = null;
+                Dictionary<Train.Train, int?> initialOrdinals =
+                    trains.ToDictionary(train => train, train => train.OrdinalInContract);
 
                 // Up to MaxWaveOrdinal random starting stations are tried. All draws come from the
                 // seeded generator, so the same seed yields the same order.
                 for (int i = 0; i < MaxWaveOrdinal; i++) {
+                    trains.ForEach(train => train.OrdinalInContract = initialOrdinals[train]);
                     Station startingStation = RandomStation(initialStations);
                     unlockOrder = UnlockOrderFromStation(startingStation, stationsBySchedule);
 
@@ -155,6 +158,7 @@ namespace Game.Level.Waves
 
                 // Only the last attempt's partial order is reported to the player. The empty list
                 // returned below leaves no stations unlocked.
+                trains.ForEach(train => train.OrdinalInContract = initialOrdinals[train]);
                 if (unlockOrder != null) {
                     List<Station> lockedStations =
                         stationsBySchedule.Where(s => !unlockOrder.Contains(s)).ToList();
