@@ -32,7 +32,7 @@ namespace Game.Schedule
             {
                 train.WaveOnsetPhasePresence ??= new List<bool>();
                 for (int i = 1;
-                    i <= this.Deps.LevelController.CurrentLevel.RushHourConfiguration.waveOnsetPhases.Count;
+                    i <= (this.Deps.LevelController.CurrentLevel.RushHourConfiguration.waveOnsetPhases?.Count ?? 0);
                     i++)
                 {
                     train.WaveOnsetPhasePresence.Add(true);

@@ -173,7 +173,11 @@ namespace Game.LevelEditor.RushHour
             // by one default phase.
             if (Deps.LevelController.CurrentLevel?.LevelDefinition.ScoringModel != ScoringModel.RushHour) return;
             if (Deps.LevelController.CurrentLevel.RushHourConfiguration.waveOnsetPhases.IsNullOrEmpty())
+            {
+                if (Deps.LevelController.CurrentLevel.RushHourConfiguration.waveOnsetPhases == null)
+                    Deps.LevelController.CurrentLevel.RushHourConfiguration.waveOnsetPhases = new List<WaveOnsetPhase>();
                 ResetToDefault();
+            }
             var phaseCount = Deps.LevelController.CurrentLevel.RushHourConfiguration.waveOnsetPhases.Count;
 
             Deps.Timetable.GetScheduledTrains()
