@@ -126,6 +126,10 @@ namespace Game.LevelStorage {
           if (inventory == other.inventory) {
             return true;
           }
+
+          if (inventory == null || other.inventory == null) {
+            return false;
+          }
           
           return inventory.SequenceEqual(other.inventory);
         }
