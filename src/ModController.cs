@@ -46,7 +46,15 @@ namespace Game
                     Debug.LogWarning($"No {dll} found. Loading all DLLs in that directory...");
                     var dlls = Directory.GetFiles(directory, "*.dll");
                     foreach (var modulePath in dlls) {
-                        LoadGameMod(Assembly.LoadFrom(modulePath));
+                        Assembly assembly;
+                        try {
+                            assembly = Assembly.LoadFrom(modulePath);
+                        }
+                        catch (BadImageFormatException ex) {
+                            Debug.LogWarning($"Skipping {modulePath}: not a managed assembly. {ex.Message}");
+                            continue;
+                        }
+                        LoadGameMod(assembly);
                     }
                 }
             }
