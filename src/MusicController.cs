@@ -135,6 +135,7 @@ namespace Game
                 // other track stops the current one first.
                 if (currentTrack.Equals(track) && trackLevel.HasValue) {
                     currentTrack.Intensity = trackLevel.Value;
+                    return;
                 }
                 else {
                     currentTrack.StopAll();
