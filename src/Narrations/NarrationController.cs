@@ -93,7 +93,7 @@ namespace Game.Narrations
 
         public bool IsPlaying(Narration narration)
         {
-            return playingNow != null && playingNow != narration;
+            return playingNow != null && playingNow == narration;
         }
 
         private void Update()
