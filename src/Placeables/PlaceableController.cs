@@ -173,8 +173,15 @@ namespace Game.Placeables
         {
             CancelPlacing();
             Deps.CameraController.SetRaycastForPlaceable();
-            placing = definition.CreatePlaceable();
-            placingObject = await GetGameObject(placing);
+            IPlaceable current = definition.CreatePlaceable();
+            placing = current;
+            GameObject loaded = await GetGameObject(current);
+            if (placing != current)
+            {
+                current.ReleaseGameObject();
+                return;
+            }
+            placingObject = loaded;
         }
 
         private async Task<GameObject> GetGameObject(IPlaceable placeable)
