@@ -33,7 +33,10 @@ namespace Pool
                 // Takes the last free instance, so removal from the list costs no shifting.
                 instance = availableObjects[lastAvailableIndex];
                 availableObjects.RemoveAt(lastAvailableIndex);
-                instance.transform.SetParent(parent);
+                instance.transform.SetParent(parent, false);
+                instance.transform.localPosition = prefab.transform.localPosition;
+                instance.transform.localRotation = prefab.transform.localRotation;
+                instance.transform.localScale = prefab.transform.localScale;
                 instance.gameObject.SetActive(true);
             }
             else
