@@ -122,7 +122,9 @@ namespace Game.Railroad
 
             // Only the two end blocks are checked; any other train found there counts as a
             // collision.
-            var existingTrainInBlock = TrainInBlock[visibleTrainBlocksStart] ?? TrainInBlock[visibleTrainBlocksEnd];
+            var existingTrainInBlock = ReferenceEquals(TrainInBlock[visibleTrainBlocksStart], train)
+                ? TrainInBlock[visibleTrainBlocksEnd]
+                : TrainInBlock[visibleTrainBlocksStart] ?? TrainInBlock[visibleTrainBlocksEnd];
             if (existingTrainInBlock != null && !ReferenceEquals(train, existingTrainInBlock))
             {
                 Ctx.Deps.GameController.TrainCrashGameOver(train.ReportingNumber, existingTrainInBlock.ReportingNumber);
