@@ -58,6 +58,10 @@ namespace Game.Railroad
             }
 
             var firstPoint = outConnection.OppositePoint(origin);
+            if (firstPoint == null)
+            {
+                return new List<Path>();
+            }
             var route = new List<Node> { origin };
             var pointsEnRoute = new HashSet<Point> { origin };
             var paths = new List<Path>();
