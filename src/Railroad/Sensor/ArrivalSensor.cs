@@ -354,7 +354,7 @@ namespace Game.Railroad.Sensor
         public void ResetConfiguration()
         {
             AdvancedConfiguration.Clear();
-            if (usingAdvancedConfig)
+            if (usingAdvancedConfig && Station != null)
             {
                 Station.Tracks.Values.ForEach(track => { AdvancedConfiguration.Add(new AdvancedArrivalSensorConfig(true, true, track));});
             }
