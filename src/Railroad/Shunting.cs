@@ -148,7 +148,7 @@ namespace Game.Railroad
 
             var empty = new List<Train.Train[]>();
             // idx indexes t1 because of Skip(1). A pair merges when its gap is within the margin
-            // and t1 closes on t2. Pairs where t1 starts at 0 or t2 ends at 0 are excluded. Only
+            // and t1 closes on t2. Pairs where t1 starts at 0 or t2 reaches Track.Length are excluded. Only
             // the first pair is returned.
             return trackAllocation.Skip(1).SelectMany((t2,idx) =>
             {
@@ -163,7 +163,7 @@ namespace Game.Railroad
                     return empty;
                 }
 
-                if (t1.Start == 0 || t2.End == 0)
+                if (t1.Start == 0 || t2.End >= Track.Length)
                 {
                     return empty;
                 }
