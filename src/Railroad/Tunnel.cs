@@ -83,12 +83,12 @@ namespace Game.Railroad
             {
                 if (EndPoints[0] == null)
                 {
-                    return TunnelPortals.First().GridPoint;
+                    return endPointGridPoints[0];
                 }
 
                 if (EndPoints[1] == null)
                 {
-                    return TunnelPortals.Last().GridPoint;
+                    return endPointGridPoints[1];
                 }
 
                 throw new InvalidOperationException("No free end");
