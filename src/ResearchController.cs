@@ -537,7 +537,11 @@ namespace Game
 
         public void CompleteResearch(Research research)
         {
-            ResearchItem item = GetNotResearchedItem(research);
+            CompleteResearch(GetNotResearchedItem(research), research);
+        }
+
+        private void CompleteResearch(ResearchItem item, Research research)
+        {
             // Returns without effect when every tier is already researched or the next item is
             // locked.
             if (item is null || item.Locked) return;
@@ -621,9 +625,9 @@ namespace Game
                     (excluding is null || !excluding.Contains(item)) &&
                     (compatibleWithVersion is null || item.Research != Research.SwitchSpeed || StringUtils.CompareVersions(compatibleWithVersion, "1.2.0") >= 0))
                 {
-                    // CompleteResearch finishes only the lowest unfinished tier. Each tiered item
-                    // in the list calls it once, so all tiers end up researched.
-                    CompleteResearch(item.Research);
+                    // A tier is completed only while it is the lowest unfinished one, so an
+                    // excluded or locked lower tier keeps the tiers above it unresearched.
+                    CompleteResearch(GetNotResearchedItem(item.Research) == item ? item : null, item.Research);
                 }
             }
         }
@@ -685,7 +689,7 @@ namespace Game
 
             // Research unlocked on start goes through CompleteResearch, so its side effects apply.
             // Otherwise the item is only cleared.
-            if (unlockedOnStart) CompleteResearch(item.Research);
+            if (unlockedOnStart) CompleteResearch(item.Researched ? null : item, item.Research);
             else item.Researched = false;
         }
 
