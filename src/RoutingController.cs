@@ -421,13 +421,14 @@ namespace Game
 			// A path that could not be set now is queued. FixedUpdate retries the first queued
 			// destination every tick. The decoration is drawn from the path found by GetPath so
 			// the queued route is visible.
+			Path queuedPath = null;
 			if (path == null)
 			{
 				semaphore.EnqueueAutoRoute(connection);
-				path = Deps.GameControllers.Interlocking.GetPath(semaphore, connection, false, true);
-				if (path != null)
+				queuedPath = Deps.GameControllers.Interlocking.GetPath(semaphore, connection, false, true);
+				if (queuedPath != null)
 				{
-					Deps.GameBoard.CreatePathDecoration(path.Origin, path.Route);
+					Deps.GameBoard.CreatePathDecoration(queuedPath.Origin, queuedPath.Route);
 				}
 
 				Deps.EventManager.TriggerEvent(Deps.EventManager.PathNotCreated, semaphore, connection);
@@ -443,7 +444,9 @@ namespace Game
 			var route = path?.Route;
 			if (route == null)
 			{
-				return null;
+				// A queued destination returns its planned path, so callers such as TwoSignalsSensor
+				// count it as routed; it is not refreshed or announced as created.
+				return queuedPath;
 			}
 
 			route
