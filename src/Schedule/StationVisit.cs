@@ -215,7 +215,10 @@ namespace Game.Schedule
 
         public object Clone()
         {
-            return new StationVisit(From, To, Station, Platform, NonStop, Terminus, Departed, Exited);
+            return new StationVisit(From, To, Station, Platform, NonStop, Terminus, Departed, Exited)
+            {
+                RelativeTimes = this.RelativeTimes,
+            };
         }
 
         [Serializable]
