@@ -237,6 +237,7 @@ namespace Game.Schedule
             {
                 // References that load as null are dropped.
                 timetable.scheduledTrains = scheduledTrains.Select(reference => reference.Load()).Where(Utils.ObjectUtils.NotNull).ToList();
+                timetable.sorted = false;
                 timetable.EnsureSorted();
                 timetable.LastDispatched = this.lastDispatched;
             }
