@@ -193,9 +193,9 @@ namespace Game.Score
 
         public override void Hide()
         {
-            // A new callback is appended on every call, so each hide adds one more ShowUIBottom
-            // and base.Hide to the end of the reused sequence.
-            hideScreenSequence.AppendCallback(() =>
+            // The completion callback is replaced on every call, so ShowUIBottom and base.Hide
+            // run once at the end of the reused sequence.
+            hideScreenSequence.OnComplete(() =>
             {
                 Ctx.Deps.GameController.ShowUIBottom();
                 base.Hide();
