@@ -108,9 +108,9 @@ namespace Game.Score
         {
             var levelDefinition = level.LevelDefinition;
             var serializedOwnRecord = PlayerPrefs.GetString(GetWavesDurationKey(levelDefinition.Uuid, discriminator));
-            // PlayerPrefs.GetString returns an empty string, not null, for a missing key. The null
-            // check does not catch a missing record.
-            if (serializedOwnRecord == null)
+            // PlayerPrefs.GetString returns an empty string, not null, for a missing key. The check
+            // treats an empty string as a missing record.
+            if (string.IsNullOrEmpty(serializedOwnRecord))
             {
                 return;
             }
@@ -237,16 +237,18 @@ namespace Game.Score
 
             if (PlayerSettings.GetLeaderboardSubmissionEnabled())
             {
-                // The leaderboard lookup returning nothing also skips the local save and finish
-                // flag below.
+                // The leaderboard lookup returning nothing skips only the online submission; the
+                // local save and finish flag below still happen.
                 var leaderboard = await Deps.SteamController.GetLeaderboard(levelDefinition, discriminator);
                 if (leaderboard == null)
                 {
                     Debug.Log("Leaderboard not returned for " + levelDefinition.Uuid);
-                    return;
                 }
-                Debug.Log("Leaderboard found " + leaderboard.Value.Name);
-                submitScoreToLeaderboardResult = await Deps.SteamController.SubmitRushHourScore(leaderboard.Value, Score, currentGameWavesDuration);
+                else
+                {
+                    Debug.Log("Leaderboard found " + leaderboard.Value.Name);
+                    submitScoreToLeaderboardResult = await Deps.SteamController.SubmitRushHourScore(leaderboard.Value, Score, currentGameWavesDuration);
+                }
             }
             SubmitLocalScore(levelDefinition, discriminator, Score, currentGameWavesDuration);
             Deps.StorageController.FlagFinished(levelDefinition, discriminator);
@@ -403,9 +405,9 @@ namespace Game.Score
 
         public TimeSpan? MaxWaveDuration(params IWavesScore.BenchmarkDomain[] domains)
         {
-            // Domains with no data return null, and SelectMany then throws on that null sequence.
+            // Domains with no data return null and are treated as empty sequences.
             // Max over TimeSpan? returns null for an empty result.
-            return domains.SelectMany(WavesDurations).Max();
+            return domains.SelectMany(domain => WavesDurations(domain) ?? new List<TimeSpan>()).Select(duration => (TimeSpan?)duration).Max();
         }
 
         public void Clear()
