@@ -261,6 +261,7 @@ namespace Game.Score
             UnlockedStationGroup.gameObject.SetActiveWithCheck(false);
             UnlockedStationGroup.alpha = 0;
             UnlockedStationItem.SetActiveWithCheck(false);
+            UnlockedBuildItems.SetActiveWithCheck(false);
 
             UnlockedItemsGroup.gameObject.SetActiveWithCheck(false);
             UnlockedItemsGroup.alpha = 0;
@@ -364,12 +365,12 @@ namespace Game.Score
             StartNextWaveButton.gameObject.SetActive(true);
 
             // The item list is filled only when items were unlocked. The station and item groups
-            // still fade in, so empty groups stay invisible only because of their inactive
-            // children.
+            // are activated only when there is something to show in them.
             if (!newInventoryItems.IsNullOrEmpty())
             {
                 UnlockedBuildItemsList.UnlockedItems = newInventoryItems;
                 UnlockedBuildItemsList.ShownItems = newInventoryItems.Keys.ToList();
+                UnlockedItemsGroup.gameObject.SetActive(true);
                 UnlockedBuildItems.SetActive(true);
             }
 
@@ -377,6 +378,7 @@ namespace Game.Score
             // the zoom delay, and the whole screen is held back by that same delay.
             if (unlockedStation != null)
             {
+                UnlockedStationGroup.gameObject.SetActive(true);
                 DOTween.Sequence().InsertCallback(sequenceDelayForStationUnlockZoom, () =>
                 {
                     UnlockedStationUI.SetStation(unlockedStation);
@@ -726,9 +728,8 @@ namespace Game.Score
             // shown state.
             if (showSequence.IsPlaying()) showSequence.Complete();
             UnlockedStationUI.Hide();
-            // This appends another base.Hide callback to the reused hide sequence on every call,
-            // so these callbacks pile up over repeated hides.
-            hideSequence.AppendCallback(() => { base.Hide(); }).Restart();
+            // The completion callback is replaced on every call, so base.Hide runs once per hide.
+            hideSequence.OnComplete(() => { base.Hide(); }).Restart();
         }
 
         public void SetWorldBenchmark()
