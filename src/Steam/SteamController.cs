@@ -499,7 +499,7 @@ namespace Game.Steam
                       {
                           // This line is reached both on an unsuccessful result and when the task
                           // did not run to completion.
-                          LsSteamUploadFailed.FillLocalizedStringOnce(s => ErrorMessage = s, new[] {task.Result.Result.ToString()});
+                          LsSteamUploadFailed.FillLocalizedStringOnce(s => ErrorMessage = s, new[] {task.Status == TaskStatus.RanToCompletion ? task.Result.Result.ToString() : task.Status.ToString()});
                       }
 
                       // Cleanup runs whatever the outcome, so the temporary upload copy does not
