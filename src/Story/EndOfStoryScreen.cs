@@ -125,12 +125,12 @@ namespace Game.Story
         }
 
         /// <summary>
-        /// Each click appends another callback to the reused hide sequence. Saving waits for the
+        /// Each click sets the completion callback of the reused hide sequence. Saving waits for the
         /// fade-out to finish, and the menu loads only after the save completes.
         /// </summary>
         public void MainMenuClicked()
         {
-            hideSequence!.AppendCallback(() =>
+            hideSequence!.OnComplete(() =>
                     Ctx.Deps.GameController.SaveGameAndWait(s => Ctx.Deps.GameController.MainMenu()))
                 .Restart();
         }
@@ -140,7 +140,7 @@ namespace Game.Story
         /// </summary>
         public void RestartClicked()
         {
-            hideSequence!.AppendCallback(() =>
+            hideSequence!.OnComplete(() =>
                     Ctx.Deps.GameController.SaveGameAndWait(s => Ctx.Deps.GameController.RestartLevel()))
                 .Restart();
         }
