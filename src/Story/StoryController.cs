@@ -31,9 +31,9 @@ namespace Game.Story
                 SkipToChapter(skipTo);
             }
 
-            // The active chapter is updated twice in this step: once in this loop and once just
-            // below.
-            Chapters.ForEach(chapter => { chapter.OnFixedUpdateCall(); });
+            // The active chapter is updated once in this step, just below; this loop updates the
+            // others.
+            Chapters.ForEach(chapter => { if (chapter != activeChapter) chapter.OnFixedUpdateCall(); });
 
             if (activeChapter is not null)
             {
