@@ -33,14 +33,19 @@ namespace Game.Story
 
         public void Update()
         {
-            // While paused, the trigger time is cleared and the time already waited is updated, so
+            // While paused, the trigger time is cleared and the time already waited is kept, so
             // the target is worked out again on resume.
             if (isPaused)
             {
-                
-                timeToTrigger = TimeSpan.Zero;
                 if (timeWhenStartedWaiting != TimeSpan.Zero)
-                    timeWaited = Ctx.Deps.GameControllers.TimeController.CurrentTime.Subtract(timeWhenStartedWaiting);
+                {
+                    // On the first paused update, or for a paused timer just loaded (timeWaited is
+                    // not saved), the wait so far is taken from the start time.
+                    if (timeToTrigger != TimeSpan.Zero || timeWaited == TimeSpan.Zero)
+                        timeWaited = Ctx.Deps.GameControllers.TimeController.CurrentTime.Subtract(timeWhenStartedWaiting);
+                    timeWhenStartedWaiting = Ctx.Deps.GameControllers.TimeController.CurrentTime.Subtract(timeWaited);
+                }
+                timeToTrigger = TimeSpan.Zero;
 
                 return;
             }
