@@ -21,6 +21,7 @@ namespace Game.Story.Tutorial
 
 		private bool backNarrationWasPlayed = false;
 		private bool jozicBackNarrationWasPlayed = false;
+		private bool jozicTimerStarted = false;
 
 		/// <summary>
 		/// Activation may not be postponed, because OnActivate has to play the return narration
@@ -92,7 +93,12 @@ namespace Game.Story.Tutorial
 		{
 			// Called on every fixed update until the timer reports ready; the narration then plays
 			// exactly once.
-			trigger.ResetTimer();
+			if (!jozicTimerStarted)
+			{
+				trigger.ResetTimer();
+				trigger.ResumeTimer();
+				jozicTimerStarted = true;
+			}
 			if (trigger.Timer.ShouldActivate)
 			{
 				jozicBackNarrationWasPlayed = true;
