@@ -35,7 +35,7 @@ namespace Game.Story.Tutorial.EventBasedChapters
             
             // Reshows the dialog on load while the choice is still pending. On first activation
             // the keys are still null here.
-            if (!hasOfferFinished)
+            if (!hasOfferFinished && dialogDescriptionKey != null)
             {
                 ShowDialog(
                 dialogDescriptionKey,
