@@ -133,7 +133,7 @@ namespace Game.Story.Tutorial.WavesOfChaosChapters
             // A track without auto signals has nothing to teach, so the chapter ends here.
             if (autoSemaphore == null) //it means, that track has no auto-signals (conductor won't mark any on it)
             {
-                OnFinish();
+                hasToFinishWithoutTasks = true;
                 return;
             }
 
