@@ -46,9 +46,14 @@ namespace Game.Tasks
         {
             // Finds the first occupied track at the train's first scheduled station. If none of
             // the semaphores at the ends of its connection has exactly two connections, the step
-            // fails. First throws if no track is occupied.
-            if (((Train.Train)args[0]).FirstScheduled.Station.Tracks.Values.First(track => 
-                        track.AllocationState == Node.State.Occupied).Connection.EndPoints
+            // fails. If no track is occupied, nothing is decided.
+            var occupiedTrack = ((Train.Train)args[0]).FirstScheduled.Station.Tracks.Values.FirstOrDefault(track => 
+                        track.AllocationState == Node.State.Occupied);
+            if (occupiedTrack == null)
+            {
+                return;
+            }
+            if (occupiedTrack.Connection.EndPoints
                     .Where(endPoint => endPoint is Semaphore).All(endPoint => endPoint.Connections.Count != 2))
             {
                 OnPrincipalGoalFailed();
