@@ -38,7 +38,7 @@ namespace Game.Tasks.SubTasks
 
         protected override SubTaskStatus EvaluateState(bool anyPreviousToDo)
         {
-            if (signalToFlip.GridDirection != previousSignalDirection)
+            if (signalToFlip.GridDirection == previousSignalDirection)
             {
                 return SubTaskStatus.ToDo;
             }
