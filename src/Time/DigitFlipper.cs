@@ -36,7 +36,7 @@ namespace Game.Time
 
             // Finishes any running flip first so its callback sets shownDigit before the new
             // animation starts from it.
-            flipSequence?.Complete();
+            flipSequence?.Complete(true);
             switch (animationStyle)
             {
                 case DigitAnimationStyle.SingleFlip:
