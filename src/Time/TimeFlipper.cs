@@ -51,6 +51,7 @@ namespace Game.Time
             {
                 Task singleFlip = FlipClockToTarget(customStartTime.Value, DigitFlipper.DigitAnimationStyle.SingleFlip);
                 yield return new WaitUntil(() => { return singleFlip.IsCompleted; });
+                shownTime = customStartTime.Value;
             }
             else if (shownTime != targetTime)
             {
@@ -59,6 +60,7 @@ namespace Game.Time
                 StopAllCoroutines();
                 Task singleFlip = FlipClockToTarget(targetTime, DigitFlipper.DigitAnimationStyle.SingleFlip);
                 yield return new WaitUntil(() => { return singleFlip.IsCompleted; });
+                shownTime = targetTime;
             }
             
             // Set before the zero-change check so that a later call knows which target to snap to.
