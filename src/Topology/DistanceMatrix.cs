@@ -169,7 +169,10 @@ namespace Game.Topology
 
         private static RoutingResult? ShortestRouting(List<RoutingResult?> routingResults)
         {
-            // Min throws if every result is null, so this needs at least one route to exist.
+            // With no route in any layer combination null is returned; Min would throw on an empty
+            // sequence.
+            if (routingResults.All(routing => routing == null))
+                return null;
             var minDistance = routingResults.Where(ObjectUtils.NotNull).Min(routing => routing.Distance);
             // On ties the first candidate wins, which favours eastgoing layers by list order.
             return routingResults.First(routing => routing != null && routing.Distance == minDistance);
@@ -227,6 +230,7 @@ namespace Game.Topology
 
             var queue = new PriorityQueue<TopologyNode<T, U>>();
             var backTrack = new Dictionary<TopologyNode<T, U>, TopologyNode<T, U>>();
+            var bestDistance = new Dictionary<TopologyNode<T, U>, int>();
 
             // Dijkstra search with lazy deletion: a node may be queued several times and is only
             // final when dequeued.
@@ -271,12 +275,13 @@ namespace Game.Topology
                     .ToList()
                     .ForEach(neighbour =>
                     {
-                        queue.Add(neighbour.Key, neighbour.Value.Length + distance);
-                        // Only the first predecessor is recorded, not the one with the shortest
-                        // distance, so the returned path can differ from the one the distance
-                        // belongs to.
-                        if (!backTrack.ContainsKey(neighbour.Key))
+                        var newDistance = neighbour.Value.Length + distance;
+                        queue.Add(neighbour.Key, newDistance);
+                        // The predecessor on the shortest distance found so far is recorded, so
+                        // the returned path matches the distance.
+                        if (!bestDistance.TryGetValue(neighbour.Key, out var best) || newDistance < best)
                         {
+                            bestDistance[neighbour.Key] = newDistance;
                             backTrack[neighbour.Key] = visitedNode;
                         }
                     });
