@@ -1451,6 +1451,8 @@ namespace Game.Train
                 scheduledVisits.Remove(stationVisitToMove);
                 scheduledVisits.Insert(index + 1, stationVisitToMove);
             }
+
+            ComputeNextVisits();
         }
 
         public void RemoveScheduledVisit(StationVisit stationVisit)
