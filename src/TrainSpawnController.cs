@@ -174,11 +174,11 @@ namespace Game
                 }
 
                 CoachYard coachYard = stationToCoachYard[station];
-                // A yard whose entry has one connection or fewer cannot let a train out, so the
-                // whole pass ends here and no later train is tried.
+                // A yard whose entry has one connection or fewer cannot let a train out, so this
+                // train is skipped and the next one is tried.
                 if (coachYard.Entry.Connections.Count <= 1)
                 {
-                    return;
+                    continue;
                 }
 
                 // null means the yard has no decision for this train. false takes the yard off the
@@ -272,13 +272,6 @@ namespace Game
                 return;
             }
 
-            // Reversing changes the vehicle order in place, and this happens before the checks
-            // below. If the spawn is then refused, the order stays reversed.
-            if (pushing && !train.LocoPushing)
-            {
-                train.Vehicles.Reverse();
-            }
-
             if (coachYard.Outlet.AllocationState != Node.State.Free)
             {
                 ScrollText.ShowText(ScrollTextPrefab, LsCoachYardOutletOccupied, coachYard.Entry.GridPoint);
@@ -291,6 +284,13 @@ namespace Game
             {
                 ScrollText.ShowText(ScrollTextPrefab, LsCannotDispatch, coachYard.Entry.GridPoint);
                 return;
+            }
+
+            // Reversing changes the vehicle order in place, so it happens only after the checks
+            // above have passed.
+            if (pushing && !train.LocoPushing)
+            {
+                train.Vehicles.Reverse();
             }
 
             // Ad hoc trains were never put on the waiting list, so there is nothing to remove.
