@@ -21,6 +21,7 @@ namespace UIElements
 		private Colors colors;
 		private Color defaultColor;
 		private bool isBlinking;
+		private bool resumeBlinking;
 		public bool IsBlinking => isBlinking;
 
 		private void OnEnable()
@@ -29,6 +30,17 @@ namespace UIElements
 			// color given to EnsureBlinking earlier.
 			colors = MainControllerHolder.Current.GetColors();
 			highlightColor = colors.HighlightedColor;
+			if (resumeBlinking)
+				EnsureBlinking();
+		}
+
+		private void OnDisable()
+		{
+			// Deactivation stops the coroutines, so the blinking state and color are reset here,
+			// and blinking starts again on the next enable.
+			bool wasBlinking = isBlinking;
+			EnsureNotBlinking();
+			resumeBlinking = wasBlinking;
 		}
 		
 		private IEnumerator Blink() {
@@ -70,7 +82,8 @@ namespace UIElements
 		{
 			if (isBlinking) return;
 			// Captures the color that EnsureNotBlinking restores. Only this overload records it.
-			defaultColor = TargetGraphic.color;
+			if (TargetGraphic != null)
+				defaultColor = TargetGraphic.color;
 			this.highlightColor = highlightColor;
 			EnsureBlinking();
 		}
@@ -81,7 +94,7 @@ namespace UIElements
 				return;
 			// Coroutines cannot start on an inactive object, so the call does nothing and
 			// isBlinking stays false.
-			if (!gameObject.activeSelf)
+			if (!gameObject.activeInHierarchy)
 				return;
 			StopAllCoroutines();
 			if (Colorable != null)
@@ -97,6 +110,7 @@ namespace UIElements
 
 		public void EnsureNotBlinking()
 		{
+			resumeBlinking = false;
 			if (!isBlinking)
 				return;
 			StopAllCoroutines();
