@@ -241,7 +241,11 @@ namespace InputControl
         public void TunnelPortalRightClicked(BoardTunnelPortal boardTunnelPortal)
         {
             // Every portal of the tunnel and the tunnel itself are cleared. Nodes holding trains
-            // or already free are skipped.
+            // or already free are skipped; a portal without a tunnel has nothing to clear.
+            if (boardTunnelPortal.TunnelPortal.Tunnel == null)
+            {
+                return;
+            }
             boardTunnelPortal.TunnelPortal.Tunnel.TunnelPortals.ForEach(portal =>
             {
                 ClearNode(portal);
