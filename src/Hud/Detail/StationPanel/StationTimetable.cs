@@ -15,8 +15,9 @@ namespace Game.Hud.Detail.StationPanel
         public TextMeshProUGUI Title;
         public Timeline Timeline;
 
-        private void Awake()
+        protected override void Awake()
         {
+            base.Awake();
             Ctx.Deps.EventManager.CloseAllPanels += Deactivate;
         }
 
