@@ -16,8 +16,8 @@ namespace Game.Hud
 
         public void SetupButton(Train.Train train)
         {
-            // Each call adds another listener, so calling it twice on one button raises two
-            // clicks.
+            // A reused row's listener for its earlier train is removed first.
+            MultiTargetButton.onClick.RemoveAllListeners();
             MultiTargetButton.onClick.AddListener(() => Deps.InputController.TrainClicked(train, this));
 
             TrainVisit.Train = train;
