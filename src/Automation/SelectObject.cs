@@ -47,8 +47,6 @@ namespace Game.Automation
         {
             if (!LocalizedSelectingText.IsEmpty) LocalizedSelectingText.StringChanged += UpdateSelectingText;
 
-            // This handler is added on every enable and is not removed in OnDisable, so each
-            // enable adds one more subscription.
             Ctx.Deps.EventManager.SelectStarted += OnSelectStarted;
         }
 
@@ -58,6 +56,7 @@ namespace Game.Automation
             // holding its callback, so the selection is cancelled first.
             if (selecting) Deselect();
             if (!LocalizedSelectingText.IsEmpty) LocalizedSelectingText.StringChanged -= UpdateSelectingText;
+            Ctx.Deps.EventManager.SelectStarted -= OnSelectStarted;
         }
 
         private void OnSelectStarted(SelectObject objectStartingSelection)
