@@ -39,6 +39,7 @@ namespace Game.Hud.Modals
         private IWavesScore.BenchmarkDomain currentBestDomain;
 
         private Steamworks.Data.Leaderboard? leaderboard = null;
+        private int fetchVersion;
         private string playerPercentile = null;
         private LevelDefinition currentLevelDefinition = null;
         private string currentDiscriminator = null;
@@ -123,11 +124,15 @@ namespace Game.Hud.Modals
 
         /// <summary>
         /// Async void: failures are not observed by the caller, and a later Show can start another
-        /// fetch that finishes in any order.
+        /// fetch; an earlier one that finishes after it is discarded.
         /// </summary>
         private async void FetchAndSetLeaderboardInfo()
         {
-            leaderboard = await Ctx.Deps.SteamController.GetLeaderboard(currentLevelDefinition, currentDiscriminator);
+            int version = ++fetchVersion;
+            var fetched = await Ctx.Deps.SteamController.GetLeaderboard(currentLevelDefinition, currentDiscriminator);
+            if (version != fetchVersion)
+                return;
+            leaderboard = fetched;
 
             if (!leaderboard.HasValue)
             {
@@ -143,7 +148,7 @@ namespace Game.Hud.Modals
             // be the player's own.
             var entries = await Ctx.Deps.SteamController.FetchRushHourGlobalLeaderboardAroundUser(leaderboard.Value, 0, 0);
 
-            if (entries == null || entries.Count == 0)
+            if (version != fetchVersion || entries == null || entries.Count == 0)
                 return;
 
             var userEntry = entries.FirstOrDefault();
