@@ -135,11 +135,11 @@ namespace Game.Story
 
         /// <summary>
         /// The callback is added after the base Hide call, so navigation happens only once the fade
-        /// is done. Each click appends one more callback to the reused sequence.
+        /// is done. Each click sets the completion callback of the reused sequence.
         /// </summary>
         public void MainMenuClicked()
         {
-            hideSequence.AppendCallback(() =>
+            hideSequence.OnComplete(() =>
             {
                 Deps.GameController.MainMenu();
             }).Restart();
@@ -150,7 +150,7 @@ namespace Game.Story
         /// </summary>
         public void RestartClicked()
         {
-            hideSequence.AppendCallback(() =>
+            hideSequence.OnComplete(() =>
             {
                 Deps.GameController.RestartLevel();
             }).Restart();
