@@ -86,8 +86,13 @@ namespace Game.Tasks
             // Uses the same failure rule as AcceptTrainWocTask: if no semaphore at the ends of the
             // occupied track's connection has exactly two connections, the step fails. Unlike
             // there, success is not signalled here.
-            if (((Train.Train)args[0]).FirstScheduled.Station.Tracks.Values.First(track => 
-                    track.AllocationState == Node.State.Occupied).Connection.EndPoints
+            var occupiedTrack = ((Train.Train)args[0]).FirstScheduled.Station.Tracks.Values.FirstOrDefault(track => 
+                    track.AllocationState == Node.State.Occupied);
+            if (occupiedTrack == null)
+            {
+                return;
+            }
+            if (occupiedTrack.Connection.EndPoints
                 .Where(endPoint => endPoint is Semaphore).All(endPoint => endPoint.Connections.Count != 2))
             {
                 OnPrincipalGoalFailed();
