@@ -368,8 +368,8 @@ namespace Game.Score
         }
 
         /// <summary>
-        /// Length times the unit price over 100000, rounded up to the next 100. For example, a
-        /// length of 30000 gives 4000*30000/100000 = 1200.
+        /// Length times the unit price over 100000, rounded up and counted in hundreds. For
+        /// example, a length of 3000 (three blocks) gives ceil(4000*3000/100000)*100 = 12000.
         /// </summary>
         public static int ConnectionBuyPrice(Railroad.Connection connection)
         {

@@ -27,7 +27,7 @@ namespace Game.Story.Triggers
 			
 			public override AbstractChapterTrigger<object> Load()
 			{
-				// The timer is not saved; the restored trigger has a null timer.
+				// LoadBase restores the timer from the base state.
 				RoutingQueueTrigger item = new RoutingQueueTrigger(numOfPossiblePathsToTrigger);
 				LoadBase(item);
 				return item;
