@@ -297,9 +297,9 @@ namespace Game.Steam
             var leaderboardEntries = new List<ISteamController.RushHourLeaderboardEntry>();
             scores.ForEach(score =>
             {
-                int? hash = default;
+                int? trafficGeneratorSeed = default;
                 string? version = default;
-                int? difficulty = default;
+                int? levelHash = default;
                 List<TimeSpan> wavesDuration;
                 if (score.Details.IsNullOrEmpty())
                 {
@@ -318,15 +318,14 @@ namespace Game.Steam
                     {
                         case 1:
                             // In layout 2 this reads index 1, which SubmitRushHourScore fills with
-                            // the traffic generator seed. The hash is written at index 3, which is
-                            // read here as the difficulty.
-                            hash = detailsIter[1];
+                            // the traffic generator seed. The level hash is written at index 3.
+                            trafficGeneratorSeed = detailsIter[1];
                             i = 2;
                             break;
                         case 2:
-                            hash = detailsIter[1];
+                            trafficGeneratorSeed = detailsIter[1];
                             version = Utils.StringUtils.IntToVersion(detailsIter[2]);
-                            difficulty = detailsIter[3];
+                            levelHash = detailsIter[3];
                             i = 10;
                             break;
                         default:
@@ -338,8 +337,8 @@ namespace Game.Steam
                     // a value of 65000 becomes a duration of 1 minute 5 seconds.
                     wavesDuration = detailsIter.Skip(i).Select(duration => TimeSpan.FromMilliseconds(duration)).ToList();
                 }
-                Debug.Log($"Leaderboard record retrieved: {score.GlobalRank} {score.User} {score.Score} {hash} {version} {difficulty}");
-                leaderboardEntries.Add(new ISteamController.RushHourLeaderboardEntry(score.User, score.GlobalRank, score.Score, hash, wavesDuration, totalCount));
+                Debug.Log($"Leaderboard record retrieved: {score.GlobalRank} {score.User} {score.Score} {trafficGeneratorSeed} {version} {levelHash}");
+                leaderboardEntries.Add(new ISteamController.RushHourLeaderboardEntry(score.User, score.GlobalRank, score.Score, trafficGeneratorSeed, wavesDuration, totalCount));
             });
             return leaderboardEntries;
         }
