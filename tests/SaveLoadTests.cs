@@ -19,6 +19,8 @@ namespace Tests
             LevelDefinition level = PlayUntilTrainUnderWay();
             IControllers deps = Ctx.Deps;
             var game = UnityEngine.Object.FindObjectOfType<GameController>();
+            // A plain persistent side notification, as a mod would raise it, is kept by the save.
+            deps.NotificationController.CreateSideNotification().Text("Mind the gap").CanBeDismissed();
 
             Escape();
             var pause = UnityEngine.Object.FindObjectOfType<PauseController>();
@@ -47,6 +49,7 @@ namespace Tests
             Assert.True(Vector3.Distance(position, loaded.BoardTrain.transform.position) < 5f);
             Assert.True(deps.StationRepository.GetStations().SelectMany(s => s.Tracks.Values).All(t => t.Active));
             Assert.Equal(time, deps.GameControllers.TimeController.CurrentTime);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<Game.Hud.Notification.NotificationItem>(), n => n.MainText.text == "Mind the gap");
 
             Escape();
             PointerClick(UnityEngine.Object.FindObjectOfType<PauseController>().RestartButton, 2);
