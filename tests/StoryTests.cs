@@ -9,7 +9,9 @@ using Game.Level;
 using Game.Narrations;
 using Game.Railroad;
 using Game.Story;
+using Game.Story.Tutorial;
 using Game.Story.Tutorial.EventBasedChapters;
+using Game.Time;
 using MessagePack;
 using UnityEngine;
 using Xunit;
@@ -46,6 +48,17 @@ namespace Tests
             Deps.EventManager.TriggerOnSemaphoreBuilt(Signal(Semaphore.SemaphoreType.Manual));
             EngineLoop.Run(10);
             Assert.Null(Deps.StoryController.ActiveChapter);
+
+            Deps.StoryController.RegisterChapter(new AfterTryWocModeChapter(new Timer(TimeSpan.FromMinutes(10), TimeSpan.FromMinutes(5))));
+            EngineLoop.Run(2);
+            TimeSpan back = Deps.GameControllers.TimeController.CurrentTime;
+            GameTest.PointerClick(UnityEngine.Object.FindObjectOfType<TimeInfo>().Fast25Button.Button);
+            EngineLoop.RunUntil(() => narrations.Contains("-woc_jozic_back"), 4000);
+            Assert.Equal(new[] { "+woc_jozic_back", "-woc_jozic_back" }, narrations);
+            Assert.InRange(Deps.GameControllers.TimeController.CurrentTime - back, TimeSpan.FromMinutes(15), TimeSpan.FromMinutes(16));
+            EngineLoop.Run(10);
+            Assert.Null(Deps.StoryController.ActiveChapter);
+            narrations.Clear();
 
             Deps.EventManager.TriggerOnSemaphoreBuilt(Signal(Semaphore.SemaphoreType.Auto));
             EngineLoop.Run(10);
