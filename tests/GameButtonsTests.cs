@@ -73,6 +73,11 @@ namespace Tests
             Click(Cell(5, 1), 1);
             PointerClick(buttons.BuildButtons.Tracks);
             Choose("tunnel");
+            // Selected cells shown red: a right click drops the picked tunnel end.
+            deps.GameGrid.GridColors.SelectedColor = Color.red;
+            Click(Cell(6, 1), 1);
+            Press(deps.InputActions.GameControls.SecondaryAction, Cell(8, 1), 1);
+            Assert.NotEqual(Color.red, Object.FindObjectsOfType<BoardGridCell>().Single(c => c.transform.position == Cell(6, 1)).Background.color);
             Click(Cell(6, 1), 1);
             Click(Cell(8, 1), 1);
             Assert.Equal(semaphores + 1, deps.NodeRepository.GetSemaphores().Count());
