@@ -133,6 +133,16 @@ namespace Tests
             Assert.Equal(new[] { "1 08:00:00-08:00:00", "2 08:30:00-08:33:00" },
                 train.ScheduledVisits.Select(v => $"{v.Platform.StationNumber} {v.From}-{v.To}"));
 
+            // A new stop, with no station yet, outlives the removal of each platform.
+            PointerClick(timetable.ItemList.GetComponentsInChildren<TimetablePanelItem>().Single(), nameof(TimetablePanelItem.Clicked));
+            PointerClick(detail, nameof(TimetableDetailPanel.AddStopClicked));
+            PointerClick(buttons.StationsButton);
+            PointerClick(stations.ItemList.GetComponentsInChildren<StationsPanelItemPlatform>().Last(), nameof(StationsPanelItemPlatform.RemoveClicked));
+            Assert.Equal(2, detail.Stops.GetComponentsInChildren<TimetablePanelItemStop>().Length);
+            PointerClick(detail, nameof(TimetableDetailPanel.BackClicked));
+            PointerClick(stations.ItemList.GetComponentsInChildren<StationsPanelItemPlatform>().Single(), nameof(StationsPanelItemPlatform.RemoveClicked));
+            Assert.Null(train.ScheduledVisits.Single().Station);
+
             for (int i = 0; i < 3 && !editor.EditorPauseController.IsShown(); i++)
             {
                 Escape();
