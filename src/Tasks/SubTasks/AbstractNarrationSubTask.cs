@@ -15,7 +15,7 @@ namespace Game.Tasks.SubTasks
         /// <summary>
         /// Holds the lsKey constructor argument and backs LsKey.
         /// </summary>
-        protected string adg = null;
+        protected string lsKey = null;
         private float timeBetweenRepeatNarrations;
         
         
@@ -23,7 +23,7 @@ namespace Game.Tasks.SubTasks
         public override bool HasNarrationStart => hasNarrationStart;
         public override bool HasNarrationRepeat => hasNarrationRepeat;
         public override bool HasNarrationEnd => hasNarrationEnd;
-        protected override string LsKey => adg;
+        protected override string LsKey => lsKey;
         protected override float TimeBetweenRepeatNarrations => timeBetweenRepeatNarrations;
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace Game.Tasks.SubTasks
         protected AbstractNarrationSubTask(string narrationKey = null, bool hasNarrationStart = false, bool hasNarrationRepeat = false, bool hasNarrationEnd = false, string lsKey = null, float timeBetweenRepeatNarrations = 5f)
         {
             this.narrationKey = narrationKey;
-            this.adg = lsKey;
+            this.lsKey = lsKey;
             this.hasNarrationStart = hasNarrationStart;
             this.hasNarrationRepeat = hasNarrationRepeat;
             this.hasNarrationEnd = hasNarrationEnd;
@@ -56,12 +56,12 @@ namespace Game.Tasks.SubTasks
             protected SavedAbstractNarrationSubTaskState() { }
 
             /// <summary>
-            /// Field names differ from the sub-task's own; bjs holds adg.
+            /// Field names differ from the sub-task's own; bjs holds lsKey.
             /// </summary>
             public SavedAbstractNarrationSubTaskState(AbstractNarrationSubTask item) : base(item)
             {
                 narrationKey = item.narrationKey;
-                bjs = item.adg;
+                bjs = item.lsKey;
                 hasNarrationStart = item.hasNarrationStart;
                 hasNarrationRepeat = item.hasNarrationRepeat;
                 hasNarrationEnd = item.hasNarrationEnd;
@@ -79,7 +79,7 @@ namespace Game.Tasks.SubTasks
                 item.hasNarrationRepeat = hasNarrationRepeat;
                 item.hasNarrationEnd = hasNarrationEnd;
                 item.narrationKey = narrationKey;
-                item.adg = bjs;
+                item.lsKey = bjs;
                 item.timeBetweenRepeatNarrations = timeBetweenRepeatNarrations;
             }
         } 
