@@ -468,15 +468,15 @@ namespace Game
 
                 var values = (TrainType[]) Enum.GetValues(typeof(TrainType));
                 // Enum order decides ties when several prefixes match the same reporting number.
-                if (values.Any(beg))
+                if (values.Any(HasPrefixOf))
                 {
-                    return values.First(beg);
+                    return values.First(HasPrefixOf);
                 }
 
                 return TrainType.COMMUTER;
             }
 
-            private bool beg(TrainType trainType1)
+            private bool HasPrefixOf(TrainType trainType1)
             {
                 return reportingNumber.StartsWith(TrainTypeConfig.Prefix(trainType1));
             }
