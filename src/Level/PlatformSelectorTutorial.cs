@@ -208,7 +208,7 @@ namespace Game.Level {
                 Context.Ctx.Deps.EventManager.TriggerEvent(Context.Ctx.Deps.EventManager.LevelCompleted, Level);
                 Context.Ctx.Deps.OverlayController.ShowOverlay();
                 var notification = PrepareNotificationWithTexts("end", out var _)
-                    .OnClickCallback(item => GameController.ReturnBackToSave((GameController)(object)Context.Ctx.Deps.GameController));
+                    .OnClickCallback(item => GameController.ReturnBackToSave((GameController)Context.Ctx.Deps.GameController));
             }
 
             /// <summary>

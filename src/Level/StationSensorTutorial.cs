@@ -432,7 +432,7 @@ namespace Game.Level
                 Ctx.Deps.EventManager.TriggerEvent(Ctx.Deps.EventManager.LevelCompleted, this.Level);
                 var notification = this.PrepareNotificationWithTexts("end", out var completed);
                 notification.OnInitCallback(() => { Ctx.Deps.OverlayController.ShowOverlay(); });
-                notification.OnClickCallback(item => { GameController.ReturnBackToSave((GameController)(object)Ctx.Deps.GameController); });
+                notification.OnClickCallback(item => { GameController.ReturnBackToSave((GameController)Ctx.Deps.GameController); });
             }
 
             #endregion

@@ -65,7 +65,7 @@ public class StoryS2P2Chapter : TriggerBasedChapter<object>
         {
             // The trigger is stored through its own state type so the timer's progress survives a
             // save and load.
-            trigger = new TimerTrigger.TimerTriggerState((TimerTrigger)(object)item.trigger);
+            trigger = new TimerTrigger.TimerTriggerState((TimerTrigger)item.trigger);
         }
 
         public override Chapter Load()

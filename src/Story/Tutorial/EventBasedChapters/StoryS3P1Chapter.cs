@@ -105,7 +105,7 @@ public class StoryS3P1Chapter : TriggerBasedChapter<object>
         {
             // The cast works only if the trigger set in the public constructor is a
             // StoryS3P1Trigger.
-            trigger = new StoryS3P1Trigger.StoryS3P1TriggerState((StoryS3P1Trigger)(object)item.trigger);
+            trigger = new StoryS3P1Trigger.StoryS3P1TriggerState((StoryS3P1Trigger)item.trigger);
         }
 
         public override Chapter Load()

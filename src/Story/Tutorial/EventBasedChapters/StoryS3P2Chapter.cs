@@ -257,7 +257,7 @@ public class StoryS3P2Chapter : TriggerBasedChapter<object>
             hasOfferFinished = item.hasOfferFinished;
             hasHelpedMilos = item.hasHelpedMilos;
             hasJozicReturned = item.hasJozicReturned;
-            trigger = new TimerTrigger.TimerTriggerState((TimerTrigger)(object)item.trigger);
+            trigger = new TimerTrigger.TimerTriggerState((TimerTrigger)item.trigger);
         }
 
         public override Chapter Load()

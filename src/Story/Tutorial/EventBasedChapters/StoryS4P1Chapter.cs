@@ -55,7 +55,7 @@ public class StoryS4P1Chapter : TriggerBasedChapter<bool>
             : base(item)
         {
             // The cycle trigger's progress is saved so a partly counted cycle survives a reload.
-            trigger = new CycleFinishedTrigger.CycleFinishedTriggerState((CycleFinishedTrigger)(object)item.trigger);
+            trigger = new CycleFinishedTrigger.CycleFinishedTriggerState((CycleFinishedTrigger)item.trigger);
         }
 
         public override Chapter Load()

@@ -56,7 +56,7 @@ public class StoryS4P2Chapter : TriggerBasedChapter<bool>
             : base(item)
         {
             // Saves the cycle trigger's progress so a reload does not restart the count.
-            trigger = new CycleFinishedTrigger.CycleFinishedTriggerState((CycleFinishedTrigger)(object)item.trigger);
+            trigger = new CycleFinishedTrigger.CycleFinishedTriggerState((CycleFinishedTrigger)item.trigger);
         }
 
         public override Chapter Load()

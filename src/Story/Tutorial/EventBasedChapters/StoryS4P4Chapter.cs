@@ -205,7 +205,7 @@ public class StoryS4P4Chapter : TriggerBasedChapter<object>
             dialogButton2Text = item.dialogButton2Text;
             hasSingFinished = item.hasChapterFinished;
             // The timer trigger state is saved alongside the dialog fields.
-            trigger = new TimerTrigger.TimerTriggerState((TimerTrigger)(object)item.trigger);
+            trigger = new TimerTrigger.TimerTriggerState((TimerTrigger)item.trigger);
         }
 
         public override Chapter Load()

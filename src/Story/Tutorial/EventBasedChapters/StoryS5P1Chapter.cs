@@ -64,7 +64,7 @@ public class StoryS5P1Chapter : TriggerBasedChapter<object>
             : base(item)
         {
             // Saves the menu trigger, including its timer, for reload.
-            trigger = new ContractMenuOpenedTrigger.ContractMenuOpenedTriggerState((ContractMenuOpenedTrigger)(object)item.trigger);
+            trigger = new ContractMenuOpenedTrigger.ContractMenuOpenedTriggerState((ContractMenuOpenedTrigger)item.trigger);
         }
 
         public override Chapter Load()
