@@ -147,12 +147,12 @@ namespace Game.Hud.Detail.NodePanel
         {
             // Order of arguments must match the placeholders of the localized summary: commuter,
             // urban, IC.
-            var ims = CommuterAutomation.InfoString;
-            var pes = UrbanAutomation.InfoString;
-            var os = ICTrainsAutomation.InfoString;
+            var commuterInfo = CommuterAutomation.InfoString;
+            var urbanInfo = UrbanAutomation.InfoString;
+            var intercityInfo = ICTrainsAutomation.InfoString;
             LsAutomationInfo.FillLocalizedStringOnce(
                 s => AutomationInfo.text = s,
-                ims, pes, os);
+                commuterInfo, urbanInfo, intercityInfo);
         }
 
         private void ShowStabledTrains()
