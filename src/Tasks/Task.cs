@@ -173,7 +173,7 @@ namespace Game.Tasks
         Debug.LogWarning("Ordinal is out of bounds.");
         return this;
       }
-      subTasks[ordinal].IconIconPlacement = placement;
+      subTasks[ordinal].IconPlacement = placement;
       return this;
     }
 
@@ -209,7 +209,7 @@ namespace Game.Tasks
           .GetBounds().center);
         if (iconPlacement.ContainsKey(gridCell.GetPoint()))
         {
-          subTask.IconIconPlacement = iconPlacement[gridCell.GetPoint()];
+          subTask.IconPlacement = iconPlacement[gridCell.GetPoint()];
         }
       }
     }

@@ -42,7 +42,7 @@ namespace Game.Tasks.SubTasks {
         public virtual bool SuspendedByPreceding => false;
         public virtual bool DisplayTagWhenSuspended => true;
         public virtual bool DisplayTagWhenDone => true;
-        public TaskIconPlacement IconIconPlacement;
+        public TaskIconPlacement IconPlacement;
         public enum SubTaskStatus {
             Suspended, ToDo, Fulfilled, Done, Erroneous
         }

@@ -68,7 +68,7 @@ namespace Game.Tasks.Visuals
                 {
                     transform.position =
                         Task.GameBoardAreaToTag.GetBounds().center +
-                        (Task.IconIconPlacement == SubTask.TaskIconPlacement.Above ? offsetY : -offsetY);
+                        (Task.IconPlacement == SubTask.TaskIconPlacement.Above ? offsetY : -offsetY);
                 }
             }
 

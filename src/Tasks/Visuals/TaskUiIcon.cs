@@ -50,7 +50,7 @@ namespace Game.Tasks.Visuals
                 // here.
                 targetRect = value.GetComponent<RectTransform>();
                 transform.localPosition = (Vector3) targetRect.rect.center
-                                          + (SubTask.IconIconPlacement == SubTask.TaskIconPlacement.Below
+                                          + (SubTask.IconPlacement == SubTask.TaskIconPlacement.Below
                                               ? -offsetY
                                               : offsetY);
                 parentUiView = value.GetComponentInParent<AbstractUiView>();
