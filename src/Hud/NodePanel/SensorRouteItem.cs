@@ -11,7 +11,6 @@ using UIElements;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
-using Signal = Game.Railroad.Sensor.TwoSignalsSensor;
 
 namespace Game.Hud.NodePanel {
     /// <summary>
@@ -29,7 +28,7 @@ namespace Game.Hud.NodePanel {
         public Color DeletedRouteTextColor;
 
         private RoutingSensor routingSensor;
-        private Signal twoSignalsSensor;
+        private TwoSignalsSensor twoSignalsSensor;
         private TrainType? shownTrainTypeOverride;
         private bool initialized = false;
         public RouteItemType RouteItemManagingType = RouteItemType.Normal;
@@ -51,7 +50,7 @@ namespace Game.Hud.NodePanel {
             this.routingSensor = routingSensor;
             this.shownTrainTypeOverride = shownTrainTypeOverride;
 
-            twoSignalsSensor = routingSensor as Signal;
+            twoSignalsSensor = routingSensor as TwoSignalsSensor;
 
             // Rows are reused, so every override marker and colour is reset before this row's
             // state is applied.
