@@ -23,7 +23,7 @@ namespace Game.Time {
         public EventReference CycleSound;
 
         private TimeSpan cycleSounded;
-        private int timeMultiplier = 1;
+        private int timeMultiplier = TimeNormalMultiplier;
         private int previousMultiplier;
         private TimeSpan firstCycleStart;
         private TimeSpan nextCycle;
@@ -131,7 +131,7 @@ namespace Game.Time {
         }
 
         public bool IsTimeRunning() {
-            return TimeMultiplier > 0;
+            return TimeMultiplier > PauseMultiplier;
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace Game.Time {
         /// here.
         /// </summary>
         public void ToggleTimeZero() {
-            if (timeMultiplier == 0) {
+            if (timeMultiplier == PauseMultiplier) {
                 timeMultiplier = previousMultiplier;
             } else {
                 TimeZero();
@@ -156,7 +156,7 @@ namespace Game.Time {
             }
 
             previousMultiplier = timeMultiplier;
-            timeMultiplier = 0;
+            timeMultiplier = PauseMultiplier;
         }
 
         public void TimeNormal() {
@@ -164,10 +164,10 @@ namespace Game.Time {
                 return;
             }
 
-            timeMultiplier = 1;
+            timeMultiplier = TimeNormalMultiplier;
             // The first argument is a speed level from 1 to 4 and the second is its multiplier;
             // Time5, Time15 and Time25 follow the same pattern.
-            Deps.EventManager.TriggerTimeSpeedChanged(1, 1);
+            Deps.EventManager.TriggerTimeSpeedChanged(1, TimeNormalMultiplier);
         }
 
         public void Time5() {
@@ -176,7 +176,7 @@ namespace Game.Time {
             }
 
             timeMultiplier = TimeFastMultiplier;
-            Deps.EventManager.TriggerTimeSpeedChanged(2, 5);
+            Deps.EventManager.TriggerTimeSpeedChanged(2, TimeFastMultiplier);
         }
 
         public void Time15() {
@@ -185,7 +185,7 @@ namespace Game.Time {
             }
 
             timeMultiplier = Time15Multiplier;
-            Deps.EventManager.TriggerTimeSpeedChanged(3, 15);
+            Deps.EventManager.TriggerTimeSpeedChanged(3, Time15Multiplier);
         }
 
         public void Time25() {
@@ -194,7 +194,7 @@ namespace Game.Time {
             }
 
             timeMultiplier = TimeFasterMultiplier;
-            Deps.EventManager.TriggerTimeSpeedChanged(4, 25);
+            Deps.EventManager.TriggerTimeSpeedChanged(4, TimeFasterMultiplier);
         }
 
         public void PauseTime() {
