@@ -34,7 +34,7 @@ namespace Game.Tasks
         /// </summary>
         protected override void AfterActivationOrLoadAsActive()
         {
-            Ctx.Deps.GameControllers.TimeController.TimeSpeedConstraint = 1;
+            Ctx.Deps.GameControllers.TimeController.TimeSpeedConstraint = Game.Time.TimeController.TimeNormalMultiplier;
             // Both outcomes route to the same handler, so rejecting the contract also fulfils the
             // goal.
             Ctx.Deps.EventManager.StartListening(Ctx.Deps.EventManager.ContractAccepted, OnAcceptContractSubtaskFinished);

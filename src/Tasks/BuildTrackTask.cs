@@ -46,7 +46,7 @@ namespace Game.Tasks
 
         protected override void AfterActivationOrLoadAsActive()
         {
-            Ctx.Deps.GameControllers.TimeController.TimeSpeedConstraint = 1;
+            Ctx.Deps.GameControllers.TimeController.TimeSpeedConstraint = Game.Time.TimeController.TimeNormalMultiplier;
         }
 
         public override void OnDestroy()

@@ -161,7 +161,7 @@ namespace Game.Story.Tutorial
 			if (hasToConstrain)
 			{
 				Ctx.Deps.GameControllers.TimeController.TimeNormal();
-				Ctx.Deps.GameControllers.TimeController.TimeSpeedConstraint = 1;
+				Ctx.Deps.GameControllers.TimeController.TimeSpeedConstraint = Game.Time.TimeController.TimeNormalMultiplier;
 			}
 			else
 			{
