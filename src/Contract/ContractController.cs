@@ -893,12 +893,12 @@ namespace Game.Contract
             trainInstance.OrdinalInContract = trainOrdinal;
 
             TimeSpan currentTime = Deps.GameControllers.TimeController.CurrentTime;
-            StationVisit foScheduled = trainInstance.FirstScheduled;
+            StationVisit firstScheduled = trainInstance.FirstScheduled;
             // An instance whose first departure is already due or past is moved to the current
             // time, so it is not created in the past.
-            if (foScheduled.From <= currentTime)
+            if (firstScheduled.From <= currentTime)
             {
-                foScheduled.AdjustFromTo(currentTime);
+                firstScheduled.AdjustFromTo(currentTime);
             }
             Deps.Timetable.AddTrain(trainInstance);
 
@@ -1221,25 +1221,25 @@ namespace Game.Contract
             }
         }
 
-        private void ReconstructPrototype(Contract contract, Train.Train protoPrototype, string uuid = null)
+        private void ReconstructPrototype(Contract contract, Train.Train currentTrain, string uuid = null)
         {
             TimeSpan offset = TimeSpan.Zero;
             // Instance n was shifted forward by n periods from the prototype. E.g. ordinal 3 with
             // a 2 h period gives 6 h, which is subtracted back here.
-            for (int i = 0; i < protoPrototype.OrdinalInContract; i++)
+            for (int i = 0; i < currentTrain.OrdinalInContract; i++)
             {
                 offset += contract.Period;
             }
 
             List<StationVisit> scheduled = new List<StationVisit>();
-            foreach (StationVisit visit in protoPrototype.ScheduledVisits)
+            foreach (StationVisit visit in currentTrain.ScheduledVisits)
             {
                 scheduled.Add(visit.ShiftedCopyForNewTrain(offset.Negate()));
             }
 
             Train.Train train = new Train.Train(uuid,
                 contract.TrainNumber(0), contract.MaxSpeed / 3.6f,
-                scheduled, Vehicle.DeepCopy(protoPrototype.Vehicles, !protoPrototype.VehiclesInOriginalOrder),
+                scheduled, Vehicle.DeepCopy(currentTrain.Vehicles, !currentTrain.VehiclesInOriginalOrder),
                 vehiclesInOriginalOrder: true, isPrototype: true,
                 contract: contract);
             Deps.TrainRepository.AddTrain(train);

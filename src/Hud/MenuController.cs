@@ -76,23 +76,23 @@ namespace Game.Hud
 		/// </summary>
 		public void UpdateVolumes()
 		{
-			var bus = RuntimeManager.GetBus("bus:/Master");
-			bus.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetMasterVolume()));
+			var masterBus = RuntimeManager.GetBus("bus:/Master");
+			masterBus.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetMasterVolume()));
 
-			var bus2 = RuntimeManager.GetBus("bus:/Master/Sounds/Ui");
-			bus2.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetSoundVolume()));
+			var uiBus = RuntimeManager.GetBus("bus:/Master/Sounds/Ui");
+			uiBus.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetSoundVolume()));
 
-			var bus3 = RuntimeManager.GetBus("bus:/Master/Music");
-			bus3.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetMusicVolume()));
+			var musicBus = RuntimeManager.GetBus("bus:/Master/Music");
+			musicBus.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetMusicVolume()));
 
-			var bus4 = RuntimeManager.GetBus("bus:/Master/Sounds/Alerts");
-			bus4.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetAlertsVolume()));
+			var alertsBus = RuntimeManager.GetBus("bus:/Master/Sounds/Alerts");
+			alertsBus.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetAlertsVolume()));
 			
-			var bus5 = RuntimeManager.GetBus("bus:/Master/Sounds/Ambient");
-			bus5.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetAmbientVolume()));
+			var ambientBus = RuntimeManager.GetBus("bus:/Master/Sounds/Ambient");
+			ambientBus.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetAmbientVolume()));
 			
-			var bus6 = RuntimeManager.GetBus("bus:/Master/Sounds/Narration");
-			bus6.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetVoiceVolume()));
+			var voiceBus = RuntimeManager.GetBus("bus:/Master/Sounds/Narration");
+			voiceBus.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetVoiceVolume()));
 		}
 
 		/// <summary>

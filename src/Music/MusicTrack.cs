@@ -23,17 +23,17 @@ namespace Game.Music
         private float intensity;
         private float lastIntensity;
         private bool stopped;
-        private float canPlayAgain;
+        private float stoppedAt;
         private int timesPlayed;
 
         private PARAMETER_ID intensityParamID;
         private PLAYBACK_STATE playbackState;
 
         /// <summary>
-        /// canPlayAgain is set when FMOD reports the track stopped, so the track becomes playable
+        /// stoppedAt is set when FMOD reports the track stopped, so the track becomes playable
         /// again from the next frame.
         /// </summary>
-        public bool CanBePlayed => UnityEngine.Time.time > canPlayAgain;
+        public bool CanBePlayed => UnityEngine.Time.time > stoppedAt;
 
         /// <summary>
         /// Clamped to 0..MaxLevel, e.g. 7 becomes 5 and -1 becomes 0. The parameter is set on the
@@ -79,7 +79,7 @@ namespace Game.Music
             {
                 // StopAll sets stopped, so this runs once per playback.
                 StopAll();
-                canPlayAgain = UnityEngine.Time.time;
+                stoppedAt = UnityEngine.Time.time;
             }
         }
 

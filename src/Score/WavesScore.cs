@@ -491,8 +491,8 @@ namespace Game.Score
                 // Each floater's start delay grows by its share of the total animation time. The
                 // last floater therefore starts at exactly animationTime, which matches
                 // ScoreToWaveScreenInterval when called from WaveFinished.
-                var traveltimeOffsetMs = (float)scoreIncrement / (float)scoreToAdd * animationTime;
-                totalDelayOffset += traveltimeOffsetMs;
+                var delayOffset = (float)scoreIncrement / (float)scoreToAdd * animationTime;
+                totalDelayOffset += delayOffset;
                 var timeUpAnimation = MathUtils.Map(scoreIncrement, ScoreIncrementMin, ScoreIncrementMax, 60, 100);
                 var floater = FloatingScorePrefab.GetPooledInstance<FloatingText>(UIHolder);
                 floater.transform.position = startPosition;

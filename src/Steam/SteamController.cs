@@ -427,7 +427,7 @@ namespace Game.Steam
                 ScoringModel.RushHour => "Rush Hour",
                 _ => ""
             };
-            var uversePath = Path.Combine(StorageController.LevelDirPath(Storage.Community, levelDefinition.Uuid), "WorkshopUpload");
+            var workshopUploadDir = Path.Combine(StorageController.LevelDirPath(Storage.Community, levelDefinition.Uuid), "WorkshopUpload");
 
             // A level that already has a stored id updates its existing workshop item; otherwise a
             // new community file is created.
@@ -436,7 +436,7 @@ namespace Game.Steam
                                 : Editor.NewCommunityFile;
             editor = editor
                      .WithTitle(levelDefinition.Name)
-                     .WithContent(uversePath)
+                     .WithContent(workshopUploadDir)
                      .WithTag(tagGameMode)
                      .WithTag(levelDifficulty)
                      .WithTag("ToS202206")

@@ -216,8 +216,8 @@ namespace Game.Time {
         /// 01:02:00 stays as it is. For negative sums the branches mirror this because the
         /// components of a negative TimeSpan are negative.
         /// </summary>
-        public static TimeSpan CeilToNextMinute(TimeSpan baze, TimeSpan offset) {
-            var result = baze + offset;
+        public static TimeSpan CeilToNextMinute(TimeSpan time, TimeSpan offset) {
+            var result = time + offset;
             if (result >= TimeSpan.Zero) {
                 if (result.Seconds == 0 && result.Milliseconds == 0) {
                     return result;

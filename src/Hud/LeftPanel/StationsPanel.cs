@@ -204,7 +204,7 @@ namespace Game.Hud.LeftPanel
                 station.Weights[trainType] = value;
             }
 
-            var temp = 0;
+            var othersTotal = 0;
 
             foreach (Station item in Items)
             {
@@ -212,19 +212,19 @@ namespace Game.Hud.LeftPanel
                 {
                     if (item.Weights.ContainsKey(trainType))
                     {
-                        temp += item.Weights[trainType];
+                        othersTotal += item.Weights[trainType];
                     }
                 }
             }
 
             // Nothing to rebalance when every weight is zero; this also keeps the division below
-            // away from temp = 0 when the total is over 100.
-            if (temp + value == 0)
+            // away from othersTotal = 0 when the total is over 100.
+            if (othersTotal + value == 0)
             {
                 return;
             }
 
-            if (temp + value > 100)
+            if (othersTotal + value > 100)
             {
                 // Floor rounding can leave the sum slightly under 100, never over it.
                 var others = 100 - value;
@@ -234,7 +234,7 @@ namespace Game.Hud.LeftPanel
                     {
                         if (item.Weights.ContainsKey(trainType))
                         {
-                            item.Weights[trainType] = (int)System.Math.Floor((double)item.Weights[trainType] / temp * others);
+                            item.Weights[trainType] = (int)System.Math.Floor((double)item.Weights[trainType] / othersTotal * others);
                         }
                     }
                 }

@@ -237,16 +237,16 @@ namespace Game.Hud.MainMenu
         /// </summary>
         public void RefreshScore()
         {
-            var hasScore = Deps.StorageController.GetScore(Item, Discriminator);
+            var storedScore = Deps.StorageController.GetScore(Item, Discriminator);
 
-            var showScore = hasScore != -1;
+            var showScore = storedScore != -1;
             ScoreHolder.gameObject.SetActive(showScore);
             if (!showScore)
             {
                 return;
             }
 
-            DisplayScore(hasScore);
+            DisplayScore(storedScore);
             
             // Only rush-hour maps have leaderboard rank info; other models show the local score
             // only.

@@ -702,8 +702,8 @@ namespace Game.Hud.Modals
             Bus ambientBus = RuntimeManager.GetBus("bus:/Master/Sounds/Ambient");
             ambientBus.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetAmbientVolume()));
 
-            Bus voiceBusLow = RuntimeManager.GetBus("bus:/Master/Sounds/Narration");
-            voiceBusLow.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetVoiceVolume()));
+            Bus voiceBus = RuntimeManager.GetBus("bus:/Master/Sounds/Narration");
+            voiceBus.setVolume(MathUtils.DecibelToLinear(PlayerSettings.GetVoiceVolume()));
         }
         
         public void ResetGameplaySettings()

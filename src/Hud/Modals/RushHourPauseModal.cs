@@ -121,14 +121,14 @@ namespace Game.Hud.Modals
                 dataBenchmark.Add(new Tuple<int, TimeSpan>((i), Ctx.Deps.WavesScore.GetBenchmarkWaveDuration(currentBenchmarkDomain, i) ?? TimeSpan.Zero));
             }
 
-            var xVal = new Dictionary<DatasetMetaData, List<Tuple<int, TimeSpan>>>();
-            xVal.Add(new DatasetMetaData(LsCurrentTime.GetLocalizedString(), Ctx.Deps.Colors.UiSecondaryColor), dataCurrent);
-            xVal.Add(new DatasetMetaData(benchmarkLabel, Ctx.Deps.Colors.UiOrange), dataBenchmark);
+            var dataset = new Dictionary<DatasetMetaData, List<Tuple<int, TimeSpan>>>();
+            dataset.Add(new DatasetMetaData(LsCurrentTime.GetLocalizedString(), Ctx.Deps.Colors.UiSecondaryColor), dataCurrent);
+            dataset.Add(new DatasetMetaData(benchmarkLabel, Ctx.Deps.Colors.UiOrange), dataBenchmark);
         
             // Axes: waves 0 to 10, times 0 to 1 minute. Labels use only minutes and seconds, so 75
             // s reads "01:15".
             WaveBenchmarksGraph.ShowGraph(
-                xVal,
+                dataset,
                 GraphIntTimeSpan.GraphVisualType.horizontalLineGraph,
                 0,
                 10,

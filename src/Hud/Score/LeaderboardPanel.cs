@@ -127,12 +127,12 @@ namespace Game.Hud.Score {
                     return result;
                 }
 
-                List<Steam.ISteamController.RushHourLeaderboardEntry> test =
+                List<Steam.ISteamController.RushHourLeaderboardEntry> aroundPlayer =
                     await Deps.SteamController.FetchRushHourGlobalLeaderboardAroundUser(board, before: 2, after: 3);
 
                 // An empty list around the player means nothing to join, so the plain top 12 is
                 // kept.
-                if (test.Count == 0) {
+                if (aroundPlayer.Count == 0) {
                     return result;
                 }
 
@@ -140,15 +140,15 @@ namespace Game.Hud.Score {
                 combined.AddRange(result.Take(5));
                 // When the window starts at rank 7 the only gap is rank 6, so the real row is
                 // added instead of a spacer; a later start inserts a spacer row.
-                if (test.First().GlobalRank == 7) {
+                if (aroundPlayer.First().GlobalRank == 7) {
                     combined.Add(result[5]);
-                } else if (test.First().GlobalRank > 7) {
+                } else if (aroundPlayer.First().GlobalRank > 7) {
                     AddSpacingInfo(combined);
                 }
 
                 // Drops window rows whose rank is not above the last kept rank, so no rank shows
                 // twice after the join.
-                combined.AddRange(test.SkipWhile(record => record.GlobalRank <= combined.Last().GlobalRank));
+                combined.AddRange(aroundPlayer.SkipWhile(record => record.GlobalRank <= combined.Last().GlobalRank));
                 return combined;
             }
 

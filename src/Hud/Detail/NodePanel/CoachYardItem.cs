@@ -89,16 +89,16 @@ namespace Game.Hud.Detail.NodePanel
             // three entries.
             for (int i = 0; i < 3; i++)
             {
-                bool na = i < waitingTrains.Count;
+                bool hasWaitingTrain = i < waitingTrains.Count;
                 MultiTargetButton btn = ShowTrainDetailButtons[i];
                 // Activation is changed only when it differs, avoiding needless state changes each
                 // frame.
-                if (btn.gameObject.activeSelf != na)
+                if (btn.gameObject.activeSelf != hasWaitingTrain)
                 {
-                    btn.gameObject.SetActive(na);
+                    btn.gameObject.SetActive(hasWaitingTrain);
                 }
 
-                if (na)
+                if (hasWaitingTrain)
                 {
                     ShowTrainDetailButtonLabels[i].text = waitingTrains[i].ReportingNumber;
                 }
