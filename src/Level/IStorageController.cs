@@ -59,7 +59,7 @@ namespace Game.Level
       /// <summary>
       /// Works out which storage the given definition belongs to.
       /// </summary>
-      void DetermineStorage(LevelDefinition levelLevelDefinition);
+      void DetermineStorage(LevelDefinition levelDefinition);
       /// <summary>
       /// This overload checks without a storage; the next one checks a single storage.
       /// </summary>
@@ -84,11 +84,11 @@ namespace Game.Level
       ulong? GetCustomLevelSteamId(LevelDefinition levelDefinition);
       string CreatePreview(LevelDefinition levelDefinition);
       /// <summary>
-      /// Copies a level for workshop upload; CleanupLAfterWorkshopUpload takes the same uuid
+      /// Copies a level for workshop upload; CleanupAfterWorkshopUpload takes the same uuid
       /// afterwards.
       /// </summary>
       string CopyLevelForWorkshopUpload(string uuid);
-      string CleanupLAfterWorkshopUpload(string uuid);
+      string CleanupAfterWorkshopUpload(string uuid);
       /// <summary>
       /// The save name is built from the level uuid, the discriminator, the save name and the
       /// in-game time.

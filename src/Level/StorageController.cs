@@ -863,7 +863,7 @@ namespace Game.Level
             return "Success";
         }
 
-        public string CleanupLAfterWorkshopUpload(string uuid)
+        public string CleanupAfterWorkshopUpload(string uuid)
         {
             var workshopUploadDir = Path.Combine(LevelDirPath(Storage.Community, uuid), "WorkshopUpload");
             try {

@@ -503,7 +503,7 @@ namespace Game.Steam
 
                       // Cleanup runs whatever the outcome, so the temporary upload copy does not
                       // remain. If cleanup fails, onCompleted is not called.
-                      var cleanupStatus = StorageController.CleanupLAfterWorkshopUpload(levelDefinition.Uuid);
+                      var cleanupStatus = StorageController.CleanupAfterWorkshopUpload(levelDefinition.Uuid);
                       if (cleanupStatus != "Success")
                       {
                           uploadInProgress = false;
