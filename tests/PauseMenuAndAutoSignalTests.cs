@@ -12,7 +12,7 @@ using Path = System.IO.Path;
 
 namespace Tests
 {
-    public class MendTests : GameTest
+    public class PauseMenuAndAutoSignalTests : GameTest
     {
         private const string AutoSignalLevel =
             "{\"GameVersion\":\"1.9.0\",\"Name\":\"Auto Signal\",\"Uuid\":\"auto-signal\",\"InitialScore\":10000,\"ContractsEnabled\":false," +
@@ -22,7 +22,7 @@ namespace Tests
             "~\u2844\u20D6_A1_\u2844\u20D1\u2844\u2844\u20D6_B1_\u2844~\n" +
             "+++stations\nA = Alpha\nB = Beta\n+++timetable\nR1 REG 80 LCC 0B 0 B#1#08:01:00#1 A#1#08:10:00#1#1\n";
 
-        public MendTests()
+        public PauseMenuAndAutoSignalTests()
         {
             Boot();
         }
