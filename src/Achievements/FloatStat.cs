@@ -57,10 +57,10 @@ namespace Game.Achievements
         protected override void StoreValueExternally(IStatValue<float> value) => SteamUserStats.SetStat(Id, value.Value);
 
         /// <summary>
-        /// Add changes the CurrentValue object in place. The base class clamps it to MaxValue
-        /// afterwards.
+        /// Replaces CurrentValue with a new object, so the default it may share is left as it is.
+        /// The base class clamps it to MaxValue afterwards.
         /// </summary>
-        protected override void IncreaseValueOfStat(IStatValue<float> increment) => CurrentValue.Add(increment.Value);
+        protected override void IncreaseValueOfStat(IStatValue<float> increment) => CurrentValue = FloatStatVal.Of(CurrentValue.Value + increment.Value);
 
         /// <summary>
         /// Reached when the current value equals or exceeds the completion value.

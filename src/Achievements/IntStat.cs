@@ -24,7 +24,7 @@ namespace Game.Achievements
         
         protected override void StoreValueExternally(IStatValue<int> value) => SteamUserStats.SetStat(Id, value.Value);
         
-        protected override void IncreaseValueOfStat(IStatValue<int> increment) => CurrentValue.Add(increment.Value);
+        protected override void IncreaseValueOfStat(IStatValue<int> increment) => CurrentValue = IntStatVal.Of(CurrentValue.Value + increment.Value);
         
         /// <summary>
         /// Reached when the current value equals or exceeds the completion value.
