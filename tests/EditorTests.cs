@@ -121,6 +121,7 @@ namespace Tests
             PointerClick(last.ButtonPlus);
             PointerClick(last.ButtonMinus);
             Type(last.Duration, "3");
+            Type(detail.Stops.GetComponentsInChildren<TimetablePanelItemStop>().First().Duration, "2");
             // The stop shows no picker of its own: its set-time takes the editor's.
             Assert.Null(last.GetComponentInChildren<Game.Hud.TimeSlider>());
             Slide(editor.TimeSlider.Slider, 30);
@@ -130,11 +131,13 @@ namespace Tests
             Assert.Equal(train.MaxSpeedKmph.ToString(), detail.MaxSpeed.text);
             PointerClick(detail, nameof(TimetableDetailPanel.BackClicked));
             Assert.False(detail.IsShown());
-            Assert.Equal(new[] { "1 08:00:00-08:00:00", "2 08:30:00-08:33:00" },
+            Assert.Equal(new[] { "1 08:00:00-08:02:00", "2 08:30:00-08:33:00" },
                 train.ScheduledVisits.Select(v => $"{v.Platform.StationNumber} {v.From}-{v.To}"));
+            TimetablePanelItem listed = timetable.ItemList.GetComponentsInChildren<TimetablePanelItem>().Single();
+            Assert.Equal(("08:02", "08:30"), (listed.Departure.text, listed.Arrival.text));
 
             // A new stop, with no station yet, outlives the removal of each platform.
-            PointerClick(timetable.ItemList.GetComponentsInChildren<TimetablePanelItem>().Single(), nameof(TimetablePanelItem.Clicked));
+            PointerClick(listed, nameof(TimetablePanelItem.Clicked));
             PointerClick(detail, nameof(TimetableDetailPanel.AddStopClicked));
             PointerClick(buttons.StationsButton);
             PointerClick(stations.ItemList.GetComponentsInChildren<StationsPanelItemPlatform>().Last(), nameof(StationsPanelItemPlatform.RemoveClicked));

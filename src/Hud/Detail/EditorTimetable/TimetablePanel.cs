@@ -49,7 +49,7 @@ namespace Game.Hud.Detail.EditorTimetable
             {TimetableColumns.Number,      train => train.ReportingNumber},
             {TimetableColumns.Origin,      train => train.ScheduledVisits.Count > 0 && train.FirstScheduled.Station != null ? train.FirstScheduled.Station.Name : null},
             {TimetableColumns.Destination, train => train.ScheduledVisits.Count > 1 && train.LastScheduled.Station != null ? train.LastScheduled.Station.Name : null},
-            {TimetableColumns.Departure,   train => train.ScheduledVisits.Count > 0 ? train.FirstScheduled.From : (object)null},
+            {TimetableColumns.Departure,   train => train.ScheduledVisits.Count > 0 ? train.FirstScheduled.To : (object)null},
             {TimetableColumns.Arrival,     train => train.ScheduledVisits.Count > 1 ? train.LastScheduled.From : (object)null},
             {TimetableColumns.Occurrence,  train => train.WaveOccurrenceFactor},
         };

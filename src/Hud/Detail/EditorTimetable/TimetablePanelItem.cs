@@ -43,7 +43,7 @@ namespace Game.Hud.Detail.EditorTimetable {
             if (item.ScheduledVisits.Count > 0 && item.FirstScheduled.Station != null)
             {
                 Origin.text = item.FirstScheduled.Station.Name;
-                Departure.text = StringUtils.TimeHHMM(item.FirstScheduled.From);
+                Departure.text = StringUtils.TimeHHMM(item.FirstScheduled.To);
                 if (item.ScheduledVisits.Count > 1 && item.LastScheduled.Station != null)
                 {
                     Destination.text = item.LastScheduled.Station.Name;
