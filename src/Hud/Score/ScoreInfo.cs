@@ -84,14 +84,15 @@ namespace Game.Hud.Score
                 var scoreText = StringUtils.Score(Deps.WavesScore.AnimationInProgress
                     ? Deps.WavesScore.AnimatedScore
                     : Deps.WavesScore.Score);
-                // An unchanged score returns early, so the punch does not replay every frame. This
-                // return also skips the money update and the Content visibility below.
-                if (TimetableScoreText.text == scoreText) return;
-                TimetableScoreText.text = scoreText;
-                // Completes any running tween first so the punches do not stack and drift the
-                // scale.
-                TimetableScoreHolder.transform.DOComplete();
-                TimetableScoreHolder.transform.DOPunchScale(TimetableScoreHolder.transform.localScale * 0.1f, 0.1f, 2, 0).Play();
+                // An unchanged score is left as it is, so the punch does not replay every frame.
+                if (TimetableScoreText.text != scoreText)
+                {
+                    TimetableScoreText.text = scoreText;
+                    // Completes any running tween first so the punches do not stack and drift the
+                    // scale.
+                    TimetableScoreHolder.transform.DOComplete();
+                    TimetableScoreHolder.transform.DOPunchScale(TimetableScoreHolder.transform.localScale * 0.1f, 0.1f, 2, 0).Play();
+                }
             }
 
             if (CryptoCurrencyWallet.EconomyEnabled)
