@@ -19,6 +19,7 @@ namespace Game.LevelStorage {
     private const uint WorkshopAppId = Game.Steam.SteamController.MainAppId;
 
     private Action finishInMainThread;
+    private int fetchVersion;
 
     private void Awake() {
       if (Instance == null) {
@@ -81,22 +82,28 @@ namespace Game.LevelStorage {
     }
 
     private void Fetch() {
-      // The list is cleared before paging starts, so until the last page arrives callers see a
-      // partial list.
-      workshopItems.Clear();
-      FetchPage(1);
+      // Pages are gathered into a list of their own, which replaces the list on the main thread
+      // once the last page arrives; until then callers see the previous list.
+      FetchPage(1, new List<Item>(), ++fetchVersion);
     }
 
-    private void FetchPage(int page) {
+    private void FetchPage(int page, List<Item> items, int version) {
       var query = Query.Items;
       query = query.WhereUserSubscribed(SteamClient.SteamId);
 
       query.GetPageAsync(page)
         .ContinueWith(task => {
+          // A paging chain that a later Fetch has replaced stops here.
+          if (version != fetchVersion) {
+            task.Result?.Dispose();
+            return;
+          }
+
           // A failed query still raises LevelListUpdated so the list reflects what was gathered so
           // far.
           if (task.Result == null) {
             finishInMainThread = () => {
+              workshopItems = items;
               Ctx.Deps.EventManager.TriggerEvent(Ctx.Deps.EventManager.LevelListUpdated);
             };
             return;
@@ -107,10 +114,11 @@ namespace Game.LevelStorage {
           // Pages are requested one after another until a page comes back empty; only installed
           // items are kept.
           if (result.ResultCount > 0) {
-            workshopItems.AddRange(result.Entries.Where(item => item.IsInstalled));
-            FetchPage(page + 1);
+            items.AddRange(result.Entries.Where(item => item.IsInstalled));
+            FetchPage(page + 1, items, version);
           } else {
             finishInMainThread = () => {
+              workshopItems = items;
               Ctx.Deps.EventManager.TriggerEvent(Ctx.Deps.EventManager.LevelListUpdated);
             };
           }
