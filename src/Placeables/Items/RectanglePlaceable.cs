@@ -10,5 +10,27 @@ namespace Game.Placeables.Items
         public RectanglePlaceable() : base("Placeables/Rectangle.prefab")
         {
         }
+
+        public override SavedPlaceableState GetSavedState()
+        {
+            return new SavedRectanglePlaceable(this);
+        }
+
+        [System.Serializable]
+        public class SavedRectanglePlaceable : SavedAddressablePlaceable
+        {
+            private SavedRectanglePlaceable()
+            {
+            }
+
+            public SavedRectanglePlaceable(RectanglePlaceable placeable) : base(placeable)
+            {
+            }
+
+            public override IPlaceable Load()
+            {
+                return new RectanglePlaceable();
+            }
+        }
     }
 }
