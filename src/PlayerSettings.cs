@@ -207,11 +207,10 @@ namespace Game
         public static void SetPreviousLanguage(string previousLanguage) { PlayerPrefs.SetString(PreviousLanguage, previousLanguage); }
 
         /// <summary>
-        /// Only holds keys set during this session; colors saved in earlier runs are not listed, so
-        /// ClearAccessibility does not delete them. Repeated sets of one color add duplicate
-        /// entries, which DeleteKey tolerates.
+        /// Holds the keys of colors set or read during this session, so ClearAccessibility also
+        /// deletes colors saved in earlier runs once they are read.
         /// </summary>
-        static List<String> accessibilityKeys = new List<String>();
+        static HashSet<String> accessibilityKeys = new HashSet<String>();
 
         public static void SetColorPreference(String colorName, Color preferredColor)
         {
@@ -224,6 +223,7 @@ namespace Game
         {
             if (PlayerPrefs.HasKey(AccessibilityOptions + colorName))
             {
+                accessibilityKeys.Add(AccessibilityOptions + colorName);
                 // The TryParse result is ignored; if the stored string does not parse, the out
                 // color is returned rather than defaultColor.
                 ColorUtility.TryParseHtmlString("#" + PlayerPrefs.GetString(AccessibilityOptions + colorName), out var storedColor);

@@ -222,13 +222,19 @@ namespace Tests
         }
 
         [Fact]
-        public void AVolumeResetByItsTabsResetKeepsItWhenAnsweredNoAndReadsItsDefaultAfterYes()
+        public void AColourSavedInAnEarlierRunAndAVolumeAreResetByTheirTabsResetsWhichKeepTheVolumeWhenAnsweredNo()
         {
+            PlayerPrefs.SetString("Accessibility.TimelinePastColor", "FF0000FF");
             Boot();
             MainMenu menu = Object.FindObjectOfType<MainMenu>();
             PointerClick(menu.SkipIntroButton);
             PointerClick(menu.OptionsButton);
             Options options = Object.FindObjectOfType<Options>();
+            PointerClick(options.AccessibilityButton);
+            Assert.Equal(Color.red, options.ColorTimelinePast.colorPreview.color);
+            PointerClick(options, nameof(Options.ResetAcccessibility));
+            PointerClick(Object.FindObjectOfType<GenericModal>().FirstButton);
+            Assert.NotEqual(Color.red, options.ColorTimelinePast.colorPreview.color);
             PointerClick(options.AudioButton);
             float standard = options.MusicVolumeSlider.value;
             Slide(options.MusicVolumeSlider, -20);
