@@ -58,9 +58,6 @@ namespace Game
             RenderTexture.active = null;
             rt.Release();
             Destroy(rt);
-            // The texture behind the returned sprite is destroyed here, so the sprite is left
-            // without its texture.
-            Destroy(screenShot);
             currentCamera.targetTexture = null;
             return returnValue;
         }
