@@ -97,8 +97,8 @@ namespace Game.Tasks
         private void OnSemaphoreBuilt(Semaphore semaphore)
         {
             // A manual signal built at the same grid point means the player replaced the automatic
-            // signal, so the goal can no longer be reached.
-            if (semaphore.GridPoint.Equals(autoSignal.GridPoint) && semaphore.Type == Semaphore.SemaphoreType.Manual)
+            // signal, so the goal can no longer be reached. A task without its signal has no point.
+            if (autoSignal != null && semaphore.GridPoint.Equals(autoSignal.GridPoint) && semaphore.Type == Semaphore.SemaphoreType.Manual)
             {
                 OnPrincipalGoalFailed();
             }
