@@ -50,6 +50,12 @@ namespace Game.Tasks
             Ctx.Deps.EventManager.StartListening(Ctx.Deps.EventManager.TrainSpawned, OnTrainSpawned);
         }
 
+        public override void OnDestroy()
+        {
+            base.OnDestroy();
+            Ctx.Deps.EventManager.StopListening(Ctx.Deps.EventManager.TrainSpawned, OnTrainSpawned);
+        }
+
         private void OnTrainSpawned(object[] args)
         {
             // A spawn event carrying a null train does not count as progress.

@@ -44,9 +44,14 @@ namespace Game.Tasks
         {
             this.train = train;
             this.headTo = headTo;
-            // Re-checks on every point a train passes, whatever the train is. The subscription is
-            // never removed in this class.
+            // Re-checks on every point a train passes, whatever the train is, until OnDestroy.
             Ctx.Deps.EventManager.StartListening(Ctx.Deps.EventManager.TrainPassedPoint, CheckAlreadyDone);
+        }
+
+        public override void OnDestroy()
+        {
+            base.OnDestroy();
+            Ctx.Deps.EventManager.StopListening(Ctx.Deps.EventManager.TrainPassedPoint, CheckAlreadyDone);
         }
 
         public static ReverseTrainTask Create(Train.Train train, Point headTo, Station destination)
