@@ -578,8 +578,7 @@ namespace Game.Contract
                             isTerminus: false);
 
                         // A border-to-border commuter train returns to its own border 70% of the
-                        // time. The other border is not null-checked, so ContractedStationVisit
-                        // gets whatever RandomStation returns.
+                        // time.
                         if (RandomUtils.Random.NextDouble() < .7)
                         {
                             destination = new ContractedStationVisit(
@@ -589,8 +588,13 @@ namespace Game.Contract
                         }
                         else
                         {
+                            var destinationBorder = RandomStation(true, TrainType.COMMUTER);
+                            if (destinationBorder == null)
+                            {
+                                return null;
+                            }
                             destination = new ContractedStationVisit(
-                                station: RandomStation(true, TrainType.COMMUTER),
+                                station: destinationBorder,
                                 nonStop: false,
                                 isTerminus: false);
                         }
