@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Game.Board.Build;
 using Game.Context;
@@ -32,7 +33,17 @@ namespace Tests
         {
             string text = LevelText(Facings);
 
-            Assert.Equal(text.Split('\n'), PlayAndSave(text).Split('\n').Select(line => line.TrimEnd()));
+            // Saved on a system whose decimal separator is a comma, a stop of a minute and a half.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(text.Split('\n'), PlayAndSave(text).Split('\n').Select(line => line.TrimEnd()));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Tunnel tunnel = Ctx.Deps.NodeRepository.GetNodes().OfType<Tunnel>().Single();
             Assert.Equal(new[] { new Vector2(11, 1), new Vector2(15, 1) }, tunnel.EndPoints.Select(p => p.GridPoint));
             Assert.Equal(4, tunnel.BuildLength);
@@ -66,7 +77,7 @@ namespace Tests
             return string.Join("\n", new[] { Definition.Replace('\'', '"') }.Concat(Rows).Concat(new[]
             {
                 "+++stations", "+++length overrides", "Tunnel 0 4", "+++speed overrides", "MostAbundantSpeedIdx 3", "+++timetable",
-                "R1 REG 80 LCC 00 0 A#1#08:01:00#1#0 B#1#08:10:00#1#1", "+++level content", content.Replace('\'', '"'), "",
+                "R1 REG 80 LCC 00 0 A#1#08:01:00#1.5#0 B#1#08:10:00#1#1", "+++level content", content.Replace('\'', '"'), "",
             }));
         }
 

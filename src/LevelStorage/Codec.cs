@@ -593,7 +593,7 @@ namespace Game.LevelStorage
                         train.StationVisits.Where(visit => visit.StationRef != null).Select(visit =>
                             $"{visit.StationRef}#{visit.PlatformNum ?? 0}#" +
                             $"{visit.IncompleteStationVisit.From}#" +
-                            $"{visit.IncompleteStationVisit.To.Subtract(visit.IncompleteStationVisit.From).TotalMinutes}#" +
+                            $"{visit.IncompleteStationVisit.To.Subtract(visit.IncompleteStationVisit.From).TotalMinutes.ToString(CultureInfo.InvariantCulture)}#" +
                             $"{SaveUtils.BoolToNumeric(visit.IncompleteStationVisit.Terminus)}"));
                     if (stationVisits == string.Empty)
                     {
@@ -618,7 +618,7 @@ namespace Game.LevelStorage
                 string stationVisits = string.Join(" ",
                     train.ScheduledVisits.Where(visit => visit.Station != null).Select(visit =>
                         $"{visit.Station.LevelChar}#{visit.PlatformNumber ?? 0}#{visit.From}#" +
-                        $"{visit.To.Subtract(visit.From).TotalMinutes}#{SaveUtils.BoolToNumeric(visit.Terminus)}"));
+                        $"{visit.To.Subtract(visit.From).TotalMinutes.ToString(CultureInfo.InvariantCulture)}#{SaveUtils.BoolToNumeric(visit.Terminus)}"));
 
                 if (stationVisits == string.Empty)
                 {
